@@ -1,0 +1,177 @@
+namespace Dalrilor.iOS.Apps
+{
+    using System;
+    using System.IO;
+    using System.Linq;
+
+    internal class IconFormat
+    {
+        public IconFormat()
+        {
+            // Parse only overwrites this when the name has an '@', so a name without one is 1x.
+            this.Multiplier = 1;
+        }
+
+        public bool WidthAndHeightImplicit { get; set; }
+
+        public int Width { get; set; }
+
+        public int Height { get; set; }
+
+        public int Multiplier { get; set; }
+
+        public string Suffix { get; set; }
+
+        public string NameSuffix { get; set; }
+
+        /// <summary>
+        /// Example: Height 40 with Multiplier 2 gives 80.
+        /// </summary>
+        public int ActualHeight => this.Height * this.Multiplier;
+
+        public string Name { get; set; }
+
+        public string Extension { get; set; }
+
+        public string OriginalName
+        {
+            get
+            {
+                var str = Name ?? "";
+                if (NameSuffix != null)
+                    str += $"-{NameSuffix}";
+                // Only Width is written, so a parsed "20x30" size is rebuilt as "-20". The default
+                // sizes (Small 29, no suffix 57, iTunesArtwork 512) are left out even when they
+                // were given explicitly.
+                if (!WidthAndHeightImplicit)
+                {
+                    if (!(NameSuffix == "Small" && Width == 29 &&
+                          Height == 29))
+                        if (!(NameSuffix == null && Width == 57 && Height == 57))
+                            if (!(Name == "iTunesArtwork" && Height == 512 && Width == 512))
+                                str += $"-{Width}";
+                }
+
+                // A multiplier of 1 is not written, so "@1x" does not survive a round trip.
+                if (Multiplier > 1)
+                    str += $"@{Multiplier}x";
+                if (Suffix != null)
+                    str += $"~{Suffix}";
+                if (Extension != null)
+                    str += Extension;
+                return str;
+            }
+        }
+
+        public string FileName
+        {
+            get
+            {
+                var str = OriginalName;
+                // ".png" is added only when no extension was parsed.
+                if (Extension == null)
+                    str += ".png";
+                return str;
+            }
+        }
+
+        /// <summary>
+        /// Example: "Icon-Small-40@2x~ipad.png" gives Extension ".png", Suffix "ipad", Multiplier
+        /// 2, size 40, NameSuffix "Small", Name "Icon". The parts are stripped from the right in
+        /// this order.
+        /// </summary>
+        public static IconFormat Parse(string fileName)
+        {
+            var iconFormat = new IconFormat { Extension = Path.GetExtension(fileName) };
+            // A whitespace-only extension counts as none, so FileName falls back to ".png".
+            if (string.IsNullOrWhiteSpace(iconFormat.Extension))
+                iconFormat.Extension = null;
+            var str = Path.GetFileNameWithoutExtension(fileName);
+            // The check is > 0, so a '~' or '@' at position 0 is kept as part of the name.
+            if (str.IndexOf('~') > 0)
+            {
+                iconFormat.Suffix = str.Substring(str.IndexOf('~') + 1);
+                str = str.Substring(0, str.IndexOf('~'));
+            }
+            if (str.IndexOf('@') > 0)
+            {
+                // Only the single digit after '@' is read.
+                iconFormat.Multiplier = int.Parse(str.Substring(str.IndexOf('@') + 1, 1));
+                str = str.Substring(0, str.IndexOf('@'));
+            }
+            var strArray = str.Split('-');
+            var strB = strArray[strArray.Length - 1];
+            var str2 = string.Empty;
+            // The last dash segment is treated as a size only if it is all digits or 'x'.
+            if (strB.All(c => char.IsDigit(c) || (c == 'x')))
+            {
+                str2 = strB;
+                str = str.Substring(0, str.Length - strB.Length - 1);
+            }
+
+            var num = str.LastIndexOf('-');
+            string nameSuffix = null;
+            if (num > 0)
+            {
+                nameSuffix = str.Substring(num + 1);
+                str = str.Substring(0, num);
+            }
+
+            iconFormat.NameSuffix = nameSuffix;
+            // With no size in the name, the size comes from the name: iTunesArtwork is 512, a
+            // Small suffix is 29, and anything else is 57.
+            if (string.IsNullOrEmpty(str2))
+            {
+                if (string.Equals("iTunesArtwork", str, StringComparison.OrdinalIgnoreCase))
+                {
+                    iconFormat.Width = iconFormat.Height = 512;
+                    iconFormat.WidthAndHeightImplicit = true;
+                }
+                else if (string.Equals("Small", nameSuffix, StringComparison.OrdinalIgnoreCase))
+                {
+                    iconFormat.Width = iconFormat.Height = 29;
+                    iconFormat.WidthAndHeightImplicit = true;
+                }
+                else
+                {
+                    iconFormat.Width = iconFormat.Height = 57;
+                    iconFormat.WidthAndHeightImplicit = true;
+                }
+            }
+            else if (str2.Contains("x"))
+            {
+                var strArray2 = str2.Split('x');
+                iconFormat.Width = int.Parse(strArray2[0]);
+                iconFormat.Height = int.Parse(strArray2[1]);
+            }
+            else
+                iconFormat.Width = iconFormat.Height = int.Parse(str2);
+            iconFormat.Name = str;
+            return iconFormat;
+        }
+
+        public override string ToString()
+        {
+            return FileName;
+        }
+
+        /// <summary>
+        /// Copies each member; all of them are ints, bools or immutable strings, so the copy shares
+        /// no mutable state with the original.
+        /// </summary>
+        public IconFormat Copy()
+        {
+            return new IconFormat
+            {
+                Extension = Extension,
+                Height = Height,
+                Width = Width,
+                Multiplier = Multiplier,
+                Name = Name,
+                Suffix = Suffix,
+                NameSuffix = NameSuffix,
+                WidthAndHeightImplicit = WidthAndHeightImplicit
+            };
+        }
+    }
+}

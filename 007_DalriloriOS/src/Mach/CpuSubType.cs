@@ -1,0 +1,11 @@
+namespace Dalrilor.iOS.Mach
+{
+    /// <summary>
+    /// Generic subtypes shared by all processor families, and Multiple is -1, read as 0xffffffff.
+    /// </summary>
+    public enum CpuSubType
+    {
+        All = 0,
+        Multiple = -1
+    }
+}

@@ -1,0 +1,24 @@
+namespace Dalrilor.Common.Crypto
+{
+    using System;
+    using System.Security.Cryptography.X509Certificates;
+
+    public static class X509CertificateExtensions
+    {
+        public static string GetNormalizedSubject(this X509Certificate certificate)
+        {
+            if (certificate == null)
+            {
+                throw new ArgumentNullException(nameof(certificate));
+            }
+
+            string xS = certificate.Subject;
+            if (xS != null)
+            {
+                xS = xS.Replace("userId=", "OID.0.9.2342.19200300.100.1.1=");
+            }
+
+            return xS;
+        }
+    }
+}

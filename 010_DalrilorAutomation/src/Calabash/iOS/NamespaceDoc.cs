@@ -1,0 +1,9 @@
+namespace Dalrilor.Automation.Calabash.iOS
+{
+    /// <summary>
+    /// Has no members; it only gives the namespace a type to document.
+    /// </summary>
+    class NamespaceDoc
+    {
+    }
+}

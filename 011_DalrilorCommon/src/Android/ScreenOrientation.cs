@@ -1,0 +1,16 @@
+using System;
+
+namespace Dalrilor.Common.Android
+{
+    public enum ScreenOrientation
+    {
+        Any = 0,
+        Portrait = 1,
+        Landscape = 2,
+        /// <summary>
+        /// Kept so a stored 3 still maps to a name; references warn.
+        /// </summary>
+        [Obsolete("This constant was deprecated in API level 16.")]
+        Square = 3,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dalrilor.Common
+{
+    class NamespaceGroupDoc
+    {
+
+    }
+}

@@ -1,0 +1,24 @@
+namespace Dalrilor.Runtime
+{
+    /// <summary>
+    /// Physical based driver type.
+    /// </summary>
+    public enum EndPointType
+    {
+        /// <summary>
+        /// The explicit numbers keep stored or serialized values stable if members are reordered;
+        /// new members should take new numbers.
+        /// </summary>
+        Native = 0,
+
+        SeleniumHybrid = 1,
+
+        ChromiumDebugger = 2,
+
+        ChromiumDriver = 3,
+
+        Recording = 4,
+
+        DeviceAgent = 5,
+    }
+}
