@@ -1,4 +1,4 @@
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using Dalrilor.Common.IO;
 using System;
 using System.Collections.Generic;
@@ -152,7 +152,7 @@ namespace Dalrilor.Common.Android.Dex
 
             DexHeader header = this.Header.Value;
 
-            ICSharpCode.SharpZipLib.Checksums.Adler32 checksum = new ICSharpCode.SharpZipLib.Checksums.Adler32();
+            ICSharpCode.SharpZipLib.Checksum.Adler32 checksum = new ICSharpCode.SharpZipLib.Checksum.Adler32();
 
             this.Reader.BaseStream.Seek(12, SeekOrigin.Begin);
             byte[] buffer = new byte[4096];

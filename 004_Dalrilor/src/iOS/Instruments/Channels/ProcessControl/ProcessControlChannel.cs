@@ -1,7 +1,7 @@
 using Claunia.PropertyList;
 using Melanzana.MachO;
 using Microsoft.Extensions.Logging;
-using Microsoft.VisualStudio.Validation;
+using Microsoft;
 using Dalrilor.iOS.Instruments.Archives;
 using Dalrilor.iOS.Instruments.RemoteServer;
 using System;
