@@ -20,6 +20,7 @@ namespace Dalrilor.Common.Crypto
     using CmsAttributesTable = Org.BouncyCastle.Asn1.Cms.AttributeTable;
     using SystemAttribute = Org.BouncyCastle.Asn1.Cms.Attribute;
     using SystemAttributeTables = Org.BouncyCastle.Cms.CmsAttributeTableGenerator;
+    using SignedData = Org.BouncyCastle.Asn1.Cms.SignedData;
 
     public class BouncyCastleSigner : ISigner
     {
