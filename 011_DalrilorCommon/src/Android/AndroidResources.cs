@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using ValueType = AndroidXml.Res.ValueType;
 
 namespace Dalrilor.Common.Android
 {

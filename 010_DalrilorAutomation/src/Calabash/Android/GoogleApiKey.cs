@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading.Tasks;
 using AndroidXml;
 using AndroidXml.Res;
+using ResourceType = AndroidXml.Res.ResourceType;
 using Dalrilor.Common.Android.Dex;
 using Dalrilor.Common.IO;
 using System.Xml.Linq;
