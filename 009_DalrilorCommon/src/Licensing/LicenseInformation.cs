@@ -31,6 +31,7 @@ namespace Dalrilor.Common.Licensing
         /// a licence which has already been read.
         /// </summary>
         /// <param name="license">The licence, or <see langword="null"/> if there is none.</param>
+        /// <remarks>It has no licence files, so <see cref="Load"/> leaves it without a licence.</remarks>
         public LicenseInformation(License license)
         {
             this.licensePaths = Array.Empty<string>();
