@@ -1,4 +1,5 @@
 using Dalrilor.Common.IO;
+using Dalrilor.Primitives;
 using System;
 using System.Drawing.Imaging;
 using System.Text;

@@ -1,0 +1,28 @@
+namespace Dalrilor.Common.AppPackages
+{
+    using Dalrilor.Primitives;
+
+    /// <summary>
+    /// Opens and checks application packages of every platform; implemented by
+    /// <see cref="AppPackageFactory"/>.
+    /// </summary>
+    public interface IAppPackageFactory
+    {
+        /// <summary>
+        /// Determines whether a file is a valid package for an operating system.
+        /// </summary>
+        /// <param name="fileName">The path to the file.</param>
+        /// <param name="operatingSystem">The operating system, or
+        /// <see cref="MobileOperatingSystem.Unknown"/> to accept any.</param>
+        /// <returns><see langword="true"/> if the file is a valid package.</returns>
+        bool IsValid(string fileName, MobileOperatingSystem operatingSystem);
+
+        /// <summary>
+        /// Opens the package at a path, choosing the platform by the file extension.
+        /// </summary>
+        /// <param name="path">The path to the package.</param>
+        /// <param name="readOnly">Whether to open the package read-only.</param>
+        /// <returns>The package.</returns>
+        IAppPackage Open(string path, bool readOnly);
+    }
+}
