@@ -619,7 +619,7 @@ namespace Dalrilor.iOS.Apps
         #region Private fields
         private AccountsPropertyList accounts;
         private Collection<X509Certificate2> identities;
-        private Dictionary<string, string> identityFileNames = new Dictionary<string, string>();
+        private Dictionary<string, string> identityFileNames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private bool identitiesInaccessible;
         private string password;
         private Collection<IProvisioningProfile> provisioningProfiles;

@@ -109,7 +109,7 @@ namespace Dalrilor.Common.AppPackages
         /// <returns>
         /// A <see cref="Stream"/> which can be used to read the content of the entry.
         /// </returns>
-        public Stream GetEntryStream(string name, EntryOpenOptions options)
+        public Stream GetEntryStream(string name, EntryOpenOptions options = EntryOpenOptions.None)
         {
             this.EnsureNotDisposed();
 
