@@ -91,7 +91,7 @@ namespace Dalrilor.WebDriver.Controllers
                 if (this.defaultCommands == null)
                 {
                     using (var reader = new StreamReader(
-                        EmbeddedResources.Commands,
+                        Dalrilor.WebDriver.EmbeddedResources.Commands,
                         encoding: Encoding.UTF8))
                     {
                         // To help with deserialization
