@@ -18,7 +18,7 @@ namespace Dalrilor.Primitives
         /// <summary>
         /// Gets the id of the provider that offers the device.
         /// </summary>
-        Guid? ProviderId { get; }
+        Guid ProviderId { get; }
 
         /// <summary>
         /// Gets the id that tells the device apart from all others.

@@ -1,0 +1,9 @@
+namespace Dalrilor.Primitives.Automation
+{
+    /// <summary>
+    /// Exists so that this namespace, which files import, is declared.
+    /// </summary>
+    internal class NamespaceDoc
+    {
+    }
+}
