@@ -45,7 +45,7 @@ namespace Dalrilor.WebDriver.Controllers
 
             // A test counts as passed on a device only if every run of that name on that device
             // has Passed == true; a null result counts as not passed.
-            var testPosition = from testLog in this.testLogRepo.Context.TestLogs.AsEnumerable()
+            var testPosition = from testLog in this.testLogRepo.Context.TestLogs.Include(t => t.Device).AsEnumerable()
                                group testLog by new { testLog.Name, testLog.Device } into g
                                select new
                                {

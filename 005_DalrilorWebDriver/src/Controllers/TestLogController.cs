@@ -16,7 +16,6 @@ namespace Dalrilor.WebDriver.Controllers
     using Dalrilor.WebDriver.Backend.Models;
 
     using OperatingSystem = Dalrilor.WebDriver.Backend.Models.OperatingSystem;
-    using WebDriver.Logger;
 
     /// <summary>
     /// Exposes the test log over a REST API.
@@ -74,8 +73,9 @@ namespace Dalrilor.WebDriver.Controllers
             }
 
             // The permanent redirect points at Get(int), so clients may cache the mapping from
-            // session to log ID.
-            return this.RedirectToActionPermanent("Get", new { id = testLog.TestLogId });
+            // session to log ID. The ambient sessionId is cleared, or this action's own route
+            // (also named Get) would be chosen, with the id as a query string.
+            return this.RedirectToActionPermanent("Get", new { id = testLog.TestLogId, sessionId = (string)null });
         }
 
         /// <summary>

@@ -112,7 +112,7 @@ namespace Dalrilor.WebDriver.Logger
                     Application = dbApp,
                     Device = dbDevice,
                     OperatingSystem = dbDeviceOs,
-                    Outcome = TestOutcome.InProcess,
+                    Outcome = TestOutcome.InProgress,
                     Name = $"{app} on {device} - {DateTime.UtcNow}",
                     Passed = true
                 };
@@ -348,7 +348,7 @@ namespace Dalrilor.WebDriver.Logger
         /// <returns>
         /// The corresponding <see cref="Models.Application" /> object.
         /// </returns>
-        private Models.Application GetApp(App app)
+        private Backend.Models.Application GetApp(App app)
         {
             if (app == null)
             {
@@ -365,7 +365,7 @@ namespace Dalrilor.WebDriver.Logger
 
             try
             {
-	            testApp = new Models.Application
+	            testApp = new Backend.Models.Application
 	            {
 	                File = System.IO.Path.GetFileName(app.AppPath),
 	                FileSize = new System.IO.FileInfo(app.AppPath).Length,

@@ -27,6 +27,12 @@ namespace Dalrilor.WebDriver.Backend.Dal
         }
 
         /// <summary>
+        /// Gets or sets the path of the SQLite database file which a context created without options
+        /// uses. <see cref="TestLogDatabase.AddTestLogDatabase"/> sets it.
+        /// </summary>
+        public static string DatabasePath { get; set; }
+
+        /// <summary>
         /// Gets or sets the test logs.
         /// </summary>
         public DbSet<TestLog> TestLogs { get; set; }
@@ -55,6 +61,17 @@ namespace Dalrilor.WebDriver.Backend.Dal
         /// Gets or sets the operating system of the device on which the test log was performed.
         /// </summary>
         public DbSet<Models.OperatingSystem> OperatingSystems { get; set; }
+
+        /// <inheritdoc/>
+        protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
+        {
+            // A context created without options, as the importer and ResultsController do, opens
+            // the same database file as the registered one.
+            if (!optionsBuilder.IsConfigured && DatabasePath != null)
+            {
+                TestLogDatabase.UseTestLogDatabase(optionsBuilder, DatabasePath);
+            }
+        }
 
         /// <inheritdoc/>
         protected override void OnModelCreating(ModelBuilder modelBuilder)
