@@ -325,7 +325,7 @@ namespace Dalrilor.Automation.iOS.DeveloperCenter
                 throw new ArgumentOutOfRangeException(nameof(profile), string.Format("The profile {0} does not have an App ID.", profile.Uuid));
             }
 
-            if (profile.DistributionMethod == DistributionMethod.Unknown)
+            if (profile.DistributionMethod == ProfileDistributionMethod.Unknown)
             {
                 throw new ArgumentOutOfRangeException(nameof(profile), string.Format("The profile {0} does not have a valid distribution method.", profile.Uuid));
             }

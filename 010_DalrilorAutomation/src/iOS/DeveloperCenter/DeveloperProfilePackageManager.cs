@@ -141,7 +141,7 @@ namespace Dalrilor.Automation.iOS.DeveloperCenter
             }
 
             // With leaveOpen false, disposing the package also disposes the caller's stream.
-            using (DeveloperProfilePackage package = new DeveloperProfilePackage(stream, password, leaveOpen: false))
+            using (DeveloperProfilePackage package = new DeveloperProfilePackage(stream, password, readOnly: false, ownsStream: true))
             {
                 this.Initialize(package, teamId, password, revokeExistingCertificates);
             }

@@ -29,7 +29,7 @@ namespace Dalrilor.Automation.iOS.DeveloperCenter
             // The file must already exist. The package owns the stream and disposes it.
             using (var stream = File.Open(options.File, FileMode.Open, FileAccess.ReadWrite))
             {
-                using (var package = new DeveloperProfilePackage(stream, options.Password, leaveOpen: false))
+                using (var package = new DeveloperProfilePackage(stream, options.Password, readOnly: false, ownsStream: true))
                 {
                     this.Run(options, package);
                     return;
