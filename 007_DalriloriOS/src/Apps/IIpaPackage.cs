@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Dalrilor.Common.AppPackages;
 using Dalrilor.Common.Zip;
 using Dalrilor.iOS.Mach;
-using Dalrilor.iOS.Plugins;
 using Dalrilor.Primitives;
 using System;
 using System.IO;

@@ -135,6 +135,26 @@ namespace Dalrilor.iOS.Apps
         }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="IpaPackage"/> class for a bundle whose
+        /// folder in <paramref name="archive"/> is already known.
+        /// </summary>
+        /// <param name="archive">
+        /// The archive that holds the bundle.
+        /// </param>
+        /// <param name="readOnly">
+        /// A value indicating whether the bundle is read-only.
+        /// </param>
+        /// <param name="appFolder">
+        /// The folder of the bundle in the archive, ending with <c>/</c>.
+        /// </param>
+        protected IpaPackage(IZipArchive archive, bool readOnly, string appFolder)
+            : base(archive, readOnly)
+        {
+            this.AppFolder = appFolder;
+            this.EnsureValid();
+        }
+
+        /// <summary>
         /// Gets the application ID.
         /// </summary>
         public string AppId

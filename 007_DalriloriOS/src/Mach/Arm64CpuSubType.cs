@@ -7,5 +7,15 @@ namespace Dalrilor.iOS.Mach
     {
         All = 0,
         ARM64V8 = 1,
+
+        /// <summary>
+        /// The name the iOS package code uses for <see cref="All"/>.
+        /// </summary>
+        ARM64_ALL = All,
+
+        /// <summary>
+        /// The name the iOS package code uses for <see cref="ARM64V8"/>.
+        /// </summary>
+        ARM64_V8 = ARM64V8,
     }
 }

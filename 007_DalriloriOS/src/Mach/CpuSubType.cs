@@ -6,6 +6,11 @@ namespace Dalrilor.iOS.Mach
     public enum CpuSubType
     {
         All = 0,
-        Multiple = -1
+        Multiple = -1,
+
+        /// <summary>
+        /// The generic i386 and x86-64 subtype (3).
+        /// </summary>
+        X86_ALL = 3
     }
 }

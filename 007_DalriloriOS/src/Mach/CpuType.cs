@@ -28,5 +28,11 @@ namespace Dalrilor.iOS.Mach
         I860 = 15,
         POWERPC = 18,
         POWERPC64 = 18 | Architecture64Bit,
+
+        /// <summary>
+        /// Marks a simulator build; no Mach-O header carries this value, it only has to differ
+        /// from every real processor type.
+        /// </summary>
+        Simulator = -2,
     }
 }

@@ -2,6 +2,7 @@ namespace Dalrilor.Common.Crypto
 {
     using Org.BouncyCastle.X509;
     using System.Security.Cryptography.X509Certificates;
+    using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
 
     public static class CertificateUtilities
     {

@@ -19,6 +19,28 @@ namespace Dalrilor.Common.Zip
         /// <summary>
         /// Indicates that the file should be opened for writing.
         /// </summary>
-        Writable = 2
+        Writable = 2,
+
+        /// <summary>
+        /// The name the iOS package code uses for a readable entry; it seeks in the entry (Mach-O
+        /// slices, icons), so it is <see cref="Seekable"/>.
+        /// </summary>
+        Read = Seekable,
+
+        /// <summary>
+        /// The name the iOS package code uses for <see cref="Writable"/>.
+        /// </summary>
+        ReadWrite = Writable,
+
+        /// <summary>
+        /// The name the Android package code uses for <see cref="Seekable"/>.
+        /// </summary>
+        EnsureSeekable = Seekable,
+
+        /// <summary>
+        /// The name the code-signing code uses for an entry read whole into memory; the same as
+        /// <see cref="Seekable"/>.
+        /// </summary>
+        LoadData = Seekable
     }
 }

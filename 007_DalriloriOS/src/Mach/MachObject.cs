@@ -1,0 +1,162 @@
+using System;
+using System.IO;
+
+namespace Dalrilor.iOS.Mach
+{
+    /// <summary>
+    /// One Mach-O image: a thin executable or library, or one slice of a fat file.
+    /// </summary>
+    public class MachObject
+    {
+        /// <summary>
+        /// The mask that removes the capability bits from a processor subtype.
+        /// </summary>
+        private const uint CpuSubTypeMask = 0x00ffffff;
+
+        private readonly Stream stream;
+        private readonly long offset;
+        private bool bigEndian;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="MachObject"/> class.
+        /// </summary>
+        /// <param name="stream">
+        /// A seekable stream that holds the image.
+        /// </param>
+        /// <param name="offset">
+        /// The offset of the image in <paramref name="stream"/>; 0 for a thin file.
+        /// </param>
+        public MachObject(Stream stream, long offset)
+        {
+            this.stream = stream ?? throw new ArgumentNullException(nameof(stream));
+            this.offset = offset;
+        }
+
+        /// <summary>
+        /// Gets the header of the image; set by <see cref="ReadHeader"/>.
+        /// </summary>
+        public MachHeader Header { get; private set; }
+
+        /// <summary>
+        /// Gets the load command of the code signature, or <c>null</c> if the image is not signed;
+        /// set by <see cref="ReadHeader"/>.
+        /// </summary>
+        public LinkeditDataCommand? CodeSignature { get; private set; }
+
+        /// <summary>
+        /// Reads the header and the load commands of the image.
+        /// </summary>
+        public void ReadHeader()
+        {
+            this.stream.Position = this.offset;
+            byte[] magic = this.ReadBytes(4);
+            uint littleEndianMagic = BitConverter.ToUInt32(magic, 0);
+
+            bool is64Bit;
+            switch ((MachMagic)littleEndianMagic)
+            {
+                case MachMagic.MachHeader:
+                case MachMagic.MachHeader64:
+                    this.bigEndian = false;
+                    is64Bit = (MachMagic)littleEndianMagic == MachMagic.MachHeader64;
+                    break;
+                case MachMagic.MachHeaderReversed:
+                case MachMagic.MachHeader64Reversed:
+                    this.bigEndian = true;
+                    is64Bit = (MachMagic)littleEndianMagic == MachMagic.MachHeader64Reversed;
+                    break;
+                default:
+                    throw new InvalidDataException("The stream does not contain a Mach-O image.");
+            }
+
+            this.Header = new MachHeader()
+            {
+                Magic = is64Bit ? MachMagic.MachHeader64 : MachMagic.MachHeader,
+                CpuType = (CpuType)this.ReadUInt32(),
+                CpuSubType = (CpuSubType)(this.ReadUInt32() & CpuSubTypeMask),
+                FileType = (MachFileType)this.ReadUInt32(),
+                NumberOfCommands = this.ReadUInt32(),
+                SizeOfCommands = this.ReadUInt32(),
+                Flags = (MachFlags)this.ReadUInt32(),
+            };
+
+            if (is64Bit)
+            {
+                // The 64-bit header has one reserved word more.
+                this.ReadUInt32();
+            }
+
+            this.CodeSignature = null;
+            for (uint i = 0; i < this.Header.NumberOfCommands; i++)
+            {
+                long commandStart = this.stream.Position;
+                LoadCommandType commandType = (LoadCommandType)this.ReadUInt32();
+                uint commandSize = this.ReadUInt32();
+
+                if (commandSize < 8)
+                {
+                    throw new InvalidDataException("The Mach-O image has a load command of less than 8 bytes.");
+                }
+
+                if (commandType == LoadCommandType.CODE_SIGNATURE)
+                {
+                    this.CodeSignature = new LinkeditDataCommand()
+                    {
+                        CommandType = commandType,
+                        CommandSize = commandSize,
+                        DataOffset = this.ReadUInt32(),
+                        DataSize = this.ReadUInt32(),
+                    };
+                }
+
+                this.stream.Position = commandStart + commandSize;
+            }
+        }
+
+        /// <summary>
+        /// Reads the data a data command points at.
+        /// </summary>
+        /// <param name="command">
+        /// The command whose data to read.
+        /// </param>
+        /// <returns>
+        /// The data.
+        /// </returns>
+        internal byte[] ReadData(IDataCommand command)
+        {
+            this.stream.Position = this.offset + (long)command.DataOffset;
+            return this.ReadBytes((int)command.DataSize);
+        }
+
+        private uint ReadUInt32()
+        {
+            byte[] data = this.ReadBytes(4);
+
+            if (this.bigEndian)
+            {
+                Array.Reverse(data);
+            }
+
+            return BitConverter.ToUInt32(data, 0);
+        }
+
+        private byte[] ReadBytes(int count)
+        {
+            byte[] data = new byte[count];
+            int read = 0;
+
+            while (read < count)
+            {
+                int n = this.stream.Read(data, read, count - read);
+                if (n == 0)
+                {
+                    throw new EndOfStreamException("The Mach-O image ends early.");
+                }
+
+                read += n;
+            }
+
+            return data;
+        }
+    }
+}
