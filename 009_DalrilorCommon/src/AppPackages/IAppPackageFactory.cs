@@ -1,5 +1,6 @@
 namespace Dalrilor.Common.AppPackages
 {
+    using System.IO;
     using Dalrilor.Primitives;
 
     /// <summary>
@@ -24,5 +25,14 @@ namespace Dalrilor.Common.AppPackages
         /// <param name="readOnly">Whether to open the package read-only.</param>
         /// <returns>The package.</returns>
         IAppPackage Open(string path, bool readOnly);
+
+        /// <summary>
+        /// Reads the id, versions, name, icon and supported configurations of a package, choosing
+        /// the platform by the file extension.
+        /// </summary>
+        /// <param name="stream">The stream that holds the package.</param>
+        /// <param name="extension">The file extension, with the leading dot (such as ".ipa").</param>
+        /// <returns>A summary of the package, which holds no open resources.</returns>
+        IAppPackage GetSummary(Stream stream, string extension);
     }
 }
