@@ -11,6 +11,7 @@ using Dalrilor.WebDriver.Backend.Models;
 using System.Threading.Tasks;
 using Models = Dalrilor.WebDriver.Backend.Models;
 using OperatingSystem = Dalrilor.WebDriver.Backend.Models.OperatingSystem;
+using Device = Dalrilor.WebDriver.Backend.Models.Device;
 
 namespace Dalrilor.WebDriver.Logger
 {
