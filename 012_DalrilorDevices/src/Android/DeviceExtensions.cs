@@ -190,7 +190,7 @@ namespace Dalrilor.Devices.Android
 
             using (ISyncService service = client.SyncServiceFactory(device))
             {
-                directory = (service.Stat(path).FileMode & UnixFileMode.Directory) == UnixFileMode.Directory;
+                directory = (service.Stat(path).FileMode & SharpAdbClient.UnixFileMode.Directory) == SharpAdbClient.UnixFileMode.Directory;
             }
 
             return directory;

@@ -217,7 +217,7 @@ namespace Dalrilor.Devices.Android
             application.Stream.Position = 0;
             // Clears any file left at the same temporary path before pushing.
             androidDevice.DeleteFileIfExists(this.adb, tempPath);
-            androidDevice.PushFile(this.adb, application.Stream, modified, tempPath, 777, progress);
+            androidDevice.PushFile(this.adb, application.Stream, modified, tempPath, Convert.ToInt32("0777", 8), progress);
 
             // The push is verified before anything is removed, so a failed push leaves the
             // installed app and its data untouched.
@@ -660,7 +660,7 @@ namespace Dalrilor.Devices.Android
 
             // The adb list and create calls are synchronous, so they run on the thread pool.
             // Disposal and device checks above still throw on the caller's thread.
-            return Task.Run(() =>
+            return Task.Run<EndPoint>(() =>
             {
                 var androidDevice = this.GetDevice(device);
                 // Only forwards to the same device socket on this device's serial number count as
@@ -1150,7 +1150,7 @@ namespace Dalrilor.Devices.Android
             var androidDevice = this.GetDevice(device);
 
             // A device that is not online returns an empty list instead of throwing.
-            if (androidDevice == null || androidDevice.State != DeviceState.Online)
+            if (androidDevice == null || androidDevice.State != SharpAdbClient.DeviceState.Online)
             {
                 return Task.FromResult<IEnumerable<IDeployedApp>>(Array.Empty<IDeployedApp>());
             }
