@@ -122,6 +122,7 @@ namespace Dalrilor.Common.Android.Dex
 
             if (!this.isLittleEndian.Value)
             {
+                this.Reader.BaseStream.Seek(0, SeekOrigin.Begin);
                 header = this.Reader.ReadStruct<DexHeader>(!this.isLittleEndian.Value);
             }
 
@@ -160,7 +161,7 @@ namespace Dalrilor.Common.Android.Dex
             int read;
             while ((read = this.Reader.Read(buffer, 0, buffer.Length)) > 0)
             {
-                checksum.Update(buffer, 0, read);
+                checksum.Update(new ArraySegment<byte>(buffer, 0, read));
             }
 
             if (header.Checksum != checksum.Value)
