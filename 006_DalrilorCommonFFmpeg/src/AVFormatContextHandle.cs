@@ -23,7 +23,7 @@ namespace Dalrilor.Common.FFmpeg
         /// <param name="context">
         /// A pointer to the native FFMpeg <see cref="AVFormatContext"/> which this instance owns.
         /// </param>
-        public unsafe AVFormatContextHandle(INativeFFmpeg ffmpeg, AVFormatContext* context)
+        public unsafe AVFormatContextHandle(INativeFFmpeg ffmpeg, global::FFmpeg.AutoGen.AVFormatContext* context)
             : base((IntPtr)context, true)
         {
             // The ffmpeg instance is required because ReleaseHandle calls through it.
@@ -43,7 +43,7 @@ namespace Dalrilor.Common.FFmpeg
         {
             // avformat_free_context also frees the streams the context holds, so AVStream wrappers
             // over those streams must not be used after this runs.
-            this.ffmpeg.avformat_free_context((AVFormatContext*)this.handle);
+            this.ffmpeg.avformat_free_context((global::FFmpeg.AutoGen.AVFormatContext*)this.handle);
             return true;
         }
     }

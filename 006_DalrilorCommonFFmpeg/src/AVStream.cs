@@ -40,7 +40,19 @@ namespace Dalrilor.Common.FFmpeg
         /// <summary>
         /// Gets the associated codec context of this AVStream.
         /// </summary>
-        public unsafe global::FFmpeg.AutoGen.AVCodecContext CodecContext => *this.NativeObject->codec;
+        public unsafe global::FFmpeg.AutoGen.AVCodecContext CodecContext
+        {
+            get
+            {
+                // FFmpeg 7 keeps no codec context on a stream: fill one from its codec parameters.
+                // The copy keeps the extradata that the parameters put in the context.
+                var context = ffmpeg.avcodec_alloc_context3(null);
+                ffmpeg.avcodec_parameters_to_context(context, this.NativeObject->codecpar);
+                var value = *context;
+                ffmpeg.av_free(context);
+                return value;
+            }
+        }
 
         /// <summary>
         /// Gets the index of this AV stream.

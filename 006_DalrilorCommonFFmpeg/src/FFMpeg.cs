@@ -44,10 +44,7 @@ namespace Dalrilor.Common.FFmpeg
             // expected location; and GetOrLoadLibrary will only report the libraries at their
             // right location if the ffmpeg libries have first been loaded with
             // LibraryLoader.LoadNativeLibrary (called in LoadLibraries).
-            ffmpeg.GetOrLoadLibrary = GetOrLoadLibrary;
-
-            // register all FFmpeg functions
-            ffmpeg.av_register_all();
+            DynamicallyLoadedBindings.FunctionResolver = new FFmpegFunctionResolver(GetOrLoadLibrary);
 
             // Let FFmpeg log verbose messages to the console
             ffmpeg.av_log_set_level(ffmpeg.AV_LOG_VERBOSE);
@@ -396,6 +393,20 @@ namespace Dalrilor.Common.FFmpeg
         }
 
         /// <inheritdoc/>
+        public unsafe void avcodec_send_packet(ref global::FFmpeg.AutoGen.AVCodecContext avctx, AVPacket packet)
+        {
+            if (packet == null)
+            {
+                throw new ArgumentNullException(nameof(packet));
+            }
+
+            fixed (global::FFmpeg.AutoGen.AVCodecContext* ctx = &avctx)
+            {
+                this.ThrowOnAVError(ffmpeg.avcodec_send_packet(ctx, packet.NativeObject));
+            }
+        }
+
+        /// <inheritdoc/>
         public unsafe bool avcodec_receive_frame(ref global::FFmpeg.AutoGen.AVCodecContext avctx, AVFrame frame)
         {
             if (frame == null)
@@ -573,7 +584,7 @@ namespace Dalrilor.Common.FFmpeg
             {
                 // The function is bound from the avutil handle that LoadLibraries stored, so this
                 // relies on that library having been loaded under the key "avutil".
-                this.av_image_alloc_fptr = ffmpeg.GetFunctionDelegate<av_image_alloc_delegate>(GetOrLoadLibrary("avutil"), "av_image_alloc");
+                this.av_image_alloc_fptr = Marshal.GetDelegateForFunctionPointer<av_image_alloc_delegate>(NativeLibrary.GetExport(GetOrLoadLibrary("avutil"), "av_image_alloc"));
             }
 
             int result = this.av_image_alloc_fptr.Invoke(pointers, linesizes, w, h, pix_fmt, align);
@@ -595,16 +606,20 @@ namespace Dalrilor.Common.FFmpeg
                 throw new ArgumentNullException(nameof(packet));
             }
 
-            int result_got_output = 0;
             // A null frame is passed through to the native call, which an encoder takes as a
             // request to flush its buffered frames.
-            int result = ffmpeg.avcodec_encode_video2(context.NativeObject, packet.NativeObject, frame == null ? null : frame.NativeObject, &result_got_output);
-
-            this.ThrowOnAVError(result);
+            this.ThrowOnAVError(ffmpeg.avcodec_send_frame(context.NativeObject, frame == null ? null : frame.NativeObject));
+            int result = ffmpeg.avcodec_receive_packet(context.NativeObject, packet.NativeObject);
 
             // Returns true only when the encoder filled the packet; false means no output yet even
             // though the call succeeded.
-            return result_got_output == 1;
+            if (result == ffmpeg.AVERROR(ffmpeg.EAGAIN) || result == ffmpeg.AVERROR_EOF)
+            {
+                return false;
+            }
+
+            this.ThrowOnAVError(result);
+            return true;
         }
 
         /// <inheritdoc/>
@@ -705,7 +720,7 @@ namespace Dalrilor.Common.FFmpeg
             {
                 // libwinpthread is loaded before the FFmpeg libraries so their dependency resolves
                 // to the bundled copy.
-                var pthread_dll = global::FFmpeg.AutoGen.Native.LibraryLoader.LoadNativeLibrary(Path.Combine(rootPath, "libwinpthread-1.dll"));
+                var pthread_dll = NativeLibrary.TryLoad(Path.Combine(rootPath, "libwinpthread-1.dll"), out IntPtr pthread) ? pthread : IntPtr.Zero;
                 libraryHandles.Add("winpthread", pthread_dll);
             }
 
@@ -726,7 +741,7 @@ namespace Dalrilor.Common.FFmpeg
 
             // The kvazaar library is loaded before avcodec, which links against it; this needs the
             // platform to be one of the three above.
-            var kvasaar_dll = global::FFmpeg.AutoGen.Native.LibraryLoader.LoadNativeLibrary(Path.Combine(rootPath, kvasaar));
+            var kvasaar_dll = NativeLibrary.TryLoad(Path.Combine(rootPath, kvasaar), out IntPtr kvazaar) ? kvazaar : IntPtr.Zero;
             libraryHandles.Add("libkvazaar", kvasaar_dll);
 
             string[] libraries = new string[] { "avutil", "avcodec", "avformat", "swscale", "swresample" };
