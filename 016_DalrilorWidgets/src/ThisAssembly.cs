@@ -1,6 +1,9 @@
 using System;
 using System.Reflection;
 
+// The file version Program.Version reads from the assembly that holds Dalrilor.Primitives.IDevice.
+[assembly: AssemblyFileVersion(ThisAssembly.AssemblyFileVersion)]
+
 [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
 [System.CodeDom.Compiler.GeneratedCode("Nerdbank.GitVersioning.Tasks", "3.4.231.31994")]
 internal static partial class ThisAssembly

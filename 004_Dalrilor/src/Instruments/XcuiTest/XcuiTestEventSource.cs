@@ -379,7 +379,7 @@ namespace Dalrilor.Instruments.XcuiTest
             }
         }
 
-        public void UsingVersion(string xcTestVersion, string iosVersion, Dalrilor.Devices.iOS.XcuiTest.XctestConfigurationFormat testConfigurationFormat, int protocolVersion)
+        public void UsingVersion(string xcTestVersion, string iosVersion, Dalrilor.iOS.Instruments.XcuiTest.XctestConfigurationFormat testConfigurationFormat, int protocolVersion)
         {
             if (this.IsEnabled(LogLevel.Information))
             {

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
+using Dalrilor.iOS.Instruments.Dtx;
 
 namespace Dalrilor.Devices.iOS.Instruments
 {
