@@ -137,15 +137,26 @@ namespace Dalrilor.WebDriver
 
                     Console.CancelKeyPress += (sender, e) =>
                     {
+                        // Cancelling keeps the process alive until the wait below returns and
+                        // the PID file is removed.
+                        e.Cancel = true;
                         exitEvent.Set();
                     };
 
-                    // Unloading is raised when the runtime shuts down, such as on SIGTERM from a
-                    // service manager. That lets a stop request release the wait just like Ctrl+C.
+                    // Unloading is raised when the runtime shuts down. That lets a stop request
+                    // release the wait just like Ctrl+C.
                     AssemblyLoadContext.GetLoadContext(typeof(Program).GetTypeInfo().Assembly).Unloading += (_) =>
                     {
                         exitEvent.Set();
                     };
+
+                    // The runtime does not raise Unloading for a SIGTERM before it ends the
+                    // process, so the signal is taken here and releases the wait like Ctrl+C.
+                    using PosixSignalRegistration sigterm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, context =>
+                    {
+                        context.Cancel = true;
+                        exitEvent.Set();
+                    });
 
                     // A relative name resolves against the current directory, which
                     // --useinstalldir may already have changed.

@@ -90,6 +90,7 @@ namespace Dalrilor.WebDriver
             this.host = new WebHostBuilder()
                     .UseKestrel()
                     .UseContentRoot(Directory.GetCurrentDirectory())
+                    .ConfigureServices(services => services.AddSingleton(this.settings))
                     .UseStartup<Startup>()
                     .UseUrls(this.Url)
                     .Build();

@@ -1,0 +1,120 @@
+using System.Collections.Generic;
+using System.IO;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http.Features;
+using Microsoft.AspNetCore.Server.Kestrel.Core;
+using Microsoft.Extensions.DependencyInjection;
+using Dalrilor.Common;
+using Dalrilor.Common.Android;
+using Dalrilor.Common.AppPackages;
+using Dalrilor.Common.Licensing;
+using Dalrilor.iOS.Apps;
+using Dalrilor.Runtime;
+using Dalrilor.Runtime.ApplicationStorage;
+using Dalrilor.Runtime.Licensing;
+using Dalrilor.WebDriver.Backend.Dal;
+using Dalrilor.WebDriver.Logger;
+using Dalrilor.WebDriver.Strategies;
+using Dalrilor.Widgets;
+
+namespace Dalrilor.WebDriver
+{
+    /// <summary>
+    /// Registers the services the controllers, filters and VNC sessions take, and the MVC pipeline
+    /// with its routes. The <see cref="ConfigSettings"/> come from the <see cref="WebDriverRunner"/>
+    /// that builds the host.
+    /// </summary>
+    public class Startup
+    {
+        /// <summary>
+        /// Gets or sets a value indicating whether the Home and Dashboard pages are routed. Set by
+        /// <see cref="WebDriverRunner"/> before the host is built.
+        /// </summary>
+        public static bool FrontendEnabled { get; set; }
+
+        private readonly ConfigSettings settings;
+
+        public Startup(ConfigSettings settings)
+        {
+            this.settings = settings;
+        }
+
+        public void ConfigureServices(IServiceCollection services)
+        {
+            var settings = this.settings;
+
+            services.AddSingleton<ISettings>(settings);
+            services.AddSingleton(new LicenseInformation(settings.GetLicensePaths()));
+            services.AddSingleton(CreateWidgetClassFactory());
+            services.AddSingleton<IDeveloperProfilePackage>(provider => OpenDeveloperProfilePackage(settings));
+            services.AddSingleton<ITestServerStore>(new TestServerStore(settings));
+            services.AddSingleton<IMonitoring, NoOpMonitoring>();
+
+            services.AddSingleton<IpaPackageFactory>();
+            services.AddSingleton<IOsAppPackageFactory>(provider => provider.GetRequiredService<IpaPackageFactory>());
+            services.AddSingleton<IOsAppPackageFactory, ApkPackageFactory>();
+            services.AddSingleton<IAppPackageFactory>(provider => new AppPackageFactory(provider.GetServices<IOsAppPackageFactory>()));
+            services.AddSingleton<IApplicationStore>(provider => new ApplicationStore(settings, provider.GetRequiredService<IAppPackageFactory>()));
+
+            services.AddSingleton<IDeviceProviderFactory>(provider => new DeviceProviderFactory(new List<IDeviceProvider>(), settings));
+            services.AddTransient<VncSession>();
+
+            services.AddSingleton(new StrategyFactory(new IStrategy[] { new ClassNameStrategy(), new CssStrategy(), new IdStrategy(), new LinkTextStrategy(), new XPathStrategy() }));
+
+            services.AddTestLogDatabase(settings);
+            services.AddScoped<ITestLogger, TestLogger>();
+
+            services.AddSingleton<WebDriverExceptionFilter>();
+            services.AddSingleton<WebDriverExceptionOnDemandFilter>();
+
+            // Applications and developer disks are uploaded as large multipart bodies.
+            services.Configure<FormOptions>(options => options.MultipartBodyLengthLimit = long.MaxValue);
+            services.Configure<KestrelServerOptions>(options => options.Limits.MaxRequestBodySize = null);
+
+            services.AddControllersWithViews()
+                .AddNewtonsoftJson();
+        }
+
+        public void Configure(IApplicationBuilder app)
+        {
+            app.ApplicationServices.MigrateTestLogDatabase();
+
+            app.UseRouting();
+            app.UseEndpoints(endpoints =>
+            {
+                endpoints.MapControllers();
+
+                if (FrontendEnabled)
+                {
+                    endpoints.MapControllerRoute("default", "{controller=Dashboard}/{action=Index}/{id?}");
+                }
+            });
+        }
+
+        private static WidgetClassFactory CreateWidgetClassFactory()
+        {
+            var factory = new WidgetClassFactory();
+            new AndroidWidgetProvider().Load(factory);
+            new iOSWidgetProvider().Load(factory);
+            new HtmlWidgetProvider().Load(factory);
+            new GroupWidgetProvider().Load(factory);
+            return factory;
+        }
+
+        /// <summary>
+        /// No setting names the developer profile, so it lives in the local data folder; an empty
+        /// package is created on first use.
+        /// </summary>
+        private static IDeveloperProfilePackage OpenDeveloperProfilePackage(ConfigSettings settings)
+        {
+            string path = Path.Combine(settings.LocalAppData, "Dalrilor.developerprofile");
+
+            if (!File.Exists(path))
+            {
+                Dalrilor.Common.Zip.ZipArchiveFactory.Create(File.Create(path)).Dispose();
+            }
+
+            return new DeveloperProfilePackageFactory().Open(path, settings.DeveloperProfilePassword, false);
+        }
+    }
+}
