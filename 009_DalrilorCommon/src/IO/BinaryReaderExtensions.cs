@@ -49,19 +49,18 @@ namespace Dalrilor.Common.IO
             }
 
             var endian = typeof(T).GetCustomAttribute<EndianAttribute>();
-            bool littleEndian = (endian == null || endian.IsLittleEndian) != reverse;
 
-            if (littleEndian != BitConverter.IsLittleEndian)
+            foreach (var field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
-                foreach (var field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                {
-                    Type type = field.FieldType.IsEnum ? Enum.GetUnderlyingType(field.FieldType) : field.FieldType;
+                // A field's own attribute overrides the one of the structure.
+                var fieldEndian = field.GetCustomAttribute<EndianAttribute>() ?? endian;
+                bool littleEndian = (fieldEndian == null || fieldEndian.IsLittleEndian) != reverse;
+                Type type = field.FieldType.IsEnum ? Enum.GetUnderlyingType(field.FieldType) : field.FieldType;
 
-                    // Byte arrays and single bytes have no byte order.
-                    if (type.IsPrimitive && type != typeof(byte) && type != typeof(sbyte))
-                    {
-                        Array.Reverse(data, (int)Marshal.OffsetOf<T>(field.Name), Marshal.SizeOf(type));
-                    }
+                // Byte arrays and single bytes have no byte order.
+                if (littleEndian != BitConverter.IsLittleEndian && type.IsPrimitive && type != typeof(byte) && type != typeof(sbyte))
+                {
+                    Array.Reverse(data, (int)Marshal.OffsetOf<T>(field.Name), Marshal.SizeOf(type));
                 }
             }
 

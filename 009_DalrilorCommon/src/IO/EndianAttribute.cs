@@ -3,11 +3,11 @@ using System;
 namespace Dalrilor.Common.IO
 {
     /// <summary>
-    /// Tells in which byte order a binary structure is stored in its file, so that
+    /// Tells in which byte order a binary structure (or one field of it) is stored, so that
     /// <see cref="BinaryReaderExtensions.ReadStruct{T}(System.IO.BinaryReader)"/> can convert it to
     /// the byte order of the host.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Struct, AllowMultiple = false)]
+    [AttributeUsage(AttributeTargets.Struct | AttributeTargets.Field, AllowMultiple = false)]
     public sealed class EndianAttribute : Attribute
     {
         /// <summary>

@@ -38,30 +38,30 @@ namespace Dalrilor.Automation.Android
             // End and Home move the cursor; they do not press the device's Home button.
             Mappings.Add(SpecialKey.End, Common.Android.KeyCode.KeycodeMoveEnd);
             Mappings.Add(SpecialKey.Home, Common.Android.KeyCode.KeycodeMoveHome);
-            Mappings.Add(SpecialKey.ArrowLeft, Common.Android.KeyCode.KeycodeDpadLeft);
-            Mappings.Add(SpecialKey.ArrowUp, Common.Android.KeyCode.KeycodeDpadUp);
-            Mappings.Add(SpecialKey.ArrowRight, Common.Android.KeyCode.KeycodeDpadRight);
-            Mappings.Add(SpecialKey.ArrowDown, Common.Android.KeyCode.KeycodeDpadDown);
+            Mappings.Add(SpecialKey.LeftArrow, Common.Android.KeyCode.KeycodeDpadLeft);
+            Mappings.Add(SpecialKey.UpArrow, Common.Android.KeyCode.KeycodeDpadUp);
+            Mappings.Add(SpecialKey.RightArrow, Common.Android.KeyCode.KeycodeDpadRight);
+            Mappings.Add(SpecialKey.DownArrow, Common.Android.KeyCode.KeycodeDpadDown);
             Mappings.Add(SpecialKey.Insert, Common.Android.KeyCode.KeycodeInsert);
             // Delete is forward delete, while Backspace maps to KeycodeDel.
             Mappings.Add(SpecialKey.Delete, Common.Android.KeyCode.KeycodeForwardDel);
             Mappings.Add(SpecialKey.Semicolon, Common.Android.KeyCode.KeycodeSemicolon);
             Mappings.Add(SpecialKey.Equal, Common.Android.KeyCode.KeycodeEquals);
 
-            Mappings.Add(SpecialKey.Num0, Common.Android.KeyCode.KeycodeNumpad0);
-            Mappings.Add(SpecialKey.Num1, Common.Android.KeyCode.KeycodeNumpad1);
-            Mappings.Add(SpecialKey.Num2, Common.Android.KeyCode.KeycodeNumpad2);
-            Mappings.Add(SpecialKey.Num3, Common.Android.KeyCode.KeycodeNumpad3);
-            Mappings.Add(SpecialKey.Num4, Common.Android.KeyCode.KeycodeNumpad4);
-            Mappings.Add(SpecialKey.Num5, Common.Android.KeyCode.KeycodeNumpad5);
-            Mappings.Add(SpecialKey.Num6, Common.Android.KeyCode.KeycodeNumpad6);
-            Mappings.Add(SpecialKey.Num7, Common.Android.KeyCode.KeycodeNumpad7);
-            Mappings.Add(SpecialKey.Num8, Common.Android.KeyCode.KeycodeNumpad8);
-            Mappings.Add(SpecialKey.Num9, Common.Android.KeyCode.KeycodeNumpad9);
+            Mappings.Add(SpecialKey.Numpad0, Common.Android.KeyCode.KeycodeNumpad0);
+            Mappings.Add(SpecialKey.Numpad1, Common.Android.KeyCode.KeycodeNumpad1);
+            Mappings.Add(SpecialKey.Numpad2, Common.Android.KeyCode.KeycodeNumpad2);
+            Mappings.Add(SpecialKey.Numpad3, Common.Android.KeyCode.KeycodeNumpad3);
+            Mappings.Add(SpecialKey.Numpad4, Common.Android.KeyCode.KeycodeNumpad4);
+            Mappings.Add(SpecialKey.Numpad5, Common.Android.KeyCode.KeycodeNumpad5);
+            Mappings.Add(SpecialKey.Numpad6, Common.Android.KeyCode.KeycodeNumpad6);
+            Mappings.Add(SpecialKey.Numpad7, Common.Android.KeyCode.KeycodeNumpad7);
+            Mappings.Add(SpecialKey.Numpad8, Common.Android.KeyCode.KeycodeNumpad8);
+            Mappings.Add(SpecialKey.Numpad9, Common.Android.KeyCode.KeycodeNumpad9);
             Mappings.Add(SpecialKey.Multiply, Common.Android.KeyCode.KeycodeNumpadMultiply);
             Mappings.Add(SpecialKey.Add, Common.Android.KeyCode.KeycodeNumpadAdd);
             Mappings.Add(SpecialKey.Separator, Common.Android.KeyCode.KeycodeNumpadDot);
-            Mappings.Add(SpecialKey.Subtract, Common.Android.KeyCode.KeycodeNumpadSubtract);
+            Mappings.Add(SpecialKey.Substract, Common.Android.KeyCode.KeycodeNumpadSubtract);
             Mappings.Add(SpecialKey.Decimal, Common.Android.KeyCode.KeycodeNumpadComma);
             Mappings.Add(SpecialKey.Divide, Common.Android.KeyCode.KeycodeNumpadDivide);
 
@@ -77,15 +77,15 @@ namespace Dalrilor.Automation.Android
             Mappings.Add(SpecialKey.F10, Common.Android.KeyCode.KeycodeF10);
             Mappings.Add(SpecialKey.F11, Common.Android.KeyCode.KeycodeF11);
             Mappings.Add(SpecialKey.F12, Common.Android.KeyCode.KeycodeF12);
-            Mappings.Add(SpecialKey.Meta, Common.Android.KeyCode.KeycodeMetaLeft);
+            Mappings.Add(SpecialKey.Command, Common.Android.KeyCode.KeycodeMetaLeft);
 
             // BrowserBack maps to the Android Back key.
-            Mappings.Add(SpecialKey.BrowserBack, Common.Android.KeyCode.KeycodeBack);
+            Mappings.Add(SpecialKey.Back, Common.Android.KeyCode.KeycodeBack);
             Mappings.Add(SpecialKey.Menu, Common.Android.KeyCode.KeycodeMenu);
             Mappings.Add(SpecialKey.Search, Common.Android.KeyCode.KeycodeSearch);
-            Mappings.Add(SpecialKey.Symbol, Common.Android.KeyCode.KeycodeSym);
-            Mappings.Add(SpecialKey.RightAlt, Common.Android.KeyCode.KeycodeAltRight);
-            Mappings.Add(SpecialKey.RightShift, Common.Android.KeyCode.KeycodeShiftRight);
+            Mappings.Add(SpecialKey.Sym, Common.Android.KeyCode.KeycodeSym);
+            Mappings.Add(SpecialKey.AltRight, Common.Android.KeyCode.KeycodeAltRight);
+            Mappings.Add(SpecialKey.ShiftRight, Common.Android.KeyCode.KeycodeShiftRight);
         }
 
         public static Dictionary<SpecialKey, Dalrilor.Common.Android.KeyCode> Mappings { get; }

@@ -74,5 +74,38 @@ namespace Dalrilor.Common.Android
 
             return result;
         }
+
+        /// <summary>
+        /// Gets the processor types whose code a processor can run: 64-bit ARM processors run
+        /// 32-bit ARM code, ARMv7 processors run ARMv5 code, and 64-bit x86 processors run 32-bit
+        /// x86 code.
+        /// </summary>
+        /// <param name="cpuType">
+        /// The processor types of the device.
+        /// </param>
+        /// <returns>
+        /// The processor types whose code the device can run.
+        /// </returns>
+        public static CpuType ExpandProcessorAbi(CpuType cpuType)
+        {
+            CpuType result = cpuType;
+
+            if ((cpuType & CpuType.ARM64) == CpuType.ARM64)
+            {
+                result |= CpuType.ARM32v7 | CpuType.ARM32v5TEJ;
+            }
+
+            if ((cpuType & CpuType.ARM32v7) == CpuType.ARM32v7)
+            {
+                result |= CpuType.ARM32v5TEJ;
+            }
+
+            if ((cpuType & CpuType.x86_64) == CpuType.x86_64)
+            {
+                result |= CpuType.x86_32;
+            }
+
+            return result;
+        }
     }
 }

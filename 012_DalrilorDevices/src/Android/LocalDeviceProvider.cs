@@ -792,8 +792,8 @@ namespace Dalrilor.Devices.Android
 
             var androidLocationServices = new Dictionary<LocationService, string>
             {
-                { LocationService.Gps, "gps" },
-                { LocationService.MobileData, "network" },
+                { LocationService.GPS, "gps" },
+                { LocationService.MobileNetwork, "network" },
                 { LocationService.WiFi, "wifi" }
             };
 
@@ -1107,7 +1107,7 @@ namespace Dalrilor.Devices.Android
                     possibleHashPrograms = new string[] { "/system/bin/sha1", "/system/bin/sha1sum" };
                     break;
 
-                case HashAlgorithm.Md5:
+                case HashAlgorithm.MD5:
                     possibleHashPrograms = new string[] { "/system/bin/md5", "/system/bin/md5sum" };
                     break;
             }

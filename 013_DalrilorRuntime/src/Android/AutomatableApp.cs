@@ -8,7 +8,7 @@ namespace Dalrilor.Runtime.Android
     /// <summary>
     /// An application that can be deployed and automated using the Dalrilor framework.
     /// </summary>
-    public class AutomatableApp : Application, IAutomatableApp
+    public class AutomatableApp : Application, IAutomatableApp, IDeployedApp
     {
         /// <summary>
         /// These fields cache hashes lazily; a null hash means it is computed on the next read.
@@ -217,7 +217,7 @@ namespace Dalrilor.Runtime.Android
             // Only SHA1 and MD5 are handled; any other value falls through to the exception.
             switch (algorithm)
             {
-                case HashAlgorithm.SHA1:
+                case HashAlgorithm.Sha1:
                     return this.ApplicationSha1Hash;
 
                 case HashAlgorithm.MD5:
@@ -237,7 +237,7 @@ namespace Dalrilor.Runtime.Android
             // Same dispatch as for the application, reading the test server caches instead.
             switch (algorithm)
             {
-                case HashAlgorithm.SHA1:
+                case HashAlgorithm.Sha1:
                     return this.TestServerSha1Hash;
 
                 case HashAlgorithm.MD5:

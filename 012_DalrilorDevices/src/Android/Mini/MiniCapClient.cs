@@ -334,7 +334,7 @@ namespace Dalrilor.Devices.Android.Mini
             // Create the directory
             deviceProvider.CreateDirectory(this.Device, MiniCapDirectory, "0777");
 
-            using (Stream imageStream = EmbeddedResources.MiniCap)
+            using (Stream imageStream = Devices.EmbeddedResources.MiniCap)
             {
                 using (IZipArchive archive = ZipArchiveFactory.Open(imageStream, true))
                 {

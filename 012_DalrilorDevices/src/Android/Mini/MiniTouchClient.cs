@@ -150,7 +150,7 @@ namespace Dalrilor.Devices.Android.Mini
                 // "arm64-v8a/bin/minitouch", so the archive needs one folder for each ABI the
                 // device may report.
                 string minitouchBin = $"{abi}/bin/minitouch";
-                using (Stream minitouchStream = archive.GetEntryStream(minitouchBin))
+                using (Stream minitouchStream = archive.GetEntryStream(minitouchBin, EntryOpenOptions.None))
                 {
                     // 0b111_111_111 is octal 777: read, write and execute for owner, group and
                     // others. The shell can only start the binary if it is executable.
