@@ -36,14 +36,15 @@ namespace Dalrilor.Primitives
         Connected,
 
         /// <summary>
-        /// The device is ready for automation.
+        /// The device is ready for automation: the same value as <see cref="Online"/>, the state
+        /// an Android device reaches once it has booted.
         /// </summary>
-        Ready,
+        Ready = Online,
 
         /// <summary>
         /// The device (an emulator or simulator) is starting.
         /// </summary>
-        Starting,
+        Starting = Connected + 1,
 
         /// <summary>
         /// The device (an emulator or simulator) is running.
