@@ -8,8 +8,10 @@ using Dalrilor.Common;
 using Dalrilor.Common.Android;
 using Dalrilor.Common.AppPackages;
 using Dalrilor.Common.Licensing;
+using Dalrilor.Devices.Android;
 using Dalrilor.iOS.Apps;
 using Dalrilor.Runtime;
+using Dalrilor.Runtime.Android;
 using Dalrilor.Runtime.ApplicationStorage;
 using Dalrilor.Runtime.Licensing;
 using Dalrilor.WebDriver.Backend.Dal;
@@ -56,7 +58,11 @@ namespace Dalrilor.WebDriver
             services.AddSingleton<IAppPackageFactory>(provider => new AppPackageFactory(provider.GetServices<IOsAppPackageFactory>()));
             services.AddSingleton<IApplicationStore>(provider => new ApplicationStore(settings, provider.GetRequiredService<IAppPackageFactory>()));
 
-            services.AddSingleton<IDeviceProviderFactory>(provider => new DeviceProviderFactory(new List<IDeviceProvider>(), settings));
+            // The server starts adb itself where the settings name an adb binary; otherwise it uses
+            // the adb server that runs on this machine.
+            IAndroidDeviceProvider android = new LocalDeviceProvider(!File.Exists(settings.AndroidAdbPath), "127.0.0.1", settings);
+            var providers = new List<IDeviceProvider>() { settings.TracingEnabled ? new TracedAndroidDeviceProvider(android) : android };
+            services.AddSingleton<IDeviceProviderFactory>(provider => new DeviceProviderFactory(providers, settings));
             services.AddTransient<VncSession>();
 
             services.AddSingleton(new StrategyFactory(new IStrategy[] { new ClassNameStrategy(), new CssStrategy(), new IdStrategy(), new LinkTextStrategy(), new XPathStrategy() }));
