@@ -36,6 +36,18 @@ namespace Dalrilor.Runtime
         /// Scroll right
         /// </summary>
         [EnumMember(Value = "right")]
-        Right
+        Right,
+
+        /// <summary>
+        /// Scrolls forward, to the content below: the same as <see cref="Down"/>.
+        /// </summary>
+        [EnumMember(Value = "forward")]
+        FORWARD = Down,
+
+        /// <summary>
+        /// Scrolls backward, to the content above: the same as <see cref="Up"/>.
+        /// </summary>
+        [EnumMember(Value = "backward")]
+        BACKWARD = Up,
     }
 }

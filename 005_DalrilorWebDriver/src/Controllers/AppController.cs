@@ -382,7 +382,7 @@ namespace Dalrilor.WebDriver.Controllers
 
             // The package stays open until the result is built; the entitlement bytes are read
             // inside the using block.
-            using (IIpaPackage package = this.ipaPackageFactory.Open(app.AppPath, true))
+            using (IIpaPackage package = (IIpaPackage)this.ipaPackageFactory.Open(app.AppPath, true))
             {
                 // The raw entitlements are returned only when the request content type is exactly
                 // "application/xml"; any other value, including one with a charset, gets the
@@ -432,7 +432,7 @@ namespace Dalrilor.WebDriver.Controllers
                 return this.NotFound();
             }
 
-            using (IIpaPackage package = this.ipaPackageFactory.Open(app.AppPath, true))
+            using (IIpaPackage package = (IIpaPackage)this.ipaPackageFactory.Open(app.AppPath, true))
             {
                 // The requirements are returned as plain text while the package is still open.
                 return this.Content(package.GetRequirements(this.license), "text/plain; charset=utf8");
@@ -463,9 +463,9 @@ namespace Dalrilor.WebDriver.Controllers
                 return this.NotFound();
             }
 
-            using (IIpaPackage package = this.ipaPackageFactory.Open(app.AppPath, true))
+            using (IIpaPackage package = (IIpaPackage)this.ipaPackageFactory.Open(app.AppPath, true))
             {
-                using (Stream provisioningProfileStream = package.OpenFile(SpecialFile.ProvisioningProfile))
+                using (Stream provisioningProfileStream = package.OpenFile(SpecialFile.ProvisioningProfile, Dalrilor.Common.Zip.EntryOpenOptions.Read))
                 {
                     // An IPA with no embedded provisioning profile gives 404, not an error.
                     if (provisioningProfileStream == null)
@@ -573,7 +573,7 @@ namespace Dalrilor.WebDriver.Controllers
 
             // The package has to stay open while the generator runs, so the context is returned
             // from inside the using block.
-            using (IIpaPackage package = this.ipaPackageFactory.Open(app.AppPath, true))
+            using (IIpaPackage package = (IIpaPackage)this.ipaPackageFactory.Open(app.AppPath, true))
             {
                 var result = new SigningSettingsGenerator(package, this.developerProfilePackage, device.UniqueId, true);
                 result.Context.PreferredProvisioningProfileId = preferredProvisioningProfileId;

@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using Dalrilor.Common;
 using Dalrilor.Common.Licensing;
+using Dalrilor.Primitives;
 using Dalrilor.Runtime;
 using Dalrilor.Runtime.ApplicationStorage;
 using Dalrilor.WebDriver.Logger;
@@ -448,7 +449,7 @@ namespace Dalrilor.WebDriver.Controllers
         {
             var returnValue = await this.Player.Driver.GetOrientation(cancellationToken).ConfigureAwait(false);
 
-            return returnValue;
+            return (ScreenOrientation)returnValue;
         }
 
         [Route("wd/hub/session/{sessionId}/orientation")]
@@ -945,7 +946,7 @@ namespace Dalrilor.WebDriver.Controllers
 
         private async Task SetOrientationInner(SetOrientationRequest request, CancellationToken cancellationToken)
         {
-            await this.Player.Driver.SetOrientation(request.Orientation, cancellationToken).ConfigureAwait(false);
+            await this.Player.Driver.SetOrientation((Dalrilor.Common.Android.ScreenOrientation)request.Orientation, cancellationToken).ConfigureAwait(false);
             // This waits until the rotation has finished, so the logged screenshot shows the new
             // orientation.
             await Waiter.WaitForActionComplete(cancellationToken).ConfigureAwait(false);

@@ -589,7 +589,7 @@ namespace Dalrilor.WebDriver.State
                             // consider it.
                             if (ipa.EmbeddedProvisioningProfile != null && !this.developerProfilePackage.AllProvisioningProfiles.Any(p => p.Uuid == ipa.EmbeddedProvisioningProfile.Uuid))
                             {
-                                using (var profileStream = ipa.OpenFile(SpecialFile.EmbeddedProvisioningProfile, Dalrilor.Common.Zip.EntryOpenOptions.Deflate))
+                                using (var profileStream = ipa.OpenFile(SpecialFile.ProvisioningProfile, Dalrilor.Common.Zip.EntryOpenOptions.Read))
                                 {
                                     this.developerProfilePackage.AddProvisioningProfile(profileStream);
                                 }

@@ -122,7 +122,7 @@ namespace Dalrilor.Runtime.Spy
                     .Where(p => p.Class != null)
                     .Select(c => c.Class)
                     .Distinct()
-                    .SelectMany(c => c.SearchProperties)
+                    .SelectMany(c => c.SearchProperties.Select(s => c.GetWidgetProperty(s.PropertyName)).Where(w => w != null))
                     .Distinct()
                     .ToArray();
 

@@ -111,7 +111,7 @@ namespace Dalrilor.WebDriver.Interpreters
                     Id = widget.Widget.Id,
                     Rectangle = widget.Widget.Rectangle,
                     ElementId = widget.Widget.HashCodeString,
-                    SuggestedXPath = widget.Widget.SuggestedXPath(widgetClassFactory: this.widgetClassFactory)
+                    SuggestedXPath = widget.Widget.SuggestedXPath(null, null, this.widgetClassFactory)
                 };
 
                 stack.Add(sourceElement);

@@ -3,7 +3,6 @@ namespace Dalrilor.WebDriver.Interpreters
     using System.Drawing;
     using Newtonsoft.Json;
     using Dalrilor.Automation;
-    using Dalrilor.Automation.Controllers;
     using Dalrilor.Runtime;
     using Dalrilor.WebDriver.Models;
     using System.Numerics;

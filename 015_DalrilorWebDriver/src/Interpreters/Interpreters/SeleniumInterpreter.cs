@@ -24,6 +24,7 @@ namespace Dalrilor.WebDriver.Interpreters.Interpreters
     using System.Threading.Tasks;
     using System.Xml.Linq;
     using LocatorStrategy = Dalrilor.WebDriver.Models.LocatorStrategy;
+    using WebDriverException = Dalrilor.WebDriver.WebDriverException;
 
     /// <summary>
     /// Implements the Selenium API
