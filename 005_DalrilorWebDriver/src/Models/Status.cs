@@ -59,7 +59,7 @@ namespace Dalrilor.WebDriver.Models
 
             this.Dependencies = new Dependencies()
             {
-                LibMobileDeviceInstalled = Dalrilor.Devices.iOS.DeviceProvider.LibraryFound,
+                LibMobileDeviceInstalled = iMobileDevice.LibiMobileDevice.Instance.LibraryFound,
                 InstalledDeveloperDisks = DeveloperImage.List(settings.DeveloperDiskDir).Select(d => d?.ToString())
             };
 

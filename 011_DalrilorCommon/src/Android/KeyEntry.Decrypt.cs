@@ -25,7 +25,7 @@ namespace Dalrilor.Common.Android
                 throw new InvalidOperationException("The keystore was opened without a password, so its keys cannot be decrypted.");
             }
 
-            byte[] encrypted = EncryptedPrivateKeyInfo.GetInstance(this.Key).GetEncryptedData();
+            byte[] encrypted = EncryptedPrivateKeyInfo.GetInstance(Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(this.Key)).GetEncryptedData();
             byte[] password = Encoding.BigEndianUnicode.GetBytes(this.Keystore.Password);
             byte[] salt = encrypted.Take(SaltLength).ToArray();
             byte[] key = encrypted.Skip(SaltLength).Take(encrypted.Length - SaltLength - DigestLength).ToArray();
