@@ -16,6 +16,8 @@ using Dalrilor.Runtime.ApplicationStorage;
 using Dalrilor.Runtime.Licensing;
 using Dalrilor.WebDriver.Backend.Dal;
 using Dalrilor.WebDriver.Logger;
+using Dalrilor.WebDriver.Models;
+using Dalrilor.WebDriver.State;
 using Dalrilor.WebDriver.Strategies;
 using Dalrilor.Widgets;
 
@@ -65,13 +67,22 @@ namespace Dalrilor.WebDriver
             services.AddSingleton<IDeviceProviderFactory>(provider => new DeviceProviderFactory(providers, settings));
             services.AddTransient<VncSession>();
 
+            services.AddSingleton<AutomationOrchestratorFactory>();
+            services.AddSingleton<IApplicationRunner, ApplicationRunner>();
+            services.AddSingleton<ISessionFactory, SessionFactory>();
+            services.AddSingleton<Status>();
+
             services.AddSingleton(new StrategyFactory(new IStrategy[] { new ClassNameStrategy(), new CssStrategy(), new IdStrategy(), new LinkTextStrategy(), new XPathStrategy() }));
 
             services.AddTestLogDatabase(settings);
             services.AddScoped<ITestLogger, TestLogger>();
 
+            services.AddSingleton<WebDriverResponseActionFilter>();
             services.AddSingleton<WebDriverExceptionFilter>();
+            services.AddSingleton<WebDriverResponseOnDemandActionFilter>();
             services.AddSingleton<WebDriverExceptionOnDemandFilter>();
+            services.AddSingleton<RequiresValidSessionFilterAttribute>();
+            services.AddSingleton<RequiresRunningSessionFilterAttribute>();
 
             // Applications and developer disks are uploaded as large multipart bodies.
             services.Configure<FormOptions>(options => options.MultipartBodyLengthLimit = long.MaxValue);
