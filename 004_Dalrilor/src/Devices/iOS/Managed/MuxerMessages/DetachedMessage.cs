@@ -1,0 +1,13 @@
+namespace Dalrilor.Devices.iOS.Managed.MuxerMessages
+{
+    /// <summary>
+    /// Tells that a device was detached.
+    /// </summary>
+    public class DetachedMessage : Message
+    {
+        /// <summary>
+        /// Gets or sets the usbmuxd ID of the device.
+        /// </summary>
+        public int DeviceID { get; set; }
+    }
+}
