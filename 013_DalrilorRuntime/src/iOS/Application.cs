@@ -97,7 +97,7 @@ namespace Dalrilor.Runtime.iOS
     /// Provides information about an application. The file defined in <see cref="Application.FileName"/>
     /// has been re-signed with a debugging profile.
     /// </summary>
-    public class AutomatableApp : Application, IAutomatableApp
+    public class AutomatableApp : Application, IAutomatableApp, IDeployedApp
     {
         /// <summary>
         /// Gets or sets the supported device configurations.

@@ -1,4 +1,5 @@
 using System;
+using Dalrilor.iOS.Instruments.Managed.Afc;
 
 namespace Dalrilor.Devices.iOS
 {

@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+using Dalrilor.Common;
+using Dalrilor.Devices.iOS;
+using Dalrilor.Primitives;
+using Dalrilor.Runtime;
+using iOSDevice;
+using Microsoft.Extensions.Logging.Abstractions;
+using Xunit;
+
+namespace Dalrilor.WebDriver.Tests.iOS
+{
+    /// <summary>
+    /// The iOS provider against the usbmuxd stand-in on its default port: the device list goes
+    /// through libimobiledevice, the services through the managed muxer client.
+    /// </summary>
+    public class DeviceProviderTests
+    {
+        [Fact]
+        public async Task Provider_ListsTheDevice_AndCopiesAnInstalledApp()
+        {
+            Assert.True(DeviceProvider.LibraryFound);
+
+            using (var standIn = DeviceStandIn.Start(new IPEndPoint(IPAddress.Loopback, DeviceStandIn.DefaultPort)))
+            using (var provider = new DeviceProvider(Fake.Of<ISettings>(new Dictionary<string, object> { ["UsbMuxerHost"] = "127.0.0.1" }), NullLoggerFactory.Instance))
+            {
+                var device = Assert.Single(provider.Devices);
+                Assert.Equal(("Stand-in iPhone", standIn.State.Udid, Dalrilor.Primitives.DeviceState.Connected, "14.4"), (device.Name, device.UniqueId, device.State, device.Configuration.OperatingSystemVersion.ToString()));
+                Assert.Equal(750, device.Resolution.Width);
+
+                var app = (await provider.GetInstalledApplications(device, CancellationToken.None)).Single();
+                using (var copy = new MemoryStream())
+                {
+                    await provider.GetInstalledApplication(device, app, copy, null, CancellationToken.None);
+                    using (var zip = new ZipArchive(new MemoryStream(copy.ToArray())))
+                    {
+                        Assert.Contains(zip.Entries, e => e.FullName == "Payload/StandIn.app/Info.plist");
+                    }
+                }
+
+                Assert.DoesNotContain(standIn.State.Files.Keys, k => k.StartsWith("ApplicationArchives/", StringComparison.Ordinal));
+            }
+        }
+    }
+}
