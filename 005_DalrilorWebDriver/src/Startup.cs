@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.Server.Kestrel.Core;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Dalrilor.Common;
 using Dalrilor.Common.Android;
 using Dalrilor.Common.AppPackages;
@@ -12,6 +13,7 @@ using Dalrilor.Devices.Android;
 using Dalrilor.iOS.Apps;
 using Dalrilor.Runtime;
 using Dalrilor.Runtime.Android;
+using Dalrilor.Runtime.iOS;
 using Dalrilor.Runtime.ApplicationStorage;
 using Dalrilor.Runtime.Licensing;
 using Dalrilor.WebDriver.Backend.Dal;
@@ -60,11 +62,7 @@ namespace Dalrilor.WebDriver
             services.AddSingleton<IAppPackageFactory>(provider => new AppPackageFactory(provider.GetServices<IOsAppPackageFactory>()));
             services.AddSingleton<IApplicationStore>(provider => new ApplicationStore(settings, provider.GetRequiredService<IAppPackageFactory>()));
 
-            // The server starts adb itself where the settings name an adb binary; otherwise it uses
-            // the adb server that runs on this machine.
-            IAndroidDeviceProvider android = new LocalDeviceProvider(!File.Exists(settings.AndroidAdbPath), "127.0.0.1", settings);
-            var providers = new List<IDeviceProvider>() { settings.TracingEnabled ? new TracedAndroidDeviceProvider(android) : android };
-            services.AddSingleton<IDeviceProviderFactory>(provider => new DeviceProviderFactory(providers, settings));
+            services.AddSingleton<IDeviceProviderFactory>(provider => new DeviceProviderFactory(CreateDeviceProviders(settings, provider.GetRequiredService<ILoggerFactory>()), settings));
             services.AddTransient<VncSession>();
 
             services.AddSingleton<AutomationOrchestratorFactory>();
@@ -108,6 +106,17 @@ namespace Dalrilor.WebDriver
             });
         }
 
+        private static IEnumerable<IDeviceProvider> CreateDeviceProviders(ConfigSettings settings, ILoggerFactory loggerFactory)
+        {
+            // The server starts adb itself where the settings name an adb binary; otherwise it uses
+            // the adb server that runs on this machine.
+            IAndroidDeviceProvider android = new LocalDeviceProvider(!File.Exists(settings.AndroidAdbPath), "127.0.0.1", settings);
+            IiOSDeviceProvider iOS = new Dalrilor.Devices.iOS.DeviceProvider(settings, loggerFactory);
+
+            yield return settings.TracingEnabled ? new TracedAndroidDeviceProvider(android) : android;
+            yield return settings.TracingEnabled ? new TracediOSDeviceProvider(iOS) : iOS;
+        }
+
         private static WidgetClassFactory CreateWidgetClassFactory()
         {
             var factory = new WidgetClassFactory();
@@ -128,7 +137,10 @@ namespace Dalrilor.WebDriver
 
             if (!File.Exists(path))
             {
-                Dalrilor.Common.Zip.ZipArchiveFactory.Create(File.Create(path)).Dispose();
+                using (Stream stream = File.Create(path))
+                {
+                    Dalrilor.Common.Zip.ZipArchiveFactory.Create(stream).Dispose();
+                }
             }
 
             return new DeveloperProfilePackageFactory().Open(path, settings.DeveloperProfilePassword, false);
