@@ -1,8 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Http;
-using System.Net.Sockets;
+using Dalrilor.Common.Licensing;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -11,23 +10,21 @@ namespace Dalrilor.WebDriver.Tests.WebDriver
     /// <summary>
     /// Starts the server in-process as <see cref="Program"/> does and calls its routes.
     /// </summary>
+    [Collection(WebDriverHost.Collection)]
     public class WebDriverRunnerTests
     {
         [Fact]
         public void Start_ServesTheWebDriverRoutes_AndAnswersUnknownCommands()
         {
-            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(dir);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            File.WriteAllText(Path.Combine(dir, "appsettings.json"), $"{{ \"WebDriverUrl\": \"http://127.0.0.1:{port}/\", \"LocalAppData\": \"{dir}\", \"CommandTemplatesPath\": \"Commands.json\" }}");
-
-            using (var runner = new WebDriverRunner(new ConfigSettings(Path.Combine(dir, "appsettings.json"))))
-            using (var client = new HttpClient { BaseAddress = new Uri(runner.Url) })
+            using (var host = new WebDriverHost())
             {
-                runner.Start();
+                var client = host.Client;
+                var status = JObject.Parse(client.GetStringAsync("wd/hub/status").Result)["value"];
+                Assert.Matches(@"^\d+\.\d+\.\d+\.\d+$", (string)status["build"]["version"]);
+                Assert.Equal(System.Runtime.InteropServices.RuntimeInformation.OSDescription, (string)status["os"]["name"]);
+                Assert.Equal(JTokenType.Null, status["licenseExpires"].Type);
+                Assert.Empty(status["licenseErrors"]);
+                Assert.Equal(ComputerId.CalculateComputerId(), (string)status["machineId"]);
 
                 var unknown = client.GetAsync("wd/hub/no/such/command").Result;
                 Assert.Equal(HttpStatusCode.NotFound, unknown.StatusCode);
@@ -37,7 +34,7 @@ namespace Dalrilor.WebDriver.Tests.WebDriver
                 Assert.Contains("GET wd/hub/dalrilor/widgetClass", help.Values<string>());
 
                 // A second server on the same address reports the running one.
-                using (var second = new WebDriverRunner(new ConfigSettings(Path.Combine(dir, "appsettings.json"))))
+                using (var second = new WebDriverRunner(new ConfigSettings(host.ConfigPath)))
                 {
                     Assert.Throws<IOException>(() => second.Start());
                 }

@@ -13,7 +13,7 @@ namespace Dalrilor.WebDriver.Tests.iOS
 {
     public class DeveloperDiskReaderTests
     {
-        private static byte[] Plist(string key, string value) => Encoding.UTF8.GetBytes(
+        internal static byte[] Plist(string key, string value) => Encoding.UTF8.GetBytes(
             "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<plist version=\"1.0\"><dict>" +
             $"<key>{key}</key><string>{value}</string></dict></plist>\n");
 
@@ -55,7 +55,7 @@ namespace Dalrilor.WebDriver.Tests.iOS
         /// <summary>
         /// Builds a UDIF image: the chunk data, an XML property list with one 'mish' block table and a 'koly' trailer.
         /// </summary>
-        private static byte[] Image(params (uint Type, byte[] Data)[] chunks)
+        internal static byte[] Image(params (uint Type, byte[] Data)[] chunks)
         {
             var image = new MemoryStream();
             var table = new byte[204 + (40 * chunks.Length)];
@@ -82,7 +82,7 @@ namespace Dalrilor.WebDriver.Tests.iOS
             return image.ToArray();
         }
 
-        private static byte[] Zlib(byte[] data)
+        internal static byte[] Zlib(byte[] data)
         {
             var output = new MemoryStream();
             using (var zlib = new ZLibStream(output, CompressionLevel.Optimal))

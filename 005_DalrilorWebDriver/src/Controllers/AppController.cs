@@ -435,7 +435,7 @@ namespace Dalrilor.WebDriver.Controllers
             using (IIpaPackage package = (IIpaPackage)this.ipaPackageFactory.Open(app.AppPath, true))
             {
                 // The requirements are returned as plain text while the package is still open.
-                return this.Content(package.GetRequirements(this.license), "text/plain; charset=utf8");
+                return this.Content(package.GetRequirements(this.license), "text/plain; charset=utf-8");
             }
         }
 
