@@ -1,6 +1,7 @@
 // Stand-in for an iOS device: the state the device's services work on — its lockdown values,
 // installed apps, the media file tree that AFC sees, the syslog and the screen.
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -222,6 +223,10 @@ namespace iOSDevice
             {
                 using (var archive = new ZipArchive(data, ZipArchiveMode.Create, leaveOpen: true))
                 {
+                    // The device's archives hold the folder entries too.
+                    archive.CreateEntry("Payload/");
+                    archive.CreateEntry($"Payload/{app.BundleName}/");
+
                     foreach (var file in app.Files)
                     {
                         using (var stream = archive.CreateEntry($"Payload/{app.BundleName}/{file.Key}").Open())
@@ -266,7 +271,12 @@ namespace iOSDevice
 
             var app = new InstalledApp { BundleName = executable + ".app" };
             app.Files["Info.plist"] = Encoding.UTF8.GetBytes(info.ToXmlPropertyList());
-            app.Files[executable] = Encoding.ASCII.GetBytes("stand-in executable of " + bundleId);
+            // The executable is a thin arm64 Mach-O header without load commands.
+            byte[] machO = new byte[32];
+            BinaryPrimitives.WriteUInt32LittleEndian(machO, 0xfeedfacf);
+            BinaryPrimitives.WriteUInt32LittleEndian(machO.AsSpan(4), 0x0100000c);
+            BinaryPrimitives.WriteUInt32LittleEndian(machO.AsSpan(12), 2);
+            app.Files[executable] = machO;
             app.Info = (NSDictionary)PropertyListParser.Parse(app.Files["Info.plist"]);
             app.Info["ApplicationType"] = new NSString(type);
             return app;
