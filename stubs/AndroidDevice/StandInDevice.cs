@@ -22,7 +22,7 @@ namespace Dalrilor.Stubs.AndroidDevice
     /// <summary>
     /// The state of the one device an <see cref="AdbHost"/> presents, and its shell.
     /// </summary>
-    public sealed class StandInDevice
+    public sealed partial class StandInDevice
     {
         /// <summary>
         /// The mode bits of a directory (S_IFDIR | 0755).
@@ -60,6 +60,8 @@ namespace Dalrilor.Stubs.AndroidDevice
             {
                 this.directories[directory] = true;
             }
+
+            this.Packages[StfPackage] = $"/data/app/{StfPackage}-1/base.apk";
 
             // The hash tools the provider probes for with STAT.
             foreach (string tool in new[] { "md5sum", "sha1sum" })
@@ -156,8 +158,8 @@ namespace Dalrilor.Stubs.AndroidDevice
 
         /// <summary>
         /// Connects a forwarded connection to a device-side socket: <c>tcp:N</c> is the loopback
-        /// port N of this computer; other sockets (<c>localabstract:</c>) have no listener here,
-        /// so the connection is closed, as adb does.
+        /// port N of this computer; <c>localabstract:</c> sockets are those of the running
+        /// programs (StandInPrograms.cs); a connection to another socket is closed, as adb does.
         /// </summary>
         /// <param name="client">The forwarded connection.</param>
         /// <param name="remote">The device-side socket.</param>
@@ -167,6 +169,7 @@ namespace Dalrilor.Stubs.AndroidDevice
             {
                 if (!remote.StartsWith("tcp:", StringComparison.Ordinal))
                 {
+                    this.ConnectLocalSocket(client.GetStream(), remote);
                     return;
                 }
 
@@ -271,6 +274,13 @@ namespace Dalrilor.Stubs.AndroidDevice
 
         private string Run(string command)
         {
+            string started = this.StartProgram(command);
+
+            if (started != null)
+            {
+                return started;
+            }
+
             if (command == "dumpsys input | grep SurfaceOrientation")
             {
                 return "    SurfaceOrientation: 0\n";
@@ -480,7 +490,7 @@ namespace Dalrilor.Stubs.AndroidDevice
                     return "1 (init) S 0 1 1 0 -1 4194560\n100 (system_server) S 1 100 0 0 -1 1077952832\n";
 
                 case "/proc/net/unix":
-                    return "Num       RefCount Protocol Flags    Type St Inode Path\n";
+                    return "Num       RefCount Protocol Flags    Type St Inode Path\n" + this.UnixSockets();
 
                 case "/proc/net/xt_qtaguid/stats":
                     return "idx iface acct_tag_hex uid_tag_int cnt_set rx_bytes rx_packets tx_bytes tx_packets rx_tcp_bytes rx_tcp_packets rx_udp_bytes rx_udp_packets rx_other_bytes rx_other_packets tx_tcp_bytes tx_tcp_packets tx_udp_bytes tx_udp_packets tx_other_bytes tx_other_packets\n";

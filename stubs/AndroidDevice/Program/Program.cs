@@ -19,6 +19,7 @@ namespace Dalrilor.Stubs.AndroidDevice
         {
             int port = args.Length > 0 ? int.Parse(args[0], CultureInfo.InvariantCulture) : 5037;
             var device = args.Length > 1 ? new StandInDevice(args[1]) : new StandInDevice();
+            device.InputReceived += input => Console.WriteLine($"input: {input}");
 
             using (var host = new AdbHost(port, device))
             {
