@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+using Dalrilor.Common;
+using Dalrilor.Devices.Android;
+using Dalrilor.Devices.Android.Mini;
+using Dalrilor.Primitives;
+using Dalrilor.Runtime;
+using Dalrilor.Stubs.AndroidDevice;
+using Xunit;
+
+namespace Dalrilor.WebDriver.Tests.Android
+{
+    /// <summary>
+    /// The minicap frame reader of <see cref="MiniCapClient"/>, installed and started on the adb
+    /// stand-in, reading a minicap stream given by the test.
+    /// </summary>
+    public sealed class MiniCapClientTests : IDisposable
+    {
+        private readonly AdbHost host = new AdbHost(0, new StandInDevice("standin-minicap"));
+
+        private readonly AndroidDebugBridgeClient adb;
+
+        private readonly LocalDeviceProvider provider;
+
+        public MiniCapClientTests()
+        {
+            var settings = Fake.Of<ISettings>(new Dictionary<string, object>());
+            this.adb = new AndroidDebugBridgeClient(new DnsEndPoint("127.0.0.1", this.host.Port), settings) { ClientOnly = true };
+            this.provider = new LocalDeviceProvider(this.adb, settings);
+        }
+
+        public void Dispose()
+        {
+            this.provider.Dispose();
+            this.adb.Dispose();
+            this.host.Dispose();
+        }
+
+        [Fact]
+        public async Task AFrameLongerThanTheFirstBufferIsReadWholeAndAPortraitBannerSwapsTheSize()
+        {
+            byte[] frame = Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray();
+            var client = this.Client(Banner(1, orientation: 1).Concat(BitConverter.GetBytes(frame.Length)).Concat(frame).ToArray());
+
+            await client.Start(new CancellationTokenSource(10000).Token);
+
+            Assert.Equal((640, 360), (client.Width, client.Height));
+            client.ScreenshotLock.EnterReadLock();
+            Assert.Equal(frame, client.Screenshot.Take(client.ScreenshotSize));
+            client.ScreenshotLock.ExitReadLock();
+            await client.Stop(CancellationToken.None);
+        }
+
+        [Fact]
+        public void ABannerOfAnotherVersionFailsTheConnection()
+        {
+            var client = this.Client(Banner(2, orientation: 0));
+
+            _ = client.Start(new CancellationTokenSource(10000).Token);
+
+            var ex = Assert.Throws<AggregateException>(() => client.Connected.Task.Wait(10000));
+            Assert.IsType<MiniException>(ex.InnerException);
+        }
+
+        private static byte[] Banner(byte version, byte orientation)
+        {
+            return new byte[] { version, 24 }.Concat(new[] { 4321, 360, 640, 360, 640 }.SelectMany(BitConverter.GetBytes)).Concat(new byte[] { orientation, 0 }).ToArray();
+        }
+
+        private StreamMiniCapClient Client(byte[] stream)
+        {
+            IDevice device = this.provider.Devices.Single();
+            var watcher = Fake.Of<IRotationWatcher>(new Dictionary<string, object>
+            {
+                ["add_RotationChanged"] = (Action<EventHandler>)(h => { }),
+                ["Rotation"] = (int?)0,
+                ["Stop"] = (Func<Task>)(() => Task.CompletedTask),
+            });
+            var client = new StreamMiniCapClient(device, this.provider, watcher, stream);
+            client.Install();
+            return client;
+        }
+
+        /// <summary>
+        /// Reads the given bytes where minicap's socket would be.
+        /// </summary>
+        private class StreamMiniCapClient : MiniCapClient
+        {
+            private readonly byte[] stream;
+
+            public StreamMiniCapClient(IDevice device, IDeviceProvider deviceProvider, IRotationWatcher watcher, byte[] stream)
+                : base(device, deviceProvider, watcher)
+            {
+                this.stream = stream;
+            }
+
+            public override Task<Stream> CreateNetworkStream(CancellationToken cancellationToken)
+            {
+                return Task.FromResult<Stream>(new MemoryStream(this.stream));
+            }
+        }
+    }
+}
