@@ -29,7 +29,7 @@ namespace Dalrilor.WebDriver.Tests.Android
 
         public MiniCapClientTests()
         {
-            var settings = Fake.Of<ISettings>(new Dictionary<string, object>());
+            var settings = Fake.Of<ISettings>(new Dictionary<string, object> { ["AndroidScreenshotFeed"] = "minicap" });
             this.adb = new AndroidDebugBridgeClient(new DnsEndPoint("127.0.0.1", this.host.Port), settings) { ClientOnly = true };
             this.provider = new LocalDeviceProvider(this.adb, settings);
         }
@@ -65,6 +65,20 @@ namespace Dalrilor.WebDriver.Tests.Android
 
             var ex = Assert.Throws<AggregateException>(() => client.Connected.Task.Wait(10000));
             Assert.IsType<MiniException>(ex.InnerException);
+        }
+
+        [Fact]
+        public void TheProviderFeedGivesTheStandInScreenAsJpeg()
+        {
+            IDevice device = this.provider.Devices.Single();
+
+            using (var feed = (IRawScreenshotFeed)this.provider.GetScreenshotFeed(device))
+            using (var jpeg = new MemoryStream())
+            {
+                Assert.True(feed.GetCompressedScreenshot(jpeg));
+                Assert.Equal(new byte[] { 0xFF, 0xD8 }, jpeg.ToArray()[..2]);
+                Assert.True(this.host.Device.ReadFile("/data/local/tmp/dalrilor/minicap/2.3.0/minicap.so") != null);
+            }
         }
 
         private static byte[] Banner(byte version, byte orientation)
