@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
@@ -11,6 +12,8 @@ using Dalrilor.Devices.Android.Mini;
 using Dalrilor.Primitives;
 using Dalrilor.Runtime;
 using Dalrilor.Stubs.AndroidDevice;
+using Dalrilor.WebDriver.Models;
+using Microsoft.AspNetCore.Http;
 using Xunit;
 
 namespace Dalrilor.WebDriver.Tests.Android
@@ -78,6 +81,25 @@ namespace Dalrilor.WebDriver.Tests.Android
                 Assert.True(feed.GetCompressedScreenshot(jpeg));
                 Assert.Equal(new byte[] { 0xFF, 0xD8 }, jpeg.ToArray()[..2]);
                 Assert.True(this.host.Device.ReadFile("/data/local/tmp/dalrilor/minicap/2.3.0/minicap.so") != null);
+            }
+        }
+
+        [Fact]
+        public async Task TheFeedIsStreamedAsJpegFramesEachFollowedByTheBoundary()
+        {
+            IDevice device = this.provider.Devices.Single();
+
+            using (var feed = this.provider.GetScreenshotFeed(device))
+            {
+                var context = new DefaultHttpContext();
+                var body = new MemoryStream();
+                context.Response.Body = body;
+
+                await new ScreenshotFeedMotionJpegPushStreamWriter(null, device, feed, 1, 100).OnStreamAvailable(context, new CancellationTokenSource(1000).Token);
+
+                string[] frames = Encoding.Latin1.GetString(body.ToArray()).Split("\r\n--" + ScreenshotFeedMotionJpegPushStreamWriter.Boundary + "\r\nContent-Type: image/jpeg\r\n\r\n");
+                Assert.True(frames.Length > 2);
+                Assert.StartsWith("\xFF\xD8", frames[1]);
             }
         }
 
