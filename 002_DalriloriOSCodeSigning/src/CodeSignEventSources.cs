@@ -21,6 +21,7 @@ namespace Dalrilor.iOS.CodeSigning
             }
 
             IpaSignerEventSource.Instance.Logger = loggerFactory.CreateLogger<IpaSignerEventSource>();
+            CodeSignEventSource.Instance.Logger = loggerFactory.CreateLogger<CodeSignEventSource>();
             HashEqualityComparerEventSource.Instance.Logger = loggerFactory.CreateLogger<HashEqualityComparerEventSource>();
         }
     }

@@ -16,6 +16,9 @@ namespace Dalrilor.iOS.Mach
         private readonly Stream stream;
         private readonly long offset;
         private bool bigEndian;
+        private bool is64Bit;
+        private long codeSignaturePosition;
+        private long linkeditPosition;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="MachObject"/> class.
@@ -86,7 +89,9 @@ namespace Dalrilor.iOS.Mach
                 this.ReadUInt32();
             }
 
+            this.is64Bit = is64Bit;
             this.CodeSignature = null;
+            this.linkeditPosition = -1;
             for (uint i = 0; i < this.Header.NumberOfCommands; i++)
             {
                 long commandStart = this.stream.Position;
@@ -98,8 +103,15 @@ namespace Dalrilor.iOS.Mach
                     throw new InvalidDataException("The Mach-O image has a load command of less than 8 bytes.");
                 }
 
+                if ((commandType == LoadCommandType.SEGMENT || commandType == LoadCommandType.SEGMENT_64)
+                    && System.Text.Encoding.ASCII.GetString(this.ReadBytes(16)).TrimEnd('\0') == "__LINKEDIT")
+                {
+                    this.linkeditPosition = commandStart;
+                }
+
                 if (commandType == LoadCommandType.CODE_SIGNATURE)
                 {
+                    this.codeSignaturePosition = commandStart;
                     this.CodeSignature = new LinkeditDataCommand()
                     {
                         CommandType = commandType,
@@ -126,6 +138,103 @@ namespace Dalrilor.iOS.Mach
         {
             this.stream.Position = this.offset + (long)command.DataOffset;
             return this.ReadBytes((int)command.DataSize);
+        }
+
+        /// <summary>
+        /// Replaces the data a data command points at. The data keeps its offset; when it grows,
+        /// the command and the <c>__LINKEDIT</c> segment, which ends with it, take the new size,
+        /// and when it shrinks it is padded with zeros to the old size. Read the header again
+        /// afterwards.
+        /// </summary>
+        /// <typeparam name="T">
+        /// The type of the command.
+        /// </typeparam>
+        /// <param name="oldCommand">
+        /// The command as read.
+        /// </param>
+        /// <param name="newCommand">
+        /// The command that gives the offset of the new data.
+        /// </param>
+        /// <param name="data">
+        /// The new data.
+        /// </param>
+        internal void ReplaceDataCommandData<T>(T oldCommand, T newCommand, byte[] data)
+            where T : IDataCommand
+        {
+            // Signatures are 16-byte aligned.
+            long size = Math.Max((long)oldCommand.DataSize, (data.Length + 15) & ~15);
+            byte[] padded = new byte[size];
+            Array.Copy(data, padded, data.Length);
+
+            if (size > (long)oldCommand.DataSize)
+            {
+                if (this.offset != 0)
+                {
+                    throw new NotSupportedException("The data of a slice of a fat file cannot grow.");
+                }
+
+                long growth = size - (long)oldCommand.DataSize;
+                this.stream.Position = this.codeSignaturePosition + 12;
+                this.WriteUInt32((uint)size);
+
+                if (this.linkeditPosition >= 0)
+                {
+                    // vmsize and filesize of the segment command; 64-bit fields in LC_SEGMENT_64.
+                    int field = this.is64Bit ? 8 : 4;
+                    long vmSizePosition = this.linkeditPosition + 24 + field;
+                    long fileSizePosition = this.linkeditPosition + 24 + (3 * field);
+                    this.stream.Position = fileSizePosition;
+                    ulong fileSize = (this.is64Bit ? this.ReadUInt64() : this.ReadUInt32()) + (ulong)growth;
+                    this.stream.Position = vmSizePosition;
+                    ulong vmSize = this.is64Bit ? this.ReadUInt64() : this.ReadUInt32();
+                    vmSize = Math.Max(vmSize, (fileSize + 0x3fff) & ~0x3fffUL);
+
+                    this.stream.Position = vmSizePosition;
+                    this.WriteField(vmSize);
+                    this.stream.Position = fileSizePosition;
+                    this.WriteField(fileSize);
+                }
+            }
+
+            this.stream.Position = this.offset + (long)newCommand.DataOffset;
+            this.stream.Write(padded, 0, padded.Length);
+
+            if (this.offset == 0)
+            {
+                this.stream.SetLength((long)newCommand.DataOffset + size);
+            }
+        }
+
+        private void WriteField(ulong value)
+        {
+            if (this.is64Bit)
+            {
+                this.WriteUInt32(this.bigEndian ? (uint)(value >> 32) : (uint)value);
+                this.WriteUInt32(this.bigEndian ? (uint)value : (uint)(value >> 32));
+            }
+            else
+            {
+                this.WriteUInt32((uint)value);
+            }
+        }
+
+        private void WriteUInt32(uint value)
+        {
+            byte[] data = BitConverter.GetBytes(value);
+
+            if (this.bigEndian)
+            {
+                Array.Reverse(data);
+            }
+
+            this.stream.Write(data, 0, 4);
+        }
+
+        private ulong ReadUInt64()
+        {
+            ulong first = this.ReadUInt32();
+            ulong second = this.ReadUInt32();
+            return this.bigEndian ? (first << 32) | second : (second << 32) | first;
         }
 
         private uint ReadUInt32()
