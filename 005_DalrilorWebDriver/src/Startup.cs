@@ -65,6 +65,13 @@ namespace Dalrilor.WebDriver
             services.AddSingleton<IDeviceProviderFactory>(provider => new DeviceProviderFactory(CreateDeviceProviders(settings, provider.GetRequiredService<ILoggerFactory>()), settings));
             services.AddTransient<VncSession>();
 
+            services.AddSingleton<IAutomationOrchestrator>(provider => new Dalrilor.Automation.Calabash.iOS.Orchestrator(
+                provider.GetRequiredService<LicenseInformation>(),
+                provider.GetRequiredService<ITestServerStore>(),
+                provider.GetRequiredService<IDeviceProviderFactory>(),
+                null,
+                provider.GetRequiredService<WidgetClassFactory>(),
+                null));
             services.AddSingleton<AutomationOrchestratorFactory>();
             services.AddSingleton<IApplicationRunner, ApplicationRunner>();
             services.AddSingleton<ISessionFactory, SessionFactory>();

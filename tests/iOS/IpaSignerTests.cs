@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
@@ -13,6 +14,9 @@ using Dalrilor.iOS.Apps;
 using Dalrilor.iOS.CodeSigning;
 using Dalrilor.iOS.Mach;
 using Dalrilor.Runtime.iOS;
+using Dalrilor.Runtime;
+using Dalrilor.WebDriver.Controllers;
+using Microsoft.AspNetCore.Http;
 using Dalrilor.WebDriver.Tests.Apps;
 using Xunit;
 
@@ -25,6 +29,34 @@ namespace Dalrilor.WebDriver.Tests.iOS
     public class IpaSignerTests
     {
         private const uint CodeLimit = 0x1800;
+
+        [Fact]
+        public void SignRoute_AnswersTheLicenceRefusal()
+        {
+            using (var identity = CreateIdentity("Apple Development: Jane (TEAM123456)"))
+            {
+                var profile = new MemoryStream();
+                ZipArchiveFactory.Create(profile).Dispose();
+                using (var package = new DeveloperProfilePackage(profile, "secret", false))
+                {
+                    package.AddCertificate(identity);
+                    package.AddProvisioningProfile(new MemoryStream(CreateSignedProfile(identity)));
+                }
+
+                IFormFile Upload(byte[] data, string name) => new FormFile(new MemoryStream(data), 0, data.Length, name, name);
+                var controller = new DeveloperCenterController(
+                    Fake.Of<IDeveloperProfilePackage>(new Dictionary<string, object>()),
+                    Fake.Of<IDeviceProviderFactory>(new Dictionary<string, object>()),
+                    Fake.Of<ITestServerStore>(new Dictionary<string, object>()),
+                    new LicenseInformation(new string[0]),
+                    null,
+                    new WidgetClassFactory());
+
+                // No licence validates, so the orchestrator refuses before it signs.
+                var error = Assert.Throws<LicenseException>(() => controller.Sign(Upload(profile.ToArray(), "ios.developerprofile"), "secret", Upload(SignableIpa(), "Store.ipa"), null, CancellationToken.None).GetAwaiter().GetResult());
+                Assert.Equal("Your license does not allow you to use App for Mobile devices.", error.Message);
+            }
+        }
 
         [Fact]
         public void SignAsync_ResignsTheExecutableWithTheIdentityAndProfile()

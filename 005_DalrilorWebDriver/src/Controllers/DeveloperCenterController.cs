@@ -141,7 +141,7 @@ namespace Dalrilor.WebDriver.Controllers
         [HttpPost]
         public ActionResult InitializeDeveloperProfile([FromBody] InitializeDeveloperProfileRequest request)
         {
-            _ = InitializeDeveloperProfileRequest.EnsureValid(request, nameof(request));
+            InitializeDeveloperProfileRequest.EnsureValid(request, nameof(request));
 
             var devices = this.deviceProviderFactory.Devices
                 .Where(d => d.Configuration.OperatingSystem == Primitives.MobileOperatingSystem.iOS)
@@ -177,7 +177,7 @@ namespace Dalrilor.WebDriver.Controllers
         [HttpPut]
         public ActionResult UpdateProfile([FromBody] UpdateDeveloperProfileRequest request)
         {
-            _ = UpdateDeveloperProfileRequest.EnsureValid(request, nameof(request));
+            UpdateDeveloperProfileRequest.EnsureValid(request, nameof(request));
 
             var options = new UpdateDeveloperProfileOptions()
             {
