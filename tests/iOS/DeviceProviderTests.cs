@@ -20,6 +20,7 @@ namespace Dalrilor.WebDriver.Tests.iOS
     /// The iOS provider against the usbmuxd stand-in on its default port: the device list goes
     /// through libimobiledevice, the services through the managed muxer client.
     /// </summary>
+    [Collection("usbmuxd stand-in")]
     public class DeviceProviderTests
     {
         [Fact]

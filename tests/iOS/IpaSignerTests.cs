@@ -134,7 +134,7 @@ namespace Dalrilor.WebDriver.Tests.iOS
             }
         }
 
-        internal static byte[] CreateSignedProfile(X509Certificate2 certificate, string entitlements = null)
+        internal static byte[] CreateSignedProfile(X509Certificate2 certificate, string entitlements = null, string device = "0123456789abcdef0123456789abcdef01234567")
         {
             entitlements = entitlements ?? "<key>application-identifier</key><string>TEAM123456.*</string><key>get-task-allow</key><true/>" +
                 "<key>com.apple.developer.team-identifier</key><string>TEAM123456</string><key>keychain-access-groups</key><array><string>TEAM123456.*</string></array>";
@@ -143,7 +143,7 @@ namespace Dalrilor.WebDriver.Tests.iOS
                 "<key>DeveloperCertificates</key><array><data>" + Convert.ToBase64String(certificate.RawData) + "</data></array>" +
                 "<key>Entitlements</key><dict>" + entitlements + "</dict>" +
                 "<key>ExpirationDate</key><date>2099-01-01T00:00:00Z</date><key>Name</key><string>Wildcard Profile</string>" +
-                "<key>ProvisionedDevices</key><array><string>" + "0123456789abcdef0123456789abcdef01234567" + "</string></array>" +
+                "<key>ProvisionedDevices</key><array><string>" + device + "</string></array>" +
                 "<key>TeamIdentifier</key><array><string>TEAM123456</string></array><key>TeamName</key><string>Team</string>" +
                 "<key>TimeToLive</key><integer>366</integer><key>UUID</key><string>6A1D3C2B-8E4F-4B7A-9C0D-1E2F3A4B5C6D</string>" +
                 "<key>Version</key><integer>1</integer></dict></plist>";
