@@ -1,4 +1,5 @@
 using Dalrilor.Common.Licensing;
+using Dalrilor.Common;
 using Dalrilor.Primitives;
 using Dalrilor.Vnc;
 using System;

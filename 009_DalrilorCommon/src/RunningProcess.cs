@@ -1,4 +1,4 @@
-namespace Dalrilor.Primitives
+namespace Dalrilor.Common
 {
     /// <summary>
     /// A process running on a device.
