@@ -20,5 +20,15 @@ namespace Dalrilor.Runtime
         Recording = 4,
 
         DeviceAgent = 5,
+
+        /// <summary>
+        /// The test server inside the app under test; the name the native drivers read for <see cref="Native"/>.
+        /// </summary>
+        DeviceConnect = Native,
+
+        /// <summary>
+        /// The Selenium server for hybrid apps; the name the native drivers read for <see cref="SeleniumHybrid"/>.
+        /// </summary>
+        Selenium = SeleniumHybrid,
     }
 }

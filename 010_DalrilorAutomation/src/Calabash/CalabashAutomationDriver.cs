@@ -3,9 +3,9 @@ namespace Dalrilor.Automation.Calabash
     using OpenQA.Selenium;
     using OpenQA.Selenium.Remote;
     using Dalrilor.Automation.Android;
+    using Dalrilor.Automation.Frank;
     using Dalrilor.Common;
     using Dalrilor.Common.Android;
-    using Dalrilor.Interfaces;
     using Dalrilor.Primitives;
     using Dalrilor.Runtime;
     using Dalrilor.Runtime.Extensions;
@@ -18,7 +18,7 @@ namespace Dalrilor.Automation.Calabash
     using System.Net;
     using System.Threading;
     using System.Threading.Tasks;
-    using static Logging;
+    using ScreenOrientation = Dalrilor.Common.Android.ScreenOrientation;
 
     /// <summary>
     /// Starts, connects to, and provides actions on, a Calabash instance.
@@ -66,7 +66,7 @@ namespace Dalrilor.Automation.Calabash
         }
 
         internal CalabashAutomationDriver(IFranklyDriver driver, WidgetClassFactory widgetClassFactory)
-            : this(driver, null, widgetClassFactory)
+            : this(driver, (RemoteWebDriver)null, widgetClassFactory)
         {
         }
 
@@ -254,6 +254,20 @@ namespace Dalrilor.Automation.Calabash
             widgetList.BuildHierarchy(this.widgetClassFactory);
 
             return widgetList.RootElements;
+        }
+
+        /// <inheritdoc/>
+        /// <remarks>Web views inside the app are reached through the orchestrator's windows, not through this driver.</remarks>
+        public override Task<IAutomationDriver> GetWebAutomationDriver(WidgetDefinition webViewDefinition, CancellationToken cancellationToken)
+        {
+            throw new NotSupportedException("You must use the Orchestrator to get the WebAutomationDriver");
+        }
+
+        /// <inheritdoc/>
+        public override async Task<object> PerformOperation(WidgetDefinition widget, string operationName, CancellationToken cancellationToken, params object[] arguments)
+        {
+            // The operation is a method call on the widget; its first result comes back as a plain value.
+            return await this.PerformFunction(widget, typeof(object), cancellationToken, operationName, arguments ?? Array.Empty<object>()).ConfigureAwait(false);
         }
 
         /// <inheritdoc/>
@@ -475,10 +489,9 @@ namespace Dalrilor.Automation.Calabash
                 case ScreenOrientation.Portrait:
                     screenOrientation = "portrait";
                     break;
-                // Undefined and Automatic have no server value, so they return without sending a
+                // Undefined has no server value, so they return without sending a
                 // command.
                 case ScreenOrientation.Undefined:
-                case ScreenOrientation.Automatic:
                     return;
                 // Any other enum value, such as a cast integer, is rejected.
                 default:

@@ -63,7 +63,7 @@ namespace Dalrilor.Automation.Calabash
                 CalabashWidget mobiDalrilorActivity = new CalabashWidget(
                     hashCode: 1,
                     parentHashCode: 0,
-                    mobileOperatingSystem: MobileOperatingSystem.Android,
+                    operatingSystem: MobileOperatingSystem.Android,
                     widgetClassFactory: widgetClassFactory);
                 mobiDalrilorActivity.ClassName = "mobi.dalrilor.android.activity";
                 mobiDalrilorActivity.Id = this.ActivityName;

@@ -5,6 +5,10 @@ namespace Dalrilor.Common.Android
     public enum ScreenOrientation
     {
         Any = 0,
+        /// <summary>
+        /// The name Android's configuration gives the value 0 (no orientation known).
+        /// </summary>
+        Undefined = Any,
         Portrait = 1,
         Landscape = 2,
         /// <summary>
