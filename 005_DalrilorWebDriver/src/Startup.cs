@@ -65,6 +65,7 @@ namespace Dalrilor.WebDriver
             services.AddSingleton<IDeviceProviderFactory>(provider => new DeviceProviderFactory(CreateDeviceProviders(settings, provider.GetRequiredService<ILoggerFactory>()), settings));
             services.AddTransient<VncSession>();
 
+            services.AddSingleton<IAutomationOrchestrator, Dalrilor.Automation.Calabash.Android.Orchestrator>();
             services.AddSingleton<AutomationOrchestratorFactory>();
             services.AddSingleton<IApplicationRunner, ApplicationRunner>();
             services.AddSingleton<ISessionFactory, SessionFactory>();

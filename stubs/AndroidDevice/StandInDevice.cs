@@ -22,7 +22,7 @@ namespace Dalrilor.Stubs.AndroidDevice
     /// <summary>
     /// The state of the one device an <see cref="AdbHost"/> presents, and its shell.
     /// </summary>
-    public sealed class StandInDevice
+    public sealed partial class StandInDevice
     {
         /// <summary>
         /// The mode bits of a directory (S_IFDIR | 0755).
@@ -174,7 +174,7 @@ namespace Dalrilor.Stubs.AndroidDevice
                 {
                     using (var target = new TcpClient())
                     {
-                        target.Connect(IPAddress.Loopback, int.Parse(remote.Substring(4), CultureInfo.InvariantCulture));
+                        target.Connect(IPAddress.Loopback, this.LoopbackPort(int.Parse(remote.Substring(4), CultureInfo.InvariantCulture)));
                         var up = client.GetStream().CopyToAsync(target.GetStream());
                         var down = target.GetStream().CopyToAsync(client.GetStream());
                         System.Threading.Tasks.Task.WaitAny(up, down);
@@ -353,7 +353,7 @@ namespace Dalrilor.Stubs.AndroidDevice
                     return "Proto Recv-Q Send-Q Local Address           Foreign Address         State\n";
 
                 case "am":
-                    return args.Count > 1 && args[1] == "start" ? $"Starting: Intent {{ cmp={last} }}\n" : string.Empty;
+                    return args.Count > 1 && args[1] == "start" ? $"Starting: Intent {{ cmp={last} }}\n" : this.ActivityManager(args);
 
                 case "input":
                 case "kill":

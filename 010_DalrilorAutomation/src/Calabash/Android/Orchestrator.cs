@@ -1,0 +1,299 @@
+using Dalrilor.Automation.Recorder;
+using Dalrilor.Common;
+using Dalrilor.Common.Android;
+using Dalrilor.Primitives;
+using Dalrilor.Runtime;
+using Dalrilor.Runtime.Android;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Dalrilor.Automation.Calabash.Android
+{
+    /// <summary>
+    /// Deploys Android apps, starts the instrumentation test server inside them and connects the
+    /// <see cref="CalabashAutomationDriver"/> to it.
+    /// </summary>
+    public class Orchestrator : IAutomationOrchestrator
+    {
+        /// <summary>
+        /// The port on the device the test server listens on.
+        /// </summary>
+        public const int TestServerPort = 7120;
+
+        /// <summary>
+        /// The port on the device the test server writes recorded actions to.
+        /// </summary>
+        public const int RecorderPort = 7121;
+
+        /// <summary>
+        /// The instrumentation class of the test server package.
+        /// </summary>
+        public const string InstrumentationRunner = "mobi.dalrilor.android.TestServerInstrumentation";
+
+        private readonly IDeviceProviderFactory deviceProviderFactory;
+        private readonly WidgetClassFactory widgetClassFactory;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Orchestrator"/> class.
+        /// </summary>
+        /// <param name="deviceProviderFactory">
+        /// Finds the provider of the devices apps are deployed to.
+        /// </param>
+        /// <param name="widgetClassFactory">
+        /// The widget classes the automation drivers query with.
+        /// </param>
+        public Orchestrator(IDeviceProviderFactory deviceProviderFactory, WidgetClassFactory widgetClassFactory)
+        {
+            this.deviceProviderFactory = deviceProviderFactory ?? throw new ArgumentNullException(nameof(deviceProviderFactory));
+            this.widgetClassFactory = widgetClassFactory ?? throw new ArgumentNullException(nameof(widgetClassFactory));
+        }
+
+        /// <inheritdoc/>
+        public Guid Id => new Guid("6b0d5c1e-2f4a-4c5e-9a57-4f3f0d7a1a21");
+
+        /// <inheritdoc/>
+        public MobileOperatingSystem TargetOperatingSystem => MobileOperatingSystem.Android;
+
+        /// <inheritdoc/>
+        public string CurrentTestServerVersionNumber => "1.0";
+
+        /// <inheritdoc/>
+        public Task<IAutomatableApp> PrepareApp(string path, IOrchestrationSettings settings, CancellationToken cancellationToken)
+        {
+            if (!File.Exists(path))
+            {
+                throw new FileNotFoundException($"The application '{path}' does not exist.", path);
+            }
+
+            using (Stream stream = File.OpenRead(path))
+            using (ApkPackage package = new ApkPackage(stream))
+            {
+                AutomatableApp app = new AutomatableApp()
+                {
+                    FileName = path,
+                    AppId = package.Manifest.Package,
+                    Version = package.Version,
+                    VersionDisplayName = package.VersionDisplayName,
+                    TestServerPackageName = package.Manifest.Package + ".test",
+                    TestServerVersion = this.CurrentTestServerVersionNumber,
+                    ActivityNames = package.Manifest.MainActivities,
+                    SupportedConfigurations = package.SupportedConfigurations,
+                };
+
+                return Task.FromResult<IAutomatableApp>(app);
+            }
+        }
+
+        /// <inheritdoc/>
+        public Task<IDeployedApp> DeployApp(IDevice device, IAutomatableApp app)
+        {
+            return this.DeployApp(device, app, false, false, null, CancellationToken.None);
+        }
+
+        /// <inheritdoc/>
+        public async Task<IDeployedApp> DeployApp(IDevice device, IAutomatableApp app, bool reinstallApp, bool clearAppSettings, IProgress<int> progress, CancellationToken cancellationToken)
+        {
+            AutomatableApp androidApp = app as AutomatableApp ?? throw new ArgumentOutOfRangeException(nameof(app));
+            IAndroidDeviceProvider provider = this.GetProvider(device);
+
+            // The app is installed when it is missing, when a reinstall is asked for, or when the
+            // installed package differs from the one in the store.
+            IDeployedApp installed = await provider.GetInstalledApplication(device, androidApp.AppId, cancellationToken).ConfigureAwait(false);
+            string installedHash = installed == null ? null : provider.GetHash(device, HashAlgorithm.MD5, provider.GetPackagePath(device, androidApp.AppId));
+
+            if (reinstallApp || installed == null || !string.Equals(installedHash, androidApp.ApplicationMD5Hash, StringComparison.OrdinalIgnoreCase))
+            {
+                await provider.InstallApp(device, androidApp, reinstallApp, progress, cancellationToken).ConfigureAwait(false);
+            }
+            else if (clearAppSettings)
+            {
+                await provider.ClearAppSettings(device, androidApp, cancellationToken).ConfigureAwait(false);
+            }
+
+            return androidApp;
+        }
+
+        /// <inheritdoc/>
+        public async Task<IAutomationDriver> LaunchAndConnectApp(IDevice device, IDeployedApp app, IOrchestrationSettings settings)
+        {
+            return await this.LaunchAndConnectApp(device, app, false, settings, CancellationToken.None).ConfigureAwait(false);
+        }
+
+        /// <inheritdoc/>
+        public async Task<IAutomationDriver> LaunchAndConnectApp(IDevice device, IDeployedApp app, bool restartApp, IOrchestrationSettings settings, CancellationToken cancellationToken)
+        {
+            EndPointDetails endPoints = (EndPointDetails)await this.LaunchApp(device, app, restartApp, settings, cancellationToken).ConfigureAwait(false);
+            return new CalabashAutomationDriver(endPoints, this.widgetClassFactory);
+        }
+
+        /// <inheritdoc/>
+        public Task<IRunningAppConnectionInfo> LaunchApp(IDevice device, IDeployedApp app, IOrchestrationSettings settings)
+        {
+            return this.LaunchApp(device, app, false, settings, CancellationToken.None);
+        }
+
+        /// <inheritdoc/>
+        public async Task<IRunningAppConnectionInfo> LaunchApp(IDevice device, IDeployedApp app, bool restartApp, IOrchestrationSettings settings, CancellationToken cancellationToken)
+        {
+            if (app == null)
+            {
+                throw new ArgumentNullException(nameof(app));
+            }
+
+            IAndroidDeviceProvider provider = this.GetProvider(device);
+            EndPoint endPoint = await provider.StartPortForwarding(device, TestServerPort).ConfigureAwait(false);
+            OrchestratorEventSource.Instance.EndPointRegistered(EndPointType.DeviceConnect, endPoint.ToString());
+
+            TestServerClient client = new TestServerClient(endPoint);
+            ProcessInformation running = await client.GetProcessInfo<ProcessInformation>(cancellationToken).ConfigureAwait(false);
+            bool ours = running != null && string.Equals(running.ProcessName, app.AppId, StringComparison.Ordinal);
+            OrchestratorEventSource.Instance.AnyTestServerRunning(running != null);
+            OrchestratorEventSource.Instance.OurTestServerRunning(ours);
+
+            // A test server of another app, or of this app when a restart is asked for, is
+            // stopped first; the one of this app is reused otherwise.
+            if (running != null && (!ours || restartApp))
+            {
+                OrchestratorEventSource.Instance.KillingTestServer();
+                await client.Kill(cancellationToken).ConfigureAwait(false);
+                OrchestratorEventSource.Instance.KilledTestServer();
+                ours = false;
+            }
+
+            if (!ours)
+            {
+                OrchestratorEventSource.Instance.LaunchingApplication();
+
+                // am instrument -w only returns when the instrumentation ends, so it is left running.
+                string command = $"am instrument -w -e target_package {app.AppId} -e test_server_port {TestServerPort} -e recorder_port {RecorderPort} {app.AppId}.test/{InstrumentationRunner}";
+                _ = provider.ExecuteShellCommand(device, command, line => OrchestratorEventSource.Instance.ProcessInfoResult(line), CancellationToken.None);
+
+                await client.WaitForReady(cancellationToken).ConfigureAwait(false);
+                await client.StartApplication(cancellationToken).ConfigureAwait(false);
+            }
+            else
+            {
+                OrchestratorEventSource.Instance.SkippedLaunchingApplication();
+            }
+
+            EndPointDetails endPoints = new EndPointDetails();
+            endPoints.Add(EndPointType.DeviceConnect, endPoint);
+            return endPoints;
+        }
+
+        /// <inheritdoc/>
+        public Task<IRunningAppConnectionInfo> LaunchBrowser(IDevice device, string browser, bool reinstallApp, bool restartApp, bool clearAppSettings, CancellationToken cancellationToken)
+        {
+            throw new NotSupportedException("Web sessions on Android devices are not supported by this orchestrator.");
+        }
+
+        /// <inheritdoc/>
+        public Task InstallDeviceAgent(IDevice device, IOrchestrationSettings settings, CancellationToken cancellationToken)
+        {
+            throw new NotSupportedException("Device sessions on Android devices are not supported by this orchestrator.");
+        }
+
+        /// <inheritdoc/>
+        public Task<EndPoint> LaunchDeviceAgent(IDevice device, IOrchestrationSettings settings, CancellationToken cancellationToken)
+        {
+            throw new NotSupportedException("Device sessions on Android devices are not supported by this orchestrator.");
+        }
+
+        /// <inheritdoc/>
+        public IAutomationDriver CreateAutomationDriver(RunApplicationDetails applicationDetails, CancellationToken cancellationToken)
+        {
+            if (applicationDetails == null)
+            {
+                throw new ArgumentNullException(nameof(applicationDetails));
+            }
+
+            return new CalabashAutomationDriver((EndPointDetails)applicationDetails.EndPoints, this.widgetClassFactory);
+        }
+
+        /// <inheritdoc/>
+        public Task<List<string>> GetWindowHandles(RunApplicationDetails connectionInfo, IAutomationDriver driver, CancellationToken cancellationToken)
+        {
+            // The native view is the one window; web views are not listed.
+            return Task.FromResult(new List<string> { "native" });
+        }
+
+        /// <inheritdoc/>
+        public Task<IAutomationDriver> SwitchWindow(RunApplicationDetails runApplicationDetails, IAutomationDriver driver, string windowHandle, CancellationToken cancellationToken)
+        {
+            throw new NotSupportedException($"The window '{windowHandle}' can not be automated.");
+        }
+
+        /// <inheritdoc/>
+        public Task<IAutomationDriver> CreateWebAutomationDriver(RunApplicationDetails connectionInfo, IAutomationDriver parent, WidgetDefinition webViewDefinition, CancellationToken cancellationToken)
+        {
+            throw new NotSupportedException("Web views are not supported by this orchestrator.");
+        }
+
+        /// <inheritdoc/>
+        public IEnumerable<ValidationResult> AppCanRunOnDevice(IDevice device, IAutomatableApp application)
+        {
+            if (application?.SupportedConfigurations == null || device?.Configuration == null)
+            {
+                yield break;
+            }
+
+            if (device.Configuration.OperatingSystem != MobileOperatingSystem.Android)
+            {
+                yield return new ValidationResult($"The Android application can not run on the device {device.Name}, which runs {device.Configuration.OperatingSystem}.");
+            }
+        }
+
+        /// <inheritdoc/>
+        public async Task<IRecorderSocketClient> StartRecording(IDevice device, IRunningAppConnectionInfo endPoints, CancellationToken cancellationToken)
+        {
+            IAndroidDeviceProvider provider = this.GetProvider(device);
+            FranklyHttpDriver driver = new FranklyHttpDriver(((EndPointDetails)endPoints)[EndPointType.DeviceConnect]);
+            FranklyResponse response = await driver.ExecuteAsync(new StartRecordingRequest(), cancellationToken).ConfigureAwait(false);
+            response.ThrowOnError();
+
+            EndPoint recorder = await provider.StartPortForwarding(device, RecorderPort).ConfigureAwait(false);
+            return await RecorderSocketClient.Connect(recorder, this.widgetClassFactory, cancellationToken).ConfigureAwait(false);
+        }
+
+        /// <inheritdoc/>
+        public async Task KillAllTestProcesses(IDevice device, CancellationToken cancellationToken)
+        {
+            OrchestratorEventSource.Instance.KillingAllTestServers();
+            IAndroidDeviceProvider provider = this.GetProvider(device);
+            EndPoint endPoint = await provider.StartPortForwarding(device, TestServerPort).ConfigureAwait(false);
+            await new TestServerClient(endPoint).TryKill(cancellationToken).ConfigureAwait(false);
+        }
+
+        /// <inheritdoc/>
+        public async Task StopApp(IDevice device, IRunningAppConnectionInfo connectionInfo, CancellationToken cancellationToken)
+        {
+            EndPoint endPoint = ((EndPointDetails)connectionInfo)[EndPointType.DeviceConnect];
+            TestServerClient client = new TestServerClient(endPoint);
+            ProcessInformation running = await client.GetProcessInfo<ProcessInformation>(cancellationToken).ConfigureAwait(false);
+
+            await client.TryKill(cancellationToken).ConfigureAwait(false);
+
+            if (running?.ProcessName != null)
+            {
+                await this.GetProvider(device).ExecuteShellCommand(device, $"am force-stop '{running.ProcessName}'", cancellationToken).ConfigureAwait(false);
+            }
+        }
+
+        private IAndroidDeviceProvider GetProvider(IDevice device)
+        {
+            if (device == null)
+            {
+                throw new ArgumentNullException(nameof(device));
+            }
+
+            return this.deviceProviderFactory.GetProvider(device, true) as IAndroidDeviceProvider
+                ?? throw new NotSupportedException($"The device {device.Name} is not an Android device.");
+        }
+    }
+}

@@ -1,0 +1,247 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Dalrilor.Devices.Android;
+using Dalrilor.Primitives;
+using Dalrilor.Runtime;
+using Dalrilor.Runtime.ApplicationStorage;
+using Dalrilor.Stubs.AndroidDevice;
+using Dalrilor.WebDriver.Logger;
+using Dalrilor.WebDriver.Models;
+using Dalrilor.WebDriver.State;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Dalrilor.WebDriver.Tests.Sessions
+{
+    /// <summary>
+    /// A native-app session on the adb and test-server stand-ins, in the server as Startup wires it
+    /// (only the Android provider talks to the stand-in's free port instead of 5037). The session is
+    /// created as CreateSession does after its licence check; every other route goes over HTTP.
+    /// </summary>
+    public sealed class AndroidSessionTests : IClassFixture<AndroidSessionTests.Server>
+    {
+        private readonly Server server;
+
+        public AndroidSessionTests(Server server)
+        {
+            this.server = server;
+        }
+
+        private HttpClient Client => this.server.Client;
+
+        [Fact]
+        public async Task CreatingASessionOverHttpAnswersTheLicenceRefusal()
+        {
+            var response = await this.Client.PostAsync("wd/hub/session", Json(new JObject { ["desiredCapabilities"] = new JObject { ["deviceId"] = this.server.Device.UniqueId, ["appId"] = "com.example.droid", ["applicationType"] = "App" } }));
+            Assert.Contains("licen", await response.Content.ReadAsStringAsync(), StringComparison.OrdinalIgnoreCase);
+            Assert.True(SessionStatus.Running == this.server.Session.Status, this.server.Session.StatusMessage);
+        }
+
+        [Fact]
+        public async Task ElementsAreFoundByIdXPathAndClassName()
+        {
+            string byId = await this.Find("id", "ok");
+            string byXPath = await this.Find("xpath", "//android.widget.Button[@text='Cancel']");
+            string byClass = await this.Find("class name", "android.widget.EditText");
+            Assert.NotEqual(byId, byXPath);
+            Assert.Equal("OK", await this.Get($"element/{byId}/text"));
+            Assert.Equal("Cancel", await this.Get($"element/{byXPath}/text"));
+            Assert.NotNull(byClass);
+
+            var buttons = (JArray)await this.Post("elements", new JObject { ["using"] = "class name", ["value"] = "android.widget.Button" });
+            Assert.Equal(2, buttons.Count);
+
+            await this.Post("timeouts/implicit_wait", new JObject { ["ms"] = 300 });
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            var missing = await this.Client.PostAsync($"wd/hub/session/{this.server.Session.Id}/element", Json(new JObject { ["using"] = "id", ["value"] = "nothere" }));
+            Assert.Equal("no such element", (string)JObject.Parse(await missing.Content.ReadAsStringAsync())["value"]["error"]);
+            Assert.True(watch.ElapsedMilliseconds >= 300);
+        }
+
+        [Fact]
+        public async Task ElementActionsChangeAndReadTheWidgets()
+        {
+            string field = await this.Find("id", "name");
+
+            await this.Post($"element/{field}/value", new JObject { ["text"] = "Ann", ["value"] = new JArray("A", "n", "n") });
+            Assert.Equal("Ann", await this.Get($"element/{field}/text"));
+            await this.Post($"element/{field}/clear", new JObject());
+            Assert.Equal(string.Empty, await this.Get($"element/{field}/text"));
+
+            string ok = await this.Find("id", "ok");
+            await this.Post($"element/{ok}/click", new JObject());
+            Assert.True((bool)await this.Get($"element/{ok}/displayed"));
+            var rect = (JObject)await this.Get($"element/{ok}/rect");
+            Assert.Equal(120, (int)rect["y"]);
+            Assert.Equal(180, (int)rect["width"]);
+            Assert.Equal("OK", (string)await this.Get($"element/{ok}/property/text"));
+        }
+
+        [Fact]
+        public async Task SourceScreenshotWindowsAndOrientation()
+        {
+            Assert.Contains("android.widget.Button", (await this.Get("source")).ToString());
+
+            byte[] png = Convert.FromBase64String((string)await this.Get("screenshot"));
+            Assert.Equal(new byte[] { 0x89, 0x50, 0x4e, 0x47 }, png.Take(4));
+
+            Assert.Equal(new[] { "native" }, ((JArray)await this.Get("window_handles")).Values<string>());
+
+            await this.Post("orientation", new JObject { ["orientation"] = "LANDSCAPE" });
+            Assert.Equal("LANDSCAPE", (string)await this.Get("orientation"));
+            await this.Post("orientation", new JObject { ["orientation"] = "PORTRAIT" });
+            Assert.Equal("PORTRAIT", (string)await this.Get("orientation"));
+        }
+
+        [Fact]
+        public async Task DeletingTheSessionStopsTheTestServer()
+        {
+            using (var other = new Server())
+            {
+                Assert.True(SessionStatus.Running == other.Session.Status, other.Session.StatusMessage);
+                Assert.True(other.StandIn.TestServers.ContainsKey("com.example.droid"));
+
+                var response = await other.Client.DeleteAsync($"wd/hub/session/{other.Session.Id}");
+                Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
+                Assert.False(other.StandIn.TestServers.ContainsKey("com.example.droid"));
+                Assert.Equal(HttpStatusCode.NotFound, (await other.Client.GetAsync($"wd/hub/session/{other.Session.Id}/window_handles")).StatusCode);
+            }
+        }
+
+        private static StringContent Json(JObject body)
+        {
+            return new StringContent(body.ToString(), Encoding.UTF8, "application/json");
+        }
+
+        private async Task<string> Find(string strategy, string value)
+        {
+            var element = await this.Post("element", new JObject { ["using"] = strategy, ["value"] = value });
+            return (string)element["ELEMENT"];
+        }
+
+        private async Task<JToken> Get(string path)
+        {
+            var response = await this.Client.GetAsync($"wd/hub/session/{this.server.Session.Id}/{path}");
+            string body = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode, body);
+            return JObject.Parse(body)["value"];
+        }
+
+        private async Task<JToken> Post(string path, JObject request)
+        {
+            var response = await this.Client.PostAsync($"wd/hub/session/{this.server.Session.Id}/{path}", Json(request));
+            string body = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode, body);
+            return JObject.Parse(body)["value"];
+        }
+
+        /// <summary>
+        /// The adb stand-in, the server and one running native-app session.
+        /// </summary>
+        public sealed class Server : IDisposable
+        {
+            private readonly AdbHost adb = new AdbHost(0, new StandInDevice("standin-session"));
+
+            private readonly IWebHost host;
+
+            public Server()
+            {
+                string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+                Directory.CreateDirectory(dir);
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                File.WriteAllText(Path.Combine(dir, "appsettings.json"), $"{{ \"WebDriverUrl\": \"http://127.0.0.1:{port}/\", \"LocalAppData\": \"{dir}\", \"CommandTemplatesPath\": \"Commands.json\", \"AndroidAdbPath\": \"{dir}/no-adb\" }}");
+                var settings = new ConfigSettings(Path.Combine(dir, "appsettings.json"));
+
+                this.host = new WebHostBuilder()
+                    .UseKestrel()
+                    .ConfigureServices(services => services.AddSingleton(settings))
+                    .UseStartup<Startup>()
+                    .ConfigureServices(services => services.AddSingleton<IStartupConfigureServicesFilter>(new AdbPortFilter(this.adb.Port, settings)))
+                    .UseUrls($"http://127.0.0.1:{port}/")
+                    .Build();
+                this.host.Start();
+                this.Client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/"), Timeout = TimeSpan.FromSeconds(60) };
+
+                var store = this.host.Services.GetRequiredService<IApplicationStore>();
+                store.AddAsync(new MemoryStream(Apps.TestPackages.Apk()), "Droid.apk").GetAwaiter().GetResult();
+
+                var providers = this.host.Services.GetRequiredService<IDeviceProviderFactory>();
+                IDeviceProvider android = providers.Providers.Single(p => p is LocalDeviceProvider);
+
+                for (int i = 0; i < 100 && this.Device == null; i++)
+                {
+                    android.RefreshDevices();
+                    this.Device = android.Devices.FirstOrDefault(d => d.State == DeviceState.Ready);
+                    Thread.Sleep(this.Device == null ? 100 : 0);
+                }
+
+                var sessions = this.host.Services.GetRequiredService<ISessionFactory>();
+                var sessionId = Guid.NewGuid();
+
+                using (var scope = this.host.Services.CreateScope())
+                {
+                    var logger = scope.ServiceProvider.GetRequiredService<ITestLogger>();
+                    var app = store.GetAppAsync(this.Device.Configuration.OperatingSystem, "com.example.droid", null).GetAwaiter().GetResult();
+                    logger.AddSessionGuid(logger.SessionCreating(app, this.Device), sessionId);
+                }
+
+                this.Session = sessions.Create(this.Device, sessionId, ApplicationType.App);
+                this.Session.Capabilities = new Capabilities { DeviceId = this.Device.UniqueId, ProviderId = this.Device.ProviderId, AppId = "com.example.droid", ApplicationType = ApplicationType.App };
+                this.Session.Device = this.Device;
+                sessions.StartSessionBackgroundTask(this.Session).GetAwaiter().GetResult();
+            }
+
+            public HttpClient Client { get; }
+
+            public IDevice Device { get; }
+
+            public Session Session { get; }
+
+            public StandInDevice StandIn => this.adb.Device;
+
+            public void Dispose()
+            {
+                this.Client.Dispose();
+                this.host.Dispose();
+                this.adb.Dispose();
+            }
+        }
+
+#pragma warning disable CS0618 // The filter is how a test replaces a service that Startup registers.
+        private sealed class AdbPortFilter : IStartupConfigureServicesFilter
+        {
+            private readonly int port;
+            private readonly ConfigSettings settings;
+
+            public AdbPortFilter(int port, ConfigSettings settings)
+            {
+                this.port = port;
+                this.settings = settings;
+            }
+
+            public Action<IServiceCollection> ConfigureServices(Action<IServiceCollection> next)
+            {
+                return services =>
+                {
+                    next(services);
+                    var adb = new AndroidDebugBridgeClient(new DnsEndPoint("127.0.0.1", this.port), this.settings) { ClientOnly = true };
+                    services.AddSingleton<IDeviceProviderFactory>(new DeviceProviderFactory(new IDeviceProvider[] { new LocalDeviceProvider(adb, this.settings) }, this.settings));
+                };
+            }
+        }
+#pragma warning restore CS0618
+    }
+}
