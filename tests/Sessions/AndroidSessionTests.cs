@@ -118,6 +118,46 @@ namespace Dalrilor.WebDriver.Tests.Sessions
             }
         }
 
+        [Fact]
+        public async Task RecordingStreamsOneEventPerActionUntilTheClientLeaves()
+        {
+            using (var cancel = new CancellationTokenSource(TimeSpan.FromSeconds(30)))
+            using (var stream = await this.Client.GetAsync($"wd/hub/session/{this.server.Session.Id}/dalrilor/record", HttpCompletionOption.ResponseHeadersRead, cancel.Token))
+            using (var reader = new StreamReader(await stream.Content.ReadAsStreamAsync()))
+            {
+                Assert.Equal("text/event-stream", stream.Content.Headers.ContentType.MediaType);
+                Assert.Contains("com.example.droid", await NextEvent(reader));
+
+                string field = await this.Find("id", "name");
+                await this.Post($"element/{field}/value", new JObject { ["text"] = "Bo", ["value"] = new JArray("Bo") });
+
+                JObject tap = JObject.Parse(await NextEvent(reader));
+                JObject text = JObject.Parse(await NextEvent(reader));
+                Assert.Contains("name", tap.ToString());
+                Assert.True(text.ToString().Contains("Bo"), text.ToString());
+                Assert.Contains("name", text.ToString());
+            }
+
+            // The client left; the recorder no longer calls back into the closed response.
+            string ok = await this.Find("id", "ok");
+            await this.Post($"element/{ok}/click", new JObject());
+        }
+
+        private static async Task<string> NextEvent(StreamReader reader)
+        {
+            var data = new StringBuilder();
+
+            for (string line = await reader.ReadLineAsync(); line != string.Empty || data.Length == 0; line = await reader.ReadLineAsync())
+            {
+                if (line.StartsWith("data: ", StringComparison.Ordinal))
+                {
+                    data.Append(line.Substring(6));
+                }
+            }
+
+            return data.ToString();
+        }
+
         private static StringContent Json(JObject body)
         {
             return new StringContent(body.ToString(), Encoding.UTF8, "application/json");
