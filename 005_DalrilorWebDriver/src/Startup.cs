@@ -72,6 +72,7 @@ namespace Dalrilor.WebDriver
                 null,
                 provider.GetRequiredService<WidgetClassFactory>(),
                 null));
+            services.AddSingleton<IAutomationOrchestrator, Dalrilor.Automation.Calabash.Android.Orchestrator>();
             services.AddSingleton<AutomationOrchestratorFactory>();
             services.AddSingleton<IApplicationRunner, ApplicationRunner>();
             services.AddSingleton<ISessionFactory, SessionFactory>();
