@@ -4,7 +4,7 @@ namespace Dalrilor.Devices.iOS.Mdm
     /// Header fields shared by every payload in a configuration profile. Subclasses add the
     /// payload-specific keys. PayloadUUID is a string here, not a Guid.
     /// </summary>
-    public abstract class ConfigurationPayload
+    public abstract class ConfigurationPayload : IConfigurationPayload
     {
         public string PayloadType
         {
