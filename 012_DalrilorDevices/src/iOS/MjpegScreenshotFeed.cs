@@ -10,7 +10,7 @@ namespace Dalrilor.Devices.iOS
     /// <summary>
     /// Provides a screenshot feed that uses MJPEG to receive its data.
     /// </summary>
-    internal class MjpegScreenshotFeed : IRawScreenshotFeed
+    internal partial class MjpegScreenshotFeed : IRawScreenshotFeed
     {
         /// <summary>
         /// Disposed by this feed's Dispose even though it is passed in from outside.
