@@ -71,6 +71,21 @@ namespace Dalrilor.iOS.CodeSigning
         public IIpaPackage Package { get; }
 
         /// <summary>
+        /// Gets the header of the super blob; set by <see cref="ReadSignature"/>.
+        /// </summary>
+        public SuperBlobHeader Header { get; private set; }
+
+        /// <summary>
+        /// Gets the index entries of the super blob, in file order; set by <see cref="ReadSignature"/>.
+        /// </summary>
+        public IList<BlobIndex> CodeSignIndices { get; } = new List<BlobIndex>();
+
+        /// <summary>
+        /// Gets the blobs of the signature by slot.
+        /// </summary>
+        public IDictionary<CodeSlotNumber, byte[]> CodeSignDataBySlot => this.blobsBySlot.ToDictionary(b => (CodeSlotNumber)b.Key, b => b.Value);
+
+        /// <summary>
         /// Gets the offset up to which the image is covered by the code hashes: the start of the
         /// signature.
         /// </summary>
@@ -95,11 +110,14 @@ namespace Dalrilor.iOS.CodeSigning
 
             uint count = ReadUInt32(signature, 8);
             this.blobsBySlot.Clear();
+            this.Header = new SuperBlobHeader() { Magic = SuperBlobMagic, Length = ReadUInt32(signature, 4), Count = count };
+            this.CodeSignIndices.Clear();
 
             for (int i = 0; i < count; i++)
             {
                 uint slot = ReadUInt32(signature, 12 + (8 * i));
                 int offset = (int)ReadUInt32(signature, 16 + (8 * i));
+                this.CodeSignIndices.Add(new BlobIndex() { Type = (CodeSlotNumber)slot, Offset = (uint)offset });
 
                 // Each blob starts with its magic number and its length, the header included.
                 int length = (int)ReadUInt32(signature, offset + 4);
@@ -316,6 +334,18 @@ namespace Dalrilor.iOS.CodeSigning
 
             int position = index < 0 ? chain.Count + index : index;
             return position >= 0 && position < chain.Count ? chain[position] : null;
+        }
+
+        /// <summary>
+        /// Gets the CMS signature of the signature.
+        /// </summary>
+        /// <returns>
+        /// The signature, or <c>null</c> if the signature has none.
+        /// </returns>
+        public Org.BouncyCastle.Cms.CmsSignedData GetEmbeddedSignature()
+        {
+            byte[] blob = this.GetBlob(CodeSlotNumber.BlobWrapper);
+            return blob == null || blob.Length <= 8 ? null : new Org.BouncyCastle.Cms.CmsSignedData(blob.Skip(8).ToArray());
         }
 
         /// <summary>

@@ -7,11 +7,15 @@ namespace Dalrilor.iOS.Mach
     /// Eight bytes with no padding, matching the start of every load command on disk.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 4)]
-    struct LoadCommandHeader
+    struct LoadCommandHeader : ICommand
     {
         [MarshalAs(UnmanagedType.U4)]
         public LoadCommandType CommandType;
         [MarshalAs(UnmanagedType.U4)]
         public uint CommandSize;
+
+        LoadCommandType ICommand.CommandType { get => this.CommandType; set => this.CommandType = value; }
+
+        uint ICommand.CommandSize { get => this.CommandSize; set => this.CommandSize = value; }
     }
 }

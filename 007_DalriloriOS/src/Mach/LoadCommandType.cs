@@ -33,6 +33,7 @@ namespace Dalrilor.iOS.Mach
         DYSYMTAB = 0xb,
         LOAD_DYLIB = 0xc,
         ID_DYLIB = 0xd,
+        IdDynamicLibrary = ID_DYLIB,
         LOAD_DYLINKER = 0xe,
         ID_DYLINKER = 0xf,
         PREBOUND_DYLIB = 0x10,

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace Dalrilor.iOS.Mach
 {
@@ -10,6 +11,65 @@ namespace Dalrilor.iOS.Mach
     /// </summary>
     public class MachFatObject
     {
+        /// <summary>
+        /// The architecture and offset of each slice, in the order of the fat header.
+        /// </summary>
+        private readonly List<Tuple<CpuArchitecture, long>> slices = new List<Tuple<CpuArchitecture, long>>();
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="MachFatObject"/> class by reading the fat
+        /// header of a file.
+        /// </summary>
+        /// <param name="stream">
+        /// A seekable stream that holds a fat file.
+        /// </param>
+        public MachFatObject(Stream stream)
+        {
+            if (!IsMachFatObject(stream))
+            {
+                throw new InvalidDataException("The stream does not contain a fat Mach-O file.");
+            }
+
+            // The fat header and its architecture table are big-endian.
+            stream.Position = 4;
+            uint count = ReadBigEndianUInt32(stream);
+
+            for (uint i = 0; i < count; i++)
+            {
+                CpuType cpuType = (CpuType)ReadBigEndianUInt32(stream);
+                CpuSubType cpuSubType = (CpuSubType)(ReadBigEndianUInt32(stream) & 0x00ffffff);
+                long offset = ReadBigEndianUInt32(stream);
+                ReadBigEndianUInt32(stream); // size
+                ReadBigEndianUInt32(stream); // alignment
+                this.slices.Add(Tuple.Create(new CpuArchitecture() { CpuType = cpuType, CpuSubType = cpuSubType }, offset));
+            }
+        }
+
+        /// <summary>
+        /// Gets the architectures of the slices, in the order of the fat header.
+        /// </summary>
+        public IEnumerable<ICpuArchitecture> Architectures => this.slices.Select(s => s.Item1);
+
+        /// <summary>
+        /// Gets a value indicating whether a file is a fat file.
+        /// </summary>
+        /// <param name="stream">
+        /// A seekable stream that holds the file.
+        /// </param>
+        /// <returns>
+        /// <see langword="true"/> if the file starts with the fat magic number.
+        /// </returns>
+        public static bool IsMachFatObject(Stream stream)
+        {
+            if (stream == null)
+            {
+                throw new ArgumentNullException(nameof(stream));
+            }
+
+            stream.Position = 0;
+            return ReadBigEndianUInt32(stream) == (uint)MachMagic.FatMagic;
+        }
+
         /// <summary>
         /// Calls an action for the first image of a file.
         /// </summary>
@@ -62,10 +122,8 @@ namespace Dalrilor.iOS.Mach
             }
 
             List<T> results = new List<T>();
-            stream.Position = 0;
-            uint magic = ReadBigEndianUInt32(stream);
 
-            if (magic != (uint)MachMagic.FatMagic)
+            if (!IsMachFatObject(stream))
             {
                 // A thin file: the architecture comes from the image header.
                 MachObject mach = new MachObject(stream, 0);
@@ -74,21 +132,7 @@ namespace Dalrilor.iOS.Mach
                 return results;
             }
 
-            // The fat header and its architecture table are big-endian.
-            uint count = ReadBigEndianUInt32(stream);
-            var slices = new List<Tuple<CpuArchitecture, long>>();
-
-            for (uint i = 0; i < count; i++)
-            {
-                CpuType cpuType = (CpuType)ReadBigEndianUInt32(stream);
-                CpuSubType cpuSubType = (CpuSubType)(ReadBigEndianUInt32(stream) & 0x00ffffff);
-                long offset = ReadBigEndianUInt32(stream);
-                ReadBigEndianUInt32(stream); // size
-                ReadBigEndianUInt32(stream); // alignment
-                slices.Add(Tuple.Create(new CpuArchitecture() { CpuType = cpuType, CpuSubType = cpuSubType }, offset));
-            }
-
-            foreach (var slice in slices)
+            foreach (var slice in new MachFatObject(stream).slices)
             {
                 MachObject mach = new MachObject(stream, slice.Item2);
                 results.Add(func(slice.Item1, mach));

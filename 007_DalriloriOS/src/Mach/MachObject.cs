@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text;
 
 namespace Dalrilor.iOS.Mach
 {
@@ -19,6 +22,7 @@ namespace Dalrilor.iOS.Mach
         private bool is64Bit;
         private long codeSignaturePosition;
         private long linkeditPosition;
+        private readonly Dictionary<SegmentCommand, IList<ISection>> sections = new Dictionary<SegmentCommand, IList<ISection>>();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="MachObject"/> class.
@@ -45,6 +49,11 @@ namespace Dalrilor.iOS.Mach
         /// set by <see cref="ReadHeader"/>.
         /// </summary>
         public LinkeditDataCommand? CodeSignature { get; private set; }
+
+        /// <summary>
+        /// Gets the load commands of the image, in file order; set by <see cref="ReadHeader"/>.
+        /// </summary>
+        public IList<ICommand> Commands { get; private set; } = new List<ICommand>();
 
         /// <summary>
         /// Reads the header and the load commands of the image.
@@ -92,6 +101,8 @@ namespace Dalrilor.iOS.Mach
             this.is64Bit = is64Bit;
             this.CodeSignature = null;
             this.linkeditPosition = -1;
+            this.Commands = new List<ICommand>();
+            this.sections.Clear();
             for (uint i = 0; i < this.Header.NumberOfCommands; i++)
             {
                 long commandStart = this.stream.Position;
@@ -121,8 +132,24 @@ namespace Dalrilor.iOS.Mach
                     };
                 }
 
+                this.stream.Position = commandStart + 8;
+                this.Commands.Add(this.ReadCommand(commandType, commandSize, commandStart));
                 this.stream.Position = commandStart + commandSize;
             }
+        }
+
+        /// <summary>
+        /// Gets the sections of a segment command of this image.
+        /// </summary>
+        /// <param name="segment">
+        /// A segment command from <see cref="Commands"/>.
+        /// </param>
+        /// <returns>
+        /// The sections, in file order.
+        /// </returns>
+        public IEnumerable<ISection> GetSections(SegmentCommand segment)
+        {
+            return this.sections.TryGetValue(segment, out IList<ISection> result) ? result : Enumerable.Empty<ISection>();
         }
 
         /// <summary>
@@ -203,6 +230,108 @@ namespace Dalrilor.iOS.Mach
             {
                 this.stream.SetLength((long)newCommand.DataOffset + size);
             }
+        }
+
+        /// <summary>
+        /// Reads the rest of a load command, after its type and size.
+        /// </summary>
+        private ICommand ReadCommand(LoadCommandType commandType, uint commandSize, long commandStart)
+        {
+            switch (commandType)
+            {
+                case LoadCommandType.SEGMENT:
+                case LoadCommandType.SEGMENT_64:
+                    return this.ReadSegment(commandType, commandSize);
+
+                case LoadCommandType.ID_DYLIB:
+                case LoadCommandType.LOAD_DYLIB:
+                case LoadCommandType.LOAD_WEAK_DYLIB:
+                case LoadCommandType.REEXPORT_DYLIB:
+                case LoadCommandType.LAZY_LOAD_DYLIB:
+                case LoadCommandType.LOAD_UPWARD_DYLIB:
+                    var dylib = new DylibCommand()
+                    {
+                        CommandType = commandType,
+                        CommandSize = commandSize,
+                        NameOffset = this.ReadUInt32(),
+                        Timestamp = this.ReadUInt32(),
+                        CurrentVersion = this.ReadUInt32(),
+                        CompatibilityVersion = this.ReadUInt32(),
+                    };
+
+                    // The name is zero-terminated and padded to the end of the command.
+                    this.stream.Position = commandStart + dylib.NameOffset;
+                    string name = Encoding.UTF8.GetString(this.ReadBytes((int)(commandSize - Math.Min(dylib.NameOffset, commandSize))));
+                    return new DylibCommandExt() { Value = dylib, Name = name.Split('\0')[0] };
+
+                case LoadCommandType.CODE_SIGNATURE:
+                case LoadCommandType.SEGMENT_SPLIT_INFO:
+                case LoadCommandType.FUNCTION_STARTS:
+                case LoadCommandType.DATA_IN_CODE:
+                case LoadCommandType.DYLIB_CODE_SIGN_DRS:
+                case LoadCommandType.LINKER_OPTIMIZATION_HINT:
+                case LoadCommandType.DYLD_EXPORTS_TRIE:
+                case LoadCommandType.DYLD_CHAINED_FIXUPS:
+                    return new LinkeditDataCommand() { CommandType = commandType, CommandSize = commandSize, DataOffset = this.ReadUInt32(), DataSize = this.ReadUInt32() };
+
+                default:
+                    return new LoadCommandHeader() { CommandType = commandType, CommandSize = commandSize };
+            }
+        }
+
+        /// <summary>
+        /// Reads a segment command and its section records; 64-bit ones have 64-bit addresses and
+        /// sizes, and one reserved word more per section.
+        /// </summary>
+        private SegmentCommand ReadSegment(LoadCommandType commandType, uint commandSize)
+        {
+            bool is64Bit = commandType == LoadCommandType.SEGMENT_64;
+            var segment = new SegmentCommand()
+            {
+                CommandType = commandType,
+                CommandSize = commandSize,
+                SegmentName = this.ReadName(),
+                VmAddress = this.ReadWord(is64Bit),
+                VmSize = this.ReadWord(is64Bit),
+                DataOffset = this.ReadWord(is64Bit),
+                DataSize = this.ReadWord(is64Bit),
+                MaxProtection = (VmProtection)this.ReadUInt32(),
+                InitialProtection = (VmProtection)this.ReadUInt32(),
+                NumberOfSections = this.ReadUInt32(),
+                Flags = this.ReadUInt32(),
+            };
+
+            var sections = new List<ISection>();
+            for (uint i = 0; i < segment.NumberOfSections; i++)
+            {
+                var section = new Section()
+                {
+                    SectionName = this.ReadName(),
+                    SegmentName = this.ReadName(),
+                    Address = this.ReadWord(is64Bit),
+                    Size = this.ReadWord(is64Bit),
+                    Offset = this.ReadUInt32(),
+                };
+
+                // Alignment, relocation offset and count.
+                this.ReadBytes(12);
+                section.Flags = (SectionFlags)this.ReadUInt32();
+                this.ReadBytes(is64Bit ? 12 : 8);
+                sections.Add(section);
+            }
+
+            this.sections[segment] = sections;
+            return segment;
+        }
+
+        private string ReadName()
+        {
+            return Encoding.ASCII.GetString(this.ReadBytes(16)).Split('\0')[0];
+        }
+
+        private ulong ReadWord(bool is64Bit)
+        {
+            return is64Bit ? this.ReadUInt64() : this.ReadUInt32();
         }
 
         private void WriteField(ulong value)

@@ -41,6 +41,12 @@ namespace Dalrilor.Common.Zip
         /// The name the code-signing code uses for an entry read whole into memory; the same as
         /// <see cref="Seekable"/>.
         /// </summary>
-        LoadData = Seekable
+        LoadData = Seekable,
+
+        /// <summary>
+        /// The name the iOS package dumper uses for an entry it reads as a Mach-O file, which it
+        /// seeks in; the same as <see cref="Seekable"/>.
+        /// </summary>
+        BestCompression = Seekable
     }
 }
