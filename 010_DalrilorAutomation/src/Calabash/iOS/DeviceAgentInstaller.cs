@@ -20,6 +20,7 @@ using Dalrilor.Primitives;
 using Dalrilor.Runtime;
 using Dalrilor.Runtime.iOS;
 using Dalrilor.Vnc.iOS;
+using Dalrilor.iOS.Instruments.XcuiTest;
 
 namespace Dalrilor.Automation.Calabash.iOS
 {
@@ -223,7 +224,7 @@ namespace Dalrilor.Automation.Calabash.iOS
                             fileName,
                             async (stream) =>
                             {
-                                using (IIpaPackage package = this.ipaPackageFactory.Open(stream, true))
+                                using (IIpaPackage package = (IIpaPackage)this.ipaPackageFactory.Open(stream, true))
                                 {
                                     cacheVersion = package.GetTestPackageBuild();
                                     cacheProvisioningProfileId = package.GetProvisioningProfileId();
@@ -262,7 +263,7 @@ namespace Dalrilor.Automation.Calabash.iOS
 
                                 // Sign the test server.
                                 stream.Position = 0;
-                                using (IIpaPackage package = this.ipaPackageFactory.Open(stream, false))
+                                using (IIpaPackage package = (IIpaPackage)this.ipaPackageFactory.Open(stream, false))
                                 {
                                     var signingSettings = new OrchestrationSettings
                                     {
@@ -491,7 +492,7 @@ namespace Dalrilor.Automation.Calabash.iOS
             AppleVersion xctestVersion;
 
             using (Stream webDriverAgentIpa = WebDriverAgent.Resources.WebDriverAgent)
-            using (IIpaPackage package = this.ipaPackageFactory.Open(webDriverAgentIpa, true))
+            using (IIpaPackage package = (IIpaPackage)this.ipaPackageFactory.Open(webDriverAgentIpa, true))
             {
                 testBundleIdentifier = package.AppId;
 

@@ -7,6 +7,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Dalrilor.iOS.Instruments.Archives;
+using Dalrilor.iOS.Instruments.Dtx;
 
 namespace Dalrilor.Devices.iOS.Instruments
 {
@@ -245,6 +247,20 @@ namespace Dalrilor.Devices.iOS.Instruments
         /// in the <see cref="DtxMessage.PayloadObject"/> and <see cref="DtxMessage.AuxiliaryObjects"/> lists.
         /// </summary>
         public NSKeyedArchiveOrder KeyedArchiveOrder { get; set; }
+
+        /// <summary>
+        /// Gets the factory used to create loggers for this dispatcher.
+        /// </summary>
+        public ILoggerFactory LoggerFactory { get; } = Microsoft.Extensions.Logging.Abstractions.NullLoggerFactory.Instance;
+
+        /// <summary>
+        /// Closes the streams the dispatcher reads from and writes to.
+        /// </summary>
+        public void Dispose()
+        {
+            this.Reader.Dispose();
+            this.Writer.Dispose();
+        }
 
         /// <summary>
         /// Gets the <see cref="DtxReader"/> that <see cref="Dispatcher"/> uses to read <see cref="DtxMessage"/> objects.

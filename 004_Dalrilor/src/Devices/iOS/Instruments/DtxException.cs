@@ -1,6 +1,7 @@
 using Claunia.PropertyList;
 using System;
 using System.Collections.Generic;
+using Dalrilor.iOS.Instruments.Archives;
 
 namespace Dalrilor.Devices.iOS.Instruments
 {

@@ -3,6 +3,8 @@ using System;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Threading;
+using Dalrilor.iOS.Instruments.Dtx;
+using Dalrilor.iOS.Instruments.Archives;
 
 namespace Dalrilor.Devices.iOS.Instruments
 {

@@ -7,7 +7,7 @@ namespace Dalrilor.Devices.iOS.Instruments
     /// Keys from the device's hardware dictionary are mapped to these properties by the names in
     /// the attributes.
     /// </summary>
-    internal class HardwareInformation
+    public class HardwareInformation
     {
         /// <summary>
         /// Gets or sets the number of physical CPUs.

@@ -8,6 +8,10 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using Dalrilor.iOS.Instruments.Channels;
+using Dalrilor.iOS.Instruments.Channels.ApplicationListing;
+using Dalrilor.iOS.Instruments.Channels.DeviceInfo;
+using Dalrilor.iOS.Instruments.Dtx;
 
 namespace Dalrilor.Devices.iOS.Instruments
 {

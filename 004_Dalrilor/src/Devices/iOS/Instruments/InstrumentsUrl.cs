@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Dalrilor.iOS.Instruments.Archives;
 
 namespace Dalrilor.Devices.iOS.Instruments
 {

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Dalrilor.iOS.Instruments.Channels.MobileNotifications;
 
 namespace Dalrilor.Devices.iOS.Instruments
 {

@@ -3,6 +3,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Dalrilor.iOS.Instruments.Managed;
 using Dalrilor.iOS.Instruments.Managed.Afc;
 using Dalrilor.iOS.Instruments.Tracing;
+using Dalrilor.iOS.Instruments.XcuiTest;
 using Dalrilor.iOS.Instruments.Managed.SpringBoardServices;
 using Dalrilor.iOS.Instruments.Managed.DiagnosticsRelay;
 using Dalrilor.iOS.Instruments.Managed.HouseArrest;

@@ -181,7 +181,7 @@ namespace Dalrilor.Devices.iOS.Webkit
 
                 if (propertyValue != null)
                 {
-                    result.Add(GetKey(property), ToPlainValue(propertyValue));
+                    result.Add(GetKey(property), property.GetCustomAttribute<MapperPropertyAttribute>()?.SerializeAsIs == true ? propertyValue : ToPlainValue(propertyValue));
                 }
             }
 

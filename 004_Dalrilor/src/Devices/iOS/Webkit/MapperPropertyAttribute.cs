@@ -49,5 +49,12 @@ namespace Dalrilor.Devices.iOS.Webkit
         /// order follow the ordered ones.
         /// </summary>
         public int Order { get; set; } = int.MaxValue;
+
+        /// <summary>
+        /// Gets or sets a value indicating whether <see cref="Mapper.ToDictionary(object, bool)"/>
+        /// writes the value of the property as it is, without converting it to plain values (so an
+        /// archivable collection keeps its own type).
+        /// </summary>
+        public bool SerializeAsIs { get; set; }
     }
 }

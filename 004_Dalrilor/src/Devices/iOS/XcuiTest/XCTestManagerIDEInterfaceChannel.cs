@@ -9,6 +9,12 @@ using System.Drawing;
 using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
+using Dalrilor.iOS.Instruments.Archives;
+using Dalrilor.iOS.Instruments.Channels;
+using Dalrilor.iOS.Instruments.Channels.XCTestManagerIDEInterface;
+using Dalrilor.iOS.Instruments.Channels.ProcessControl;
+using Dalrilor.iOS.Instruments.XcuiTest;
+using Dalrilor.iOS.Instruments.Dtx;
 
 namespace Dalrilor.Devices.iOS.XcuiTest
 {

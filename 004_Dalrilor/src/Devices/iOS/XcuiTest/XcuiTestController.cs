@@ -6,6 +6,12 @@ namespace Dalrilor.Devices.iOS.XcuiTest
     using System.Threading.Tasks;
     using Dalrilor.Devices.iOS.Instruments;
     using Dalrilor.Devices.iOS.Managed;
+    using Dalrilor.iOS.Instruments.Archives;
+    using Dalrilor.iOS.Instruments.Channels;
+    using Dalrilor.iOS.Instruments.Channels.XCTestManagerIDEInterface;
+    using Dalrilor.iOS.Instruments.Channels.ProcessControl;
+    using Dalrilor.iOS.Instruments.XcuiTest;
+    using Dalrilor.iOS.Instruments.Dtx;
 
     /// <summary>
     /// Drives one test-manager session over a single stream; InitiateControlSession must run before

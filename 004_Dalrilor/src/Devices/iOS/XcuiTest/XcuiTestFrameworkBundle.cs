@@ -2,6 +2,7 @@ namespace Dalrilor.Devices.iOS.XcuiTest
 {
     using System;
     using Dalrilor.iOS.Apps;
+    using Dalrilor.iOS.Instruments.XcuiTest;
 
     public class XcuiTestFrameworkBundle
     {

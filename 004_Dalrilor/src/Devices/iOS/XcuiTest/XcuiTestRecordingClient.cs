@@ -5,6 +5,12 @@ namespace Dalrilor.Devices.iOS.XcuiTest
     using System.IO;
     using System.Threading;
     using System.Threading.Tasks;
+    using Dalrilor.iOS.Instruments.Archives;
+    using Dalrilor.iOS.Instruments.Channels;
+    using Dalrilor.iOS.Instruments.Channels.XCTestManagerIDEInterface;
+    using Dalrilor.iOS.Instruments.Channels.ProcessControl;
+    using Dalrilor.iOS.Instruments.XcuiTest;
+    using Dalrilor.iOS.Instruments.Dtx;
 
     /// <summary>
     /// Records user interaction events from a process through the test manager service; the stream

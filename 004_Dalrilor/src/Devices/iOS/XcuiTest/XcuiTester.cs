@@ -1,20 +1,16 @@
-using Kaponata;
-using Kaponata.iOS;
-using Kaponata.iOS.Afc;
-using Kaponata.iOS.DependencyInjection;
-using Kaponata.iOS.HouseArrest;
-using Kaponata.iOS.InstallationProxy;
-using Kaponata.iOS.Lockdown;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
+using Dalrilor.Devices.iOS.Managed;
+using Dalrilor.iOS.Instruments.Managed.HouseArrest;
+using Dalrilor.iOS.Instruments.Managed.InstallationProxy;
 using Dalrilor.iOS;
 using Dalrilor.iOS.Instruments.Archives;
 using Dalrilor.iOS.Instruments.Channels.ProcessControl;
 using Dalrilor.iOS.Instruments.Channels.XCTestManagerIDEInterface;
-using Dalrilor.iOS.Instruments.RemoteServer;
 using Dalrilor.iOS.Instruments.XcuiTest;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.CompilerServices;
@@ -46,12 +42,12 @@ namespace Dalrilor.Devices.iOS.XcuiTest
         /// <summary>
         /// The device to run the test on.
         /// </summary>
-        private readonly DeviceServices managedContext;
+        private readonly IManagedContext managedContext;
 
         /// <summary>
         /// Contains information about the xcui test runner.
         /// </summary>
-        private XcuiTestRunner? runner;
+        private IXcuiTestRunner? runner;
 
         /// <summary>
         /// The name of the XCTest module that is running.
@@ -59,15 +55,31 @@ namespace Dalrilor.Devices.iOS.XcuiTest
         private string moduleName;
 
         /// <summary>
+        /// The hook which sends the apps to the background, given to <see cref="Launch"/>.
+        /// </summary>
+        private Func<Task> sendAppsToBackground;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="XcuiTester"/> class, which does not log.
+        /// </summary>
+        /// <param name="managedContext">
+        /// The context through which the services of the device are reached.
+        /// </param>
+        public XcuiTester(IManagedContext managedContext)
+            : this(managedContext, NullLogger<XcuiTester>.Instance)
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="XcuiTester"/> class.
         /// </summary>
         /// <param name="managedContext">
-        /// The device to run the test on.
+        /// The context through which the services of the device are reached.
         /// </param>
         /// <param name="logger">
         /// The logger to use for logging events.
         /// </param>
-        public XcuiTester(DeviceServices managedContext, ILogger<XcuiTester> logger)
+        public XcuiTester(IManagedContext managedContext, ILogger<XcuiTester> logger)
         {
             this.managedContext = managedContext ?? throw new ArgumentNullException(nameof(managedContext));
             this.logger = logger ?? throw new ArgumentNullException(nameof(logger));
@@ -246,6 +258,9 @@ namespace Dalrilor.Devices.iOS.XcuiTest
         /// <param name="onXcuiTaskCreated">
         /// Returns the <see cref="Task"/> that runs the UI tests.
         /// </param>
+        /// <param name="sendAppsToBackground">
+        /// Sends the apps to the background, when the agent fails to background itself.
+        /// </param>
         /// <param name="cancellationToken">
         /// A <see cref="CancellationToken"/> which can be used to cancel the right.
         /// </param>
@@ -281,8 +296,10 @@ namespace Dalrilor.Devices.iOS.XcuiTest
         /// and ready to accept incoming commands.
         /// </para>
         /// </remarks>
-        public virtual async Task<Task> Launch(string testBundleIdentifier, string testModuleName, AppleVersion xctestVersion, Version iosVersion, string deviceId, Dictionary<string, object> customConfiguration, Dictionary<string, object> customEnvironment, int xcuiTestPlanTimeout, Action<string> progress, Action<Task> onXcuiTaskCreated, CancellationToken cancellationToken)
+        public virtual async Task<Task> Launch(string testBundleIdentifier, string testModuleName, AppleVersion xctestVersion, Version iosVersion, string deviceId, Dictionary<string, object> customConfiguration, Dictionary<string, object> customEnvironment, int xcuiTestPlanTimeout, Action<string> progress, Action<Task> onXcuiTaskCreated, Func<Task> sendAppsToBackground, CancellationToken cancellationToken)
         {
+            this.sendAppsToBackground = sendAppsToBackground;
+
             // The four completion sources and their handlers are wired up before Run is started,
             // so that an event raised early in the run is not missed.
             TaskCompletionSource testPlanStarted = new TaskCompletionSource();
@@ -429,9 +446,9 @@ namespace Dalrilor.Devices.iOS.XcuiTest
             this.logger.LogInformation($"Using XCTest version {xctestVersion} on iOS version {iosVersion}, test configuration format {testConfigurationFormat} and protocol version {protocolVersion}");
 
             InstalledApp app;
-            using (var installationProxy = await this.managedContext.StartServiceAsync<InstallationProxyClient>(cancellationToken).ConfigureAwait(false))
+            using (var installationProxy = await this.managedContext.ConnectToInstallationProxy(deviceId, cancellationToken).ConfigureAwait(false))
             {
-                var apps = await installationProxy.GetInstalledApps(new System.Collections.ObjectModel.Collection<string>() { bundleIdentifier }, cancellationToken).ConfigureAwait(false);
+                var apps = await installationProxy.GetInstalledApps(new Collection<string>() { bundleIdentifier }, cancellationToken).ConfigureAwait(false);
 
                 // Only the requested bundle is queried, so a missing key means the app is not
                 // installed.
@@ -451,7 +468,7 @@ namespace Dalrilor.Devices.iOS.XcuiTest
                 // iOS 12 has moved the location where the xctestconfiguration is stored. When it was
                 // stored in /tmp, iOS 12 devices would complain that they were not allowed to access
                 // the /tmp directory.
-                using var houseArrest = await this.managedContext.StartServiceAsync<HouseArrestClient>(cancellationToken).ConfigureAwait(false);
+                using var houseArrest = await this.managedContext.ConnectToHouseArrest(deviceId, cancellationToken).ConfigureAwait(false);
                 using var ms = new MemoryStream();
 
                 using var client = await houseArrest.OpenAppStorage(bundleIdentifier, cancellationToken).ConfigureAwait(false);
@@ -531,7 +548,18 @@ namespace Dalrilor.Devices.iOS.XcuiTest
                 // /tmp/Foo-<GUID in upper case>.xctestconfiguration.
                 testConfigurationFileName = $"/tmp/{testModuleName}-{xctestSessionIdentifier.ToString().ToUpper()}.xctestconfiguration";
 
-                await client.UploadFile(ms, testConfigurationFileName, progress: null, cancellationToken: cancellationToken).ConfigureAwait(false);
+                // The AFC client uploads from a file, so the configuration goes through a
+                // temporary file.
+                string localConfigurationFileName = Path.GetTempFileName();
+                try
+                {
+                    File.WriteAllBytes(localConfigurationFileName, ms.ToArray());
+                    await client.UploadFile(localConfigurationFileName, testConfigurationFileName, progress: null, cancellationToken: cancellationToken).ConfigureAwait(false);
+                }
+                finally
+                {
+                    File.Delete(localConfigurationFileName);
+                }
 
                 using var stream = new MemoryStream();
 
@@ -601,36 +629,26 @@ namespace Dalrilor.Devices.iOS.XcuiTest
         {
             this.logger.LogInformation($"Starting an Xcode UI Test on device {udid}");
 
-            var muxerClient = this.managedContext.ServiceProvider.GetService<Kaponata.iOS.Muxer.MuxerClient>();
+            using IMuxerDeviceClient muxerClient = this.managedContext.CreateMuxerDeviceClient();
 
             // The device is looked up first, so that an unknown udid fails before any service is
             // started.
-            await muxerClient.GetDeviceAsync(udid, cancellationToken).ConfigureAwait(false);
+            MuxerDevice device = await muxerClient.GetDevice(udid, cancellationToken).ConfigureAwait(false);
 
             AppleVersion? iosVersion = null;
-            LockdownClient lockdownClient = await this.managedContext.StartServiceAsync<LockdownClient>(cancellationToken).ConfigureAwait(false);
 
-            try
+            // The lockdown client is disposed even when the session or version query throws.
+            using (ILockdownClient lockdownClient = await this.managedContext.ConnectToLockdown(device, cancellationToken).ConfigureAwait(false))
             {
                 // Reading the build version requires a lockdown session with the pairing record.
                 // The session is stopped again once the version has been read.
-                var info = await lockdownClient.StartSessionAsync(this.managedContext.Context.PairingRecord, cancellationToken).ConfigureAwait(false);
-                string buildVersion = await lockdownClient.GetBuildVersionAsync(cancellationToken).ConfigureAwait(false);
+                await lockdownClient.StartSession(cancellationToken).ConfigureAwait(false);
+                string buildVersion = await lockdownClient.GetBuildVersion(cancellationToken).ConfigureAwait(false);
                 // From here on, the iOS version comes from the device's build version rather than
                 // from the caller.
                 iosVersion = AppleVersion.Parse(buildVersion);
-                await lockdownClient.StopSessionAsync(info.SessionID, cancellationToken).ConfigureAwait(false);
+                await lockdownClient.StopSession(cancellationToken).ConfigureAwait(false);
             }
-            finally
-            {
-                // The lockdown client is disposed even when the session or version query throws.
-                if (lockdownClient != null)
-                {
-                    await lockdownClient.DisposeAsync();
-                }
-            }
-
-            using RemoteServerClient remoteServerClient = await this.managedContext.StartServiceAsync<RemoteServerClient>(cancellationToken).ConfigureAwait(false);
 
             // When we kill the test process,
             // We need to avoid killing the other test processes as well.
@@ -641,7 +659,7 @@ namespace Dalrilor.Devices.iOS.XcuiTest
                 "com.apple.test.WebDriverAgentRunner-Runner",
                 WebDriverAgentXcuiTestBundle
             };
-            using XcuiTestRunner runner = new XcuiTestRunner(remoteServerClient, knownXcuitBundleIdsComputed);
+            using IXcuiTestRunner runner = await XcuiTestRunner.Create(muxerClient, device, iosVersion, xctestVersion, knownXcuitBundleIdsComputed, cancellationToken).ConfigureAwait(false);
             await this.RunInner(xctestSessionIdentifier, clientId, clientName, udid, iosVersion, xctestVersion, protocolVersion, app, testModuleName, testConfigurationPath, customConfiguration, customEnvironment, waitForExit, runner, cancellationToken).ConfigureAwait(false);
         }
 
@@ -673,11 +691,14 @@ namespace Dalrilor.Devices.iOS.XcuiTest
         /// </returns>
         public async Task SendAppsToBackground(CancellationToken cancellationToken)
         {
-            var remoteServerClient = await managedContext.StartServiceAsync<RemoteServerClient>(cancellationToken).ConfigureAwait(false);
-            var processControl = await remoteServerClient.GetProcessControlAsync().ConfigureAwait(false);
-            // A fresh remote server connection is opened for each call to send the apps to the
-            // background.
-            await processControl.SendToBackground().ConfigureAwait(false);
+            // The hook given to Launch does the work, for example by starting another app.
+            if (this.sendAppsToBackground == null)
+            {
+                throw new InvalidOperationException("No way to send the apps to the background was given to Launch.");
+            }
+
+            cancellationToken.ThrowIfCancellationRequested();
+            await this.sendAppsToBackground().ConfigureAwait(false);
         }
 
         /// <summary>
@@ -734,7 +755,7 @@ namespace Dalrilor.Devices.iOS.XcuiTest
         /// <returns>
         /// A <see cref="Task"/> which represents the asynchronous operation.
         /// </returns>
-        public virtual async Task RunInner(Guid xctestSessionIdentifier, string clientId, string clientName, string udid, AppleVersion iosVersion, AppleVersion xctestVersion, int protocolVersion, InstalledApp testBundle, string testModuleName, string testConfigurationPath, Dictionary<string, object> customConfiguration, Dictionary<string, object> customEnvironment, bool waitForExit, XcuiTestRunner runner, CancellationToken cancellationToken)
+        public virtual async Task RunInner(Guid xctestSessionIdentifier, string clientId, string clientName, string udid, AppleVersion iosVersion, AppleVersion xctestVersion, int protocolVersion, InstalledApp testBundle, string testModuleName, string testConfigurationPath, Dictionary<string, object> customConfiguration, Dictionary<string, object> customEnvironment, bool waitForExit, IXcuiTestRunner runner, CancellationToken cancellationToken)
         {
             if (runner == null)
             {
@@ -757,13 +778,11 @@ namespace Dalrilor.Devices.iOS.XcuiTest
 
             this.logger.LogInformation($"Connecting the controller for device {udid}");
 
-            using (XcuiTestClient client = await this.managedContext.StartServiceAsync<XcuiTestClient>(cancellationToken))
-            using (XcuiTestController controller = await this.managedContext.StartServiceAsync<XcuiTestController>(cancellationToken))
+            // This instance is the sink of both, registered before any session starts, so that
+            // no callbacks are lost.
+            using (IXcuiTestClient client = await this.managedContext.ConnectToXcuiTestClient(udid, iosVersion, xctestVersion, this, cancellationToken).ConfigureAwait(false))
+            using (IXcuiTestController controller = await this.managedContext.ConnectToXcuiTestController(udid, iosVersion, xctestVersion, this, cancellationToken).ConfigureAwait(false))
             {
-                // Registering this instance as sink must happen before any session starts, so that
-                // no callbacks are lost.
-                client.XcuiTestClientEventSink = this;
-                controller.XcuiTestControllerEventSink = this;
 
                 this.logger.LogDebug($"Connected the controller and client for device {udid}");
 
@@ -846,8 +865,8 @@ namespace Dalrilor.Devices.iOS.XcuiTest
                 {
                     // Wait for the tests to finish
                     await Task.WhenAll(
-                        client.XCTestManagerIDEInterfaceChannel.WaitForClosing(cancellationToken),
-                        controller.XCTestManagerIDEInterfaceChannel.WaitForClosing(cancellationToken),
+                        client.ReadProgress(cancellationToken),
+                        controller.ReadProgress(cancellationToken),
                         this.Run(runner, protocolVersion, cancellationToken)
                         );
                 }
@@ -866,7 +885,7 @@ namespace Dalrilor.Devices.iOS.XcuiTest
         /// Runs tests on the device.
         /// </summary>
         /// <param name="runner">
-        /// Defines the <see cref="XcuiTestRunner"/> who is running the test.
+        /// Defines the <see cref="IXcuiTestRunner"/> who is running the test.
         /// </param>
         /// <param name="protocolVersion">
         /// Defines the protocol version to use.
@@ -878,7 +897,7 @@ namespace Dalrilor.Devices.iOS.XcuiTest
         /// <returns>
         /// A <see cref="Task"/> which represents the asynchronous operation.
         /// </returns>
-        public virtual async Task Run(XcuiTestRunner runner, int protocolVersion, CancellationToken cancellationToken)
+        public virtual async Task Run(IXcuiTestRunner runner, int protocolVersion, CancellationToken cancellationToken)
         {
             // Stop relies on this field, so Stop can only be called after this method has been
             // entered.

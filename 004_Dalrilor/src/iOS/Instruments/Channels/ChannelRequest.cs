@@ -8,7 +8,7 @@ namespace Dalrilor.iOS.Instruments.Channels
         /// <summary>
         /// Gets or sets the code of the channel.
         /// </summary>
-        public uint ChannelCode { get; set; }
+        public int ChannelCode { get; set; }
         /// <summary>
         /// Not set by the constructor, so it can be null.
         /// </summary>

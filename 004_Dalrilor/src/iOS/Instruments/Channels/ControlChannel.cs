@@ -1,9 +1,7 @@
 using Claunia.PropertyList;
 using Dalrilor.iOS.Instruments.Archives;
 using Dalrilor.iOS.Instruments.Dtx;
-using Dalrilor.iOS.Instruments.RemoteServer;
-using Microsoft;
-using Microsoft.Extensions.Logging;
+using Dalrilor.Devices.iOS.Instruments;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -21,51 +19,28 @@ namespace Dalrilor.iOS.Instruments.Channels
     /// capabilities that we support (such as concurrency, which
     /// we ignore), and which other channels are available.
     /// </remarks>
-    public class ControlChannel : RemoteServerChannel
+    public class ControlChannel : Channel
     {
-        private readonly ILogger<ControlChannel> logger;
-        private readonly Dictionary<string, int> remoteCapabilities = [];
-        /// <summary>
-        /// Completed at most once, by the first capabilities notification; later notifications
-        /// still update the dictionary but leave this task's result as it was, and the task hands
-        /// out that same dictionary instance.
-        /// </summary>
-        private readonly TaskCompletionSource<Dictionary<string, int>> capabilitiesNotified = new();
-
-        public ControlChannel(RemoteServerDispatcher dispatcher, uint channelId, ILogger<ControlChannel> logger)
-            : base(dispatcher, channelId, logger)
-        {
-            this.logger = logger;
-        }
+        private readonly Dictionary<string, int> remoteCapabilities = new Dictionary<string, int>();
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="ControlChannel"/> class.
+        /// Initializes a new instance of the <see cref="ControlChannel"/> class, on channel 0 of
+        /// the connection.
         /// </summary>
-        /// <remarks>
-        /// This constructor exists only for the sake of unit testing; do not delete.
-        /// </remarks>
-        protected ControlChannel()
+        /// <param name="dispatcher">
+        /// The <see cref="IDispatcher"/> of the connection.
+        /// </param>
+        public ControlChannel(IDispatcher dispatcher)
+            : base(dispatcher, 0)
         {
         }
-
-        /// <summary>
-        /// Gets a task that returns the remote capabilities once they have been
-        /// notified.
-        /// </summary>
-        public virtual Task<Dictionary<string, int>> CapabilitiesNotified => this.capabilitiesNotified.Task;
 
         /// <summary>
         /// Gets a dictionary that contains the capabilities and status codes that we received from the server
-        /// as part of the <see cref="CapabilitiesNotified"/> notification. Only use this property after
-        /// <see cref="CapabilitiesNotified"/> has returned, for example by awaiting this event.
+        /// in its capabilities notification. Only use this property after
+        /// <see cref="ReadNotifyOfPublishedCapabilitiesMessage"/> has returned.
         /// </summary>
         public Dictionary<string, int> RemoteCapabilities => this.remoteCapabilities;
-
-        /// <summary>
-        /// Invoked after the request has been acknowledged; when no callback is set, incoming
-        /// channel requests are acknowledged and then dropped.
-        /// </summary>
-        public virtual Action<ChannelRequest>? RequestChannelCallback { get; set; }
 
         /// <summary>
         /// Notifies the remote endpoint of the capabilities that are supported by the current device.
@@ -80,7 +55,57 @@ namespace Dalrilor.iOS.Instruments.Channels
         /// <returns>
         /// A <see cref="Task"/> which represents the asynchronous operation.
         /// </returns>
-        public virtual Task NotifyOfPublishedCapabilities(DtxCapabilities capabilities, CancellationToken cancellationToken) => this.InvokeAction("_notifyOfPublishedCapabilities:", [capabilities], cancellationToken);
+        public virtual Task NotifyOfPublishedCapabilities(DtxCapabilities capabilities, CancellationToken cancellationToken) => this.InvokeAction("_notifyOfPublishedCapabilities:", cancellationToken, capabilities);
+
+        /// <summary>
+        /// Notifies the remote endpoint of the capabilities of this client: the DTX connection,
+        /// process termination callbacks and, when <paramref name="enableCompression"/> is set,
+        /// block compression.
+        /// </summary>
+        public virtual Task NotifyOfPublishedCapabilities(bool enableCompression, CancellationToken cancellationToken)
+        {
+            var capabilities = new DtxCapabilities()
+            {
+                DtxConnection = 1,
+                ProcessTerminationCallback = 1,
+            };
+
+            if (enableCompression)
+            {
+                capabilities.DtxBlockCompression = 2;
+            }
+
+            return this.NotifyOfPublishedCapabilities(capabilities, cancellationToken);
+        }
+
+        /// <summary>
+        /// Reads the capabilities the remote endpoint publishes, into <see cref="RemoteCapabilities"/>.
+        /// </summary>
+        public async Task<Dictionary<string, int>> ReadNotifyOfPublishedCapabilitiesMessage(CancellationToken cancellationToken)
+        {
+            var request = await this.Dispatcher.ReadMethodInvokeRequest(cancellationToken, (uint)this.ChannelIndex, "_notifyOfPublishedCapabilities:").ConfigureAwait(false);
+            if (request == null)
+            {
+                throw new InstrumentsException("The server unexpectedly closed the connection");
+            }
+
+            this.OnNotifyOfPublishedCapabilities(request.Arguments);
+            return this.remoteCapabilities;
+        }
+
+        /// <summary>
+        /// Reads a channel the remote endpoint opens, and acknowledges it.
+        /// </summary>
+        public async Task<ChannelRequest> ReadRequestChannelMessage(CancellationToken cancellationToken)
+        {
+            var request = await this.Dispatcher.ReadMethodInvokeRequest(cancellationToken, (uint)this.ChannelIndex, "_requestChannelWithCode:identifier:").ConfigureAwait(false);
+            if (request == null)
+            {
+                throw new InstrumentsException("The server unexpectedly closed the connection");
+            }
+
+            return await this.RequestChannel(request, cancellationToken).ConfigureAwait(false);
+        }
 
         /// <summary>
         /// Sets the maximum size of an incoming connection.
@@ -91,18 +116,18 @@ namespace Dalrilor.iOS.Instruments.Channels
         /// <returns>
         /// A <see cref="Task"/> which represents the asynchronous operation.
         /// </returns>
-        public virtual Task SetMaxConnectionEnqueue(CancellationToken cancellationToken) => this.InvokeAction("setMaxConnectionEnqueue:", [8388608], cancellationToken);
+        public virtual Task SetMaxConnectionEnqueue(CancellationToken cancellationToken) => this.InvokeAction("setMaxConnectionEnqueue:", cancellationToken, 8388608);
 
         /// <summary>
-        /// The code is cast to int for the wire, so codes above int.MaxValue go out as negative
-        /// numbers.
+        /// Asks the remote endpoint to open the channel <paramref name="identifier"/> under
+        /// <paramref name="code"/>, and waits for its reply.
         /// </summary>
-        public virtual Task RequestChannel(uint code, string identifier, CancellationToken cancellationToken) => this.Invoke("_requestChannelWithCode:identifier:", [(int)code, identifier], cancellationToken);
+        public virtual Task RequestChannel(int code, string identifier, CancellationToken cancellationToken) => this.InvokeMethod("_requestChannelWithCode:identifier:", cancellationToken, code, identifier);
 
         /// <summary>
         /// Sent as a plain invocation, like RequestChannel, rather than as an action.
         /// </summary>
-        public Task UnregisterChannel(string identifier, CancellationToken cancellationToken) => this.Invoke("_unregisterChannel:", [identifier], cancellationToken);
+        public Task UnregisterChannel(string identifier, CancellationToken cancellationToken) => this.InvokeMethod("_unregisterChannel:", cancellationToken, identifier);
 
         /// <summary>
         /// Lets the remote endpoint know that we don't wish to receive requests over a channel.
@@ -116,7 +141,12 @@ namespace Dalrilor.iOS.Instruments.Channels
         /// <returns>
         /// A <see cref="Task"/> which represents the asynchronous operation.
         /// </returns>
-        public virtual Task ChannelCancelled(uint code, CancellationToken cancellationToken) => this.InvokeAction("_channelCanceled:", [(int)code], cancellationToken);
+        public virtual Task ChannelCancelled(int code, CancellationToken cancellationToken) => this.InvokeAction("_channelCanceled:", cancellationToken, code);
+
+        /// <summary>
+        /// Closes the control channel, and with it the connection.
+        /// </summary>
+        public virtual Task Cancel(CancellationToken cancellationToken) => this.ChannelCancelled(this.ChannelIndex, cancellationToken);
 
         /// <summary>
         /// Returns a value indicating whether a specific capability is present on the remote connection.
@@ -141,66 +171,55 @@ namespace Dalrilor.iOS.Instruments.Channels
         /// </returns>
         public int GetCapabilityVersion(string capability) => this.remoteCapabilities[capability];
 
-        public override void RegisterHandlers()
+        private void OnNotifyOfPublishedCapabilities(IReadOnlyList<object> arguments)
         {
-            this.RegisterHandler("_notifyOfPublishedCapabilities:", this.OnNotifyOfPublishedCapabilities);
-            // This binds the private handler overload taking (uint, Collection<NSObject>,
-            // CancellationToken), not the public RequestChannel that sends a request to the remote
-            // side.
-            this.RegisterHandler("_requestChannelWithCode:identifier:", this.RequestChannel);
-        }
-
-        private Task OnNotifyOfPublishedCapabilities(uint conversationIndex, Collection<NSObject> arguments, CancellationToken cancellationToken)
-        {
-            ArgumentNullException.ThrowIfNull(arguments);
-            // Exactly one argument is expected: the archived capabilities dictionary.
-            Requires.Range(arguments.Count == 1, nameof(arguments));
+            // Exactly one argument is expected: the capabilities dictionary.
+            if (arguments == null || arguments.Count != 1)
+            {
+                throw new ArgumentOutOfRangeException(nameof(arguments));
+            }
 
             // The cast throws InvalidCastException if the payload is not a string-keyed
             // dictionary, and each value below must unbox as an int.
-            var args = (Dictionary<string, object>)NSKeyedUnarchiver.Unarchive(arguments[0]);
+            var args = (Dictionary<string, object>)arguments[0];
 
             // Make sure the capabilities are sorted, for easier log analysis
             foreach (var capability in args.OrderBy((p) => p.Key))
             {
-                this.logger.LogInformation(capability.Key);
-
                 // Indexer assignment lets a repeated key overwrite the earlier version, so a
                 // second notification merges into the dictionary instead of throwing.
-                this.remoteCapabilities[capability.Key] = (int)capability.Value;
+                this.remoteCapabilities[capability.Key] = Convert.ToInt32(capability.Value);
             }
-
-            // TrySetResult rather than SetResult, so a repeated notification does not throw.
-            this.capabilitiesNotified.TrySetResult(this.remoteCapabilities);
-            return Task.CompletedTask;
         }
 
         /// <summary>
         /// Handles a channel request coming from the remote side; the code arrives as an NSNumber
         /// and the identifier as an archived object.
         /// </summary>
-        private async Task RequestChannel(uint conversationIndex, Collection<NSObject> arguments, CancellationToken cancellationToken)
+        private async Task<ChannelRequest> RequestChannel(MethodInvokeRequestReceivedEventArgs request, CancellationToken cancellationToken)
         {
-            ArgumentNullException.ThrowIfNull(arguments);
-            Requires.Range(arguments.Count == 2, nameof(arguments));
+            if (request.Arguments.Count != 2)
+            {
+                throw new ArgumentOutOfRangeException(nameof(request));
+            }
 
             // Acknowledge the request
-            await this.SendAcknowledgement(conversationIndex, cancellationToken).ConfigureAwait(false);
+            await this.SendAcknowledgement(request, cancellationToken).ConfigureAwait(false);
 
             // The acknowledgement has already gone out by this point, so a malformed request still
             // gets acknowledged before the throw.
-            var channelCode = arguments[0] as NSNumber;
-            var identifier = NSKeyedUnarchiver.Unarchive(arguments[1]);
+            var channelCode = request.Arguments[0];
+            var identifier = request.Arguments[1];
             if (channelCode == null || identifier == null)
             {
                 throw new InstrumentsException();
             }
 
-            this.RequestChannelCallback?.Invoke(new ChannelRequest
+            return new ChannelRequest
             {
-                ChannelCode = (uint)channelCode.ToInt(),
-                ChannelIdentifier = identifier.ToString()!,
-            });
+                ChannelCode = Convert.ToInt32(channelCode),
+                ChannelIdentifier = identifier.ToString(),
+            };
         }
     }
 }

@@ -1,5 +1,5 @@
-using Kaponata.iOS;
 using Microsoft.Extensions.Logging;
+using Dalrilor.Devices.iOS;
 using Dalrilor.iOS.Instruments.Archives;
 using Dalrilor.iOS.Instruments.Dtx;
 using System;
@@ -7,7 +7,7 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Dalrilor.iOS.Instruments.Dispatcher
+namespace Dalrilor.Devices.iOS.Instruments
 {
     /// <summary>
     /// Provides the methods to invoke an instrument, the underlying protocol used

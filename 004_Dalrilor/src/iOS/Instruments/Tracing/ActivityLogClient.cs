@@ -10,6 +10,10 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Dalrilor.iOS.Instruments.Archives;
+using Dalrilor.iOS.Instruments.Channels;
+using Dalrilor.iOS.Instruments.Channels.ApplicationListing;
+using Dalrilor.iOS.Instruments.Channels.DeviceInfo;
 
 namespace Dalrilor.iOS.Instruments.Tracing
 {

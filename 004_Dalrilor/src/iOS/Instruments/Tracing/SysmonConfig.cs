@@ -8,6 +8,10 @@ namespace Dalrilor.iOS.Instruments.Tracing
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using Dalrilor.iOS.Instruments.Archives;
+    using Dalrilor.iOS.Instruments.Channels;
+    using Dalrilor.iOS.Instruments.Channels.ApplicationListing;
+    using Dalrilor.iOS.Instruments.Channels.DeviceInfo;
 
     /// <summary>
     /// Represents the configuration object for the DTSysmonTap service. Refer to RemoteInstrumentation.md for more information.

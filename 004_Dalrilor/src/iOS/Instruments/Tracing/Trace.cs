@@ -2,6 +2,10 @@ using Dalrilor.Devices.iOS.Instruments;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Text;
+using Dalrilor.iOS.Instruments.Archives;
+using Dalrilor.iOS.Instruments.Channels;
+using Dalrilor.iOS.Instruments.Channels.ApplicationListing;
+using Dalrilor.iOS.Instruments.Channels.DeviceInfo;
 
 namespace Dalrilor.iOS.Instruments.Tracing
 {

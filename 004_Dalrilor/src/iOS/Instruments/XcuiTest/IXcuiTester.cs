@@ -1,11 +1,10 @@
 using Dalrilor.iOS.Instruments.Channels.XCTestManagerIDEInterface;
-using Dalrilor.iOS.Instruments.Dispatcher;
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Dalrilor.iOS.Instruments.Channels.ProcessControl;
-using Kaponata.iOS;
+using Dalrilor.Devices.iOS;
 
 namespace Dalrilor.iOS.Instruments.XcuiTest
 {
@@ -64,6 +63,7 @@ namespace Dalrilor.iOS.Instruments.XcuiTest
             int xcuiTestPlanTimeout,
             Action<string> progress,
             Action<Task> onXcuiTaskCreated,
+            Func<Task> sendAppsToBackground,
             CancellationToken cancellationToken);
 
         /// <summary>

@@ -1,4 +1,3 @@
-using Dalrilor.iOS.Instruments.Dispatcher;
 
 namespace Dalrilor.iOS.Instruments.XcuiTest
 {

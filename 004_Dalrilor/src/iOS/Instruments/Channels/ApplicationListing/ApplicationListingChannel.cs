@@ -3,8 +3,7 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using System.Threading.Tasks;
 using Dalrilor.iOS.Instruments.Archives;
-using Dalrilor.iOS.Instruments.RemoteServer;
-using Microsoft.Extensions.Logging;
+using Dalrilor.Devices.iOS.Instruments;
 
 namespace Dalrilor.iOS.Instruments.Channels.ApplicationListing
 {
@@ -13,21 +12,17 @@ namespace Dalrilor.iOS.Instruments.Channels.ApplicationListing
     /// <summary>
     /// A channel which lists the applications which are installed on the device.
     /// </summary>
-    public class ApplicationListingChannel : RemoteServerChannel
+    public class ApplicationListingChannel : Channel
     {
-        private readonly ILogger<ApplicationListingChannel> logger;
-
         /// <summary>
         /// Initializes a new instance of the <see cref="ApplicationListingChannel"/> class.
         /// </summary>
         /// <param name="dispatcher">The <see cref="RemoteServerDispatcher"/> which manages this channel.</param>
         /// <param name="channelId">The ID of this channel.</param>
         /// <param name="logger">A logger.</param>
-        public ApplicationListingChannel(RemoteServerDispatcher dispatcher, uint channelId, ILogger<ApplicationListingChannel> logger)
-            : base(dispatcher, channelId, logger)
+        public ApplicationListingChannel(IDispatcher dispatcher, int channelIndex)
+            : base(dispatcher, channelIndex)
         {
-            // Kept separately from the base class so this channel can log under its own category.
-            this.logger = logger;
         }
 
         /// <summary>
@@ -47,8 +42,5 @@ namespace Dalrilor.iOS.Instruments.Channels.ApplicationListing
         }
 
         /// <inheritdoc />
-        public override void RegisterHandlers()
-        {
-        }
     }
 }

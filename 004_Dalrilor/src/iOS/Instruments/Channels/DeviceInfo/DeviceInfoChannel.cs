@@ -1,14 +1,11 @@
 using Claunia.PropertyList;
-using Melanzana.MachO;
-using Microsoft.Extensions.Logging;
-using Microsoft;
 using Dalrilor.iOS.Instruments.Archives;
-using Dalrilor.iOS.Instruments.RemoteServer;
+using Dalrilor.Devices.iOS.Instruments;
+using Dalrilor.Devices.iOS.Webkit;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -17,37 +14,23 @@ namespace Dalrilor.iOS.Instruments.Channels.DeviceInfo
     /// <summary>
     /// Request/response queries for device data; it registers no callbacks.
     /// </summary>
-    public class DeviceInfoChannel : RemoteServerChannel
+    public class DeviceInfoChannel : Channel
     {
-        /// <summary>
-        /// The logger used by this instance.
-        /// </summary>
-        private readonly ILogger<DeviceInfoChannel> logger;
-
         /// <summary>
         /// Initializes a new instance of the <see cref="DeviceInfoChannel"/> class.
         /// </summary>
-        /// <param name="dispatcher">The dispatcher that owns this channel.</param>
-        /// <param name="channelId">The identifier of this channel.</param>
-        public DeviceInfoChannel(RemoteServerDispatcher dispatcher, uint channelId, ILogger<DeviceInfoChannel> logger)
-            : base(dispatcher, channelId, logger)
+        public DeviceInfoChannel(IDispatcher dispatcher, int channelIndex)
+            : base(dispatcher, channelIndex)
         {
-            this.logger = logger;
         }
-
-        protected DeviceInfoChannel() { }
 
         /// <summary>
         /// Queries a list of all running processes along with a number of attributes.
         /// </summary>
-        public virtual async Task<Dictionary<int, Process>> GetRunningProcesses(CancellationToken cancellationToken)
+        public virtual Task<Collection<object>> GetRunningProcesses(CancellationToken cancellationToken)
         {
-            // Duplicate pids in the reply make ToDictionary throw, and a null reply throws as
-            // well, since it is not checked for.
-            return (await this.Invoke<Collection<object>>("runningProcesses", cancellationToken)
-                .ConfigureAwait(false))
-                .Select(v => new Process((Dictionary<string, object>)v))!
-                .ToDictionary(p => p.Pid);
+            // Each entry is a dictionary of process attributes; the caller builds the processes.
+            return this.Invoke<Collection<object>>("runningProcesses", cancellationToken);
         }
 
         /// <summary>
@@ -158,7 +141,7 @@ namespace Dalrilor.iOS.Instruments.Channels.DeviceInfo
             }
 
             // Full qualification keeps this from resolving to the method of the same name.
-            return Channels.DeviceInfo.HardwareInformation.FromDictionary(hwInfo);
+            return Mapper.MapToType<Dalrilor.Devices.iOS.Instruments.HardwareInformation>(hwInfo, true);
         }
 
         public async Task<Dictionary<string, NetworkInterface>?> NetworkInformation(CancellationToken cancellationToken)
@@ -238,13 +221,6 @@ namespace Dalrilor.iOS.Instruments.Channels.DeviceInfo
                 "nameForUID:",
                 new object[] { NSKeyedArchiver.FromObject(uid, null, NSKeyedArchiveOrder.Default) },
                 cancellationToken);
-        }
-
-        /// <summary>
-        /// Register the handlers of this message provider.
-        /// </summary>
-        public override void RegisterHandlers()
-        {
         }
     }
 }

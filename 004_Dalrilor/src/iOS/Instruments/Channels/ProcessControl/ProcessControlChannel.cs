@@ -1,41 +1,46 @@
 using Claunia.PropertyList;
-using Melanzana.MachO;
-using Microsoft.Extensions.Logging;
-using Microsoft;
 using Dalrilor.iOS.Instruments.Archives;
-using Dalrilor.iOS.Instruments.RemoteServer;
+using Dalrilor.iOS.Instruments.Channels;
+using Dalrilor.iOS.Instruments.Channels.ProcessControl;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Net.Sockets;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Dalrilor.iOS.Instruments.Channels.ProcessControl
+namespace Dalrilor.Devices.iOS.Instruments
 {
-    public class ProcessControlChannel : RemoteServerChannel
+    public class ProcessControlChannel : Channel, IProcessControlChannel
     {
         /// <summary>
-        /// The logger used by this instance.
+        /// The name under which the control channel opens this channel.
         /// </summary>
-        private readonly ILogger<ProcessControlChannel> logger;
+        public const string Identifier = "com.apple.instruments.server.services.processcontrol";
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ProcessControlChannel"/> class.
         /// </summary>
         /// <param name="dispatcher">The dispatcher that owns this channel.</param>
-        /// <param name="channelId">The identifier of this channel.</param>
-        public ProcessControlChannel(RemoteServerDispatcher dispatcher, uint channelId, ILogger<ProcessControlChannel> logger)
-            : base(dispatcher, channelId, logger)
+        /// <param name="channelIndex">The index of this channel.</param>
+        public ProcessControlChannel(IDispatcher dispatcher, int channelIndex)
+            : base(dispatcher, channelIndex)
         {
-            this.logger = logger;
         }
 
         /// <summary>
-        /// Lets test doubles derive from the channel without a dispatcher; the virtual members are
-        /// the ones meant to be overridden.
+        /// Opens the process control channel through <paramref name="controlChannel"/>.
         /// </summary>
-        protected ProcessControlChannel() { }
+        public static async Task<ProcessControlChannel> Create(ControlChannel controlChannel, int channelIndex, CancellationToken cancellationToken)
+        {
+            if (controlChannel == null)
+            {
+                throw new ArgumentNullException(nameof(controlChannel));
+            }
+
+            await controlChannel.RequestChannel(channelIndex, Identifier, cancellationToken).ConfigureAwait(false);
+            return new ProcessControlChannel(controlChannel.Dispatcher, channelIndex);
+        }
 
         /// <summary>
         /// Occurs when the process running in the iOS device writes output to stdout.
@@ -54,8 +59,29 @@ namespace Dalrilor.iOS.Instruments.Channels.ProcessControl
         {
             // The arguments go out unarchived, as given, and the reply is cast straight to int, so
             // a null or non-integer reply throws here.
-            return (int)await Invoke("launchSuspendedProcessWithDevicePath:bundleIdentifier:environment:arguments:options:", new object?[] { devicePath, bundleIdentifier, environment, arguments, options }, cancellationToken)
+            return (int)await InvokeMethod("launchSuspendedProcessWithDevicePath:bundleIdentifier:environment:arguments:options:", cancellationToken, new object?[] { devicePath, bundleIdentifier, environment, arguments, options })
                 .ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Launches an application with the given command line; for automation it stays suspended
+        /// until <see cref="ResumePid"/>.
+        /// </summary>
+        public virtual Task<int> LaunchSuspendedProcess(string devicePath, string bundleIdentifier, IEnumerable<string> arguments, bool forAutomation, CancellationToken cancellationToken)
+        {
+            var argumentArray = new InstrumentsMutableArray();
+            foreach (var argument in arguments ?? Enumerable.Empty<string>())
+            {
+                argumentArray.Add(argument);
+            }
+
+            return this.LaunchSuspendedProcess(
+                devicePath,
+                bundleIdentifier,
+                new InstrumentsMutableDictionary(),
+                argumentArray,
+                new InstrumentsMutableDictionary() { { "StartSuspendedKey", forAutomation ? 1 : 0 } },
+                cancellationToken);
         }
 
         /// <summary>
@@ -68,7 +94,7 @@ namespace Dalrilor.iOS.Instruments.Channels.ProcessControl
         {
             // The pid is keyed-archived as an NSNumber in the dispatcher's archive order, while
             // ResumePid and StopObservingPid always use the default order.
-            return await Invoke("startObservingPid:", new object?[] { NSKeyedArchiver.FromObject(new NSNumber(pid), null, this.Dispatcher.KeyedArchiveOrder) }, cancellationToken)
+            return await InvokeMethod("startObservingPid:", cancellationToken, new object?[] { NSKeyedArchiver.FromObject(new NSNumber(pid), null, this.Dispatcher.KeyedArchiveOrder) })
                 .ConfigureAwait(false);
         }
 
@@ -78,7 +104,7 @@ namespace Dalrilor.iOS.Instruments.Channels.ProcessControl
         /// </summary>
         public async Task ResumePid(int pid, CancellationToken cancellationToken)
         {
-            await Invoke("resumePid:", new object?[] { NSKeyedArchiver.FromObject(new NSNumber(pid), null, NSKeyedArchiveOrder.Default) }, cancellationToken)
+            await InvokeMethod("resumePid:", cancellationToken, new object?[] { NSKeyedArchiver.FromObject(new NSNumber(pid), null, NSKeyedArchiveOrder.Default) })
                 .ConfigureAwait(false);
         }
 
@@ -92,7 +118,7 @@ namespace Dalrilor.iOS.Instruments.Channels.ProcessControl
         {
             // Sent as an action, so no return value is read, unlike StartObservingPid which
             // returns the raw reply.
-            return this.InvokeAction("stopObservingPid:", new object?[] { NSKeyedArchiver.FromObject(new NSNumber(pid), null, NSKeyedArchiveOrder.Default) }, cancellationToken);
+            return this.InvokeAction("stopObservingPid:", cancellationToken, new object?[] { NSKeyedArchiver.FromObject(new NSNumber(pid), null, NSKeyedArchiveOrder.Default) });
         }
 
         /// <summary>
@@ -102,7 +128,7 @@ namespace Dalrilor.iOS.Instruments.Channels.ProcessControl
         /// <param name="cancellationToken">A <see cref="CancellationToken"/> that can be used to monitor for cancellation requests.</param>
         public async virtual Task<object?> KillPid(int pid, CancellationToken cancellationToken)
         {
-            return await Invoke("killPid:", new object?[] { NSKeyedArchiver.FromObject(new NSNumber(pid), null, this.Dispatcher.KeyedArchiveOrder) }, cancellationToken)
+            return await InvokeMethod("killPid:", cancellationToken, new object?[] { NSKeyedArchiver.FromObject(new NSNumber(pid), null, this.Dispatcher.KeyedArchiveOrder) })
                 .ConfigureAwait(false);
         }
 
@@ -117,72 +143,103 @@ namespace Dalrilor.iOS.Instruments.Channels.ProcessControl
         {
             // The bundle identifier goes out as a plain string, and the reply is unboxed directly
             // to int, so a missing app makes the cast throw.
-            return (int)await Invoke("processIdentifierForBundleIdentifier:", new object?[] { bundleIdentifier }, cancellationToken)
+            return (int)await InvokeMethod("processIdentifierForBundleIdentifier:", cancellationToken, new object?[] { bundleIdentifier })
                 .ConfigureAwait(false);
         }
 
         /// <summary>
-        /// Register the handlers of this message provider.
+        /// Reads the callbacks the device sends on this channel (output and process deaths) until
+        /// the process <paramref name="pid"/> ends or the connection closes.
         /// </summary>
-        public override void RegisterHandlers()
+        public virtual async Task WaitForProcessExit(int pid, CancellationToken cancellationToken)
+        {
+            bool exited = false;
+            EventHandler<ProcessDiedEventArgs> handler = (sender, e) => exited |= e.ProcessId == pid;
+            this.ProcessDied += handler;
+
+            try
+            {
+                MethodInvokeRequestReceivedEventArgs request;
+                while (!exited && (request = await this.Dispatcher.ReadMethodInvokeRequest(cancellationToken, (uint)this.ChannelIndex, null).ConfigureAwait(false)) != null)
+                {
+                    this.HandleMethodInvokeRequest(this, request);
+                }
+            }
+            finally
+            {
+                this.ProcessDied -= handler;
+            }
+        }
+
+        /// <summary>
+        /// Routes the device's callbacks to <see cref="OutputReceived"/> and <see cref="ProcessDied"/>.
+        /// Selector names must match the device's callbacks exactly, colons included.
+        /// </summary>
+        public override void HandleMethodInvokeRequest(object sender, MethodInvokeRequestReceivedEventArgs e)
         {
             // Both this selector and the next one raise ProcessDied, so subscribers can get the
             // event from either callback and must not rely on ExitCode or Signal being set.
-            this.RegisterHandler("pidDiedCallback:", this.OnProcessDied);
-            this.RegisterHandler("processWithPID:terminatedWithExitCode:orCrashingSignal:", this.OnProcessDiedOrCrashed);
-            // Selector names must match the device's callbacks exactly, colons included, or
-            // incoming messages are not routed here.
-            RegisterHandler("outputReceived:fromProcess:atTime:", OnOutputReceived);
+            switch (e.Name)
+            {
+                case "pidDiedCallback:":
+                    this.OnProcessDied(e.Arguments);
+                    break;
+                case "processWithPID:terminatedWithExitCode:orCrashingSignal:":
+                    this.OnProcessDiedOrCrashed(e.Arguments);
+                    break;
+                case "outputReceived:fromProcess:atTime:":
+                    this.OnOutputReceived(e.Arguments);
+                    break;
+            }
         }
 
-        private Task OnProcessDied(uint conversationIndex, Collection<NSObject> arguments, CancellationToken cancellationToken)
+        private void OnProcessDied(IReadOnlyList<object> arguments)
         {
-            ArgumentNullException.ThrowIfNull(arguments, nameof(arguments));
             // The callback carries exactly one archived argument, the pid; any other count throws
             // before the event is raised.
-            Requires.Range(arguments.Count == 1, nameof(arguments));
+            RequireCount(arguments, 1);
 
             // Raised only with a ProcessId, so ExitCode and Signal stay null for this callback.
             ProcessDied?.Invoke(this, new ProcessDiedEventArgs()
             {
-                ProcessId = (int)NSKeyedUnarchiver.Unarchive(arguments[0]),
+                ProcessId = Convert.ToInt32(arguments[0]),
             });
-
-            return Task.CompletedTask;
         }
 
-        private Task OnOutputReceived(uint conversationIndex, Collection<NSObject> arguments, CancellationToken cancellationToken)
+        private void OnOutputReceived(IReadOnlyList<object> arguments)
         {
-            ArgumentNullException.ThrowIfNull(arguments, nameof(arguments));
             // Arguments arrive in the order output, pid, time, and each one is unarchived
             // separately.
-            Requires.Range(arguments.Count == 3, nameof(arguments));
+            RequireCount(arguments, 3);
 
             OutputReceived?.Invoke(this, new OutputReceivedEventArgs()
             {
-                Output = (string)NSKeyedUnarchiver.Unarchive(arguments[0]),
-                ProcessId = (int)NSKeyedUnarchiver.Unarchive(arguments[1]),
-                Timestamp = (double)NSKeyedUnarchiver.Unarchive(arguments[2]),
+                Output = (string)arguments[0],
+                ProcessId = Convert.ToInt32(arguments[1]),
+                Timestamp = Convert.ToDouble(arguments[2]),
             });
-
-            return Task.CompletedTask;
         }
 
-        private Task OnProcessDiedOrCrashed(uint conversationIndex, Collection<NSObject> arguments, CancellationToken cancellationToken)
+        private void OnProcessDiedOrCrashed(IReadOnlyList<object> arguments)
         {
-            ArgumentNullException.ThrowIfNull(arguments, nameof(arguments));
             // Arguments arrive in the order pid, exit code, signal; the nullable casts let either
             // the exit code or the signal be absent.
-            Requires.Range(arguments.Count == 3, nameof(arguments));
+            RequireCount(arguments, 3);
 
             ProcessDied?.Invoke(this, new ProcessDiedEventArgs()
             {
-                ProcessId = (int)NSKeyedUnarchiver.Unarchive(arguments[0]),
-                ExitCode = (int?)NSKeyedUnarchiver.Unarchive(arguments[1]),
-                Signal = (int?)NSKeyedUnarchiver.Unarchive(arguments[2]),
+                ProcessId = Convert.ToInt32(arguments[0]),
+                ExitCode = (int?)arguments[1],
+                Signal = (int?)arguments[2],
             });
-
-            return Task.CompletedTask;
+        }
+    
+        private static void RequireCount(IReadOnlyList<object> arguments, int count)
+        {
+            if (arguments == null || arguments.Count != count)
+            {
+                throw new ArgumentOutOfRangeException(nameof(arguments));
+            }
         }
     }
 }
