@@ -118,5 +118,15 @@ namespace Dalrilor.Common.IO
                 }
             }
         }
+
+        /// <summary>
+        /// Gets the name of the file behind the stream, for use in messages.
+        /// </summary>
+        /// <param name="stream">The stream.</param>
+        /// <returns>The file name when the stream is a <see cref="FileStream"/>; otherwise <see langword="null"/>.</returns>
+        public static string TryGetFilename(Stream stream)
+        {
+            return (stream as FileStream)?.Name;
+        }
     }
 }

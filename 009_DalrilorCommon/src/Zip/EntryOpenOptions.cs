@@ -47,6 +47,12 @@ namespace Dalrilor.Common.Zip
         /// The name the iOS package dumper uses for an entry it reads as a Mach-O file, which it
         /// seeks in; the same as <see cref="Seekable"/>.
         /// </summary>
-        BestCompression = Seekable
+        BestCompression = Seekable,
+
+        /// <summary>
+        /// The name the XCUITest bundle code uses for an entry read as plain, decompressed data; the
+        /// same as <see cref="None"/>.
+        /// </summary>
+        AutoDecompress = None
     }
 }

@@ -427,7 +427,7 @@ namespace Dalrilor.Devices.iOS.Instruments
         /// A task which, when completed, returns a <see cref="DtxMessage"/> object representing
         /// the response.
         /// </returns>
-        public async Task<DtxMessage> ReadResponseMessage(CancellationToken cancellationToken, uint channel, int conversationIndex)
+        public async Task<DtxMessage> ReadResponseMessage(CancellationToken cancellationToken, uint channel, int conversationIndex = -1)
         {
             DtxMessage responseMessage = null;
             // This computed key is only a starting value. If the dictionary has entries it is

@@ -1,5 +1,6 @@
 using Claunia.PropertyList;
 using Dalrilor.Common.IO;
+using Dalrilor.iOS.Instruments.Dtx;
 using System;
 using System.Buffers;
 using System.Buffers.Binary;
@@ -143,7 +144,7 @@ namespace Dalrilor.Devices.iOS.Instruments
                         // Entries are read until their summed sizes reach the block length: 8
                         // bytes of entry header plus 4 for UInt32, 8 for UInt64, or 4 plus the
                         // data for a plist.
-                        while (dataBlockBytes < dataBlockHeader.Length)
+                        while ((ulong)dataBlockBytes < dataBlockHeader.Length)
                         {
                             bytes = await packetStream.TryReadAllAsync(buffer, 0, 8, cancellationToken).ConfigureAwait(false);
 

@@ -124,7 +124,7 @@ namespace Dalrilor.Devices.iOS.Instruments
             }
 
             AppleVersion iosVersion;
-            using (var lockdown = await LockdownClient.Connect(muxer, device, cancellationToken).ConfigureAwait(false))
+            using (var lockdown = await Managed.LockdownClient.Connect(muxer, device, cancellationToken).ConfigureAwait(false))
             {
                 await lockdown.StartSession(cancellationToken).ConfigureAwait(false);
                 string version = await lockdown.GetBuildVersion(cancellationToken).ConfigureAwait(false);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Dalrilor.iOS.Instruments.Archives;
 
 namespace Dalrilor.Devices.iOS.Instruments
 {

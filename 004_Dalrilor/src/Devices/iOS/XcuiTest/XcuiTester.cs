@@ -638,7 +638,7 @@ namespace Dalrilor.Devices.iOS.XcuiTest
             AppleVersion? iosVersion = null;
 
             // The lockdown client is disposed even when the session or version query throws.
-            using (ILockdownClient lockdownClient = await this.managedContext.ConnectToLockdown(device, cancellationToken).ConfigureAwait(false))
+            using (Managed.ILockdownClient lockdownClient = await this.managedContext.ConnectToLockdown(device, cancellationToken).ConfigureAwait(false))
             {
                 // Reading the build version requires a lockdown session with the pairing record.
                 // The session is stopped again once the version has been read.

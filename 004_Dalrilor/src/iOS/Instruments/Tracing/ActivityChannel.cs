@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Dalrilor.Devices.iOS;
 using Dalrilor.Devices.iOS.Instruments;
+using Dalrilor.iOS.Instruments.Dtx;
 
 namespace Dalrilor.iOS.Instruments.Tracing;
 

@@ -1,5 +1,6 @@
 using Claunia.PropertyList;
 using Dalrilor.Devices.iOS.Instruments;
+using Dalrilor.iOS.Instruments.Dtx;
 using Dalrilor.Devices.iOS.Webkit;
 using System;
 using System.Threading;
@@ -36,7 +37,7 @@ namespace Dalrilor.iOS.Instruments.Tracing
         {
             // The cast assumes the dispatcher is the concrete Dispatcher type. Any other
             // IDispatcher will throw InvalidCastException.
-            var responseMessage = await ((Dispatcher)this.Dispatcher).ReadResponseMessage(cancellationToken, ChannelIndex).ConfigureAwait(false);
+            var responseMessage = await ((Dispatcher)this.Dispatcher).ReadResponseMessage(cancellationToken, (uint)ChannelIndex).ConfigureAwait(false);
 
             // Null is passed on as the sign of a disconnect, the same as on the activity channel.
             if (responseMessage == null)
@@ -45,7 +46,7 @@ namespace Dalrilor.iOS.Instruments.Tracing
             }
 
             // Unknown message types are treated as protocol errors and not skipped.
-            if (responseMessage.MessageType == DtxMessageType.Unknown)
+            if (!Enum.IsDefined(responseMessage.MessageType))
             {
                 throw new InstrumentsException();
             }

@@ -1,5 +1,6 @@
 using Claunia.PropertyList;
 using Dalrilor.Devices.iOS.Instruments;
+using Dalrilor.iOS.Instruments.Archives;
 using Dalrilor.Devices.iOS.Webkit;
 using System;
 
@@ -12,7 +13,7 @@ namespace Dalrilor.iOS.Instruments.Tracing
     public class ActivityTraceTapConfig
     {
         [MapperProperty("ur", Order = 1)]
-        public int? Ur
+        public int? WindowSize
         {
             get;
             set;
@@ -40,14 +41,14 @@ namespace Dalrilor.iOS.Instruments.Tracing
         }
 
         [MapperProperty("bm", Order = 5)]
-        public int Bm
+        public int Filter
         {
             get;
             set;
         }
 
         /// <summary>
-        /// Shares Order 5 with Bm, so the order between these two keys depends on how the mapper
+        /// Shares Order 5 with Filter, so the order between these two keys depends on how the mapper
         /// breaks ties.
         /// </summary>
         [MapperProperty("excludeInfo", Order = 5)]

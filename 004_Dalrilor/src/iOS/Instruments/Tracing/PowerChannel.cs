@@ -3,6 +3,8 @@ namespace Dalrilor.iOS.Instruments.Tracing
     using Claunia.PropertyList;
     using Microsoft.Extensions.Logging;
     using Dalrilor.Devices.iOS.Instruments;
+    using Dalrilor.iOS.Instruments.Archives;
+    using Dalrilor.iOS.Instruments.Dtx;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -162,7 +162,7 @@ namespace Dalrilor.iOS.Instruments.Tracing
 
             var writer = new Claunia.PropertyList.BinaryPropertyListWriter(
                 stream,
-                Claunia.PropertyList.BinaryPropertyListWriter.Version.v00,
+                Claunia.PropertyList.BinaryPropertyListWriter.VERSION_00,
                 new AddObjectEqualityComparer(false),
                 new GetObjectEqualityComparer())
             {

@@ -1,6 +1,7 @@
 using Claunia.PropertyList;
 using Dalrilor;
 using Dalrilor.Devices.iOS.Instruments;
+using Dalrilor.iOS.Instruments.Archives;
 using Dalrilor.Devices.iOS.Webkit;
 using Dalrilor.iOS.Instruments.Properties;
 using System;

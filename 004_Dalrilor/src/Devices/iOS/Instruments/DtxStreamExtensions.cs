@@ -43,9 +43,24 @@ namespace Dalrilor.Devices.iOS.Instruments
         /// <param name="stream">The stream to write to.</param>
         /// <param name="message">The message to write.</param>
         /// <param name="copyExpectsReply">Whether the packet header repeats the message's reply expectation.</param>
-        /// <param name="reuseObjectIds">Whether archived objects share object ids; the payload is written as archived.</param>
+        /// <param name="reuseObjectIds">Whether equal objects of the payload property list share one object id.</param>
         /// <param name="cancellationToken">A token to cancel the write.</param>
-        public static async Task WriteDtxMessageAsync(this Stream stream, DtxMessage message, bool copyExpectsReply, bool reuseObjectIds, CancellationToken cancellationToken)
+        public static Task WriteDtxMessageAsync(this Stream stream, DtxMessage message, bool copyExpectsReply, bool reuseObjectIds, CancellationToken cancellationToken)
+        {
+            return stream.WriteDtxMessageAsync(message, copyExpectsReply, reuseObjectIds, useUncompressed: true, cancellationToken);
+        }
+
+        /// <summary>
+        /// Writes <paramref name="message"/> as one DTX packet. Messages are never compressed on
+        /// the way out, so <paramref name="useUncompressed"/> only documents the caller's intent.
+        /// </summary>
+        /// <param name="stream">The stream to write to.</param>
+        /// <param name="message">The message to write.</param>
+        /// <param name="copyExpectsReply">Whether the packet header repeats the message's reply expectation.</param>
+        /// <param name="reuseObjectIds">Whether equal objects of the payload property list share one object id.</param>
+        /// <param name="useUncompressed">Whether the message must be written uncompressed.</param>
+        /// <param name="cancellationToken">A token to cancel the write.</param>
+        public static async Task WriteDtxMessageAsync(this Stream stream, DtxMessage message, bool copyExpectsReply, bool reuseObjectIds, bool useUncompressed, CancellationToken cancellationToken)
         {
             if (message == null)
             {
@@ -76,7 +91,14 @@ namespace Dalrilor.Devices.iOS.Instruments
                 }
             }
 
-            byte[] payload = message.PayloadObject == null ? Array.Empty<byte>() : BinaryPropertyListWriter.WriteToArray(message.PayloadObject);
+            byte[] payload = Array.Empty<byte>();
+            if (message.PayloadObject != null)
+            {
+                using var payloadStream = new MemoryStream();
+                new BinaryPropertyListWriter(payloadStream) { ReuseObjectIds = reuseObjectIds }.Write(message.PayloadObject);
+                payload = payloadStream.ToArray();
+            }
+
             int auxiliaryLength = auxiliary.Count == 0 ? 0 : DataBlockHeader.StructSize + auxiliary.Count;
 
             byte[] packet = new byte[PacketHeader.StructSize + DtxMessageHeader.StructSize + auxiliaryLength + payload.Length];
