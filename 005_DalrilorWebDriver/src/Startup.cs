@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.AspNetCore.Builder;
@@ -8,9 +9,12 @@ using Microsoft.Extensions.Logging;
 using Dalrilor.Common;
 using Dalrilor.Common.Android;
 using Dalrilor.Common.AppPackages;
+using Dalrilor.Automation.Calabash.iOS;
 using Dalrilor.Common.Licensing;
 using Dalrilor.Devices.Android;
+using Dalrilor.Devices.iOS.Managed;
 using Dalrilor.iOS.Apps;
+using Dalrilor.iOS.CodeSigning;
 using Dalrilor.Runtime;
 using Dalrilor.Runtime.Android;
 using Dalrilor.Runtime.iOS;
@@ -69,7 +73,7 @@ namespace Dalrilor.WebDriver
                 provider.GetRequiredService<LicenseInformation>(),
                 provider.GetRequiredService<ITestServerStore>(),
                 provider.GetRequiredService<IDeviceProviderFactory>(),
-                null,
+                CreateDeviceAgentInstaller(provider, settings),
                 provider.GetRequiredService<WidgetClassFactory>(),
                 null));
             services.AddSingleton<IAutomationOrchestrator, Dalrilor.Automation.Calabash.Android.Orchestrator>();
@@ -123,6 +127,30 @@ namespace Dalrilor.WebDriver
 
             yield return settings.TracingEnabled ? new TracedAndroidDeviceProvider(android) : android;
             yield return settings.TracingEnabled ? new TracediOSDeviceProvider(iOS) : iOS;
+        }
+
+        /// <summary>
+        /// Creates the installer of the iOS device agent; it reaches usbmuxd the way the iOS device
+        /// provider does (over TCP when <see cref="ConfigSettings.UsbMuxerHost"/> is set).
+        /// </summary>
+        private static DeviceAgentInstaller CreateDeviceAgentInstaller(IServiceProvider provider, ConfigSettings settings)
+        {
+            var ipaPackageFactory = provider.GetRequiredService<IpaPackageFactory>();
+            var managedContext = new ManagedContext(provider.GetRequiredService<ILoggerFactory>())
+            {
+                ForceTcp = settings.UsbMuxerHost != null,
+                MuxerHost = settings.UsbMuxerHost ?? MuxerDeviceClient.DefaultMuxerHost,
+            };
+
+            return new DeviceAgentInstaller(
+                provider.GetRequiredService<ITestServerStore>(),
+                new WebDriverAgentBuilder(ipaPackageFactory),
+                provider.GetRequiredService<IDeveloperProfilePackage>(),
+                managedContext,
+                ipaPackageFactory,
+                new IpaSignerFactory(),
+                settings,
+                provider.GetRequiredService<LicenseInformation>());
         }
 
         private static WidgetClassFactory CreateWidgetClassFactory()
