@@ -1,7 +1,8 @@
 // Stand-in for the usbmuxd daemon with one iOS device attached: a TCP listener on 127.0.0.1 that
 // answers the usbmuxd requests (16-byte header + property list: ListDevices, Listen, Connect,
 // ReadPairRecord, ReadBUID) and, after a Connect, serves the device port on the same connection:
-// lockdownd on 62078 and the services lockdown started on the ports it handed out.
+// lockdownd on 62078, the services lockdown started on the ports it handed out, and the device
+// agent on 8100 once it was started.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Concurrent;
@@ -59,6 +60,11 @@ namespace iOSDevice
         public DeviceState State { get; } = new DeviceState();
 
         /// <summary>
+        /// Gets the device agent; it answers on <see cref="DeviceAgent.Port"/> once <see cref="StartDeviceAgent"/> ran.
+        /// </summary>
+        public DeviceAgent Agent { get; } = new DeviceAgent();
+
+        /// <summary>
         /// Gets the system BUID of the host.
         /// </summary>
         public string SystemBuid { get; } = "0D1E2F30-4152-6374-8596-A7B8C9DAEBFC";
@@ -84,6 +90,14 @@ namespace iOSDevice
             int port = Interlocked.Increment(ref this.nextServicePort);
             this.services[port] = name;
             return port;
+        }
+
+        /// <summary>
+        /// Opens the device agent's port, as the agent's XCUITest run does when it starts.
+        /// </summary>
+        public void StartDeviceAgent()
+        {
+            this.services[DeviceAgent.Port] = "device agent";
         }
 
         /// <summary>

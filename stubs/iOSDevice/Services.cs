@@ -35,6 +35,8 @@ namespace iOSDevice
                     return Lockdown(standIn, stream, cancellationToken);
                 case "com.apple.afc":
                     return new Afc(standIn.State, string.Empty).Serve(stream, cancellationToken);
+                case "device agent":
+                    return standIn.Agent.Serve(stream, cancellationToken);
                 case "com.apple.crashreportcopymobile":
                     return new Afc(standIn.State, "CrashReports").Serve(stream, cancellationToken);
                 case "com.apple.mobile.installation_proxy":

@@ -10,6 +10,8 @@ using Dalrilor.Common;
 using Dalrilor.Devices.iOS;
 using Dalrilor.Primitives;
 using Dalrilor.Runtime;
+using Dalrilor.WebDriver.Interpreters.Interpreters;
+using Dalrilor.WebDriver.Models;
 using iOSDevice;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
@@ -46,6 +48,30 @@ namespace Dalrilor.WebDriver.Tests.iOS
                 }
 
                 Assert.DoesNotContain(standIn.State.Files.Keys, k => k.StartsWith("ApplicationArchives/", StringComparison.Ordinal));
+            }
+        }
+
+        [Fact]
+        public async Task DeviceAutomationEndPoint_ReachesTheAgent_WhichTheDeviceInterpreterFindsAndClicksThrough()
+        {
+            using (var standIn = DeviceStandIn.Start(new IPEndPoint(IPAddress.Loopback, DeviceStandIn.DefaultPort)))
+            using (var provider = new DeviceProvider(Fake.Of<ISettings>(new Dictionary<string, object> { ["UsbMuxerHost"] = "127.0.0.1" }), NullLoggerFactory.Instance))
+            {
+                var device = Assert.Single(provider.Devices);
+                Assert.False(provider.IsPortOpen(device, DeviceAgent.Port));
+                standIn.StartDeviceAgent();
+                Assert.True(provider.IsPortOpen(device, DeviceAgent.Port));
+
+                var endPoint = await provider.GetDeviceAutomationEndPoint(device, CancellationToken.None);
+                using (var interpreter = new SeleniumInterpreter(endPoint, MobileOperatingSystem.iOS))
+                {
+                    var ok = await interpreter.Element(new ElementRequest { Using = LocatorStrategy.XPath, Value = "//XCUIElementTypeButton[@name='OK']" }, CancellationToken.None);
+                    await interpreter.Click(ok.Element, CancellationToken.None);
+
+                    var status = await interpreter.Element(new ElementRequest { Using = LocatorStrategy.Id, Value = "status" }, CancellationToken.None);
+                    Assert.Equal("OK tapped", await interpreter.GetText(status.Element, CancellationToken.None));
+                    Assert.Equal(standIn.Agent.SessionId, (await interpreter.GetSessionId(CancellationToken.None)));
+                }
             }
         }
     }

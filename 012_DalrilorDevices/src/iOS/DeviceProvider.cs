@@ -1,14 +1,17 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Dalrilor.Common;
 using Dalrilor.Common.Android;
+using Dalrilor.Devices.iOS.Instruments;
 using Dalrilor.Devices.iOS.Managed;
 using Dalrilor.iOS.Apps;
 using Dalrilor.iOS.Instruments.Managed;
@@ -41,6 +44,12 @@ namespace Dalrilor.Devices.iOS
         private readonly ISettings settings;
         private readonly ILoggerFactory loggerFactory;
         private readonly Func<IMuxerDeviceClient> muxerFactory;
+        private readonly ConcurrentDictionary<(string Udid, int DevicePort, int LocalPort), TcpListener> portForwards = new ConcurrentDictionary<(string Udid, int DevicePort, int LocalPort), TcpListener>();
+
+        /// <summary>
+        /// The port on which the device agent listens on the device.
+        /// </summary>
+        private const int DeviceAgentPort = 8100;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="DeviceProvider"/> class.
@@ -342,13 +351,59 @@ namespace Dalrilor.Devices.iOS
         }
 
         /// <inheritdoc/>
-        public override Task StartApp(IDevice device, IDeployedApp app, IEnumerable<string> arguments, CancellationToken cancellationToken) => throw NotYet(nameof(StartApp));
+        public override Task StartApp(IDevice device, IDeployedApp app, IEnumerable<string> arguments, CancellationToken cancellationToken)
+        {
+            if (app == null)
+            {
+                throw new ArgumentNullException(nameof(app));
+            }
 
-        /// <inheritdoc/>
-        public Task<int> StartApp(IDevice device, string bundleIdentifier, IEnumerable<string> arguments, CancellationToken cancellationToken) => throw NotYet(nameof(StartApp));
+            return this.StartApp(device, app.AppId, arguments, cancellationToken);
+        }
 
+        /// <summary>
+        /// Starts an installed app through the instruments process control service.
+        /// </summary>
         /// <inheritdoc/>
-        public Task<IEnumerable<RunningProcess>> ListProcessesAsync(IDevice device, CancellationToken cancellationToken) => throw NotYet(nameof(ListProcessesAsync));
+        public Task<int> StartApp(IDevice device, string bundleIdentifier, IEnumerable<string> arguments, CancellationToken cancellationToken)
+        {
+            return this.UseInstruments(device, async instruments =>
+            {
+                var app = (await instruments.GetInstalledApplications(cancellationToken).ConfigureAwait(false)).FirstOrDefault(a => a.CFBundleIdentifier == bundleIdentifier);
+                if (app == null)
+                {
+                    throw new InvalidOperationException($"The app '{bundleIdentifier}' is not installed on the device {device.UniqueId}.");
+                }
+
+                return await instruments.StartApp(app, arguments ?? Array.Empty<string>(), false, cancellationToken).ConfigureAwait(false);
+            }, cancellationToken);
+        }
+
+        /// <summary>
+        /// Lists the processes through the instruments device info service.
+        /// </summary>
+        /// <inheritdoc/>
+        public Task<IEnumerable<RunningProcess>> ListProcessesAsync(IDevice device, CancellationToken cancellationToken)
+        {
+            return this.UseInstruments(device, async instruments =>
+            {
+                var processes = await instruments.GetRunningProcesses(cancellationToken).ConfigureAwait(false);
+                return processes.Select(p => new RunningProcess { ProcessId = p.Pid, Name = p.Name }).ToArray().AsEnumerable();
+            }, cancellationToken);
+        }
+
+        /// <summary>
+        /// Kills a process through the instruments process control service.
+        /// </summary>
+        /// <inheritdoc/>
+        public override Task KillProcess(IDevice device, int processId, CancellationToken cancellationToken)
+        {
+            return this.UseInstruments(device, async instruments =>
+            {
+                await instruments.KillApp(processId, cancellationToken).ConfigureAwait(false);
+                return true;
+            }, cancellationToken);
+        }
 
         /// <inheritdoc/>
         public override IEnumerable<RunningProcess> ListProcesses(IDevice device) => throw NotYet(nameof(ListProcesses));
@@ -381,13 +436,51 @@ namespace Dalrilor.Devices.iOS
         public override Task ClearAppSettings(IDevice device, IApplication app, CancellationToken cancellationToken) => throw NotYet(nameof(ClearAppSettings));
 
         /// <inheritdoc/>
-        public override Task<EndPoint> StartPortForwarding(IDevice device, int devicePort) => throw NotYet(nameof(StartPortForwarding));
+        /// <summary>
+        /// Listens on a free port of the loopback address and connects every client that comes in
+        /// to <paramref name="devicePort"/> of the device, through usbmuxd.
+        /// </summary>
+        /// <inheritdoc/>
+        public override Task<EndPoint> StartPortForwarding(IDevice device, int devicePort)
+        {
+            this.ValidateDevice(device);
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var endPoint = (IPEndPoint)listener.LocalEndpoint;
+            this.portForwards[(device.UniqueId, devicePort, endPoint.Port)] = listener;
+            _ = this.Forward(listener, device, devicePort);
+
+            return Task.FromResult<EndPoint>(endPoint);
+        }
 
         /// <inheritdoc/>
-        public override void StopPortForwarding(IDevice device, int devicePort, int localPort) => throw NotYet(nameof(StopPortForwarding));
+        public override void StopPortForwarding(IDevice device, int devicePort, int localPort)
+        {
+            this.ValidateDevice(device);
 
+            if (this.portForwards.TryRemove((device.UniqueId, devicePort, localPort), out TcpListener listener))
+            {
+                listener.Stop();
+            }
+        }
+
+        /// <summary>
+        /// Tells whether usbmuxd can connect to <paramref name="devicePort"/> of the device.
+        /// </summary>
         /// <inheritdoc/>
-        public override bool IsPortOpen(IDevice device, int devicePort) => throw NotYet(nameof(IsPortOpen));
+        public override bool IsPortOpen(IDevice device, int devicePort)
+        {
+            try
+            {
+                this.Use(device, (muxer, muxerDevice, ct) => muxer.Connect(muxerDevice, devicePort, ct), stream => Task.FromResult(true), CancellationToken.None).GetAwaiter().GetResult();
+                return true;
+            }
+            catch (MuxerException)
+            {
+                return false;
+            }
+        }
 
         /// <inheritdoc/>
         public override Task UpdateLocationServices(IDevice device, LocationService[] locationServices, CancellationToken cancellationToken) => throw NotYet(nameof(UpdateLocationServices));
@@ -417,7 +510,10 @@ namespace Dalrilor.Devices.iOS
         public override IEnumerable<IDiskInformation> GetDiskInformation(IDevice device) => throw NotYet(nameof(GetDiskInformation));
 
         /// <inheritdoc/>
-        public override Task<EndPoint> GetDeviceAutomationEndPoint(IDevice device, CancellationToken cancellationToken) => throw NotYet(nameof(GetDeviceAutomationEndPoint));
+        public override Task<EndPoint> GetDeviceAutomationEndPoint(IDevice device, CancellationToken cancellationToken)
+        {
+            return this.StartPortForwarding(device, DeviceAgentPort);
+        }
 
         /// <inheritdoc/>
         public override Task SetLocation(IDevice device, double latitude, double longitude, CancellationToken cancellationToken) => throw NotYet(nameof(SetLocation));
@@ -450,12 +546,17 @@ namespace Dalrilor.Devices.iOS
             if (disposing)
             {
                 (this.MobileDeviceManager as IDisposable)?.Dispose();
+
+                foreach (var listener in this.portForwards.Values)
+                {
+                    listener.Stop();
+                }
             }
         }
 
         private static NotSupportedException NotYet(string member)
         {
-            return new NotSupportedException($"The iOS provider does not support {member} yet: it needs the instruments (DTX) clients.");
+            return new NotSupportedException($"The iOS provider does not support {member} yet.");
         }
 
         private static IDeployedApp ToDeployedApp(InstalledApp app)
@@ -489,6 +590,57 @@ namespace Dalrilor.Devices.iOS
                 {
                     return await use(client).ConfigureAwait(false);
                 }
+            }
+        }
+
+        private async Task<TResult> UseInstruments<TResult>(IDevice device, Func<InstrumentsClient, Task<TResult>> use, CancellationToken cancellationToken)
+        {
+            using (var muxer = this.muxerFactory())
+            {
+                var muxerDevice = await this.GetMuxerDevice(muxer, device, cancellationToken).ConfigureAwait(false);
+
+                using (var instruments = await InstrumentsClient.Create(muxer, muxerDevice, cancellationToken).ConfigureAwait(false))
+                {
+                    await instruments.Connect(cancellationToken).ConfigureAwait(false);
+                    return await use(instruments).ConfigureAwait(false);
+                }
+            }
+        }
+
+        private async Task Forward(TcpListener listener, IDevice device, int devicePort)
+        {
+            while (true)
+            {
+                TcpClient client;
+                try
+                {
+                    client = await listener.AcceptTcpClientAsync().ConfigureAwait(false);
+                }
+                catch (Exception ex) when (ex is SocketException || ex is ObjectDisposedException)
+                {
+                    return;
+                }
+
+                _ = Task.Run(async () =>
+                {
+                    using (client)
+                    using (var muxer = this.muxerFactory())
+                    {
+                        try
+                        {
+                            var muxerDevice = await this.GetMuxerDevice(muxer, device, CancellationToken.None).ConfigureAwait(false);
+                            using (var deviceStream = await muxer.Connect(muxerDevice, devicePort, CancellationToken.None).ConfigureAwait(false))
+                            using (var clientStream = client.GetStream())
+                            {
+                                // Either side closing ends the connection.
+                                await Task.WhenAny(clientStream.CopyToAsync(deviceStream), deviceStream.CopyToAsync(clientStream)).ConfigureAwait(false);
+                            }
+                        }
+                        catch (Exception ex) when (ex is IOException || ex is MuxerException || ex is SocketException || ex is ObjectDisposedException)
+                        {
+                        }
+                    }
+                });
             }
         }
 
