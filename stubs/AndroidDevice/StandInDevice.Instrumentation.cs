@@ -41,6 +41,13 @@ namespace Dalrilor.Stubs.AndroidDevice
                 return string.Empty;
             }
 
+            string agent = this.StartAgent(args[args.Count - 1]);
+
+            if (agent != null)
+            {
+                return agent;
+            }
+
             var extras = new Dictionary<string, string>();
 
             for (int i = 2; i + 2 < args.Count; i++)

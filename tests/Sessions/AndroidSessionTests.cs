@@ -195,6 +195,11 @@ namespace Dalrilor.WebDriver.Tests.Sessions
             private readonly IWebHost host;
 
             public Server()
+                : this(ApplicationType.App)
+            {
+            }
+
+            internal Server(ApplicationType type)
             {
                 string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
                 Directory.CreateDirectory(dir);
@@ -228,20 +233,7 @@ namespace Dalrilor.WebDriver.Tests.Sessions
                     Thread.Sleep(this.Device == null ? 100 : 0);
                 }
 
-                var sessions = this.host.Services.GetRequiredService<ISessionFactory>();
-                var sessionId = Guid.NewGuid();
-
-                using (var scope = this.host.Services.CreateScope())
-                {
-                    var logger = scope.ServiceProvider.GetRequiredService<ITestLogger>();
-                    var app = store.GetAppAsync(this.Device.Configuration.OperatingSystem, "com.example.droid", null).GetAwaiter().GetResult();
-                    logger.AddSessionGuid(logger.SessionCreating(app, this.Device), sessionId);
-                }
-
-                this.Session = sessions.Create(this.Device, sessionId, ApplicationType.App);
-                this.Session.Capabilities = new Capabilities { DeviceId = this.Device.UniqueId, ProviderId = this.Device.ProviderId, AppId = "com.example.droid", ApplicationType = ApplicationType.App };
-                this.Session.Device = this.Device;
-                sessions.StartSessionBackgroundTask(this.Session).GetAwaiter().GetResult();
+                this.Session = this.StartSession(type);
             }
 
             public HttpClient Client { get; }
@@ -251,6 +243,30 @@ namespace Dalrilor.WebDriver.Tests.Sessions
             public Session Session { get; }
 
             public StandInDevice StandIn => this.adb.Device;
+
+            /// <summary>
+            /// Creates and starts a session as CreateSession does after its licence check.
+            /// </summary>
+            public Session StartSession(ApplicationType type)
+            {
+                var sessions = this.host.Services.GetRequiredService<ISessionFactory>();
+                var store = this.host.Services.GetRequiredService<IApplicationStore>();
+                string appId = type == ApplicationType.App ? "com.example.droid" : null;
+                var sessionId = Guid.NewGuid();
+
+                using (var scope = this.host.Services.CreateScope())
+                {
+                    var logger = scope.ServiceProvider.GetRequiredService<ITestLogger>();
+                    var app = appId == null ? null : store.GetAppAsync(this.Device.Configuration.OperatingSystem, appId, null).GetAwaiter().GetResult();
+                    logger.AddSessionGuid(logger.SessionCreating(app, this.Device), sessionId);
+                }
+
+                var session = sessions.Create(this.Device, sessionId, type);
+                session.Capabilities = new Capabilities { DeviceId = this.Device.UniqueId, ProviderId = this.Device.ProviderId, AppId = appId, ApplicationType = type };
+                session.Device = this.Device;
+                sessions.StartSessionBackgroundTask(session).GetAwaiter().GetResult();
+                return session;
+            }
 
             public void Dispose()
             {

@@ -36,6 +36,16 @@ namespace Dalrilor.Automation.Calabash.Android
         /// </summary>
         public const string InstrumentationRunner = "mobi.dalrilor.android.TestServerInstrumentation";
 
+        /// <summary>
+        /// The package of the on-device agent of Device sessions; its instrumentation package adds <c>.test</c>.
+        /// </summary>
+        public const string DeviceAgentPackage = "io.appium.uiautomator2.server";
+
+        /// <summary>
+        /// The instrumentation class that runs the on-device agent.
+        /// </summary>
+        public const string DeviceAgentRunner = "androidx.test.runner.AndroidJUnitRunner";
+
         private readonly IDeviceProviderFactory deviceProviderFactory;
         private readonly WidgetClassFactory widgetClassFactory;
 
@@ -194,15 +204,39 @@ namespace Dalrilor.Automation.Calabash.Android
         }
 
         /// <inheritdoc/>
-        public Task InstallDeviceAgent(IDevice device, IOrchestrationSettings settings, CancellationToken cancellationToken)
+        public async Task InstallDeviceAgent(IDevice device, IOrchestrationSettings settings, CancellationToken cancellationToken)
         {
-            throw new NotSupportedException("Device sessions on Android devices are not supported by this orchestrator.");
+            IAndroidDeviceProvider provider = this.GetProvider(device);
+
+            // The agent and its instrumentation package are installed when missing or of another version.
+            using (Stream agent = EmbeddedResources.UIAutomationServer)
+            using (Stream instrumentation = EmbeddedResources.UIAutomationTestServer)
+            {
+                await provider.InstallIfNewer(device, agent, cancellationToken).ConfigureAwait(false);
+                await provider.InstallIfNewer(device, instrumentation, cancellationToken).ConfigureAwait(false);
+            }
         }
 
         /// <inheritdoc/>
-        public Task<EndPoint> LaunchDeviceAgent(IDevice device, IOrchestrationSettings settings, CancellationToken cancellationToken)
+        public async Task<EndPoint> LaunchDeviceAgent(IDevice device, IOrchestrationSettings settings, CancellationToken cancellationToken)
         {
-            throw new NotSupportedException("Device sessions on Android devices are not supported by this orchestrator.");
+            await this.InstallDeviceAgent(device, settings, cancellationToken).ConfigureAwait(false);
+
+            IAndroidDeviceProvider provider = this.GetProvider(device);
+            EndPoint endPoint = await provider.GetDeviceAutomationEndPoint(device, cancellationToken).ConfigureAwait(false);
+            OrchestratorEventSource.Instance.EndPointRegistered(EndPointType.DeviceAgent, endPoint.ToString());
+
+            // A running agent is reused; otherwise its instrumentation is started and left running.
+            UIAutomatorServerClient client = new UIAutomatorServerClient(endPoint);
+
+            if (!await client.IsReady(cancellationToken).ConfigureAwait(false))
+            {
+                OrchestratorEventSource.Instance.LaunchingApplication();
+                _ = provider.ExecuteShellCommand(device, $"am instrument -w -e disableAnalytics true {DeviceAgentPackage}.test/{DeviceAgentRunner}", line => OrchestratorEventSource.Instance.ProcessInfoResult(line), CancellationToken.None);
+                await client.WaitForReady(cancellationToken).ConfigureAwait(false);
+            }
+
+            return endPoint;
         }
 
         /// <inheritdoc/>
