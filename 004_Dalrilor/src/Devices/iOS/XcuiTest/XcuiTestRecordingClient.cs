@@ -74,16 +74,16 @@ namespace Dalrilor.Devices.iOS.XcuiTest
 
             await this.xcTestManagerIdeInterfaceChannel.InitiateSession(identifier, client, path, protocolVersion, cancellationToken).ConfigureAwait(false);
             await this.xcTestManagerIdeInterfaceChannel.StartRecordingProcess(
-                processID: processId,
-                interestingAttributeNames: XCTestManagerIDEInterfaceChannel.DefaultAttributes,
-                interestingAttributes: new SnapshotParameters(),
-                actualFullAttributeNames: XCTestManagerIDEInterfaceChannel.DefaultAttributes,
-                complexParametersForFullSnapshots: new SnapshotParameters()
+                processId,
+                XCTestManagerIDEInterfaceChannel.DefaultAttributes,
+                new SnapshotParameters(),
+                XCTestManagerIDEInterfaceChannel.DefaultAttributes,
+                new SnapshotParameters()
                 {
                     MaxChildren = 1,
                     MaxDepth = 1
                 },
-                actualGestureNames: XCTestManagerIDEInterfaceChannel.DefaultGestures, cancellationToken).ConfigureAwait(false);
+                XCTestManagerIDEInterfaceChannel.DefaultGestures, cancellationToken).ConfigureAwait(false);
             // The protocol version exchange reply must be read before recording events, or it
             // would be taken for the first event.
             await this.xcTestManagerIdeInterfaceChannel.ReadExchangeCurrentProtocolVersion(cancellationToken).ConfigureAwait(false);
