@@ -1,5 +1,5 @@
-// Stand-in for the activity manager's instrumentation of an Android device: `am instrument` for an
-// installed target app starts a StandInTestServer for its target app, reachable on the device
+// Stand-in for the activity manager's instrumentation of an Android device: `am instrument` of an
+// installed test package, for an installed target app, starts a StandInTestServer for its target app, reachable on the device
 // ports the instrumentation arguments name (test_server_port, recorder_port); `am force-stop`
 // stops it. Device-side TCP ports without a running server are this computer's loopback ports.
 using System;
@@ -54,7 +54,7 @@ namespace Dalrilor.Stubs.AndroidDevice
 
             string component = args[args.Count - 1];
 
-            if (!extras.TryGetValue("target_package", out string target) || !this.Packages.ContainsKey(target))
+            if (!extras.TryGetValue("target_package", out string target) || !this.Packages.ContainsKey(target) || !this.Packages.ContainsKey(component.Split('/')[0]))
             {
                 return $"INSTRUMENTATION_STATUS: Error=Unable to find instrumentation info for: ComponentInfo{{{component}}}\nINSTRUMENTATION_FAILED: {component}\n";
             }

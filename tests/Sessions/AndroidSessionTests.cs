@@ -45,6 +45,7 @@ namespace Dalrilor.WebDriver.Tests.Sessions
             var response = await this.Client.PostAsync("wd/hub/session", Json(new JObject { ["desiredCapabilities"] = new JObject { ["deviceId"] = this.server.Device.UniqueId, ["appId"] = "com.example.droid", ["applicationType"] = "App" } }));
             Assert.Contains("licen", await response.Content.ReadAsStringAsync(), StringComparison.OrdinalIgnoreCase);
             Assert.True(SessionStatus.Running == this.server.Session.Status, this.server.Session.StatusMessage);
+            Assert.True(this.server.StandIn.Packages.ContainsKey("com.example.droid.test"));
         }
 
         [Fact]
@@ -81,6 +82,12 @@ namespace Dalrilor.WebDriver.Tests.Sessions
             string ok = await this.Find("id", "ok");
             await this.Post($"element/{ok}/click", new JObject());
             Assert.True((bool)await this.Get($"element/{ok}/displayed"));
+
+            // TakesScreenshot: the click is logged with a JPEG frame of the minicap feed.
+            var entries = JArray.Parse(await this.Client.GetStringAsync($"wd/hub/dalrilor/sessionlog/{this.server.Session.Id}"));
+            var click = entries.Last(e => ((string)e["header"]).StartsWith("Click", StringComparison.OrdinalIgnoreCase));
+            byte[] logged = await this.Client.GetByteArrayAsync($"wd/hub/dalrilor/testlog/0/{click["testLogEntryId"]}");
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, logged.Take(2));
             var rect = (JObject)await this.Get($"element/{ok}/rect");
             Assert.Equal(120, (int)rect["y"]);
             Assert.Equal(180, (int)rect["width"]);
@@ -239,7 +246,7 @@ namespace Dalrilor.WebDriver.Tests.Sessions
                 }
 
                 this.Session = sessions.Create(this.Device, sessionId, ApplicationType.App);
-                this.Session.Capabilities = new Capabilities { DeviceId = this.Device.UniqueId, ProviderId = this.Device.ProviderId, AppId = "com.example.droid", ApplicationType = ApplicationType.App };
+                this.Session.Capabilities = new Capabilities { DeviceId = this.Device.UniqueId, ProviderId = this.Device.ProviderId, AppId = "com.example.droid", ApplicationType = ApplicationType.App, TakesScreenshot = true };
                 this.Session.Device = this.Device;
                 sessions.StartSessionBackgroundTask(this.Session).GetAwaiter().GetResult();
             }

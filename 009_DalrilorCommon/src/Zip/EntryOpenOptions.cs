@@ -47,6 +47,18 @@ namespace Dalrilor.Common.Zip
         /// The name the iOS package dumper uses for an entry it reads as a Mach-O file, which it
         /// seeks in; the same as <see cref="Seekable"/>.
         /// </summary>
-        BestCompression = Seekable
+        BestCompression = Seekable,
+
+        /// <summary>
+        /// The name the Android package comparers use for an entry read as its uncompressed
+        /// content, which every entry stream gives; the same as <see cref="None"/>.
+        /// </summary>
+        Uncompress = None,
+
+        /// <summary>
+        /// The name the Android resource patcher uses for an entry it reads and overwrites in
+        /// place; the same as <see cref="Writable"/>.
+        /// </summary>
+        UpdateAndRead = Writable
     }
 }

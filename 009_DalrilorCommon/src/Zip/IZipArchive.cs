@@ -80,7 +80,7 @@ namespace Dalrilor.Common.Zip
         /// A <see cref="System.IO.Stream"/> that represents the contents of the file. The
         /// file is closed when the stream is closed.
         /// </returns>
-        System.IO.Stream GetEntryStream(string name, EntryOpenOptions options);
+        System.IO.Stream GetEntryStream(string name, EntryOpenOptions options = EntryOpenOptions.None);
 
         /// <summary>
         /// Gets the path to which a symlink points.

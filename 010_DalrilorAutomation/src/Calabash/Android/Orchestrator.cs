@@ -36,20 +36,30 @@ namespace Dalrilor.Automation.Calabash.Android
         /// </summary>
         public const string InstrumentationRunner = "mobi.dalrilor.android.TestServerInstrumentation";
 
+        /// <summary>
+        /// The alias of the key in the default keystore that signs the test servers.
+        /// </summary>
+        public const string SigningKeyAlias = "androiddebugkey";
+
+        private readonly ITestServerStore testServerStore;
         private readonly IDeviceProviderFactory deviceProviderFactory;
         private readonly WidgetClassFactory widgetClassFactory;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="Orchestrator"/> class.
         /// </summary>
+        /// <param name="testServerStore">
+        /// The store in which the test servers built for the apps are kept.
+        /// </param>
         /// <param name="deviceProviderFactory">
         /// Finds the provider of the devices apps are deployed to.
         /// </param>
         /// <param name="widgetClassFactory">
         /// The widget classes the automation drivers query with.
         /// </param>
-        public Orchestrator(IDeviceProviderFactory deviceProviderFactory, WidgetClassFactory widgetClassFactory)
+        public Orchestrator(ITestServerStore testServerStore, IDeviceProviderFactory deviceProviderFactory, WidgetClassFactory widgetClassFactory)
         {
+            this.testServerStore = testServerStore ?? throw new ArgumentNullException(nameof(testServerStore));
             this.deviceProviderFactory = deviceProviderFactory ?? throw new ArgumentNullException(nameof(deviceProviderFactory));
             this.widgetClassFactory = widgetClassFactory ?? throw new ArgumentNullException(nameof(widgetClassFactory));
         }
@@ -64,17 +74,19 @@ namespace Dalrilor.Automation.Calabash.Android
         public string CurrentTestServerVersionNumber => "1.0";
 
         /// <inheritdoc/>
-        public Task<IAutomatableApp> PrepareApp(string path, IOrchestrationSettings settings, CancellationToken cancellationToken)
+        public async Task<IAutomatableApp> PrepareApp(string path, IOrchestrationSettings settings, CancellationToken cancellationToken)
         {
             if (!File.Exists(path))
             {
                 throw new FileNotFoundException($"The application '{path}' does not exist.", path);
             }
 
+            AutomatableApp app;
+
             using (Stream stream = File.OpenRead(path))
             using (ApkPackage package = new ApkPackage(stream))
             {
-                AutomatableApp app = new AutomatableApp()
+                app = new AutomatableApp()
                 {
                     FileName = path,
                     AppId = package.Manifest.Package,
@@ -85,9 +97,36 @@ namespace Dalrilor.Automation.Calabash.Android
                     ActivityNames = package.Manifest.MainActivities,
                     SupportedConfigurations = package.SupportedConfigurations,
                 };
-
-                return Task.FromResult<IAutomatableApp>(app);
             }
+
+            // The test server for the app is built from the embedded template and signed with the
+            // debug key, unless the store holds one that is still up to date.
+            Keystore keystore = DefaultKeystore.Open();
+            string testServerFileName = app.TestServerPackageName + ".apk";
+
+            await this.testServerStore.UpdateWithExclusiveAccess(
+                testServerFileName,
+                async testServer =>
+                {
+                    if (testServer.Length > 0)
+                    {
+                        using (ApkPackage existing = new ApkPackage(testServer, readOnly: true))
+                        using (Stream templateStream = EmbeddedResources.TestServerApk)
+                        using (ApkPackage template = new ApkPackage(templateStream, readOnly: true))
+                        {
+                            if (TestServerBuilder.IsTestServerUpToDate(keystore, SigningKeyAlias, app.AppId, existing, template))
+                            {
+                                return;
+                            }
+                        }
+                    }
+
+                    await TestServerBuilder.Build(keystore, SigningKeyAlias, app.AppId, testServer, this.CurrentTestServerVersionNumber).ConfigureAwait(false);
+                },
+                cancellationToken).ConfigureAwait(false);
+
+            app.TestServerPath = Path.Combine(this.testServerStore.Path, testServerFileName);
+            return app;
         }
 
         /// <inheritdoc/>
@@ -114,6 +153,15 @@ namespace Dalrilor.Automation.Calabash.Android
             else if (clearAppSettings)
             {
                 await provider.ClearAppSettings(device, androidApp, cancellationToken).ConfigureAwait(false);
+            }
+
+            // The test server is installed the same way, by its own package name and hash.
+            string testServerPath = provider.GetPackagePath(device, androidApp.TestServerPackageName);
+            string testServerHash = testServerPath == null ? null : provider.GetHash(device, HashAlgorithm.MD5, testServerPath);
+
+            if (reinstallApp || !string.Equals(testServerHash, androidApp.TestServerMD5Hash, StringComparison.OrdinalIgnoreCase))
+            {
+                await provider.InstallApp(device, new Application(androidApp.TestServerPath), reinstallApp, progress, cancellationToken).ConfigureAwait(false);
             }
 
             return androidApp;

@@ -40,8 +40,8 @@ namespace Dalrilor.Automation.Calabash.Android
             // Both packages are opened with the alignment and signing checks switched on. The test
             // application file is closed when the comparison returns.
             using (Stream testApplicationStream = File.OpenRead(testApplicationPath))
-            using (ApkPackage testApplication = new ApkPackage(testApplicationStream, throwIfNotAligned: true, throwIfNotSigned: true))
-            using (ApkPackage original = new ApkPackage(originalApplicationStream,  throwIfNotAligned: true, throwIfNotSigned: true))
+            using (ApkPackage testApplication = new ApkPackage(testApplicationStream, readOnly: true))
+            using (ApkPackage original = new ApkPackage(originalApplicationStream, readOnly: true))
             {
                 return TestServerBuilder.IsApplicationUpToDate(store, alias, testApplication, original);
             }
@@ -72,8 +72,8 @@ namespace Dalrilor.Automation.Calabash.Android
             // comparison returns.
             using (Stream testApplicationStream = File.OpenRead(testApplicationPath))
             using (Stream originalStream = File.OpenRead(originalPath))
-            using (ApkPackage testApplication = new ApkPackage(testApplicationStream, throwIfNotAligned: true, throwIfNotSigned: true))
-            using (ApkPackage original = new ApkPackage(originalStream,  throwIfNotAligned: true, throwIfNotSigned: true))
+            using (ApkPackage testApplication = new ApkPackage(testApplicationStream, readOnly: true))
+            using (ApkPackage original = new ApkPackage(originalStream, readOnly: true))
             {
                 return TestServerBuilder.IsApplicationUpToDate(store, alias, testApplication, original);
             }
@@ -109,9 +109,9 @@ namespace Dalrilor.Automation.Calabash.Android
                 return false;
             }
 
-            // isTestPackage is false because this compares the app under test, not the test
+            // ignoreManifest is false because this compares the app under test, not the test
             // server.
-            if (!testApplication.IsSamePackageResigned(original, isTestPackage: false))
+            if (!testApplication.IsSamePackageResigned(original, ignoreManifest: false))
             {
                 return false;
             }
@@ -144,8 +144,8 @@ namespace Dalrilor.Automation.Calabash.Android
         public static bool IsTestServerUpToDate(Keystore store, string alias, string packageName, string testServerPath, Stream templateStream)
         {
             using (Stream testServerStream = File.OpenRead(testServerPath))
-            using (ApkPackage testServer = new ApkPackage(testServerStream, throwIfNotAligned: true, throwIfNotSigned: true))
-            using (ApkPackage template = new ApkPackage(templateStream, throwIfNotAligned: true, throwIfNotSigned: true))
+            using (ApkPackage testServer = new ApkPackage(testServerStream, readOnly: true))
+            using (ApkPackage template = new ApkPackage(templateStream, readOnly: true))
             {
                 return TestServerBuilder.IsTestServerUpToDate(store, alias, packageName, testServer, template);
             }
@@ -177,8 +177,8 @@ namespace Dalrilor.Automation.Calabash.Android
         {
             using (Stream testServerStream = File.OpenRead(testServerPath))
             using (Stream templateStream = File.OpenRead(templatePath))
-            using (ApkPackage testServer = new ApkPackage(testServerStream, throwIfNotAligned: true, throwIfNotSigned: true))
-            using (ApkPackage template = new ApkPackage(templateStream, throwIfNotAligned: true, throwIfNotSigned: true))
+            using (ApkPackage testServer = new ApkPackage(testServerStream, readOnly: true))
+            using (ApkPackage template = new ApkPackage(templateStream, readOnly: true))
             {
                 return TestServerBuilder.IsTestServerUpToDate(store, alias, packageName, testServer, template);
             }
@@ -229,7 +229,7 @@ namespace Dalrilor.Automation.Calabash.Android
 
             // The content is compared with the template last. This is where a newer template makes
             // an existing test server stale.
-            if (!testServer.IsSamePackageResigned(template, isTestPackage: true))
+            if (!testServer.IsSamePackageResigned(template, ignoreManifest: true))
             {
                 return false;
             }
@@ -424,9 +424,9 @@ namespace Dalrilor.Automation.Calabash.Android
 
                 // Rewound so that ApkPackage reads the copied template from its first byte.
                 target.Position = 0;
-                // The copied template must be signed, but alignment is not required here. Signing
+                // The copied template is opened writable, so its manifest can be replaced. Signing
                 // comes after the manifest is replaced, so the signature covers the new manifest.
-                using (ApkPackage package = new ApkPackage(target, throwIfNotAligned: false, throwIfNotSigned: true))
+                using (ApkPackage package = new ApkPackage(target, readOnly: false))
                 {
                     package.ManifestData = compiledManifest;
                 }
