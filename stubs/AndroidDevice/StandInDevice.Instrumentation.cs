@@ -1,7 +1,8 @@
 // Stand-in for the activity manager's instrumentation of an Android device: `am instrument` of an
-// installed test package, for an installed target app, starts a StandInTestServer for its target app, reachable on the device
-// ports the instrumentation arguments name (test_server_port, recorder_port); `am force-stop`
-// stops it. Device-side TCP ports without a running server are this computer's loopback ports.
+// installed test package for an installed target app starts a StandInTestServer for its target
+// app, reachable on the device ports the instrumentation arguments name (test_server_port,
+// recorder_port); `am force-stop` stops it. Device-side TCP ports without a running server are
+// this computer's loopback ports.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
