@@ -53,6 +53,18 @@ namespace Dalrilor.Common.Zip
         /// The name the XCUITest bundle code uses for an entry read as plain, decompressed data; the
         /// same as <see cref="None"/>.
         /// </summary>
-        AutoDecompress = None
+        AutoDecompress = None,
+
+        /// <summary>
+        /// The name the Android package comparers use for an entry read as its uncompressed
+        /// content, which every entry stream gives; the same as <see cref="None"/>.
+        /// </summary>
+        Uncompress = None,
+
+        /// <summary>
+        /// The name the Android resource patcher uses for an entry it reads and overwrites in
+        /// place; the same as <see cref="Writable"/>.
+        /// </summary>
+        UpdateAndRead = Writable
     }
 }

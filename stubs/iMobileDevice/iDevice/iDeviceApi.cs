@@ -54,6 +54,7 @@ namespace iMobileDevice.iDevice
         private static readonly object EndpointLock = new object();
         private static SocketType socketType = SocketType.SOCKET_TYPE_UNIX;
         private static string endpoint;
+        private static iDeviceEventCallBack subscribedCallback;
 
         /// <inheritdoc/>
         public iDeviceError idevice_set_socket_type(SocketType value)
@@ -83,13 +84,18 @@ namespace iMobileDevice.iDevice
         /// <inheritdoc/>
         public iDeviceError idevice_event_subscribe(iDeviceEventCallBack callback, IntPtr userData)
         {
+            // The library keeps calling the callback it was given until it is unsubscribed, so the
+            // delegate is held here for as long as the library holds it.
+            subscribedCallback = callback;
             return NativeMethods.idevice_event_subscribe(callback, userData);
         }
 
         /// <inheritdoc/>
         public iDeviceError idevice_event_unsubscribe()
         {
-            return NativeMethods.idevice_event_unsubscribe();
+            iDeviceError result = NativeMethods.idevice_event_unsubscribe();
+            subscribedCallback = null;
+            return result;
         }
 
         /// <inheritdoc/>
