@@ -8,7 +8,7 @@ namespace Dalrilor.Primitives
     /// <summary>
     /// Sends HTTP requests to one base address; lets the test-server clients be driven without a network in tests.
     /// </summary>
-    public interface IHttpClient
+    public interface IHttpClient : IDisposable
     {
         /// <summary>
         /// Gets or sets the time to wait before a request times out.

@@ -167,6 +167,8 @@ namespace Dalrilor.Stubs.AndroidDevice
         {
             using (client)
             {
+                remote = this.Resolve(remote);
+
                 if (!remote.StartsWith("tcp:", StringComparison.Ordinal))
                 {
                     this.ConnectLocalSocket(client.GetStream(), remote);
@@ -363,9 +365,11 @@ namespace Dalrilor.Stubs.AndroidDevice
                     return "Proto Recv-Q Send-Q Local Address           Foreign Address         State\n";
 
                 case "am":
-                    return args.Count > 1 && args[1] == "start" ? $"Starting: Intent {{ cmp={last} }}\n" : this.ActivityManager(args);
+                    return args.Count > 1 && args[1] == "start" ? this.StartActivity(args) : this.ActivityManager(args);
 
                 case "input":
+                    return this.Input(args);
+
                 case "kill":
                     return string.Empty;
 

@@ -9,12 +9,14 @@ using Xunit;
 namespace Dalrilor.WebDriver.Tests.Sessions
 {
     /// <summary>
-    /// A Device session (the on-device agent of the adb stand-in) in the server as Startup wires
-    /// it; the session is created as CreateSession does after its licence check, and every other
-    /// route goes over HTTP.
+    /// A web session (the browser of the adb stand-in) and a Device session (its on-device agent) in
+    /// the server as Startup wires it; the sessions are created as CreateSession does after its
+    /// licence check, and every other route goes over HTTP.
     /// </summary>
     public sealed class AndroidDeviceAndWebSessionTests : IClassFixture<AndroidDeviceAndWebSessionTests.Servers>
     {
+        private const string Start = "http://pages.example/";
+
         private readonly Servers servers;
 
         public AndroidDeviceAndWebSessionTests(Servers servers)
@@ -25,7 +27,7 @@ namespace Dalrilor.WebDriver.Tests.Sessions
         [Fact]
         public async Task ADeviceSessionFindsAndClicksAWidgetThroughTheAgentAndReturnsItsSource()
         {
-            Session device = this.servers.Server.Session;
+            Session device = this.servers.DeviceSession;
             Assert.True(SessionStatus.Running == device.Status, $"{device.Status}: {device.StatusMessage}");
 
             string wifi = await this.Find(device, "id", "wifi");
@@ -39,6 +41,31 @@ namespace Dalrilor.WebDriver.Tests.Sessions
             string source = (await this.Call(device, HttpMethod.Get, "source")).ToString();
             Assert.Contains("android.widget.Switch", source);
             Assert.Contains("Wi-Fi", source);
+        }
+
+        [Fact]
+        public async Task AWebSessionNavigatesFindsClicksRunsScriptsGoesBackAndRefreshes()
+        {
+            Session web = this.servers.Server.Session;
+            Assert.True(SessionStatus.Running == web.Status, $"{web.Status}: {web.StatusMessage}");
+
+            await this.Call(web, HttpMethod.Post, "url", new JObject { ["url"] = Start });
+            Assert.Equal(Start, (string)await this.Call(web, HttpMethod.Get, "url"));
+
+            string heading = await this.Find(web, "css selector", "body > h1#title");
+            string link = await this.Find(web, "xpath", "//a[@id='next']");
+            Assert.Equal("Hello", (string)await this.Call(web, HttpMethod.Get, $"element/{heading}/text"));
+            Assert.Equal("Next page", (string)await this.Call(web, HttpMethod.Get, $"element/{link}/text"));
+            Assert.Equal("Start", (string)await this.Call(web, HttpMethod.Post, "execute", new JObject { ["script"] = "return document.title;", ["args"] = new JArray() }));
+
+            await this.Call(web, HttpMethod.Post, $"element/{link}/click", new JObject());
+            Assert.Equal(Start + "second.html", (string)await this.Call(web, HttpMethod.Get, "url"));
+            Assert.Equal("Second page", (string)await this.Call(web, HttpMethod.Get, $"element/{await this.Find(web, "id", "done")}/text"));
+
+            await this.Call(web, HttpMethod.Post, "back", new JObject());
+            Assert.Equal(Start, (string)await this.Call(web, HttpMethod.Get, "url"));
+            await this.Call(web, HttpMethod.Post, "refresh", new JObject());
+            Assert.Equal("Hello", (string)await this.Call(web, HttpMethod.Get, $"element/{await this.Find(web, "css selector", "h1")}/text"));
         }
 
         private async Task<string> Find(Session session, string strategy, string value)
@@ -63,7 +90,16 @@ namespace Dalrilor.WebDriver.Tests.Sessions
         /// </summary>
         public sealed class Servers : IDisposable
         {
-            public AndroidSessionTests.Server Server { get; } = new AndroidSessionTests.Server(ApplicationType.Device);
+            public Servers()
+            {
+                this.Server.StandIn.Pages[Start] = "<html><head><title>Start</title></head><body><h1 id=\"title\">Hello</h1><p class=\"intro\">Intro</p><a id=\"next\" href=\"second.html\">Next page</a></body></html>";
+                this.Server.StandIn.Pages[Start + "second.html"] = "<html><head><title>Second</title></head><body><p id=\"done\">Second page</p></body></html>";
+                this.DeviceSession = this.Server.StartSession(ApplicationType.Device);
+            }
+
+            public AndroidSessionTests.Server Server { get; } = new AndroidSessionTests.Server(ApplicationType.WebApp);
+
+            public Session DeviceSession { get; }
 
             public void Dispose()
             {

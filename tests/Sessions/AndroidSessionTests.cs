@@ -95,7 +95,11 @@ namespace Dalrilor.WebDriver.Tests.Sessions
             byte[] png = Convert.FromBase64String((string)await this.Get("screenshot"));
             Assert.Equal(new byte[] { 0x89, 0x50, 0x4e, 0x47 }, png.Take(4));
 
-            Assert.Equal(new[] { "native" }, ((JArray)await this.Get("window_handles")).Values<string>());
+            string[] handles = ((JArray)await this.Get("window_handles")).Values<string>().ToArray();
+            Assert.Equal(3, handles.Length);
+            Assert.Equal("native", handles[0]);
+            Assert.StartsWith("WEBVIEW_", handles[1]);
+            Assert.Equal("device", handles[2]);
 
             await this.Post("orientation", new JObject { ["orientation"] = "LANDSCAPE" });
             Assert.Equal("LANDSCAPE", (string)await this.Get("orientation"));

@@ -2,6 +2,7 @@ using MasterDevs.ChromeDevTools;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Nito.AsyncEx;
+using AsyncManualResetEvent = Nito.AsyncEx.AsyncManualResetEvent;
 using Dalrilor.Common;
 using Dalrilor.Common.IO;
 using Dalrilor.Primitives;

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Dalrilor.Automation.Selenium;
 using Dalrilor.Common;
 using Dalrilor.Common.Android;
 using Dalrilor.Primitives;

@@ -1,4 +1,5 @@
 using Dalrilor.Automation.Recorder;
+using Dalrilor.Automation.WebKit;
 using Dalrilor.Common;
 using Dalrilor.Common.Android;
 using Dalrilor.Primitives;
@@ -45,6 +46,32 @@ namespace Dalrilor.Automation.Calabash.Android
         /// The instrumentation class that runs the on-device agent.
         /// </summary>
         public const string DeviceAgentRunner = "androidx.test.runner.AndroidJUnitRunner";
+
+        /// <summary>
+        /// The browser of web sessions when the settings name none.
+        /// </summary>
+        public const string DefaultBrowserPackage = "com.android.chrome";
+
+        /// <summary>
+        /// The activity that starts the browser.
+        /// </summary>
+        public const string BrowserActivity = "com.google.android.apps.chrome.Main";
+
+        /// <summary>
+        /// The abstract socket on which the browser serves its debugger.
+        /// </summary>
+        public const string BrowserDebuggerSocket = "chrome_devtools_remote";
+
+        /// <summary>
+        /// The abstract socket on which a web view serves its debugger, followed by the process ID.
+        /// </summary>
+        public const string WebViewDebuggerSocket = "webview_devtools_remote_";
+
+        private const string NativeWindowName = "native";
+
+        private const string DeviceWindowName = "device";
+
+        private const string WebViewWindowPrefix = "WEBVIEW_";
 
         private readonly IDeviceProviderFactory deviceProviderFactory;
         private readonly WidgetClassFactory widgetClassFactory;
@@ -198,9 +225,34 @@ namespace Dalrilor.Automation.Calabash.Android
         }
 
         /// <inheritdoc/>
-        public Task<IRunningAppConnectionInfo> LaunchBrowser(IDevice device, string browser, bool reinstallApp, bool restartApp, bool clearAppSettings, CancellationToken cancellationToken)
+        public async Task<IRunningAppConnectionInfo> LaunchBrowser(IDevice device, string browser, bool reinstallApp, bool restartApp, bool clearAppSettings, CancellationToken cancellationToken)
         {
-            throw new NotSupportedException("Web sessions on Android devices are not supported by this orchestrator.");
+            IAndroidDeviceProvider provider = this.GetProvider(device);
+
+            // The session settings name no browser package, so the device's browser is used. The
+            // browser comes with the device: it is never installed here, so reinstallApp has no effect.
+            string package = browser ?? DefaultBrowserPackage;
+
+            if (restartApp)
+            {
+                await provider.ExecuteShellCommand(device, $"am force-stop {package}", cancellationToken).ConfigureAwait(false);
+            }
+
+            if (clearAppSettings)
+            {
+                await provider.ExecuteShellCommand(device, $"pm clear {package}", cancellationToken).ConfigureAwait(false);
+            }
+
+            OrchestratorEventSource.Instance.LaunchingApplication();
+            await provider.ExecuteShellCommand(device, $"am start -n {package}/{BrowserActivity} -a android.intent.action.VIEW -d about:blank", cancellationToken).ConfigureAwait(false);
+            await provider.WaitForSocketExists(device, "@" + BrowserDebuggerSocket, cancellationToken, 10000).ConfigureAwait(false);
+
+            EndPoint endPoint = await provider.StartPortForwarding(device, "localabstract:" + BrowserDebuggerSocket).ConfigureAwait(false);
+            OrchestratorEventSource.Instance.EndPointRegistered(EndPointType.ChromiumDebugger, endPoint.ToString());
+
+            EndPointDetails endPoints = new EndPointDetails();
+            endPoints.Add(EndPointType.ChromiumDebugger, endPoint);
+            return endPoints;
         }
 
         /// <inheritdoc/>
@@ -247,26 +299,56 @@ namespace Dalrilor.Automation.Calabash.Android
                 throw new ArgumentNullException(nameof(applicationDetails));
             }
 
-            return new CalabashAutomationDriver((EndPointDetails)applicationDetails.EndPoints, this.widgetClassFactory);
+            EndPointDetails endPoints = (EndPointDetails)applicationDetails.EndPoints;
+
+            // A web session drives the browser's first page through its debugger.
+            if (endPoints.TryGetValue(EndPointType.ChromiumDebugger, out EndPoint debugger))
+            {
+                return this.CreateBrowserDriver(debugger, cancellationToken).GetAwaiter().GetResult();
+            }
+
+            return new CalabashAutomationDriver(endPoints, this.widgetClassFactory);
         }
 
         /// <inheritdoc/>
-        public Task<List<string>> GetWindowHandles(RunApplicationDetails connectionInfo, IAutomationDriver driver, CancellationToken cancellationToken)
+        public async Task<List<string>> GetWindowHandles(RunApplicationDetails connectionInfo, IAutomationDriver driver, CancellationToken cancellationToken)
         {
-            // The native view is the one window; web views are not listed.
-            return Task.FromResult(new List<string> { "native" });
+            List<string> handles = new List<string>();
+
+            // The native view and its web views exist only when an app is automated; the device
+            // always is a window.
+            if (driver != null)
+            {
+                handles.Add(NativeWindowName);
+                handles.AddRange((await this.FindWebViewSockets(connectionInfo, cancellationToken).ConfigureAwait(false)).Select(s => WebViewWindowPrefix + s.Substring(s.LastIndexOf('_') + 1)));
+            }
+
+            handles.Add(DeviceWindowName);
+            return handles;
         }
 
         /// <inheritdoc/>
-        public Task<IAutomationDriver> SwitchWindow(RunApplicationDetails runApplicationDetails, IAutomationDriver driver, string windowHandle, CancellationToken cancellationToken)
+        public async Task<IAutomationDriver> SwitchWindow(RunApplicationDetails runApplicationDetails, IAutomationDriver driver, string windowHandle, CancellationToken cancellationToken)
         {
-            throw new NotSupportedException($"The window '{windowHandle}' can not be automated.");
+            if (windowHandle == null || !windowHandle.StartsWith(WebViewWindowPrefix, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new NotSupportedException($"The window '{windowHandle}' can not be automated.");
+            }
+
+            // A web view window is named after the process whose debugger socket serves it.
+            IDevice device = this.deviceProviderFactory.GetDevice(runApplicationDetails.ProviderId, runApplicationDetails.DeviceId);
+            string socket = WebViewDebuggerSocket + windowHandle.Substring(WebViewWindowPrefix.Length);
+            EndPoint endPoint = await this.GetProvider(device).StartPortForwarding(device, "localabstract:" + socket).ConfigureAwait(false);
+            return await this.CreateBrowserDriver(endPoint, cancellationToken).ConfigureAwait(false);
         }
 
         /// <inheritdoc/>
-        public Task<IAutomationDriver> CreateWebAutomationDriver(RunApplicationDetails connectionInfo, IAutomationDriver parent, WidgetDefinition webViewDefinition, CancellationToken cancellationToken)
+        public async Task<IAutomationDriver> CreateWebAutomationDriver(RunApplicationDetails connectionInfo, IAutomationDriver parent, WidgetDefinition webViewDefinition, CancellationToken cancellationToken)
         {
-            throw new NotSupportedException("Web views are not supported by this orchestrator.");
+            // Web views are told apart by their process only, so the first one is driven.
+            string socket = (await this.FindWebViewSockets(connectionInfo, cancellationToken).ConfigureAwait(false)).FirstOrDefault()
+                ?? throw new InvalidOperationException("No web view of the application can be debugged.");
+            return await this.SwitchWindow(connectionInfo, parent, WebViewWindowPrefix + socket.Substring(socket.LastIndexOf('_') + 1), cancellationToken).ConfigureAwait(false);
         }
 
         /// <inheritdoc/>
@@ -317,6 +399,19 @@ namespace Dalrilor.Automation.Calabash.Android
             {
                 await this.GetProvider(device).ExecuteShellCommand(device, $"am force-stop '{running.ProcessName}'", cancellationToken).ConfigureAwait(false);
             }
+        }
+
+        private async Task<IAutomationDriver> CreateBrowserDriver(EndPoint endPoint, CancellationToken cancellationToken)
+        {
+            AndroidDebuggerSession session = new AndroidDebuggerSession(endPoint);
+            await session.Connect(cancellationToken).ConfigureAwait(false);
+            return new WebKitAutomationDriver(new AndroidDebuggerClient(session), this.widgetClassFactory);
+        }
+
+        private async Task<IEnumerable<string>> FindWebViewSockets(RunApplicationDetails connectionInfo, CancellationToken cancellationToken)
+        {
+            IDevice device = this.deviceProviderFactory.GetDevice(connectionInfo.ProviderId, connectionInfo.DeviceId);
+            return (await this.GetProvider(device).FindSockets(device, "^@" + WebViewDebuggerSocket + "\\d+$", cancellationToken).ConfigureAwait(false)).ToList();
         }
 
         private IAndroidDeviceProvider GetProvider(IDevice device)
