@@ -12,7 +12,11 @@ using Dalrilor.Primitives;
 using Dalrilor.Runtime;
 using Dalrilor.Runtime.ApplicationStorage;
 using Dalrilor.Stubs.AndroidDevice;
+using Dalrilor.Runtime.TestExecution;
+using Dalrilor.WebDriver.Interpreters;
+using Dalrilor.WebDriver.Interpreters.Interpreters;
 using Dalrilor.WebDriver.Logger;
+using Dalrilor.WebDriver.Strategies;
 using Dalrilor.WebDriver.Models;
 using Dalrilor.WebDriver.State;
 using Microsoft.AspNetCore.Builder;
@@ -108,6 +112,29 @@ namespace Dalrilor.WebDriver.Tests.Sessions
         }
 
         [Fact]
+        public async Task WindowsSwitchBetweenNativeDeviceAndTheWebViewAndAnUnknownOneIsNoSuchWindow()
+        {
+            string window = $"wd/hub/session/{this.server.Session.Id}/window";
+            var unknown = await this.Client.PostAsync(window, Json(new JObject { ["name"] = "nowhere" }));
+            Assert.Equal("no such window", (string)JObject.Parse(await unknown.Content.ReadAsStringAsync())["value"]["error"]);
+            var refused = await this.Client.PostAsync(window, Json(new JObject { ["name"] = "device" }));
+            Assert.Contains("licen", await refused.Content.ReadAsStringAsync(), StringComparison.OrdinalIgnoreCase);
+
+            // The device window is served by the agent a Device session starts.
+            this.server.StartSession(ApplicationType.Device);
+            string[] handles = ((JArray)await this.Get("window_handles")).Values<string>().ToArray();
+
+            await this.SwitchBehindTheLicenceCheck("device");
+            Assert.Equal("Wi-Fi", await this.Get($"element/{await this.Find("id", "wifi")}/text"));
+
+            await this.SwitchBehindTheLicenceCheck(handles[1]);
+            Assert.Equal("Hello from the web view", await this.Get($"element/{await this.Find("css selector", "#greeting")}/text"));
+
+            await this.SwitchBehindTheLicenceCheck("native");
+            Assert.Equal("OK", await this.Get($"element/{await this.Find("id", "ok")}/text"));
+        }
+
+        [Fact]
         public async Task DeletingTheSessionStopsTheTestServer()
         {
             using (var other = new Server())
@@ -160,6 +187,35 @@ namespace Dalrilor.WebDriver.Tests.Sessions
             }
 
             return data.ToString();
+        }
+
+        /// <summary>
+        /// Switches windows as SetWindowHandle does after its licence check.
+        /// </summary>
+        private async Task SwitchBehindTheLicenceCheck(string window)
+        {
+            Session session = this.server.Session;
+
+            if (window == "native")
+            {
+                session.Interpreter = session.NativeInterpreter;
+                session.Player = session.NativePlayer;
+            }
+            else if (window == "device")
+            {
+                var endPoint = await session.DeviceProvider.GetDeviceAutomationEndPoint(session.Device, CancellationToken.None);
+                session.Interpreter = new SeleniumInterpreter(endPoint, session.Device.Configuration.OperatingSystem);
+                session.Player = null;
+            }
+            else
+            {
+                var orchestrator = await session.GetOrchestrator();
+                var driver = await orchestrator.SwitchWindow(session.ApplicationDetails, session.NativePlayer.Driver, window, CancellationToken.None);
+                session.Player = new Player(session.Device, driver, session.NativePlayer.DeviceProviderFactory);
+                session.Interpreter = new WebDriverInterpreter(session.Player, this.server.Services.GetRequiredService<StrategyFactory>(), this.server.Services.GetRequiredService<WidgetClassFactory>());
+            }
+
+            session.WindowName = window;
         }
 
         private static StringContent Json(JObject body)
@@ -247,6 +303,8 @@ namespace Dalrilor.WebDriver.Tests.Sessions
             public Session Session { get; }
 
             public StandInDevice StandIn => this.adb.Device;
+
+            public IServiceProvider Services => this.host.Services;
 
             /// <summary>
             /// Creates and starts a session as CreateSession does after its licence check.
