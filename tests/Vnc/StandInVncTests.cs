@@ -59,12 +59,18 @@ namespace Dalrilor.WebDriver.Tests.Vnc
                 Assert.InRange(b[18], 0x20, 0x40);
 
                 stream.Write(new byte[] { 4, 1, 0, 0, 0, 0, 0, (byte)'a', 5, 1, 0, 100, 0, 200, 5, 0, 0, 100, 0, 200 });
-                Assert.True(input.TryTake(out string key, 10000));
-                Assert.Equal("type a", key);
-                Assert.True(input.TryTake(out string touch, 10000));
-                Assert.Equal("touch d 1 99 199 50", touch);
-                Assert.True(input.TryTake(out string commit, 10000));
-                Assert.Equal("touch c", commit);
+                // The key and the tap reach the device on two connections, so only the tap's own
+                // commands arrive in a fixed order.
+                var received = new List<string>();
+                for (int i = 0; i < 3; i++)
+                {
+                    Assert.True(input.TryTake(out string item, 10000));
+                    received.Add(item);
+                }
+
+                Assert.Contains("type a", received);
+                received.Remove("type a");
+                Assert.Equal(new[] { "touch d 1 99 199 50", "touch c" }, received);
             }
         }
     }
