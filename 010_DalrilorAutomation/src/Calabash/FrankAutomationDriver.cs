@@ -1,10 +1,5 @@
 using Microsoft.Extensions.Logging;
 using Dalrilor.Automation.Calabash.Extensions;
-using Dalrilor.Automation.Calabash.Models;
-using Dalrilor.Automation.Calabash.Models.Pages;
-using Dalrilor.Automation.Calabash.Models.Requests;
-using Dalrilor.Automation.Calabash.Models.Responses;
-using Dalrilor.Automation.Calabash.Models.Responses.WidgetInformation;
 using Dalrilor.Common;
 using Dalrilor.Common.Android;
 using Dalrilor.Primitives;
@@ -17,7 +12,6 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
-using SpyRequest = Dalrilor.Automation.Calabash.Models.Requests.SpyRequest;
 
 namespace Dalrilor.Automation.Calabash
 {

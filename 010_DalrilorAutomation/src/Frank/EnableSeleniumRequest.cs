@@ -1,5 +1,6 @@
 namespace Dalrilor.Automation.Frank
 {
+    using Dalrilor.Automation.Calabash;
     using Newtonsoft.Json;
 
     internal class EnableSeleniumRequest : FranklyRequest

@@ -9,6 +9,10 @@ namespace Dalrilor.Common.Android
         /// The name Android's configuration gives the value 0 (no orientation known).
         /// </summary>
         Undefined = Any,
+        /// <summary>
+        /// The name the iOS drivers use for the value 0.
+        /// </summary>
+        Unspecified = Any,
         Portrait = 1,
         Landscape = 2,
         /// <summary>
