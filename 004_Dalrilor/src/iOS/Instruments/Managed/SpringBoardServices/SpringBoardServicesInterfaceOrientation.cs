@@ -28,6 +28,13 @@ namespace Dalrilor.iOS.Instruments.Managed.SpringBoardServices
         /// <summary>
         /// The state of the device when the screen looks correct to someone holding it horizontally in their hand, with the Home button pointing to the left.
         /// </summary>
-        InterfaceOrientationLandscapeLeft = 4
+        InterfaceOrientationLandscapeLeft = 4,
+
+        /// <summary>
+        /// Short names for the values above, as the screenshot feed reads them.
+        /// </summary>
+        PortraitUpsideDown = InterfaceOrientationPortraitUpsideDown,
+        LandscapeRight = InterfaceOrientationLandscapeRight,
+        LandscapeLeft = InterfaceOrientationLandscapeLeft,
     }
 }
