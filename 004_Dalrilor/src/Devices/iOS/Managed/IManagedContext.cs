@@ -6,6 +6,7 @@ using Dalrilor.iOS.Instruments.Managed.HouseArrest;
 using Dalrilor.iOS.Instruments.Managed.InstallationProxy;
 using Dalrilor.iOS.Instruments.Managed.MobileImageMounter;
 using Dalrilor.iOS.Instruments.Managed.SpringBoardServices;
+using Dalrilor.iOS.Instruments.Managed.Syslog;
 using Dalrilor.iOS.Instruments.XcuiTest;
 using System.Threading;
 using System.Threading.Tasks;
@@ -33,6 +34,8 @@ namespace Dalrilor.Devices.iOS.Managed
         Task<IScreenshotClient> ConnectToScreenshotr(string deviceId, CancellationToken cancellationToken);
 
         Task<InstallationProxyClient> ConnectToInstallationProxy(string deviceId, CancellationToken cancellationToken);
+
+        Task<SyslogClient> ConnectToSyslog(string deviceId, CancellationToken cancellationToken);
 
         Task<AfcClient> ConnectToAfc(string deviceId, CancellationToken cancellationToken);
 

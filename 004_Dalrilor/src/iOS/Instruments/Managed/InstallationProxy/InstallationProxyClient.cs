@@ -15,7 +15,7 @@ namespace Dalrilor.iOS.Instruments.Managed.InstallationProxy
     /// A client of the installation proxy of an iOS device, which lists, installs, uninstalls and
     /// archives apps.
     /// </summary>
-    public class InstallationProxyClient : IDisposable
+    public class InstallationProxyClient : IInstallationProxy, IDisposable
     {
         /// <summary>
         /// The name of the installation proxy service.
