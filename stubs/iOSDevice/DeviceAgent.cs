@@ -276,7 +276,7 @@ namespace iOSDevice
             return new JsonObject { ["status"] = status, ["value"] = new JsonObject { ["error"] = message, ["message"] = message } };
         }
 
-        private static async Task<string> ReadLine(Stream stream, CancellationToken cancellationToken)
+        internal static async Task<string> ReadLine(Stream stream, CancellationToken cancellationToken)
         {
             var line = new StringBuilder();
             byte[] one = new byte[1];

@@ -65,6 +65,11 @@ namespace iOSDevice
         public DeviceAgent Agent { get; } = new DeviceAgent();
 
         /// <summary>
+        /// Gets the in-app test server; it answers on <see cref="TestServer.Port"/> once <see cref="StartTestServer"/> ran.
+        /// </summary>
+        public TestServer TestServer { get; } = new TestServer();
+
+        /// <summary>
         /// Gets the system BUID of the host.
         /// </summary>
         public string SystemBuid { get; } = "0D1E2F30-4152-6374-8596-A7B8C9DAEBFC";
@@ -98,6 +103,14 @@ namespace iOSDevice
         public void StartDeviceAgent()
         {
             this.services[DeviceAgent.Port] = "device agent";
+        }
+
+        /// <summary>
+        /// Opens the in-app test server's port, as the app under test does when it starts.
+        /// </summary>
+        public void StartTestServer()
+        {
+            this.services[TestServer.Port] = "in-app test server";
         }
 
         /// <summary>

@@ -37,6 +37,8 @@ namespace iOSDevice
                     return new Afc(standIn.State, string.Empty).Serve(stream, cancellationToken);
                 case "device agent":
                     return standIn.Agent.Serve(stream, cancellationToken);
+                case "in-app test server":
+                    return standIn.TestServer.Serve(stream, cancellationToken);
                 case "com.apple.crashreportcopymobile":
                     return new Afc(standIn.State, "CrashReports").Serve(stream, cancellationToken);
                 case "com.apple.mobile.installation_proxy":

@@ -74,5 +74,30 @@ namespace Dalrilor.WebDriver.Tests.iOS
                 }
             }
         }
+        [Fact]
+        public async Task NativeDriver_ReachesTheInAppTestServer_OnTheForwardedPort_AndFindsAndTapsThroughTheInterpreter()
+        {
+            using (var standIn = DeviceStandIn.Start(new IPEndPoint(IPAddress.Loopback, DeviceStandIn.DefaultPort)))
+            using (var provider = new DeviceProvider(Fake.Of<ISettings>(new Dictionary<string, object> { ["UsbMuxerHost"] = "127.0.0.1" }), NullLoggerFactory.Instance))
+            {
+                var device = Assert.Single(provider.Devices);
+                standIn.StartTestServer();
+                var providers = Fake.Of<IDeviceProviderFactory>(new Dictionary<string, object>());
+                var widgets = new WidgetClassFactory();
+                var orchestrator = new Dalrilor.Automation.Calabash.iOS.Orchestrator(new Dalrilor.Common.Licensing.LicenseInformation(new string[0]), null, providers, null, widgets, null);
+
+                // As LaunchApp does once the app runs: forward the test server's port.
+                var endPoints = new EndPointDetails { { EndPointType.Native, await provider.StartPortForwarding(device, Dalrilor.Automation.Calabash.iOS.Orchestrator.TestServerPort) } };
+                var driver = orchestrator.CreateAutomationDriver(new RunApplicationDetails { ApplicationType = ApplicationType.NativeApp, EndPoints = endPoints }, CancellationToken.None);
+                var strategies = new Dalrilor.WebDriver.Strategies.StrategyFactory(new Dalrilor.WebDriver.Strategies.IStrategy[] { new Dalrilor.WebDriver.Strategies.XPathStrategy() });
+                var interpreter = new Dalrilor.WebDriver.Interpreters.AutomationDriverInterpreter(new Dalrilor.Runtime.TestExecution.Player(device, driver, providers), strategies, widgets);
+
+                var ok = await interpreter.Element(new ElementRequest { Using = LocatorStrategy.XPath, Value = "//UIButton[@marked='OK']" }, CancellationToken.None);
+                await interpreter.Click(ok.Element, CancellationToken.None);
+
+                var status = await interpreter.Element(new ElementRequest { Using = LocatorStrategy.XPath, Value = "//UILabel[@marked='status']" }, CancellationToken.None);
+                Assert.Equal("OK tapped", await interpreter.GetText(status.Element, CancellationToken.None));
+            }
+        }
     }
 }

@@ -213,8 +213,14 @@ namespace Dalrilor.Automation.Calabash.iOS
         /// <inheritdoc/>
         public IAutomationDriver CreateAutomationDriver(RunApplicationDetails applicationDetails, CancellationToken cancellationToken)
         {
-            // The driver of the in-app test server (FrankAutomationDriver) is not in the build yet.
-            throw new NotSupportedException("Native sessions on iOS devices need the driver of the in-app test server.");
+            if (applicationDetails == null)
+            {
+                throw new ArgumentNullException(nameof(applicationDetails));
+            }
+
+            // The in-app test server answers on the end point LaunchApp forwarded.
+            var endPoint = ((EndPointDetails)applicationDetails.EndPoints)[EndPointType.Native];
+            return new FrankAutomationDriver(new FranklyHttpDriver(endPoint), this.widgetClassFactory);
         }
 
         /// <inheritdoc/>
