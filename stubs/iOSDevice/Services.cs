@@ -1,5 +1,5 @@
 // Stand-in for an iOS device: lockdownd and the plist services it starts (installation proxy, image
-// mounter, screenshot, springboard, syslog relay, diagnostics relay; AFC is in Afc.cs), each working
+// mounter, screenshot, springboard, syslog relay, diagnostics relay; AFC is in Afc.cs, instruments in Instruments.cs), each working
 // on the stand-in's DeviceState. TLS is off: lockdown replies EnableSessionSSL and EnableServiceSSL
 // false.
 using System;
@@ -53,6 +53,8 @@ namespace iOSDevice
                     return Syslog(standIn.State, stream, cancellationToken);
                 case "com.apple.mobile.diagnostics_relay":
                     return Diagnostics(standIn, stream, cancellationToken);
+                case var name when Instruments.ServiceNames.Contains(name):
+                    return Instruments.Serve(standIn, stream, cancellationToken);
                 default:
                     return Task.CompletedTask;
             }
@@ -174,7 +176,7 @@ namespace iOSDevice
                         {
                             reply.Add("Error", "NoRunningSession");
                         }
-                        else if (!Known.Contains(service))
+                        else if (!Known.Contains(service) && !Instruments.ServiceNames.Contains(service))
                         {
                             reply.Add("Error", "InvalidService");
                         }

@@ -75,13 +75,18 @@ namespace Dalrilor.WebDriver.Tests.iOS
             }
         }
         [Fact]
-        public async Task NativeDriver_ReachesTheInAppTestServer_OnTheForwardedPort_AndFindsAndTapsThroughTheInterpreter()
+        public async Task NativeDriver_ReachesTheTestServerOfTheAppInstrumentsLaunched_OnTheForwardedPort_AndFindsAndTapsThroughTheInterpreter()
         {
             using (var standIn = DeviceStandIn.Start(new IPEndPoint(IPAddress.Loopback, DeviceStandIn.DefaultPort)))
             using (var provider = new DeviceProvider(Fake.Of<ISettings>(new Dictionary<string, object> { ["UsbMuxerHost"] = "127.0.0.1" }), NullLoggerFactory.Instance))
             {
                 var device = Assert.Single(provider.Devices);
-                standIn.StartTestServer();
+
+                // The app is launched through the instruments process control service; once it runs its test server answers.
+                var app = (await provider.GetInstalledApplications(device, CancellationToken.None)).Single();
+                Assert.False(provider.IsPortOpen(device, TestServer.Port));
+                Assert.True(await provider.StartApp(device, app.AppId, null, CancellationToken.None) > 0);
+                Assert.True(provider.IsPortOpen(device, TestServer.Port));
                 var providers = Fake.Of<IDeviceProviderFactory>(new Dictionary<string, object>());
                 var widgets = new WidgetClassFactory();
                 var orchestrator = new Dalrilor.Automation.Calabash.iOS.Orchestrator(new Dalrilor.Common.Licensing.LicenseInformation(new string[0]), null, providers, null, widgets, null);
