@@ -3,12 +3,15 @@
 // (`am instrument ... <pkg>.test/<runner>`). It answers the control routes (ready, ping, kill,
 // process info, start-application), the widget queries and method calls of /map, the gestures of
 // /gesture and the commands posted to /, over a small widget tree of its own. It runs no Android
-// code; a tap focuses the widget, `keyboard_enter_text` types into the focused widget.
+// code; a tap focuses the widget, `keyboard_enter_text` types into the focused widget. The screen
+// holds one map view (zoom, centre, markers) that the get/set_map2_* commands read and move; its
+// bounds are the Web-Mercator region the view's size shows around the centre at that zoom.
 // While recording (POST /qmrecord) it writes one JSON line per tap and text entry
 // ({action, widget, actionData}) to every connection on its recorder port.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -34,6 +37,8 @@ namespace Dalrilor.Stubs.AndroidDevice
         private readonly List<Widget> widgets = new List<Widget>();
 
         private readonly object sync = new object();
+
+        private readonly MapView map = new MapView(360, 460);
 
         private string orientation = "portrait";
 
@@ -158,6 +163,24 @@ namespace Dalrilor.Stubs.AndroidDevice
             return new JObject { ["success"] = success, ["message"] = message, ["bonusInformation"] = new JArray() };
         }
 
+        private static JObject Command(JToken value)
+        {
+            JObject reply = Command(true, string.Empty);
+            reply["value"] = value;
+            return reply;
+        }
+
+        private static JObject Location(double latitude, double longitude)
+        {
+            return new JObject { ["latitude"] = latitude, ["longitude"] = longitude };
+        }
+
+        private static bool TryParse(string[] arguments, int count, out double[] values)
+        {
+            values = arguments.Select(a => double.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out double v) ? v : double.NaN).ToArray();
+            return values.Length == count && !values.Any(double.IsNaN);
+        }
+
         private void Build()
         {
             var root = new Widget(this, null, "android.widget.FrameLayout", null, null, 0, 0, 360, 640);
@@ -166,6 +189,7 @@ namespace Dalrilor.Stubs.AndroidDevice
             new Widget(this, layout, "android.widget.EditText", "name", string.Empty, 0, 60, 360, 60) { Editable = true };
             new Widget(this, layout, "android.widget.Button", "ok", "OK", 0, 120, 180, 60);
             new Widget(this, layout, "android.widget.Button", "cancel", "Cancel", 180, 120, 180, 60);
+            new Widget(this, layout, "com.google.android.gms.maps.MapView", "map", null, 0, 180, this.map.Width, this.map.Height);
         }
 
         private List<Widget> Query(string query)
@@ -364,6 +388,38 @@ namespace Dalrilor.Stubs.AndroidDevice
                     this.orientation = arguments.FirstOrDefault();
                     return Command(true, string.Empty);
 
+                case "get_map2_zoom":
+                    return Command(this.map.Zoom);
+
+                case "set_map2_zoom":
+                    if (!TryParse(arguments, 1, out double[] zoom))
+                    {
+                        return Command(false, $"Not a zoom level: {string.Join(", ", arguments)}");
+                    }
+
+                    this.map.Zoom = Math.Max(MapView.MinZoom, Math.Min(MapView.MaxZoom, zoom[0]));
+                    return Command(true, string.Empty);
+
+                case "get_map2_center":
+                    return Command(Location(this.map.Latitude, this.map.Longitude));
+
+                case "set_map2_center":
+                    // Latitude first, then longitude.
+                    if (!TryParse(arguments, 2, out double[] center))
+                    {
+                        return Command(false, $"Not a latitude and longitude: {string.Join(", ", arguments)}");
+                    }
+
+                    this.map.Latitude = Math.Max(-MapView.MaxLatitude, Math.Min(MapView.MaxLatitude, center[0]));
+                    this.map.Longitude = MapView.Wrap(center[1]);
+                    return Command(true, string.Empty);
+
+                case "get_map2_markers":
+                    return Command(new JArray(this.map.Markers.Select(m => m.ToJson())));
+
+                case "get_map2_bounds":
+                    return Command(this.map.Bounds());
+
                 default:
                     return Command(false, $"Unknown command {command}");
             }
@@ -410,6 +466,118 @@ namespace Dalrilor.Stubs.AndroidDevice
                 {
                     return;
                 }
+            }
+        }
+
+        /// <summary>
+        /// The map shown by the map view: the camera's zoom and centre and the markers placed on it.
+        /// </summary>
+        private sealed class MapView
+        {
+            public const double MinZoom = 2;
+
+            public const double MaxZoom = 21;
+
+            public const double MaxLatitude = 85.05112878;
+
+            // The world is one 256-pixel tile at zoom 0; the view's pixels are density-independent.
+            private const double TileSize = 256;
+
+            public MapView(int width, int height)
+            {
+                this.Width = width;
+                this.Height = height;
+                this.Markers.Add(new Marker("m0", "Harbour", "Ferry pier", 53.5438, 9.9665));
+                this.Markers.Add(new Marker("m1", "Station", "Main entrance", 53.5530, 10.0069) { Draggable = true });
+                this.Markers.Add(new Marker("m2", "Park", null, 53.5601, 9.9833) { Alpha = 0.5, ZIndex = 1 });
+            }
+
+            public int Width { get; }
+
+            public int Height { get; }
+
+            public double Zoom { get; set; } = 12;
+
+            public double Latitude { get; set; } = 53.5511;
+
+            public double Longitude { get; set; } = 9.9937;
+
+            public List<Marker> Markers { get; } = new List<Marker>();
+
+            public static double Wrap(double longitude)
+            {
+                return longitude - (360 * Math.Floor((longitude + 180) / 360));
+            }
+
+            /// <summary>
+            /// Projects the centre to world pixels at the zoom, steps half the view each way and
+            /// projects the corners back.
+            /// </summary>
+            public JObject Bounds()
+            {
+                double world = TileSize * Math.Pow(2, this.Zoom);
+                double sin = Math.Sin(this.Latitude * Math.PI / 180);
+                double x = (this.Longitude + 180) / 360 * world;
+                double y = (0.5 - (Math.Log((1 + sin) / (1 - sin)) / (4 * Math.PI))) * world;
+
+                double ToLatitude(double py) => Math.Atan(Math.Sinh(Math.PI * (1 - (2 * Math.Max(0, Math.Min(world, py)) / world)))) * 180 / Math.PI;
+                double ToLongitude(double px) => Wrap((px / world * 360) - 180);
+
+                return new JObject
+                {
+                    ["bottomLeft"] = Location(ToLatitude(y + (this.Height / 2.0)), ToLongitude(x - (this.Width / 2.0))),
+                    ["topRight"] = Location(ToLatitude(y - (this.Height / 2.0)), ToLongitude(x + (this.Width / 2.0))),
+                };
+            }
+        }
+
+        /// <summary>
+        /// One marker on the map.
+        /// </summary>
+        private sealed class Marker
+        {
+            public Marker(string id, string title, string snippet, double latitude, double longitude)
+            {
+                this.Id = id;
+                this.Title = title;
+                this.Snippet = snippet;
+                this.Latitude = latitude;
+                this.Longitude = longitude;
+            }
+
+            public string Id { get; }
+
+            public string Title { get; }
+
+            public string Snippet { get; }
+
+            public double Latitude { get; }
+
+            public double Longitude { get; }
+
+            public double Alpha { get; set; } = 1;
+
+            public double ZIndex { get; set; }
+
+            public bool Draggable { get; set; }
+
+            public JObject ToJson()
+            {
+                return new JObject
+                {
+                    ["id"] = this.Id,
+                    ["title"] = this.Title,
+                    ["snippet"] = this.Snippet,
+                    ["position"] = Location(this.Latitude, this.Longitude),
+                    ["alpha"] = this.Alpha,
+                    ["rotation"] = 0.0,
+                    ["zindex"] = this.ZIndex,
+                    ["draggable"] = this.Draggable,
+                    ["flat"] = false,
+                    ["infoWindowShown"] = false,
+                    ["visible"] = true,
+                    ["tag"] = null,
+                };
             }
         }
 

@@ -142,6 +142,36 @@ namespace Dalrilor.WebDriver.Tests.Sessions
         }
 
         [Fact]
+        public async Task TheMapIsCentredAndZoomedItsBoundsFollowAndAMalformedCentreIsAnInvalidArgument()
+        {
+            await this.Post("dalrilor/map/center/", new JObject { ["latitude"] = 48.8566, ["longitude"] = 2.3522 });
+            await this.Post("dalrilor/map/zoom/", 10.5);
+            var center = (JObject)await this.Get("dalrilor/map/center/");
+            Assert.Equal(48.8566, (double)center["latitude"], 6);
+            Assert.Equal(2.3522, (double)center["longitude"], 6);
+            Assert.Equal(10.5, (double)await this.Get("dalrilor/map/zoom/"));
+
+            var markers = (JArray)await this.Get("dalrilor/map/markers/");
+            Assert.Equal(new[] { "m0", "m1", "m2" }, markers.Select(m => (string)m["id"]));
+            Assert.All(markers, m => Assert.NotNull((double?)m["position"]["latitude"]));
+
+            // One zoom level up shows half the span around the same centre.
+            var wide = (JObject)await this.Get("dalrilor/map/bounds/");
+            await this.Post("dalrilor/map/zoom/", 11.5);
+            var near = (JObject)await this.Get("dalrilor/map/bounds/");
+            double Span(JObject bounds) => (double)bounds["topRight"]["longitude"] - (double)bounds["bottomLeft"]["longitude"];
+            Assert.Equal(Span(wide) / 2, Span(near), 9);
+            Assert.InRange(48.8566, (double)near["bottomLeft"]["latitude"], (double)near["topRight"]["latitude"]);
+            Assert.True((double)wide["topRight"]["latitude"] > (double)near["topRight"]["latitude"]);
+
+            var malformed = await this.Client.PostAsync($"wd/hub/session/{this.server.Session.Id}/dalrilor/map/center/", Json(new JObject { ["latitude"] = "north", ["longitude"] = 2 }));
+            var error = JObject.Parse(await malformed.Content.ReadAsStringAsync())["value"];
+            Assert.Equal("invalid argument", (string)error["error"]);
+            Assert.Contains("center", (string)error["message"]);
+            Assert.Equal(48.8566, (double)((JObject)await this.Get("dalrilor/map/center/"))["latitude"], 6);
+        }
+
+        [Fact]
         public async Task DeletingTheSessionStopsTheTestServer()
         {
             using (var other = new Server())
@@ -225,7 +255,7 @@ namespace Dalrilor.WebDriver.Tests.Sessions
             session.WindowName = window;
         }
 
-        private static StringContent Json(JObject body)
+        private static StringContent Json(JToken body)
         {
             return new StringContent(body.ToString(), Encoding.UTF8, "application/json");
         }
@@ -244,7 +274,7 @@ namespace Dalrilor.WebDriver.Tests.Sessions
             return JObject.Parse(body)["value"];
         }
 
-        private async Task<JToken> Post(string path, JObject request)
+        private async Task<JToken> Post(string path, JToken request)
         {
             var response = await this.Client.PostAsync($"wd/hub/session/{this.server.Session.Id}/{path}", Json(request));
             string body = await response.Content.ReadAsStringAsync();
