@@ -87,7 +87,15 @@ namespace Dalrilor.Common.Zip
         {
             if (options == EntryOpenOptions.Writable)
             {
-                throw new NotSupportedException("Entries of a zip archive are read-only streams; use CreateEntry to replace an entry.");
+                // The entry is edited in memory and written back when the stream is closed.
+                var copy = new EntryStream(this.file, name);
+                using (var current = this.file.GetContent(name))
+                {
+                    current.CopyTo(copy);
+                }
+
+                copy.Position = 0;
+                return copy;
             }
 
             var content = this.file.GetContent(name);
@@ -116,6 +124,28 @@ namespace Dalrilor.Common.Zip
         public void Dispose()
         {
             this.file.Dispose();
+        }
+
+        private sealed class EntryStream : MemoryStream
+        {
+            private readonly SlimZipFile file;
+            private readonly string name;
+
+            public EntryStream(SlimZipFile file, string name)
+            {
+                this.file = file;
+                this.name = name;
+            }
+
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing && this.CanRead)
+                {
+                    this.file.SetContent(this.name, new MemoryStream(this.ToArray()));
+                }
+
+                base.Dispose(disposing);
+            }
         }
     }
 }
