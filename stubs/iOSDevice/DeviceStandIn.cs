@@ -2,7 +2,7 @@
 // answers the usbmuxd requests (16-byte header + property list: ListDevices, Listen, Connect,
 // ReadPairRecord, ReadBUID) and, after a Connect, serves the device port on the same connection:
 // lockdownd on 62078, the services lockdown started on the ports it handed out, and the device
-// agent on 8100 once it was started.
+// agent on 8100 once its XCUITest run started through testmanagerd.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Concurrent;
@@ -65,6 +65,16 @@ namespace iOSDevice
         public DeviceAgent Agent { get; } = new DeviceAgent();
 
         /// <summary>
+        /// Gets the apps running on the device, by process id.
+        /// </summary>
+        internal ConcurrentDictionary<int, InstalledApp> Processes { get; } = new ConcurrentDictionary<int, InstalledApp>();
+
+        /// <summary>
+        /// Gets the test runners, by the XCTest session identifier they were launched with.
+        /// </summary>
+        internal ConcurrentDictionary<string, TestRunner> TestRunners { get; } = new ConcurrentDictionary<string, TestRunner>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>
         /// Gets the in-app test server; it answers on <see cref="TestServer.Port"/> once <see cref="StartTestServer"/> ran.
         /// </summary>
         public TestServer TestServer { get; } = new TestServer();
@@ -98,9 +108,10 @@ namespace iOSDevice
         }
 
         /// <summary>
-        /// Opens the device agent's port, as the agent's XCUITest run does when it starts.
+        /// Opens the device agent's port, as the agent's XCUITest run does when it starts (testmanagerd
+        /// starts it once the IDE started the test plan).
         /// </summary>
-        public void StartDeviceAgent()
+        internal void StartDeviceAgent()
         {
             this.services[DeviceAgent.Port] = "device agent";
         }

@@ -1,10 +1,10 @@
-// Stand-in for an iOS device: the instruments remote server lockdown starts. It speaks DTX (one
-// fragment per message: a 32-byte packet header, a 16-byte message header, auxiliary arguments,
-// then the keyed-archived selector or return value) and serves the control channel (published
-// capabilities, channel requests), the application listing channel and the process control
-// channel (launch, resume, kill). A launched app opens the in-app test server.
+// Stand-in for an iOS device: the instruments remote server lockdown starts. It speaks DTX
+// (Dtx.cs) and serves the control channel (published capabilities, channel requests), the
+// application listing channel, the device info channel (running processes), the activity trace
+// tap channel (its configuration; the stand-in's processes log no faults) and the process control
+// channel (launch, pid lookup, resume, kill). A launched app opens the in-app test server; an app
+// launched with an XCTest session identifier is a test runner, which connects to testmanagerd.
 using System;
-using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -17,7 +17,7 @@ namespace iOSDevice
     /// <summary>
     /// Serves one instruments connection.
     /// </summary>
-    internal sealed class Instruments
+    internal sealed class Instruments : DtxConnection
     {
         /// <summary>
         /// The service names lockdown starts the instruments server under.
@@ -27,14 +27,13 @@ namespace iOSDevice
         private static int nextPid = 1000;
 
         private readonly DeviceStandIn standIn;
-        private readonly Stream stream;
         private readonly Dictionary<int, string> channels = new Dictionary<int, string>();
         private uint conversation = 1;
 
         private Instruments(DeviceStandIn standIn, Stream stream)
+            : base(stream)
         {
             this.standIn = standIn;
-            this.stream = stream;
         }
 
         /// <summary>
@@ -91,21 +90,56 @@ namespace iOSDevice
                     break;
                 case "launchSuspendedProcessWithDevicePath:bundleIdentifier:environment:arguments:options:":
                     string bundleId = (string)message.Arguments[1];
+                    InstalledApp app;
                     lock (this.standIn.State)
                     {
-                        if (!this.standIn.State.Apps.ContainsKey(bundleId))
+                        if (!this.standIn.State.Apps.TryGetValue(bundleId, out app))
                         {
                             throw new InvalidOperationException($"No app {bundleId} is installed.");
                         }
                     }
 
+                    int pid = Interlocked.Increment(ref nextPid);
+                    this.standIn.Processes[pid] = app;
                     this.standIn.State.Log(bundleId, "Launched by instruments");
-                    this.standIn.StartTestServer();
-                    result = Interlocked.Increment(ref nextPid);
+                    if (message.Arguments[2] is Dictionary<string, object> environment && environment.TryGetValue("XCTestSessionIdentifier", out object session))
+                    {
+                        // A test runner: it reports to the test session of its identifier through testmanagerd.
+                        this.standIn.TestRunners.GetOrAdd((string)session, _ => new TestRunner()).Launch(pid, app);
+                    }
+                    else
+                    {
+                        this.standIn.StartTestServer();
+                    }
+
+                    result = pid;
+                    hasResult = true;
+                    break;
+                case "processIdentifierForBundleIdentifier:":
+                    result = this.standIn.Processes.Where(p => p.Value.BundleId == (string)message.Arguments[0]).Select(p => p.Key).FirstOrDefault();
+                    hasResult = true;
+                    break;
+                case "runningProcesses":
+                    result = this.standIn.Processes.Select(p => (object)new Dictionary<string, object>
+                    {
+                        ["pid"] = p.Key,
+                        ["name"] = p.Value.Info["CFBundleExecutable"].ToString(),
+                        ["realAppName"] = p.Value.Info["Path"].ToString(),
+                        ["isApplication"] = true,
+                    }).ToList();
                     hasResult = true;
                     break;
                 case "killPid:":
+                    this.standIn.Processes.TryRemove(Convert.ToInt32(message.Arguments[0]), out _);
                     this.standIn.State.Log("instruments", $"Killed {message.Arguments[0]}");
+                    break;
+                case "setConfig:":
+                case "start":
+                    if (this.channels.GetValueOrDefault(message.Channel) != "com.apple.instruments.server.services.activitytracetap")
+                    {
+                        throw new NotSupportedException($"The instruments stand-in does not serve {message.Selector} on channel {message.Channel}.");
+                    }
+
                     break;
                 default:
                     throw new NotSupportedException($"The instruments stand-in does not serve {message.Selector} on channel {message.Channel}.");
@@ -115,251 +149,6 @@ namespace iOSDevice
             {
                 await this.Send(message.Channel, message.Conversation, true, hasResult ? (byte)3 : (byte)0, hasResult ? Archive(result) : null, Array.Empty<NSObject>(), cancellationToken).ConfigureAwait(false);
             }
-        }
-
-        private async Task<Message> Read(CancellationToken cancellationToken)
-        {
-            byte[] header = await this.ReadExactly(32, cancellationToken).ConfigureAwait(false);
-            if (header == null)
-            {
-                return null;
-            }
-
-            if (BinaryPrimitives.ReadUInt32LittleEndian(header) != 0x1F3D5B79 || BinaryPrimitives.ReadUInt16LittleEndian(header.AsSpan(10)) != 1)
-            {
-                throw new InvalidDataException("Not a single-fragment DTX packet.");
-            }
-
-            byte[] body = await this.ReadExactly((int)BinaryPrimitives.ReadUInt32LittleEndian(header.AsSpan(12)), cancellationToken).ConfigureAwait(false);
-            var message = new Message
-            {
-                Conversation = BinaryPrimitives.ReadUInt32LittleEndian(header.AsSpan(16)),
-                Channel = BinaryPrimitives.ReadInt32LittleEndian(header.AsSpan(24)),
-                Type = body[0],
-                ExpectsReply = body[1] == 0x10,
-            };
-            int payloadStart = 16 + (int)BinaryPrimitives.ReadUInt32LittleEndian(body.AsSpan(4));
-            int end = 16 + (int)BinaryPrimitives.ReadUInt32LittleEndian(body.AsSpan(8));
-
-            // Auxiliary entries follow a 16-byte block header: magic 10, a type (2 plist, 3 int32, 6 int64), the value.
-            for (int offset = 32; offset < payloadStart;)
-            {
-                uint type = BinaryPrimitives.ReadUInt32LittleEndian(body.AsSpan(offset + 4));
-                offset += 8;
-                if (type == 2)
-                {
-                    int length = (int)BinaryPrimitives.ReadUInt32LittleEndian(body.AsSpan(offset));
-                    message.Arguments.Add(length == 0 ? null : Unarchive(PropertyListParser.Parse(body.AsSpan(offset + 4, length).ToArray())));
-                    offset += 4 + length;
-                }
-                else if (type == 3)
-                {
-                    message.Arguments.Add(BinaryPrimitives.ReadInt32LittleEndian(body.AsSpan(offset)));
-                    offset += 4;
-                }
-                else
-                {
-                    message.Arguments.Add(BinaryPrimitives.ReadInt64LittleEndian(body.AsSpan(offset)));
-                    offset += 8;
-                }
-            }
-
-            if (end > payloadStart)
-            {
-                message.Selector = Unarchive(PropertyListParser.Parse(body.AsSpan(payloadStart, end - payloadStart).ToArray())) as string;
-            }
-
-            return message;
-        }
-
-        private async Task Send(int channel, uint conversationIndex, bool isReply, byte type, NSObject payload, IList<NSObject> arguments, CancellationToken cancellationToken)
-        {
-            var auxiliary = new List<byte>();
-            foreach (var argument in arguments)
-            {
-                byte[] plist = BinaryPropertyListWriter.WriteToArray(argument);
-                var entry = new byte[12];
-                BinaryPrimitives.WriteUInt32LittleEndian(entry, 10);
-                BinaryPrimitives.WriteUInt32LittleEndian(entry.AsSpan(4), 2);
-                BinaryPrimitives.WriteUInt32LittleEndian(entry.AsSpan(8), (uint)plist.Length);
-                auxiliary.AddRange(entry);
-                auxiliary.AddRange(plist);
-            }
-
-            byte[] payloadBytes = payload == null ? Array.Empty<byte>() : BinaryPropertyListWriter.WriteToArray(payload);
-            int auxiliaryLength = auxiliary.Count == 0 ? 0 : 16 + auxiliary.Count;
-            var packet = new byte[32 + 16 + auxiliaryLength + payloadBytes.Length];
-            BinaryPrimitives.WriteUInt32LittleEndian(packet, 0x1F3D5B79);
-            BinaryPrimitives.WriteUInt32LittleEndian(packet.AsSpan(4), 32);
-            BinaryPrimitives.WriteUInt16LittleEndian(packet.AsSpan(10), 1);
-            BinaryPrimitives.WriteUInt32LittleEndian(packet.AsSpan(12), (uint)(packet.Length - 32));
-            BinaryPrimitives.WriteUInt32LittleEndian(packet.AsSpan(16), conversationIndex);
-            BinaryPrimitives.WriteInt32LittleEndian(packet.AsSpan(20), isReply ? 1 : 0);
-            BinaryPrimitives.WriteInt32LittleEndian(packet.AsSpan(24), channel);
-            packet[32] = type;
-            BinaryPrimitives.WriteUInt32LittleEndian(packet.AsSpan(36), (uint)auxiliaryLength);
-            BinaryPrimitives.WriteUInt32LittleEndian(packet.AsSpan(40), (uint)(auxiliaryLength + payloadBytes.Length));
-            if (auxiliaryLength > 0)
-            {
-                BinaryPrimitives.WriteUInt64LittleEndian(packet.AsSpan(48), 0x1F0);
-                BinaryPrimitives.WriteUInt64LittleEndian(packet.AsSpan(56), (ulong)auxiliary.Count);
-                auxiliary.CopyTo(packet, 64);
-            }
-
-            payloadBytes.CopyTo(packet, 48 + auxiliaryLength);
-            await this.stream.WriteAsync(packet, cancellationToken).ConfigureAwait(false);
-            await this.stream.FlushAsync(cancellationToken).ConfigureAwait(false);
-        }
-
-        private async Task<byte[]> ReadExactly(int count, CancellationToken cancellationToken)
-        {
-            var buffer = new byte[count];
-            int read = 0;
-            while (read < count)
-            {
-                int n = await this.stream.ReadAsync(buffer.AsMemory(read), cancellationToken).ConfigureAwait(false);
-                if (n == 0)
-                {
-                    return null;
-                }
-
-                read += n;
-            }
-
-            return buffer;
-        }
-
-        /// <summary>
-        /// Keyed-archives strings, numbers, string-keyed dictionaries and lists.
-        /// </summary>
-        private static NSDictionary Archive(object value)
-        {
-            var objects = new List<NSObject> { new NSString("$null") };
-            var root = Add(objects, value);
-            return new NSDictionary
-            {
-                { "$version", 100000 },
-                { "$archiver", "NSKeyedArchiver" },
-                { "$top", new NSDictionary { { "root", root } } },
-                { "$objects", new NSArray(objects.ToArray()) },
-            };
-        }
-
-        private static UID Add(List<NSObject> objects, object value)
-        {
-            if (value == null)
-            {
-                return Uid(0);
-            }
-
-            int index = objects.Count;
-            switch (value)
-            {
-                case string s:
-                    objects.Add(new NSString(s));
-                    break;
-                case Dictionary<string, object> dictionary:
-                    var entry = new NSDictionary();
-                    objects.Add(entry);
-                    entry.Add("NS.keys", new NSArray(dictionary.Keys.Select(k => (NSObject)Add(objects, k)).ToArray()));
-                    entry.Add("NS.objects", new NSArray(dictionary.Values.Select(v => (NSObject)Add(objects, v)).ToArray()));
-                    entry.Add("$class", Add(objects, new ClassName("NSDictionary")));
-                    break;
-                case IEnumerable<object> list:
-                    var array = new NSDictionary();
-                    objects.Add(array);
-                    array.Add("NS.objects", new NSArray(list.Select(v => (NSObject)Add(objects, v)).ToArray()));
-                    array.Add("$class", Add(objects, new ClassName("NSArray")));
-                    break;
-                case ClassName name:
-                    objects.Add(new NSDictionary { { "$classname", name.Name }, { "$classes", new NSArray(new NSString(name.Name), new NSString("NSObject")) } });
-                    break;
-                default:
-                    objects.Add(NSObject.Wrap(value));
-                    break;
-            }
-
-            return Uid(index);
-        }
-
-        private static UID Uid(int index)
-        {
-            return index < 256 ? new UID(new[] { (byte)index }) : new UID(new[] { (byte)(index >> 8), (byte)index });
-        }
-
-        /// <summary>
-        /// Reads a keyed archive back into strings, numbers, dictionaries and lists; a plain property list is read as is.
-        /// </summary>
-        private static object Unarchive(NSObject value)
-        {
-            if (value is NSDictionary archive && archive.ContainsKey("$objects"))
-            {
-                var objects = (NSArray)archive["$objects"];
-                return Resolve(objects, ((NSDictionary)archive["$top"])["root"]);
-            }
-
-            return value?.ToObject();
-        }
-
-        private static object Resolve(NSArray objects, NSObject value)
-        {
-            if (value is UID uid)
-            {
-                int index = (int)uid.ToUInt64();
-                if (index == 0)
-                {
-                    return null;
-                }
-
-                value = objects[index];
-            }
-
-            if (value is NSDictionary entry)
-            {
-                if (entry.ContainsKey("NS.keys"))
-                {
-                    var keys = ((NSArray)entry["NS.keys"]).Select(k => Convert.ToString(Resolve(objects, k))).ToList();
-                    var values = ((NSArray)entry["NS.objects"]).Select(v => Resolve(objects, v)).ToList();
-                    return keys.Zip(values).ToDictionary(p => p.First, p => p.Second);
-                }
-
-                if (entry.ContainsKey("NS.objects"))
-                {
-                    return ((NSArray)entry["NS.objects"]).Select(v => Resolve(objects, v)).ToList();
-                }
-
-                if (entry.ContainsKey("NS.string"))
-                {
-                    return Resolve(objects, entry["NS.string"]);
-                }
-            }
-
-            return value.ToObject();
-        }
-
-        private sealed class ClassName
-        {
-            public ClassName(string name)
-            {
-                this.Name = name;
-            }
-
-            public string Name { get; }
-        }
-
-        private sealed class Message
-        {
-            public int Channel { get; set; }
-
-            public uint Conversation { get; set; }
-
-            public byte Type { get; set; }
-
-            public bool ExpectsReply { get; set; }
-
-            public string Selector { get; set; }
-
-            public List<object> Arguments { get; } = new List<object>();
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for an iOS device: lockdownd and the plist services it starts (installation proxy, image
-// mounter, screenshot, springboard, syslog relay, diagnostics relay; AFC is in Afc.cs, instruments in Instruments.cs), each working
+// mounter, screenshot, springboard, syslog relay, diagnostics relay; AFC is in Afc.cs, instruments in Instruments.cs, testmanagerd in TestManager.cs), each working
 // on the stand-in's DeviceState. TLS is off: lockdown replies EnableSessionSSL and EnableServiceSSL
 // false.
 using System;
@@ -55,6 +55,8 @@ namespace iOSDevice
                     return Diagnostics(standIn, stream, cancellationToken);
                 case var name when Instruments.ServiceNames.Contains(name):
                     return Instruments.Serve(standIn, stream, cancellationToken);
+                case var name when TestManager.ServiceNames.Contains(name):
+                    return TestManager.Serve(standIn, stream, cancellationToken);
                 default:
                     return Task.CompletedTask;
             }
@@ -176,7 +178,7 @@ namespace iOSDevice
                         {
                             reply.Add("Error", "NoRunningSession");
                         }
-                        else if (!Known.Contains(service) && !Instruments.ServiceNames.Contains(service))
+                        else if (!Known.Contains(service) && !Instruments.ServiceNames.Contains(service) && !TestManager.ServiceNames.Contains(service))
                         {
                             reply.Add("Error", "InvalidService");
                         }
