@@ -6,10 +6,18 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
+using Dalrilor.Automation.Calabash.iOS;
 using Dalrilor.Common;
+using Dalrilor.Common.Licensing;
 using Dalrilor.Devices.iOS;
+using Dalrilor.Devices.iOS.Managed;
+using Dalrilor.Devices.iOS.XcuiTest;
+using Dalrilor.iOS;
+using Dalrilor.iOS.Apps;
+using Dalrilor.iOS.CodeSigning;
 using Dalrilor.Primitives;
 using Dalrilor.Runtime;
+using Dalrilor.Runtime.iOS;
 using Dalrilor.WebDriver.Interpreters.Interpreters;
 using Dalrilor.WebDriver.Models;
 using iOSDevice;
@@ -54,12 +62,27 @@ namespace Dalrilor.WebDriver.Tests.iOS
         [Fact]
         public async Task DeviceAutomationEndPoint_ReachesTheAgent_WhichTheDeviceInterpreterFindsAndClicksThrough()
         {
+            string store = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(store);
+            var settings = Fake.Of<ISettings>(new Dictionary<string, object> { ["UsbMuxerHost"] = "127.0.0.1", ["XcuiTestPlanTimeout"] = 30 });
             using (var standIn = DeviceStandIn.Start(new IPEndPoint(IPAddress.Loopback, DeviceStandIn.DefaultPort)))
-            using (var provider = new DeviceProvider(Fake.Of<ISettings>(new Dictionary<string, object> { ["UsbMuxerHost"] = "127.0.0.1" }), NullLoggerFactory.Instance))
+            using (var provider = new DeviceProvider(settings, NullLoggerFactory.Instance))
+            using (var identity = IpaSignerTests.CreateIdentity("Apple Development: Jane (TEAM123456)"))
             {
                 var device = Assert.Single(provider.Devices);
                 Assert.False(provider.IsPortOpen(device, DeviceAgent.Port));
-                standIn.StartDeviceAgent();
+
+                // The steps behind the licence check of the orchestrator's LaunchDeviceAgent: the installer
+                // signs and installs the agent, then launches it through XcuiTester (testmanagerd and instruments).
+                var ipas = new IpaPackageFactory();
+                var managedContext = new ManagedContext(NullLoggerFactory.Instance) { ForceTcp = true, MuxerHost = "127.0.0.1" };
+                var installer = new DeviceAgentInstaller(new TestServerStore(store), new WebDriverAgentBuilder(ipas), Fake.Of<IDeveloperProfilePackage>(new Dictionary<string, object>()), managedContext, ipas, new IpaSignerFactory(), settings, new LicenseInformation(new string[0]));
+                var profile = new SignedProvisioningProfile(new MemoryStream(IpaSignerTests.CreateSignedProfile(identity, device: standIn.State.Udid))).Profile;
+                var signing = new OrchestrationSettings { DeviceAgentCertificate = identity, DeviceAgentProvisioningProfile = profile, RootCertificate = CodeSignSettings.DefaultRootCertificate };
+                await installer.InstallDeviceAgent(device, provider, signing, null, CancellationToken.None);
+                Assert.Contains(XcuiTester.WebDriverAgentXcuiTestBundle, standIn.State.Apps.Keys);
+
+                var agentEndPoint = await installer.LaunchWebDriverAgent(device, provider, null, true, CancellationToken.None);
                 Assert.True(provider.IsPortOpen(device, DeviceAgent.Port));
 
                 var endPoint = await provider.GetDeviceAutomationEndPoint(device, CancellationToken.None);
@@ -73,7 +96,10 @@ namespace Dalrilor.WebDriver.Tests.iOS
                     Assert.Equal(standIn.Agent.SessionId, (await interpreter.GetSessionId(CancellationToken.None)));
                 }
             }
+
+            Directory.Delete(store, true);
         }
+
         [Fact]
         public async Task NativeDriver_ReachesTheTestServerOfTheAppInstrumentsLaunched_OnTheForwardedPort_AndFindsAndTapsThroughTheInterpreter()
         {
