@@ -82,7 +82,7 @@ namespace Dalrilor.WebDriver.Tests.iOS
                 await installer.InstallDeviceAgent(device, provider, signing, null, CancellationToken.None);
                 Assert.Contains(XcuiTester.WebDriverAgentXcuiTestBundle, standIn.State.Apps.Keys);
 
-                var agentEndPoint = await installer.LaunchWebDriverAgent(device, provider, null, true, CancellationToken.None);
+                await installer.LaunchWebDriverAgent(device, provider, null, true, CancellationToken.None);
                 Assert.True(provider.IsPortOpen(device, DeviceAgent.Port));
 
                 var endPoint = await provider.GetDeviceAutomationEndPoint(device, CancellationToken.None);
