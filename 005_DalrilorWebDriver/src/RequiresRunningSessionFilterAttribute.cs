@@ -21,12 +21,14 @@ namespace Dalrilor.WebDriver
         {
             if (session.Status != SessionStatus.Running)
             {
-                context.Result = new ErrorResult()
+                var result = new ErrorResult()
                 {
                     SessionId = session.Id,
                     Status = WebDriverError.SessionNotCreated,
                     ErrorMessage = $"The session '{session.Id}' is not running; its status is {session.Status}.",
                 };
+                result.Value = result.GetResponse();
+                context.Result = result;
             }
         }
     }

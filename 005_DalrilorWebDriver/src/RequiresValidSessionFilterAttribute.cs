@@ -38,11 +38,15 @@ namespace Dalrilor.WebDriver
 
             if (!Guid.TryParse(sessionIdString, out sessionId) || !this.sessionFactory.Sessions.TryGetValue(sessionId, out session))
             {
-                context.Result = new ErrorResult()
+                var result = new ErrorResult()
                 {
                     Status = WebDriverError.InvalidSessionId,
                     ErrorMessage = $"The session '{sessionIdString}' does not exist.",
                 };
+                // Filled now: WebDriverResponseActionFilter, around this filter, wraps a result
+                // whose value is no WebDriverResponse as success.
+                result.Value = result.GetResponse();
+                context.Result = result;
                 return;
             }
 

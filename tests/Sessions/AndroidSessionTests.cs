@@ -153,6 +153,17 @@ namespace Dalrilor.WebDriver.Tests.Sessions
                 Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
                 Assert.False(other.StandIn.TestServers.ContainsKey("com.example.droid"));
                 Assert.Equal(HttpStatusCode.NotFound, (await other.Client.GetAsync($"wd/hub/session/{other.Session.Id}/window_handles")).StatusCode);
+
+                // SessionController's filters answer as the other controllers do.
+                foreach (var gone in new[] { await other.Client.GetAsync($"wd/hub/session/{other.Session.Id}"), await other.Client.DeleteAsync($"wd/hub/session/{other.Session.Id}") })
+                {
+                    Assert.Equal(HttpStatusCode.NotFound, gone.StatusCode);
+                    Assert.Equal("invalid session id", (string)JObject.Parse(await gone.Content.ReadAsStringAsync())["value"]["error"]);
+                }
+
+                var starting = other.Services.GetRequiredService<ISessionFactory>().Create(other.Device, Guid.NewGuid(), ApplicationType.App);
+                var notRunning = await other.Client.GetAsync($"wd/hub/session/{starting.Id}/source");
+                Assert.Equal("session not created", (string)JObject.Parse(await notRunning.Content.ReadAsStringAsync())["value"]["error"]);
             }
         }
 
