@@ -90,6 +90,7 @@ namespace Dalrilor.WebDriver.Tests.Sessions
             // TakesScreenshot: the click is logged with a JPEG frame of the minicap feed.
             var entries = JArray.Parse(await this.Client.GetStringAsync($"wd/hub/dalrilor/sessionlog/{this.server.Session.Id}"));
             var click = entries.Last(e => ((string)e["header"]).StartsWith("Click", StringComparison.OrdinalIgnoreCase));
+            Assert.True((bool)click["hasScreenshot"]);
             byte[] logged = await this.Client.GetByteArrayAsync($"wd/hub/dalrilor/testlog/0/{click["testLogEntryId"]}");
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, logged.Take(2));
             var rect = (JObject)await this.Get($"element/{ok}/rect");

@@ -109,6 +109,7 @@ namespace Dalrilor.WebDriver.Controllers
                 {
                     Duration = entry.Duration,
                     Header = entry.Header,
+                    HasScreenshot = entry.HasScreenshot,
                     TestLogEntryId = entry.TestLogEntryId,
                     Success = entry.Success,
                     Timestamp = entry.Timestamp,
