@@ -84,7 +84,7 @@ namespace Dalrilor.WebDriver.Tests.Controllers
         }
 
         [Fact]
-        public void DeveloperProfile_CertificateAndProfileUploadListReadBackAndDelete_AndAWrongPasswordIsUnauthorized()
+        public void DeveloperProfile_CertificateAndProfileUploadListReadBackDeleteAndImport_AndAWrongPasswordIsUnauthorized()
         {
             using (var host = new WebDriverHost())
             using (var certificate = DeveloperProfilePackageTests.CreateIdentity("p12"))
@@ -107,6 +107,17 @@ namespace Dalrilor.WebDriver.Tests.Controllers
                 Assert.Equal(HttpStatusCode.OK, client.DeleteAsync("wd/hub/dalrilor/ios/provisioningProfile/" + uuid).Result.StatusCode);
                 Assert.Empty(JArray.Parse(client.GetStringAsync("wd/hub/dalrilor/ios/certificates").Result));
                 Assert.Empty(JArray.Parse(client.GetStringAsync("wd/hub/dalrilor/ios/provisioningProfiles").Result));
+
+                var exported = new MemoryStream();
+                using (var zip = new ZipArchive(exported, ZipArchiveMode.Create, true))
+                {
+                    DeveloperProfilePackageTests.Write(zip, "developer/identities/dev.p12", p12);
+                    DeveloperProfilePackageTests.Write(zip, "developer/profiles/dev.mobileprovision", profile);
+                }
+
+                var imported = client.PostAsync("wd/hub/dalrilor/ios/developerProfile", WebDriverHost.Form(("file", "dev.developerprofile", exported.ToArray()), ("password", null, Text("p12")))).Result;
+                Assert.Equal(uuid, (string)Assert.Single(JArray.Parse(imported.Content.ReadAsStringAsync().Result))["uuid"]);
+                Assert.Equal(certificate.Thumbprint, (string)Assert.Single(JArray.Parse(client.GetStringAsync("wd/hub/dalrilor/ios/certificates").Result))["thumbprint"]);
             }
         }
 

@@ -267,7 +267,7 @@ namespace Dalrilor.WebDriver.Controllers
                                 {
                                     using (var memoryStream = new MemoryStream(provisioningProfile.SignedProfileData))
                                     {
-                                        p.AddProvisioningProfile(memoryStream);
+                                        provisioningProfiles.Add(p.AddProvisioningProfile(memoryStream));
                                     }
                                 }
                             }
