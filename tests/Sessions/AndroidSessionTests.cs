@@ -100,7 +100,7 @@ namespace Dalrilor.WebDriver.Tests.Sessions
         }
 
         [Fact]
-        public async Task SourceScreenshotWindowsAndOrientation()
+        public async Task SourceScreenshotWindowsOrientationAndLocation()
         {
             Assert.Contains("android.widget.Button", (await this.Get("source")).ToString());
 
@@ -117,6 +117,10 @@ namespace Dalrilor.WebDriver.Tests.Sessions
             Assert.Equal("LANDSCAPE", (string)await this.Get("orientation"));
             await this.Post("orientation", new JObject { ["orientation"] = "PORTRAIT" });
             Assert.Equal("PORTRAIT", (string)await this.Get("orientation"));
+
+            // The location is set through the settings app, installed from the embedded package.
+            await this.Post("location", new JObject { ["latitude"] = 52.5, ["longitude"] = 13.4 });
+            Assert.True(this.server.StandIn.Packages.ContainsKey("io.appium.settings"));
         }
 
         [Fact]
