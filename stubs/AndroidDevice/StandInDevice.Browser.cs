@@ -62,6 +62,7 @@ namespace Dalrilor.Stubs.AndroidDevice
             int component = args.IndexOf("-n");
             int data = args.IndexOf("-d");
             string name = component > 0 && component + 1 < args.Count ? args[component + 1] : args[args.Count - 1];
+            this.focused = name;
 
             if (name.StartsWith(BrowserPackage + "/", StringComparison.Ordinal) && this.Browser == null)
             {

@@ -71,6 +71,7 @@ namespace Dalrilor.Stubs.AndroidDevice
             this.TestServers.AddOrUpdate(target, server, (key, old) => { old.Dispose(); return server; });
             server.Killed += (sender, e) => this.TestServers.TryRemove(new KeyValuePair<string, StandInTestServer>(target, server));
             this.OpenWebView(target);
+            this.focused = target;
 
             if (extras.TryGetValue("test_server_port", out string port))
             {

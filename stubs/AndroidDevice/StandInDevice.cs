@@ -1,5 +1,5 @@
 // Stand-in for an Android device behind adb: a small device state (system properties,
-// environment, installed packages, settings, files) and the answers of the shell commands the
+// environment, installed packages, settings, files, the focused activity) and the answers of the shell commands the
 // project sends. It runs no Android code: `am` and `input` commands change nothing, and a
 // device-side TCP port (tcp:N of a forward) is this computer's loopback port N.
 using System;
@@ -32,6 +32,11 @@ namespace Dalrilor.Stubs.AndroidDevice
         private readonly ConcurrentDictionary<string, (byte[] Data, int Mode, int Time)> files = new ConcurrentDictionary<string, (byte[], int, int)>();
 
         private readonly ConcurrentDictionary<string, bool> directories = new ConcurrentDictionary<string, bool>();
+
+        /// <summary>
+        /// The activity (or, for an instrumented app, the package) started last, which has the focus.
+        /// </summary>
+        private string focused;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="StandInDevice"/> class.
@@ -382,6 +387,9 @@ namespace Dalrilor.Stubs.AndroidDevice
         {
             switch (args.Count > 1 ? args[1] : string.Empty)
             {
+                case "window" when args.Count > 2 && args[2] == "windows":
+                    return $"WINDOW MANAGER WINDOWS (dumpsys window windows)\n  mFocusedApp={(this.focused == null ? "null" : $"ActivityRecord{{{this.focused.GetHashCode():x8} u0 {this.focused} t1}}")}\n";
+
                 case "window":
                     return $"WINDOW MANAGER DISPLAY CONTENTS (dumpsys window displays)\n  Display: mDisplayId=0\n    init={this.Width}x{this.Height} 320dpi cur={this.Width}x{this.Height} app={this.Width}x{this.Height}\n";
 

@@ -53,6 +53,12 @@ namespace Dalrilor.WebDriver.Tests.Sessions
         }
 
         [Fact]
+        public async Task TheRunningAppIsTheFocusedAppOfTheDevice()
+        {
+            Assert.Equal("com.example.droid", (string)await this.Get("dalrilor/appId"));
+        }
+
+        [Fact]
         public async Task ElementsAreFoundByIdXPathAndClassName()
         {
             string byId = await this.Find("id", "ok");

@@ -1581,6 +1581,18 @@ namespace Dalrilor.Devices.Android
         }
 
         /// <summary>
+        /// Reads the package of the focused activity from the window manager's dump; null when no
+        /// activity has the focus.
+        /// </summary>
+        /// <inheritdoc/>
+        public override async Task<string> GetRunningAppId(IDevice device, CancellationToken cancellationToken)
+        {
+            string windows = await this.ExecuteShellCommand(device, "dumpsys window windows", cancellationToken).ConfigureAwait(false);
+            var focusedApp = Regex.Match(windows, @"mFocusedApp=.*? u\d+ ([^/\s}]+)");
+            return focusedApp.Success ? focusedApp.Groups[1].Value : null;
+        }
+
+        /// <summary>
         /// Stops the running process which provides a specific port in the <see cref="IDevice"/>.
         /// </summary>
         /// <param name="device">The device on which the process runs.</param>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.IO;
@@ -38,6 +39,12 @@ namespace Dalrilor.Automation.Calabash.iOS
         private readonly IDeviceAgentInstaller deviceAgentInstaller;
         private readonly WidgetClassFactory widgetClassFactory;
         private readonly IpaSignerFactory ipaSignerFactory;
+
+        /// <summary>
+        /// The app LaunchApp started last on each device, by the device's unique id; nothing the
+        /// provider reaches tells the app in the foreground.
+        /// </summary>
+        private readonly ConcurrentDictionary<string, string> launchedApps = new ConcurrentDictionary<string, string>();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="Orchestrator"/> class.
@@ -181,6 +188,7 @@ namespace Dalrilor.Automation.Calabash.iOS
             }
 
             await provider.StartApp(device, app, null, cancellationToken).ConfigureAwait(false);
+            this.launchedApps[device.UniqueId] = app.AppId;
             var endPoint = await provider.StartPortForwarding(device, TestServerPort).ConfigureAwait(false);
             return new EndPointDetails() { { EndPointType.Native, endPoint } };
         }
@@ -279,7 +287,7 @@ namespace Dalrilor.Automation.Calabash.iOS
         public async Task StopApp(IDevice device, IRunningAppConnectionInfo connectionInfo, CancellationToken cancellationToken)
         {
             var provider = this.GetProvider(device);
-            string appId = await provider.GetRunningAppId(device, cancellationToken).ConfigureAwait(false);
+            this.launchedApps.TryGetValue(device.UniqueId, out string appId);
             var process = appId == null ? null : (await provider.ListProcessesAsync(device, cancellationToken).ConfigureAwait(false)).FirstOrDefault(p => p.Name == appId);
 
             if (process != null)
