@@ -44,7 +44,7 @@ namespace Dalrilor.WebDriver.Tests.Sessions
         }
 
         [Fact]
-        public async Task AWebSessionNavigatesFindsClicksRunsScriptsGoesBackAndRefreshes()
+        public async Task AWebSessionNavigatesFindsReadsClicksRunsScriptsGoesBackAndRefreshes()
         {
             Session web = this.servers.Server.Session;
             Assert.True(SessionStatus.Running == web.Status, $"{web.Status}: {web.StatusMessage}");
@@ -56,6 +56,7 @@ namespace Dalrilor.WebDriver.Tests.Sessions
             string link = await this.Find(web, "xpath", "//a[@id='next']");
             Assert.Equal("Hello", (string)await this.Call(web, HttpMethod.Get, $"element/{heading}/text"));
             Assert.Equal("Next page", (string)await this.Call(web, HttpMethod.Get, $"element/{link}/text"));
+            Assert.Equal("Hello", (string)await this.Call(web, HttpMethod.Get, $"element/{heading}/property/textContent"));
             Assert.Equal("Start", (string)await this.Call(web, HttpMethod.Post, "execute", new JObject { ["script"] = "return document.title;", ["args"] = new JArray() }));
 
             await this.Call(web, HttpMethod.Post, $"element/{link}/click", new JObject());

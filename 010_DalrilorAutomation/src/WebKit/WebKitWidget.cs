@@ -25,6 +25,8 @@ namespace Dalrilor.Automation.WebKit
         {
             this.Id = id;
             this.ClassName = className;
+            // Every element is an HTMLElement: the class of one whose tag has no class of its own.
+            this.ClassNames.Add("HTMLElement");
             this.OperatingSystem = MobileOperatingSystem.Android;
             this.Visible = true;
         }
