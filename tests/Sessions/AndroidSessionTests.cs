@@ -53,6 +53,12 @@ namespace Dalrilor.WebDriver.Tests.Sessions
         }
 
         [Fact]
+        public async Task TheRunningAppIsTheFocusedAppOfTheDevice()
+        {
+            Assert.Equal("com.example.droid", (string)await this.Get("dalrilor/appId"));
+        }
+
+        [Fact]
         public async Task ElementsAreFoundByIdXPathAndClassName()
         {
             string byId = await this.Find("id", "ok");
@@ -90,6 +96,7 @@ namespace Dalrilor.WebDriver.Tests.Sessions
             // TakesScreenshot: the click is logged with a JPEG frame of the minicap feed.
             var entries = JArray.Parse(await this.Client.GetStringAsync($"wd/hub/dalrilor/sessionlog/{this.server.Session.Id}"));
             var click = entries.Last(e => ((string)e["header"]).StartsWith("Click", StringComparison.OrdinalIgnoreCase));
+            Assert.True((bool)click["hasScreenshot"]);
             byte[] logged = await this.Client.GetByteArrayAsync($"wd/hub/dalrilor/testlog/0/{click["testLogEntryId"]}");
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, logged.Take(2));
             var rect = (JObject)await this.Get($"element/{ok}/rect");
@@ -99,7 +106,7 @@ namespace Dalrilor.WebDriver.Tests.Sessions
         }
 
         [Fact]
-        public async Task SourceScreenshotWindowsAndOrientation()
+        public async Task SourceScreenshotWindowsOrientationAndLocation()
         {
             Assert.Contains("android.widget.Button", (await this.Get("source")).ToString());
 
@@ -116,6 +123,10 @@ namespace Dalrilor.WebDriver.Tests.Sessions
             Assert.Equal("LANDSCAPE", (string)await this.Get("orientation"));
             await this.Post("orientation", new JObject { ["orientation"] = "PORTRAIT" });
             Assert.Equal("PORTRAIT", (string)await this.Get("orientation"));
+
+            // The location is set through the settings app, installed from the embedded package.
+            await this.Post("location", new JObject { ["latitude"] = 52.5, ["longitude"] = 13.4 });
+            Assert.True(this.server.StandIn.Packages.ContainsKey("io.appium.settings"));
         }
 
         [Fact]
@@ -183,6 +194,17 @@ namespace Dalrilor.WebDriver.Tests.Sessions
                 Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
                 Assert.False(other.StandIn.TestServers.ContainsKey("com.example.droid"));
                 Assert.Equal(HttpStatusCode.NotFound, (await other.Client.GetAsync($"wd/hub/session/{other.Session.Id}/window_handles")).StatusCode);
+
+                // SessionController's filters answer as the other controllers do.
+                foreach (var gone in new[] { await other.Client.GetAsync($"wd/hub/session/{other.Session.Id}"), await other.Client.DeleteAsync($"wd/hub/session/{other.Session.Id}") })
+                {
+                    Assert.Equal(HttpStatusCode.NotFound, gone.StatusCode);
+                    Assert.Equal("invalid session id", (string)JObject.Parse(await gone.Content.ReadAsStringAsync())["value"]["error"]);
+                }
+
+                var starting = other.Services.GetRequiredService<ISessionFactory>().Create(other.Device, Guid.NewGuid(), ApplicationType.App);
+                var notRunning = await other.Client.GetAsync($"wd/hub/session/{starting.Id}/source");
+                Assert.Equal("session not created", (string)JObject.Parse(await notRunning.Content.ReadAsStringAsync())["value"]["error"]);
             }
         }
 
