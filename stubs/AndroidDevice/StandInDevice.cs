@@ -1,7 +1,7 @@
 // Stand-in for an Android device behind adb: a small device state (system properties,
-// environment, installed packages, settings, files, the focused activity) and the answers of the shell commands the
-// project sends. It runs no Android code: `am` and `input` commands change nothing, and a
-// device-side TCP port (tcp:N of a forward) is this computer's loopback port N.
+// environment, installed packages, settings, files, the focused activity) and the answers of the
+// shell commands the project sends. It runs no Android code: `am` and `input` commands change
+// nothing, and a device-side TCP port (tcp:N of a forward) is this computer's loopback port N.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
