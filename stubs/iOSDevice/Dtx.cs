@@ -3,6 +3,7 @@
 // arguments, then the keyed-archived selector or return value.
 using System;
 using System.Buffers.Binary;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -13,11 +14,14 @@ using Claunia.PropertyList;
 namespace iOSDevice
 {
     /// <summary>
-    /// One DTX connection: reads and writes messages, keyed-archives values.
+    /// One DTX connection: reads and writes messages, keyed-archives values, answers the peer's
+    /// calls and hands replies to the calls of its own that wait for them.
     /// </summary>
     internal abstract class DtxConnection
     {
         private readonly SemaphoreSlim writeLock = new SemaphoreSlim(1);
+        private readonly ConcurrentDictionary<uint, TaskCompletionSource<object>> replies = new ConcurrentDictionary<uint, TaskCompletionSource<object>>();
+        private int conversation;
 
         protected DtxConnection(Stream stream)
         {
@@ -26,9 +30,67 @@ namespace iOSDevice
 
         protected Stream Stream { get; }
 
+        /// <summary>
+        /// Publishes the capabilities, then answers the peer's calls until the connection closes.
+        /// </summary>
+        protected async Task Run(Dictionary<string, object> capabilities, CancellationToken cancellationToken)
+        {
+            await this.Post(0, "_notifyOfPublishedCapabilities:", cancellationToken, capabilities).ConfigureAwait(false);
+
+            Message message;
+            while ((message = await this.Read(cancellationToken).ConfigureAwait(false)) != null)
+            {
+                if (message.Type == 2)
+                {
+                    await this.Handle(message, cancellationToken).ConfigureAwait(false);
+                }
+                else if (this.replies.TryRemove(message.Conversation, out var reply))
+                {
+                    reply.SetResult(message.Payload);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Answers one call of the peer.
+        /// </summary>
+        protected abstract Task Handle(Message message, CancellationToken cancellationToken);
+
+        /// <summary>
+        /// Replies to a call that expects it, with <paramref name="result"/> archived, or with no payload when it is null.
+        /// </summary>
+        protected Task Reply(Message message, object result, CancellationToken cancellationToken)
+        {
+            return message.ExpectsReply
+                ? this.Send(message.Channel, message.Conversation, true, result == null ? (byte)0 : (byte)3, result == null ? null : Archive(result), Array.Empty<NSObject>(), cancellationToken)
+                : Task.CompletedTask;
+        }
+
+        protected Task Post(int channel, string selector, CancellationToken cancellationToken, params object[] arguments)
+        {
+            return this.Invoke(channel, selector, false, cancellationToken, arguments);
+        }
+
+        protected async Task<object> Invoke(int channel, string selector, bool awaitReply, CancellationToken cancellationToken, params object[] arguments)
+        {
+            uint id = (uint)Interlocked.Increment(ref this.conversation);
+            var reply = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
+            if (awaitReply)
+            {
+                this.replies[id] = reply;
+            }
+            else
+            {
+                reply.SetResult(null);
+            }
+
+            await this.Send(channel, id, false, 2, Archive(selector), arguments.Select(a => (NSObject)Archive(a)).ToList(), cancellationToken).ConfigureAwait(false);
+            return await reply.Task.ConfigureAwait(false);
+        }
+
         protected async Task<Message> Read(CancellationToken cancellationToken)
         {
-            byte[] header = await this.ReadExactly(32, cancellationToken).ConfigureAwait(false);
+            byte[] header = await DeviceStandIn.ReadExactly(this.Stream, 32, cancellationToken).ConfigureAwait(false);
             if (header == null)
             {
                 return null;
@@ -39,7 +101,7 @@ namespace iOSDevice
                 throw new InvalidDataException("Not a single-fragment DTX packet.");
             }
 
-            byte[] body = await this.ReadExactly((int)BinaryPrimitives.ReadUInt32LittleEndian(header.AsSpan(12)), cancellationToken).ConfigureAwait(false);
+            byte[] body = await DeviceStandIn.ReadExactly(this.Stream, (int)BinaryPrimitives.ReadUInt32LittleEndian(header.AsSpan(12)), cancellationToken).ConfigureAwait(false);
             var message = new Message
             {
                 Conversation = BinaryPrimitives.ReadUInt32LittleEndian(header.AsSpan(16)),
@@ -81,7 +143,7 @@ namespace iOSDevice
             return message;
         }
 
-        protected async Task Send(int channel, uint conversationIndex, bool isReply, byte type, NSObject payload, IList<NSObject> arguments, CancellationToken cancellationToken)
+        private async Task Send(int channel, uint conversationIndex, bool isReply, byte type, NSObject payload, IList<NSObject> arguments, CancellationToken cancellationToken)
         {
             var auxiliary = new List<byte>();
             foreach (var argument in arguments)
@@ -126,24 +188,6 @@ namespace iOSDevice
             {
                 this.writeLock.Release();
             }
-        }
-
-        private async Task<byte[]> ReadExactly(int count, CancellationToken cancellationToken)
-        {
-            var buffer = new byte[count];
-            int read = 0;
-            while (read < count)
-            {
-                int n = await this.Stream.ReadAsync(buffer.AsMemory(read), cancellationToken).ConfigureAwait(false);
-                if (n == 0)
-                {
-                    return null;
-                }
-
-                read += n;
-            }
-
-            return buffer;
         }
 
         /// <summary>

@@ -10,7 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Claunia.PropertyList;
 
 namespace iOSDevice
 {
@@ -28,7 +27,6 @@ namespace iOSDevice
 
         private readonly DeviceStandIn standIn;
         private readonly Dictionary<int, string> channels = new Dictionary<int, string>();
-        private uint conversation = 1;
 
         private Instruments(DeviceStandIn standIn, Stream stream)
             : base(stream)
@@ -41,24 +39,13 @@ namespace iOSDevice
         /// </summary>
         public static async Task Serve(DeviceStandIn standIn, Stream stream, CancellationToken cancellationToken)
         {
-            var server = new Instruments(standIn, stream);
             var capabilities = new Dictionary<string, object> { ["com.apple.private.DTXConnection"] = 1, ["com.apple.private.DTXBlockCompression"] = 2 };
-            await server.Send(0, server.conversation++, false, 2, Archive("_notifyOfPublishedCapabilities:"), new[] { Archive(capabilities) }, cancellationToken).ConfigureAwait(false);
-
-            Message message;
-            while ((message = await server.Read(cancellationToken).ConfigureAwait(false)) != null)
-            {
-                if (message.Type == 2)
-                {
-                    await server.Handle(message, cancellationToken).ConfigureAwait(false);
-                }
-            }
+            await new Instruments(standIn, stream).Run(capabilities, cancellationToken).ConfigureAwait(false);
         }
 
-        private async Task Handle(Message message, CancellationToken cancellationToken)
+        protected override async Task Handle(Message message, CancellationToken cancellationToken)
         {
             object result = null;
-            bool hasResult = false;
             switch (message.Selector)
             {
                 case "_notifyOfPublishedCapabilities:":
@@ -86,7 +73,6 @@ namespace iOSDevice
                         }).ToList();
                     }
 
-                    hasResult = true;
                     break;
                 case "launchSuspendedProcessWithDevicePath:bundleIdentifier:environment:arguments:options:":
                     string bundleId = (string)message.Arguments[1];
@@ -113,11 +99,9 @@ namespace iOSDevice
                     }
 
                     result = pid;
-                    hasResult = true;
                     break;
                 case "processIdentifierForBundleIdentifier:":
                     result = this.standIn.Processes.Where(p => p.Value.BundleId == (string)message.Arguments[0]).Select(p => p.Key).FirstOrDefault();
-                    hasResult = true;
                     break;
                 case "runningProcesses":
                     result = this.standIn.Processes.Select(p => (object)new Dictionary<string, object>
@@ -127,7 +111,6 @@ namespace iOSDevice
                         ["realAppName"] = p.Value.Info["Path"].ToString(),
                         ["isApplication"] = true,
                     }).ToList();
-                    hasResult = true;
                     break;
                 case "killPid:":
                     this.standIn.Processes.TryRemove(Convert.ToInt32(message.Arguments[0]), out _);
@@ -145,10 +128,7 @@ namespace iOSDevice
                     throw new NotSupportedException($"The instruments stand-in does not serve {message.Selector} on channel {message.Channel}.");
             }
 
-            if (message.ExpectsReply)
-            {
-                await this.Send(message.Channel, message.Conversation, true, hasResult ? (byte)3 : (byte)0, hasResult ? Archive(result) : null, Array.Empty<NSObject>(), cancellationToken).ConfigureAwait(false);
-            }
+            await this.Reply(message, result, cancellationToken).ConfigureAwait(false);
         }
     }
 }

@@ -7,13 +7,11 @@
 // runner holds, the runner's XCUITest run starts the device agent and reports the plan, UI testing
 // and its test suite as begun.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Claunia.PropertyList;
 
 namespace iOSDevice
 {
@@ -64,8 +62,6 @@ namespace iOSDevice
 
         private readonly DeviceStandIn standIn;
         private readonly Dictionary<int, string> channels = new Dictionary<int, string>();
-        private readonly ConcurrentDictionary<uint, TaskCompletionSource<object>> replies = new ConcurrentDictionary<uint, TaskCompletionSource<object>>();
-        private int conversation;
         private TestRunner runner;
 
         private TestManager(DeviceStandIn standIn, Stream stream)
@@ -79,24 +75,10 @@ namespace iOSDevice
         /// </summary>
         public static async Task Serve(DeviceStandIn standIn, Stream stream, CancellationToken cancellationToken)
         {
-            var server = new TestManager(standIn, stream);
-            await server.Post(0, "_notifyOfPublishedCapabilities:", cancellationToken, new Dictionary<string, object> { ["com.apple.private.DTXConnection"] = 1 }).ConfigureAwait(false);
-
-            Message message;
-            while ((message = await server.Read(cancellationToken).ConfigureAwait(false)) != null)
-            {
-                if (message.Type == 2)
-                {
-                    await server.Handle(message, cancellationToken).ConfigureAwait(false);
-                }
-                else if (server.replies.TryRemove(message.Conversation, out var reply))
-                {
-                    reply.SetResult(message.Payload);
-                }
-            }
+            await new TestManager(standIn, stream).Run(new Dictionary<string, object> { ["com.apple.private.DTXConnection"] = 1 }, cancellationToken).ConfigureAwait(false);
         }
 
-        private async Task Handle(Message message, CancellationToken cancellationToken)
+        protected override async Task Handle(Message message, CancellationToken cancellationToken)
         {
             if (message.Channel > 0 && this.channels.GetValueOrDefault(message.Channel) != DaemonInterface)
             {
@@ -133,10 +115,7 @@ namespace iOSDevice
                     throw new NotSupportedException($"The testmanagerd stand-in does not serve {message.Selector} on channel {message.Channel}.");
             }
 
-            if (message.ExpectsReply)
-            {
-                await this.Send(message.Channel, message.Conversation, true, result == null ? (byte)0 : (byte)3, result == null ? null : Archive(result), Array.Empty<NSObject>(), cancellationToken).ConfigureAwait(false);
-            }
+            await this.Reply(message, result, cancellationToken).ConfigureAwait(false);
 
             if (message.Selector == "_IDE_initiateSessionWithIdentifier:capabilities:")
             {
@@ -179,28 +158,6 @@ namespace iOSDevice
             {
                 throw new InvalidOperationException($"The runner holds no test bundle at {bundle}.");
             }
-        }
-
-        private Task Post(int channel, string selector, CancellationToken cancellationToken, params object[] arguments)
-        {
-            return this.Invoke(channel, selector, false, cancellationToken, arguments);
-        }
-
-        private async Task<object> Invoke(int channel, string selector, bool awaitReply, CancellationToken cancellationToken, params object[] arguments)
-        {
-            uint id = (uint)Interlocked.Increment(ref this.conversation);
-            var reply = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
-            if (awaitReply)
-            {
-                this.replies[id] = reply;
-            }
-            else
-            {
-                reply.SetResult(null);
-            }
-
-            await this.Send(channel, id, false, 2, Archive(selector), arguments.Select(a => (NSObject)Archive(a)).ToList(), cancellationToken).ConfigureAwait(false);
-            return await reply.Task.ConfigureAwait(false);
         }
     }
 }
