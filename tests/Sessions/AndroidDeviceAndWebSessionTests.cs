@@ -57,6 +57,9 @@ namespace Dalrilor.WebDriver.Tests.Sessions
             Assert.Equal("Hello", (string)await this.Call(web, HttpMethod.Get, $"element/{heading}/text"));
             Assert.Equal("Next page", (string)await this.Call(web, HttpMethod.Get, $"element/{link}/text"));
             Assert.Equal("Hello", (string)await this.Call(web, HttpMethod.Get, $"element/{heading}/property/textContent"));
+            string query = await this.Find(web, "id", "q");
+            await this.Call(web, HttpMethod.Post, $"element/{query}/value", new JObject { ["value"] = new JArray("ab") });
+            Assert.Equal("ab", (string)await this.Call(web, HttpMethod.Get, $"element/{query}/property/value"));
             Assert.Equal("Start", (string)await this.Call(web, HttpMethod.Post, "execute", new JObject { ["script"] = "return document.title;", ["args"] = new JArray() }));
 
             await this.Call(web, HttpMethod.Post, $"element/{link}/click", new JObject());
@@ -93,7 +96,7 @@ namespace Dalrilor.WebDriver.Tests.Sessions
         {
             public Servers()
             {
-                this.Server.StandIn.Pages[Start] = "<html><head><title>Start</title></head><body><h1 id=\"title\">Hello</h1><p class=\"intro\">Intro</p><a id=\"next\" href=\"second.html\">Next page</a></body></html>";
+                this.Server.StandIn.Pages[Start] = "<html><head><title>Start</title></head><body><h1 id=\"title\">Hello</h1><p class=\"intro\">Intro</p><a id=\"next\" href=\"second.html\">Next page</a><input id=\"q\"></body></html>";
                 this.Server.StandIn.Pages[Start + "second.html"] = "<html><head><title>Second</title></head><body><p id=\"done\">Second page</p></body></html>";
                 this.DeviceSession = this.Server.StartSession(ApplicationType.Device);
             }

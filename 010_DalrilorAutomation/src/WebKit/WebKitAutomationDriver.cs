@@ -418,7 +418,7 @@ namespace Dalrilor.Automation.WebKit
             var node = await this.Client.ResolveNode((long)widget.HashCode, cancellationToken).ConfigureAwait(false);
             var result = await this.Client.GetProperties(node.ObjectId, cancellationToken).ConfigureAwait(false);
 
-            return result[property.Name];
+            return result[property.Getter];
         }
 
         /// <inheritdoc/>
