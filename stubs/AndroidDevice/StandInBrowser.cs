@@ -244,13 +244,9 @@ namespace Dalrilor.Stubs.AndroidDevice
         {
             while (this.listener.IsListening)
             {
-                HttpListenerContext context;
+                HttpListenerContext context = await StandInDevice.Accept(this.listener).ConfigureAwait(false);
 
-                try
-                {
-                    context = await this.listener.GetContextAsync().ConfigureAwait(false);
-                }
-                catch (Exception ex) when (ex is HttpListenerException || ex is ObjectDisposedException || ex is InvalidOperationException)
+                if (context == null)
                 {
                     return;
                 }
@@ -288,12 +284,7 @@ namespace Dalrilor.Stubs.AndroidDevice
                     }
                 }
 
-                byte[] data = Encoding.UTF8.GetBytes(reply ?? "Not found");
-                context.Response.StatusCode = reply == null ? 404 : 200;
-                context.Response.ContentType = reply?.StartsWith("[", StringComparison.Ordinal) == true || reply?.StartsWith("{", StringComparison.Ordinal) == true ? "application/json" : "text/plain";
-                context.Response.ContentLength64 = data.Length;
-                context.Response.OutputStream.Write(data, 0, data.Length);
-                context.Response.Close();
+                StandInDevice.Answer(context, reply == null ? 404 : 200, reply?.StartsWith("[", StringComparison.Ordinal) == true || reply?.StartsWith("{", StringComparison.Ordinal) == true ? "application/json" : "text/plain", reply ?? "Not found");
             }
         }
 

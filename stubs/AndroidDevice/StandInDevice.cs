@@ -14,6 +14,7 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using AndroidXml;
 
@@ -221,6 +222,35 @@ namespace Dalrilor.Stubs.AndroidDevice
             }
 
             return output;
+        }
+
+        /// <summary>
+        /// The next request to a device-side HTTP server of the stand-in, or null once its listener
+        /// is closed.
+        /// </summary>
+        internal static async Task<HttpListenerContext> Accept(HttpListener listener)
+        {
+            try
+            {
+                return await listener.GetContextAsync().ConfigureAwait(false);
+            }
+            catch (Exception ex) when (ex is HttpListenerException || ex is ObjectDisposedException || ex is InvalidOperationException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Writes a device-side HTTP server's reply and closes the response.
+        /// </summary>
+        internal static void Answer(HttpListenerContext context, int statusCode, string contentType, string reply)
+        {
+            byte[] data = Encoding.UTF8.GetBytes(reply);
+            context.Response.StatusCode = statusCode;
+            context.Response.ContentType = contentType;
+            context.Response.ContentLength64 = data.Length;
+            context.Response.OutputStream.Write(data, 0, data.Length);
+            context.Response.Close();
         }
 
         private static int Now()

@@ -99,13 +99,9 @@ namespace Dalrilor.Stubs.AndroidDevice
         {
             while (this.listener.IsListening)
             {
-                HttpListenerContext context;
+                HttpListenerContext context = await StandInDevice.Accept(this.listener).ConfigureAwait(false);
 
-                try
-                {
-                    context = await this.listener.GetContextAsync().ConfigureAwait(false);
-                }
-                catch (Exception ex) when (ex is HttpListenerException || ex is ObjectDisposedException || ex is InvalidOperationException)
+                if (context == null)
                 {
                     return;
                 }
@@ -131,11 +127,7 @@ namespace Dalrilor.Stubs.AndroidDevice
                     }
                 }
 
-                byte[] data = Encoding.UTF8.GetBytes(reply.ToString());
-                context.Response.ContentType = "application/json; charset=utf-8";
-                context.Response.ContentLength64 = data.Length;
-                context.Response.OutputStream.Write(data, 0, data.Length);
-                context.Response.Close();
+                StandInDevice.Answer(context, 200, "application/json; charset=utf-8", reply.ToString());
             }
         }
 
