@@ -62,36 +62,6 @@ namespace iOSDevice
             }
         }
 
-        /// <summary>
-        /// Wraps a plain value as a property list object.
-        /// </summary>
-        public static NSObject Wrap(object value)
-        {
-            switch (value)
-            {
-                case NSObject o:
-                    return o;
-                case Dictionary<string, object> dictionary:
-                    var result = new NSDictionary();
-                    foreach (var entry in dictionary)
-                    {
-                        result.Add(entry.Key, Wrap(entry.Value));
-                    }
-
-                    return result;
-                case string s:
-                    return new NSString(s);
-                case bool b:
-                    return new NSNumber(b);
-                case double d:
-                    return new NSNumber(d);
-                case byte[] data:
-                    return new NSData(data);
-                default:
-                    return new NSNumber(Convert.ToInt64(value));
-            }
-        }
-
         private static string GetString(NSDictionary dict, string key)
         {
             return dict?.ObjectForKey(key)?.ToString();
@@ -150,7 +120,7 @@ namespace iOSDevice
                             }
                             else
                             {
-                                reply.Add("Value", key == null ? Wrap(values) : Wrap(values[key]));
+                                reply.Add("Value", key == null ? NSObject.Wrap(values) : NSObject.Wrap(values[key]));
                             }
                         }
 
