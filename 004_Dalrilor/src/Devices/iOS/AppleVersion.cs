@@ -592,7 +592,7 @@ namespace Dalrilor.Devices.iOS
             // Only the low 8 bits of each part are kept, so builds 1 and 257 hash alike; this is
             // fine because equal versions still get equal hashes.
             return (0 |
-                     (((this.Major + this.Architecture) & 0xff) << 24) |
+                     (((this.Major) & 0xff) << 24) |
                      (((int)this.Minor & 0xff) << 16) |
                      (((this.Build) & 0xff) << 8) |
                      ((this.Revision.HasValue ? (int)this.Revision.Value : 0) & 0xff));
