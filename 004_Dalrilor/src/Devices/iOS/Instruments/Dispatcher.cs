@@ -229,6 +229,7 @@ namespace Dalrilor.Devices.iOS.Instruments
             {
                 // The array is a snapshot. Messages added or removed later are not reflected in
                 // it, and its order follows the dictionary, not arrival.
+                lock (this.unprocessedMessages)
                 return unprocessedMessages.Values.ToArray();
             }
         }
@@ -296,6 +297,7 @@ namespace Dalrilor.Devices.iOS.Instruments
 
             // First, if there are messages in the unprocessed messages list, process them before
             // reading further data.
+            lock (this.unprocessedMessages)
             if (unprocessedMessages.Count > 0)
             {
                 uint found = 0;
@@ -349,6 +351,7 @@ namespace Dalrilor.Devices.iOS.Instruments
                     // This message is meant for another channel. It is likely that we have multiple threads
                     // reading from the stream. Instead of dropping the message on the ground, send it to
                     // the other thread.
+                    lock (this.unprocessedMessages)
                     if (!this.unprocessedMessages.ContainsKey(GetMessageKey(message)))
                     {
                         unprocessedMessages.Add(GetMessageKey(message), message);
@@ -378,6 +381,7 @@ namespace Dalrilor.Devices.iOS.Instruments
                             {
                                 // This is not the name method invoke request we are looking for. Add the method invoke to the
                                 // unprocessed messages list, and try to read another message.
+                                lock (this.unprocessedMessages)
                                 unprocessedMessages.Add(GetMessageKey(message), message);
 
                                 DispatcherEventSource.Instance.InvalidMethodInvokeRequest(this.dispatcherId, name, receivedMethodName);
@@ -436,6 +440,7 @@ namespace Dalrilor.Devices.iOS.Instruments
 
             // responseMessage is always null at this point, so only the count decides whether the
             // scan runs.
+            lock (this.unprocessedMessages)
             if (responseMessage == null && unprocessedMessages.Count > 0)
             {
                 messageKey = 0;
@@ -458,8 +463,8 @@ namespace Dalrilor.Devices.iOS.Instruments
                 }
             }
 
-            // The loop reads until IsResponse accepts a message. Messages it rejects also leave
-            // responseMessage non-null, so the loop exits and that message is returned anyway. A
+            // The loop reads until IsResponse accepts a message. Messages it rejects are raised
+            // as events or stored, and the loop reads again. A
             // null read makes the loop read again rather than return.
             while (responseMessage == null)
             {
@@ -483,8 +488,11 @@ namespace Dalrilor.Devices.iOS.Instruments
                         // With tracking off, a message that is not a response is neither stored
                         // nor raised as an event. Add throws if an entry with the same 16-bit key
                         // is already present.
+                        lock (this.unprocessedMessages)
                         this.unprocessedMessages.Add(GetMessageKey(responseMessage), responseMessage);
                     }
+
+                    responseMessage = null;
                 }
             }
 
@@ -644,6 +652,7 @@ namespace Dalrilor.Devices.iOS.Instruments
                 {
                     // This Add has no key check, so a stored message with the same 16-bit key
                     // makes it throw.
+                    lock (this.unprocessedMessages)
                     unprocessedMessages.Add(GetMessageKey(message), message);
                 }
             }
@@ -691,12 +700,12 @@ namespace Dalrilor.Devices.iOS.Instruments
             DtxMessage message;
             int conversationIndex;
 
-            // WaitAsync sits inside the try, so if it is cancelled the finally still calls Release
-            // without holding the lock. That can raise the semaphore's count above 1 or throw
-            // SemaphoreFullException.
+            // WaitAsync sits before the try, so the finally only calls Release when the lock is
+            // held.
+            await this.sendLock.WaitAsync(cancellationToken).ConfigureAwait(false);
+
             try
             {
-                await this.sendLock.WaitAsync(cancellationToken).ConfigureAwait(false);
 
                 // The index is read and incremented while the lock is held, so concurrent invokes
                 // never share a conversation index.
@@ -801,10 +810,10 @@ namespace Dalrilor.Devices.iOS.Instruments
         {
             DtxMessage message;
 
+            await sendLock.WaitAsync(cancellationToken).ConfigureAwait(false);
+
             try
             {
-                await sendLock.WaitAsync(cancellationToken).ConfigureAwait(false);
-
                 // With no index given, the acknowledgement takes a fresh conversation index of its
                 // own. If AcknowledgeIncrementsConversationIndex is also true, the counter moves
                 // by 2 in total.
@@ -874,10 +883,10 @@ namespace Dalrilor.Devices.iOS.Instruments
 
             DtxMessage message;
 
+            await sendLock.WaitAsync(cancellationToken).ConfigureAwait(false);
+
             try
             {
-                await sendLock.WaitAsync(cancellationToken).ConfigureAwait(false);
-
                 if (!conversationIndex.HasValue)
                 {
                     conversationIndex = this.ConversationIndex;
@@ -935,8 +944,10 @@ namespace Dalrilor.Devices.iOS.Instruments
         /// </returns>
         public async Task SendNoData5(int channelIndex, bool expectsReply, CancellationToken cancellationToken)
         {
-            // The index is read and incremented before the lock is taken, so this can race with
-            // Invoke and give two messages the same index.
+            // The lock is taken before the index is read and incremented, so this cannot race
+            // with Invoke and give two messages the same index.
+            await sendLock.WaitAsync(cancellationToken).ConfigureAwait(false);
+
             DtxMessage message = new DtxMessage()
             {
                 Channel = (uint)channelIndex,
@@ -950,8 +961,6 @@ namespace Dalrilor.Devices.iOS.Instruments
 
             try
             {
-                await sendLock.WaitAsync(cancellationToken).ConfigureAwait(false);
-
                 DispatcherEventSource.Instance.WritingMessage(this.dispatcherId, message.ToString());
 
                 await this.Writer.BaseStream.WriteDtxMessageAsync(
@@ -997,7 +1006,9 @@ namespace Dalrilor.Devices.iOS.Instruments
         public async Task SendResponse(int channelIndex, int conversationIndex, NSObject result, CancellationToken cancellationToken)
         {
             // The reply carries the caller's conversation index, yet the shared counter still
-            // increases, and it does so outside the lock.
+            // increases, and it does so under the lock.
+            await sendLock.WaitAsync(cancellationToken).ConfigureAwait(false);
+
             DtxMessage message = new DtxMessage()
             {
                 Channel = (uint)channelIndex,
@@ -1012,8 +1023,6 @@ namespace Dalrilor.Devices.iOS.Instruments
 
             try
             {
-                await sendLock.WaitAsync(cancellationToken).ConfigureAwait(false);
-
                 DispatcherEventSource.Instance.WritingMessage(this.dispatcherId, message.ToString());
 
                 await this.Writer.BaseStream.WriteDtxMessageAsync(
