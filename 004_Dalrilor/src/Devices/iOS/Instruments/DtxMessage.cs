@@ -126,7 +126,14 @@ namespace Dalrilor.Devices.iOS.Instruments
             // InvalidCastException here instead of producing an InstrumentsException.
             DtxException exception = new DtxException((System.Collections.Generic.Dictionary<string, object>)NSKeyedUnarchiver.Unarchive(PayloadObject));
 
-            return new InstrumentsException($"The device returned an error: {exception.Name} ({exception.Code}): {exception.Reason}");
+            try
+            {
+                return new InstrumentsException($"The device returned an error: {exception.Name} ({exception.Code}): {exception.Reason}");
+            }
+            catch (ArgumentOutOfRangeException ex)
+            {
+                return new InstrumentsException($"The device returned an error. {exception.LocalizedDescription}", ex);
+            }
         }
 
         /// <summary>
