@@ -264,6 +264,7 @@ namespace Dalrilor.Devices.iOS.Managed
             await this.sslFactory.DisableSsl(this.Stream, cancellationToken).ConfigureAwait(false);
 
             this.Stream = this.rawStream;
+            this.sessionId = null;
         }
 
         /// <summary>
