@@ -65,7 +65,7 @@ namespace Dalrilor.Devices.iOS.Managed
                     PropertyChangedEventHandler propertyChanged = PropertyChanged;
                     if (propertyChanged != null)
                     {
-                        propertyChanged(this, new PropertyChangedEventArgs(nameof(this.Trusted)));
+                        propertyChanged(this, new PropertyChangedEventArgs(nameof(this.IsTrusted)));
                     }
                 }
             }
