@@ -113,10 +113,10 @@ namespace Dalrilor.Devices.iOS
             int applicationDetails1Int = 0;
 
             // The regex only lets lowercase hex follow "0x". A value with more than 8 hex digits,
-            // such as 0x86f9596ecc8b3fdd, overflows int and throws.
+            // such as 0x86f9596ecc8b3fdd, keeps only its low 32 bits.
             if (!string.IsNullOrWhiteSpace(applicationDetails1) && applicationDetails1.StartsWith("0x"))
             {
-                applicationDetails1Int = int.Parse(applicationDetails1.Substring(2), NumberStyles.AllowHexSpecifier);
+                applicationDetails1Int = unchecked((int)ulong.Parse(applicationDetails1.Substring(2), NumberStyles.AllowHexSpecifier));
             }
 
             int applicationDetails2Int = 0;
