@@ -90,10 +90,14 @@ namespace Dalrilor.Devices.iOS.XcuiTest
 
         private static float Parse(string value)
         {
-            // Only the literal "inf" is handled here. "-inf" is passed on to float.Parse.
+            // The literals "inf" and "-inf" are handled here. Other values are passed on to float.Parse.
             if (value == "inf")
             {
                 return float.PositiveInfinity;
+            }
+            else if (value == "-inf")
+            {
+                return float.NegativeInfinity;
             }
             else
             {
