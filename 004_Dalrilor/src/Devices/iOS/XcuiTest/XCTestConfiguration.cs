@@ -771,8 +771,8 @@ namespace Dalrilor.Devices.iOS.XcuiTest
         {
             get
             {
-                // SetInt32 stores this value wrapped as a property list number, so this int cast
-                // only succeeds on a raw int, such as one read back from a file.
+                // SetInt32 stores this value wrapped as a property list number, which GetInt32
+                // unwraps; a raw int, such as one read back from a file, is cast directly.
                 return (XCTAttachmentLifetime)this.GetInt32("systemAttachmentLifetime");
             }
 
@@ -843,8 +843,8 @@ namespace Dalrilor.Devices.iOS.XcuiTest
 
             set
             {
-                // Written wrapped as a property list number, while the getter casts to int, so
-                // reading this right after setting it throws.
+                // Written wrapped as a property list number, which the getter unwraps back to an
+                // int.
                 this.SetInt32("testExecutionOrdering", value, true);
             }
         }
@@ -1006,6 +1006,11 @@ namespace Dalrilor.Devices.iOS.XcuiTest
 
         private int GetInt32(string key)
         {
+            if (this[key] is Claunia.PropertyList.NSNumber number)
+            {
+                return number.ToInt();
+            }
+
             return (int)this[key];
         }
 
@@ -1111,7 +1116,7 @@ namespace Dalrilor.Devices.iOS.XcuiTest
                 return null;
             }
 
-            if (this[key] is Dictionary<string, object>)
+            if (this[key] is Dictionary<string, object> && !(this[key] is InstrumentsDictionary || this[key] is InstrumentsMutableDictionary || this[key] is XCTCapabilities))
             {
                 this[key] = new InstrumentsDictionary((Dictionary<string, object>)this[key]);
             }
