@@ -316,9 +316,9 @@ namespace Dalrilor.Devices.iOS.XcuiTest
 
             for (var i = 0; i < DebugMessageCountBeforeAuthorizeTestSession; ++i)
             {
-                // These reads use no cancellation token, so the loop cannot be cancelled while
-                // waiting.
-                if (!await this.ReadProgressMessage(default).ConfigureAwait(false))
+                // These reads use the caller's cancellation token, so the loop can be cancelled
+                // while waiting.
+                if (!await this.ReadProgressMessage(cancellationToken).ConfigureAwait(false))
                 {
                     throw new InstrumentsException();
                 }
