@@ -316,7 +316,7 @@ namespace Dalrilor.Devices.iOS.XcuiTest
             this.TestPlanFailedToStart += testPlanFailedToStartHandler;
 
             TaskCompletionSource agentToBackgroundSuccess = new TaskCompletionSource();
-            EventHandler agentToBackgroundSuccessHandler = (sender, e) => agentToBackgroundSuccess.SetResult();
+            EventHandler agentToBackgroundSuccessHandler = (sender, e) => agentToBackgroundSuccess.TrySetResult();
             this.ReceivedEnterBackgroundNotification += agentToBackgroundSuccessHandler;
 
             TaskCompletionSource agentToBackgroundFailed = new TaskCompletionSource();
@@ -920,7 +920,7 @@ namespace Dalrilor.Devices.iOS.XcuiTest
             EventHandler handler = (sender, e) =>
             {
                 this.logger.LogInformation("The agent was successfully sent to the background.");
-                mre.SetResult();
+                mre.TrySetResult();
             };
 
             this.ReceivedEnterBackgroundNotification += handler;
