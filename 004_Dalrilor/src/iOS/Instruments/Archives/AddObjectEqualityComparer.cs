@@ -37,7 +37,7 @@ namespace Dalrilor.iOS.Instruments.Archives
             {
                 // Otherwise any UID compares unequal to everything but the same reference, so
                 // AddObject never merges two references that happen to hold the same index.
-                return false;
+                return x == y;
             }
 
             if (x is NSNumber nsNumberX && nsNumberX.isInteger() &&
