@@ -137,7 +137,7 @@ namespace Dalrilor.iOS.Instruments.Archives
                 return this.ToDictionary();
             }
 
-            if (this.Class.ClassName == ("NSArray") || this.Class.ClassName == "NSMutableArray" || this.Class.ClassName == "NSMutableSet")
+            if (this.Class.ClassName == ("NSArray") || this.Class.ClassName == "NSMutableArray" || this.Class.ClassName == "NSSet" || this.Class.ClassName == "NSMutableSet")
             {
                 var collection = new System.Collections.ObjectModel.Collection<object>();
 
