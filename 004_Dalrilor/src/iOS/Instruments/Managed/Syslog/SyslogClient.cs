@@ -89,15 +89,20 @@ namespace Dalrilor.iOS.Instruments.Managed.Syslog
 
             this.capturingTask = Task.Run(async () =>
             {
-                // The loop ends only when a read throws. After Dispose, the next read throws
-                // ObjectDisposedException, and that ends the loop.
+                // The loop ends when a read throws or returns null because the stream was closed.
+                // After Dispose, the next read throws ObjectDisposedException, and that ends the loop.
                 while (true)
                 {
-                    await this.ReadRawMessage(this.capturingTaskCts.Token).ConfigureAwait(false);
+                    var messages = await this.ReadRawMessage(this.capturingTaskCts.Token).ConfigureAwait(false);
 
                     if (!firstMessageReceived.IsSet)
                     {
                         firstMessageReceived.Set();
+                    }
+
+                    if (messages == null)
+                    {
+                        break;
                     }
                 }
             });
