@@ -276,15 +276,15 @@ namespace Dalrilor.iOS.Instruments.Tracing
                 // total CPU figures in a sample without it are dropped.
                 if (activityMeasurement.IndividualCPULoad != null)
                 {
-                    // Per-core loads arrive as strings. double.Parse uses the current culture and
+                    // Per-core loads arrive as strings. double.Parse uses the invariant culture and
                     // throws on null or badly formed text, which ends the capture.
                     systemMeasurement.PerCPUUsage = new System.Collections.ObjectModel.Collection<CPUUsage>(activityMeasurement.IndividualCPULoad
                         .Select(c => new CPUUsage()
                         { 
-                            CPU_NiceLoad = double.Parse(c.NiceLoad),
-                            CPU_SystemLoad = double.Parse(c.SystemLoad),
-                            CPU_TotalLoad = double.Parse(c.TotalLoad),
-                            CPU_UserLoad = double.Parse(c.UserLoad)
+                            CPU_NiceLoad = double.Parse(c.NiceLoad, System.Globalization.CultureInfo.InvariantCulture),
+                            CPU_SystemLoad = double.Parse(c.SystemLoad, System.Globalization.CultureInfo.InvariantCulture),
+                            CPU_TotalLoad = double.Parse(c.TotalLoad, System.Globalization.CultureInfo.InvariantCulture),
+                            CPU_UserLoad = double.Parse(c.UserLoad, System.Globalization.CultureInfo.InvariantCulture)
                         }
                     ).ToList());
                     // Enabled and total CPU count are both the number of cores reported. Start and
