@@ -208,9 +208,12 @@ namespace Dalrilor.iOS.Instruments.Tracing
                 throw new InvalidOperationException("A trace is already in process.");
             }
 
-            // Holds the trace for this capture. It is cleared before returning, so a later capture
-            // can start; an exception leaves it set and blocks further captures.
+            // Holds the trace for this capture. It is cleared before returning, or when an exception
+            // ends the capture, so a later capture can start.
             currentTrace = new Trace();
+
+            try
+            {
 
             if (interactive)
             {
@@ -299,6 +302,11 @@ namespace Dalrilor.iOS.Instruments.Tracing
             var trace = this.currentTrace;
             this.currentTrace = null;
             return trace;
+            }
+            finally
+            {
+                this.currentTrace = null;
+            }
         }
 
         /// <summary>
@@ -360,6 +368,11 @@ namespace Dalrilor.iOS.Instruments.Tracing
             if (interactive && measurement is ProcessMeasurement processMeasurement)
             {
                 await this.ResolveProcessName(interactive, processMeasurement, cancellationToken).ConfigureAwait(false);
+            }
+
+            if (!interactive && measurement is ProcessMeasurement storedProcessMeasurement)
+            {
+                this.currentTrace.ProcessMeasurements.Add(storedProcessMeasurement);
             }
 
             if (!interactive && measurement is SystemMeasurement systemMeasurement)
