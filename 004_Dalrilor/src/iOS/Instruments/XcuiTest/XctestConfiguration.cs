@@ -1081,9 +1081,8 @@ namespace Dalrilor.iOS.Instruments.XcuiTest
             }
 
             // InstrumentsDictionary and the other wrapper types used here are themselves
-            // string-keyed dictionaries, so this branch matches already-wrapped values too and
-            // wraps them again on every read.
-            if (this[key] is Dictionary<string, object> dict)
+            // string-keyed dictionaries, so they are excluded here and kept as stored.
+            if (this[key] is Dictionary<string, object> dict && !(dict is InstrumentsDictionary || dict is InstrumentsMutableDictionary || dict is XCTCapabilities))
             {
                 // The stored entry is replaced with the wrapper before it is returned, so the
                 // caller gets the instance that is now held under the key.
