@@ -99,6 +99,11 @@ namespace Dalrilor.WebDriver.Controllers
                             var versionInformation = Dalrilor.Devices.iOS.DeveloperDiskReader.GetVersionInformation(stream);
 
                             version = versionInformation.ProductVersion?.ToString() ?? versionInformation.PlatformVersion;
+
+                            if (!Version.TryParse(version, out var detectedVersion))
+                            {
+                                throw new InvalidOperationException($"The version '{version}' read from the developer disk image is not a valid version number. Please specify a version number such as '10.0' or '12.1'.");
+                            }
                         }
                     }
                     else
