@@ -285,12 +285,12 @@ namespace Dalrilor.WebDriver.Controllers
         [ServiceFilter(typeof(RequiresRunningSessionFilterAttribute))]
         public Task Clear(string elementId, CancellationToken cancellationToken)
         {
-            // This indexes ElementIds directly, unlike Click, so an id that was never tracked
-            // throws here before any logging happens.
+            // This resolves the alias as Click does, so an id that was never tracked falls back
+            // to the raw id.
             return this.Session.Logger.LogAction(
                 () => this.Session.Interpreter.ClearText(elementId, cancellationToken),
                 this.Session.Id,
-                $"Clearing the text of the {this.Session.ElementIds[elementId]} element",
+                $"Clearing the text of the {this.ResolveElementId(elementId)} element",
                 () => this.Session.Screenshot());
         }
 
@@ -299,12 +299,12 @@ namespace Dalrilor.WebDriver.Controllers
         [ServiceFilter(typeof(RequiresRunningSessionFilterAttribute))]
         public Task Submit(string elementId, CancellationToken cancellationToken)
         {
-            // The element alias comes from ElementIds, which must already hold elementId, or the
-            // indexer throws.
+            // This resolves the alias as Click does, so an id that was never tracked falls back
+            // to the raw id.
             return this.Session.Logger.LogAction(
                 () => this.Session.Interpreter.Submit(elementId, cancellationToken),
                 this.Session.Id,
-                $"Clearing the {this.Session.ElementIds[elementId]} form",
+                $"Clearing the {this.ResolveElementId(elementId)} form",
                 () => this.Session.Screenshot());
         }
 
@@ -335,7 +335,7 @@ namespace Dalrilor.WebDriver.Controllers
             return this.Session.Logger.LogAction(
                 () => this.Session.Interpreter.ScrollTo(elementId, scrollToRequest, cancellationToken),
                 this.Session.Id,
-                $"Scrolling to the element {scrollToRequest.Value} in the element {this.Session.ElementIds[elementId]}",
+                $"Scrolling to the element {scrollToRequest.Value} in the element {this.ResolveElementId(elementId)}",
                 () => this.Session.Screenshot());
         }
 
