@@ -308,13 +308,13 @@ namespace Dalrilor.WebDriver.Controllers
             else
             {
                 // User switched to another browser window, or hosted webview.
-                var driver = await orchestrator.SwitchWindow(this.Session.ApplicationDetails, this.Session.NativePlayer.Driver, targetWindow, cancellationToken).ConfigureAwait(false);
+                var driver = await orchestrator.SwitchWindow(this.Session.ApplicationDetails, this.Session.NativePlayer?.Driver, targetWindow, cancellationToken).ConfigureAwait(false);
 
                 // Only browser drivers are handled.
                 if (driver is IBrowserAutomationDriver)
                 {
                     // Create a new player (because that is normally done at session creation)
-                    var player = new Player(this.Session.Device, driver, this.Session.Player.DeviceProviderFactory);
+                    var player = new Player(this.Session.Device, driver, (this.Session.Player ?? this.Session.NativePlayer)?.DeviceProviderFactory);
 
                     this.Session.Interpreter = new WebDriverInterpreter(player, this.strategyFactory, this.widgetClassFactory);
                     this.Session.Player = player;
