@@ -118,7 +118,10 @@ namespace Dalrilor.WebDriver.Models
                 toSave = screenshot;
             }
 
-            toSave.Save(screenshotStream, this.jpegCodec, this.jpegParameters);
+            using (toSave)
+            {
+                toSave.Save(screenshotStream, this.jpegCodec, this.jpegParameters);
+            }
             // Rewinds so the caller can read the encoded JPEG from the start.
             screenshotStream.Position = 0;
         }
