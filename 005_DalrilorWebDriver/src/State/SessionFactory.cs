@@ -85,7 +85,16 @@ namespace Dalrilor.WebDriver.State
         /// Gets a collection of <see cref="Session"/> objects that contains all the sessions that are managed by this
         /// <see cref="SessionFactory"/>.
         /// </summary>
-        public ReadOnlyDictionary<Guid, Session> Sessions => new ReadOnlyDictionary<Guid, Session>(this.allSessions);
+        public ReadOnlyDictionary<Guid, Session> Sessions
+        {
+            get
+            {
+                lock (this.sessionsLock)
+                {
+                    return new ReadOnlyDictionary<Guid, Session>(new Dictionary<Guid, Session>(this.allSessions));
+                }
+            }
+        }
 
         /// <summary>
         /// Wraps the live collection, so observers see later additions and removals. A new wrapper
@@ -123,10 +132,14 @@ namespace Dalrilor.WebDriver.State
             }
 
             // The concurrent count is the sessions currently Running plus the one being created;
-            // with 2 running, 3 is tracked. It is taken outside the lock.
+            // with 2 running, 3 is tracked. It is taken under its own short hold of the lock.
             if (monitoring != null)
             {
-                var sessionCount = this.allSessions.Values.Where(s => s.Status == SessionStatus.Running).ToArray();
+                Session[] sessionCount;
+                lock (this.sessionsLock)
+                {
+                    sessionCount = this.allSessions.Values.Where(s => s.Status == SessionStatus.Running).ToArray();
+                }
 
                 monitoring.TrackFeatureValue("Sessions.ConcurrentSessions", sessionCount.Length + 1);
 
@@ -229,8 +242,11 @@ namespace Dalrilor.WebDriver.State
 
                 // Reached only when stopping succeeded. A failed stop leaves the ID in both
                 // collections.
-                this.allSessions.Remove(session.Id);
-                this.observableSessions.Remove(session.Id);
+                lock (this.sessionsLock)
+                {
+                    this.allSessions.Remove(session.Id);
+                    this.observableSessions.Remove(session.Id);
+                }
             }
             catch (Exception ex)
             {
