@@ -57,10 +57,15 @@ namespace Dalrilor.Common.FFmpeg
         }
 
         /// <inheritdoc />
-        public void Dispose()
+        public unsafe void Dispose()
         {
+            if (this.handle.IsClosed)
+            {
+                return;
+            }
+
+            new AVMemoryHandle(this.ffmpeg, this.NativeObject->buffer, true).Dispose();
             this.handle.Dispose();
-            this.Buffer.Dispose();
         }
     }
 }
