@@ -52,8 +52,8 @@ namespace Dalrilor.Common.FFmpeg
             // Never pass the anonymous callback method directly - it gets garbage collected!
             logCallback = (p0, level, format, vl) =>
             {
-                // Levels are a bitmask, do a bitwise or to filter out levels
-                if ((level & ffmpeg.av_log_get_level()) != 0)
+                // Levels are thresholds; lower values are more severe, so show levels up to the current one
+                if (level <= ffmpeg.av_log_get_level())
                 {
                     // Lines longer than 1024 bytes are cut to fit the buffer; the buffer is
                     // allocated and freed on every logged message.
