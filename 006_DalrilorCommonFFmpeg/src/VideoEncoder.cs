@@ -66,9 +66,9 @@ namespace Dalrilor.Common.FFmpeg
                     float green = image.Pixels[index + 1];
                     float red = image.Pixels[index + 2];
 
-                    yData[x, y] = (byte)((0.257 * blue) + (0.504 * green) + (0.098 * red) + 16);
-                    bData[x, y] = (byte)(-(0.148 * blue) - (0.291 * green) + (0.439 * red) + 128);
-                    rData[x, y] = (byte)(0.439 * blue - 0.368 * green - 0.071 * red + 128);
+                    yData[x, y] = (byte)((0.257 * red) + (0.504 * green) + (0.098 * blue) + 16);
+                    bData[x, y] = (byte)(-(0.148 * red) - (0.291 * green) + (0.439 * blue) + 128);
+                    rData[x, y] = (byte)(0.439 * red - 0.368 * green - 0.071 * blue + 128);
                 }
             }
         }
