@@ -29,19 +29,23 @@ namespace Dalrilor.iOS.Apps
         /// Rebuilt on every read and keyed by Thumbprint. Two certificates with the same thumbprint
         /// make Add throw ArgumentException.
         /// </summary>
-        [JsonProperty("developerCertificates")]
+        [JsonProperty("developerCertificates", ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public Dictionary<string, CertificateSummary> DeveloperCertificatesDictionary
         {
             get
             {
                 Dictionary<string, CertificateSummary> list = new Dictionary<string, CertificateSummary>();
 
-                foreach (var certificate in this.DeveloperCertificates)
+                foreach (var certificate in this.DeveloperCertificates ?? new CertificateSummary[0])
                 {
                     list.Add(certificate.Thumbprint, certificate);
                 }
 
                 return list;
+            }
+            private set
+            {
+                this.DeveloperCertificates = value == null ? null : value.Values;
             }
         }
 
