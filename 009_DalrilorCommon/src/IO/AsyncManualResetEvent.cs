@@ -59,7 +59,16 @@ namespace Dalrilor.Common.IO
 
         public Task WaitAsync(CancellationToken cancellationToken)
         {
-            return this.tcs.Task;
+            Task waitTask = this.tcs.Task;
+            if (waitTask.IsCompleted || !cancellationToken.CanBeCanceled)
+            {
+                return waitTask;
+            }
+
+            var cancelSource = new TaskCompletionSource<bool>();
+            CancellationTokenRegistration registration = cancellationToken.Register(() => cancelSource.TrySetCanceled());
+            waitTask.ContinueWith(_ => registration.Dispose(), TaskScheduler.Default);
+            return Task.WhenAny(waitTask, cancelSource.Task).Unwrap();
         }
 
         public void Wait()
