@@ -75,6 +75,18 @@ namespace Dalrilor.Common.OSX
                     for (int i = 0; i < count; i++)
                     {
                         sb.Clear();
+                        if (i == 1)
+                        {
+                            // Skip all zero padding bytes that follow the executable path.
+                            while (stream.Position < stream.Length && processMemory[stream.Position] == 0)
+                            {
+                                stream.Position++;
+                            }
+
+                            result.Add(string.Empty);
+                            continue;
+                        }
+
                         while ((b = br.ReadByte()) != 0)
                         {
                             sb.Append((char)b);
@@ -135,7 +147,7 @@ namespace Dalrilor.Common.OSX
             int procsCnt = 0;
 
             IntPtr procs = kvm_getprocs(handle, KernelProcessIdentifier.KERN_PROC_PID, pid, ref procsCnt);
-            var result = Marshal.PtrToStringUni(Marshal.PtrToStructure<IntPtr>(kvm_getargv(handle, procs, 0)));
+            var result = Marshal.PtrToStringAnsi(Marshal.PtrToStructure<IntPtr>(kvm_getargv(handle, procs, 0)));
             kvm_close(handle);
 
             return result;
