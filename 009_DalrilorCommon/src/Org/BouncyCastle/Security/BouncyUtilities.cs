@@ -62,14 +62,14 @@ namespace Org.BouncyCastle.Security
             // exponent D, PublicExponent becomes Exponent, and QInv becomes InverseQ.
             rsa.ImportParameters(new RSAParameters()
             {
-                D = key.Exponent.ToByteArray(),
-                DP = key.DP.ToByteArray(),
-                DQ = key.DQ.ToByteArray(),
-                Exponent = key.PublicExponent.ToByteArray(),
-                InverseQ = key.QInv.ToByteArray(),
-                Modulus = key.Modulus.ToByteArray(),
-                P = key.P.ToByteArray(),
-                Q = key.Q.ToByteArray(),
+                D = key.Exponent.ToByteArrayUnsigned(),
+                DP = key.DP.ToByteArrayUnsigned(),
+                DQ = key.DQ.ToByteArrayUnsigned(),
+                Exponent = key.PublicExponent.ToByteArrayUnsigned(),
+                InverseQ = key.QInv.ToByteArrayUnsigned(),
+                Modulus = key.Modulus.ToByteArrayUnsigned(),
+                P = key.P.ToByteArrayUnsigned(),
+                Q = key.Q.ToByteArrayUnsigned(),
             });
 
             // CopyWithPrivateKey returns a new certificate, and the certificate passed in stays
