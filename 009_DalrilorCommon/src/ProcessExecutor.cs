@@ -192,6 +192,8 @@ namespace Dalrilor.Common
             // the file check, so they are non-null even when Start throws.
             this.StandardError = new StringBuilder();
             this.StandardOutput = new StringBuilder();
+            this.standardErrorCompleted.Reset();
+            this.standardOutputCompleted.Reset();
 
             // File.Exists resolves a relative name against the current directory. A bare program
             // name reachable only through PATH is rejected here.
@@ -245,6 +247,11 @@ namespace Dalrilor.Common
                         ProcessExecutorEventSource.Instance.ProcessExited(this.Process.Id, this.Process.ExitCode);
                     };
                 }
+
+                this.Process.OutputDataReceived += this.OnOutputDataReceived;
+                this.Process.ErrorDataReceived += this.OnErrorDataReceived;
+                this.Process.BeginOutputReadLine();
+                this.Process.BeginErrorReadLine();
             }
             else
             {
