@@ -657,7 +657,9 @@ namespace Dalrilor.Common.Zip
         private void Align()
         {
             // The first pass only computes the new offsets; the second pass moves data from last
-            // to first so that shifting right never overwrites entries not yet moved.
+            // to first so that shifting right never overwrites entries not yet moved. Compacting
+            // first closes any gaps, so every entry only shifts right.
+            this.Compact();
             var entries = this.centralDirectory.Values.OrderBy(e => e.Header.LocalFileHeaderOffset).ToArray();
             uint[] newLocalFileHeaderOffset = new uint[entries.Length];
             uint[] additionalExtraFieldSize = new uint[entries.Length];
