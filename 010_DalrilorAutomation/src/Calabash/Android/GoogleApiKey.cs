@@ -223,7 +223,7 @@ namespace Dalrilor.Automation.Calabash.Android
                         // the file.
                         var encoding = isUtf8 ? Encoding.UTF8 : Encoding.Unicode;
 
-                        using (SubStream subStream = new SubStream(stream, stream.Position, stringPoolDataEnd - packageStart, readOnly: true, leaveOpen: false))
+                        using (SubStream subStream = new SubStream(stream, stream.Position, stringPoolDataEnd - packageStart, readOnly: false, leaveOpen: false))
                         using (BinaryReader subStreamReader = new BinaryReader(subStream, Encoding.UTF32, leaveOpen: true))
                         using (BinaryWriter subStreamWriter = new BinaryWriter(subStream, Encoding.UTF32, leaveOpen: true))
                         {
