@@ -14,6 +14,7 @@ namespace Dalrilor.Automation.Calabash
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Drawing;
+    using System.Globalization;
     using System.Linq;
     using System.Net;
     using System.Threading;
@@ -609,7 +610,7 @@ namespace Dalrilor.Automation.Calabash
             CommandRequest request = new CommandRequest()
             {
                 Command = "set_map2_zoom",
-                Arguments = new string[] { zoomLevel.ToString() }
+                Arguments = new string[] { zoomLevel.ToString(CultureInfo.InvariantCulture) }
             };
 
             var response = await this.Driver.ExecuteAsync(request, cancellationToken).ConfigureAwait(false) as CommandResponse;
@@ -644,7 +645,7 @@ namespace Dalrilor.Automation.Calabash
             CommandRequest request = new CommandRequest()
             {
                 Command = "set_map2_center",
-                Arguments = new string[] { center.Latitude.ToString(), center.Longitude.ToString() }
+                Arguments = new string[] { center.Latitude.ToString(CultureInfo.InvariantCulture), center.Longitude.ToString(CultureInfo.InvariantCulture) }
             };
 
             var response = await this.Driver.ExecuteAsync(request, cancellationToken).ConfigureAwait(false) as CommandResponse;
