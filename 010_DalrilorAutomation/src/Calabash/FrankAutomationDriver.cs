@@ -322,7 +322,7 @@ namespace Dalrilor.Automation.Calabash
 
             foreach (WidgetProperty property in actualProperties)
             {
-                if (firstResult.ContainsKey(property.Name))
+                if (firstResult.ContainsKey(property.Getter))
                 {
                     widget.Properties[property.Name] = firstResult[property.Getter];
                 }
