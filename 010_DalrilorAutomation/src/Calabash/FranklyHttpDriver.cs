@@ -93,10 +93,11 @@ namespace Dalrilor.Automation.Calabash
                 // The content is built inside the lambda, so each retry attempt sends its own
                 // body. Failures are logged and rethrown once the retry policy gives up.
                 matchedJson = await retryPolicy.ExecuteAsync<string>(
-                   () =>
+                   async () =>
                    {
                        HttpContent content = this.GetHttpContent(request);
-                       return this.Communication.PostAsync(request.UrlPrefix, content, cancellationToken).Result.Content.ReadAsStringAsync();
+                       var httpResponse = await this.Communication.PostAsync(request.UrlPrefix, content, cancellationToken).ConfigureAwait(false);
+                       return await httpResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
                    },
                    cancellationToken).ConfigureAwait(false);
             }
