@@ -64,7 +64,14 @@ namespace Dalrilor.Automation.Calabash
         /// </returns>
         public static FranklyResponse FromJson(string value)
         {
-            return JsonConvert.DeserializeObject<FranklyResponse>(value);
+            return JsonConvert.DeserializeObject<PlainFranklyResponse>(value);
+        }
+
+        /// <summary>
+        /// A concrete <see cref="FranklyResponse"/> used when parsing a plain reply.
+        /// </summary>
+        private sealed class PlainFranklyResponse : FranklyResponse
+        {
         }
 
         /// <summary>
