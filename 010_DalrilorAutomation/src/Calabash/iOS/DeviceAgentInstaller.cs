@@ -51,6 +51,11 @@ namespace Dalrilor.Automation.Calabash.iOS
         private readonly Dictionary<string, Task> xcuiTasks = new Dictionary<string, Task>();
 
         /// <summary>
+        /// Serializes the check, rebuild and install of the shared cached agent package across devices.
+        /// </summary>
+        private static readonly SemaphoreSlim agentPackageLock = new SemaphoreSlim(1, 1);
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="DeviceAgentInstaller"/> class.
         /// </summary>
         /// <param name="testServerStore">The <see cref="ITestServerStore"/> which provides access to cached test servers.</param>
@@ -210,6 +215,9 @@ namespace Dalrilor.Automation.Calabash.iOS
             Guid cacheProvisioningProfileId = Guid.Empty;
             // The per-device lock is held for the whole check-and-rebuild, so that two installs on
             // the same device do not both rebuild the cached package.
+            await agentPackageLock.WaitAsync(cancellationToken).ConfigureAwait(false);
+            try
+            {
             using (await device.Lock.LockAsync(cancellationToken).ConfigureAwait(false))
             {
                 // Check if we already have a WebDriverAgent with the right settings. If
@@ -321,6 +329,11 @@ namespace Dalrilor.Automation.Calabash.iOS
                         .ConfigureAwait(false);
                 },
                 cancellationToken).ConfigureAwait(false);
+            }
+            finally
+            {
+                agentPackageLock.Release();
+            }
         }
 
         /// <summary>
@@ -389,7 +402,11 @@ namespace Dalrilor.Automation.Calabash.iOS
                 bool isPortOpen = deviceProvider.IsPortOpen(device, WebDriverAgentPort);
                 var testServerClient = this.TestServerClientFactory(endPoint);
 
-                var xcuiTask = this.xcuiTasks.ContainsKey(device.UniqueId) ? this.xcuiTasks[device.UniqueId] : null;
+                Task xcuiTask;
+                lock (this.xcuiTasks)
+                {
+                    xcuiTask = this.xcuiTasks.ContainsKey(device.UniqueId) ? this.xcuiTasks[device.UniqueId] : null;
+                }
 
                 // A running agent is reused only when it answers and its test run was started by
                 // this instance and is still running. An agent that answers but was started
@@ -424,7 +441,7 @@ namespace Dalrilor.Automation.Calabash.iOS
                     null,
                     this.settings.XcuiTestPlanTimeout,
                     progress == null ? null as Action<string> : new Action<string>(progress.Report),
-                    (task) => { this.xcuiTasks[device.UniqueId] = task; xcuiTask = task; },
+                    (task) => { lock (this.xcuiTasks) { this.xcuiTasks[device.UniqueId] = task; } xcuiTask = task; },
                     async () =>
                     {
                         // This hook starts the named app and then kills it by the process id that
