@@ -83,6 +83,13 @@ namespace Dalrilor.Automation.WebKit
             }
 
             var result = (CommandResponse<CallFunctionOnCommandResponse>)response;
+
+            // A script exception thrown by the called function is raised to the caller.
+            if (result?.Result?.WasThrown == true)
+            {
+                throw new Exception(result.Result.Result?.Description);
+            }
+
             // By value, the caller gets the deserialized value itself. Otherwise it gets a
             // RemoteObject wrapping the object id, or null when there is no result.
             if (returnByValue)
