@@ -598,10 +598,9 @@ namespace Dalrilor.Common.Android
             this.EnsureNotDisposed();
             this.EnsureValid();
             // SingleOrDefault throws when more than one non-.SF entry starts with "META-INF/" plus
-            // the name, so a name that prefixes another signature's name can raise here. No match
-            // returns null instead of throwing.
+            // the name and a dot. No match returns null instead of throwing.
             string entryName = this.Archive.EntryNames
-                .Where(entryName => entryName.StartsWith(string.Format("META-INF/{0}", name), StringComparison.OrdinalIgnoreCase) && !entryName.EndsWith(".sf", StringComparison.OrdinalIgnoreCase))
+                .Where(entryName => entryName.StartsWith(string.Format("META-INF/{0}.", name), StringComparison.OrdinalIgnoreCase) && !entryName.EndsWith(".sf", StringComparison.OrdinalIgnoreCase))
                 .SingleOrDefault();
 
             if (entryName == null)
