@@ -41,7 +41,7 @@ namespace Dalrilor.Common.Android
                     PrimaryTextInputMethod = (PrimaryTextInputMethod)configuration.Property("primaryTextInputMethod").Value.Value<int>(),
                     Region = configuration.Property("region").Value.Value<string>(),
                     ScreenAspect = (ScreenAspect)configuration.Property("screenAspect").Value.Value<int>(),
-                    ScreenOrientation = (ScreenOrientation)configuration.Property("layoutDirection").Value.Value<int>(),
+                    ScreenOrientation = (ScreenOrientation)configuration.Property("screenOrientation").Value.Value<int>(),
                     ScreenPixelDensity = DeviceConfigurationReader.EstimateScreenPixelDensity(configuration.Property("screenPixelDensity").Value.Value<int>()),
                     ScreenSize = (ScreenSize)configuration.Property("screenSize").Value.Value<int>(),
                     SmallestWidth = configuration.Property("smallestScreenWidthDp").Value.Value<int>(),
