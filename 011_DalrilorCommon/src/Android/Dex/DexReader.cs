@@ -126,7 +126,7 @@ namespace Dalrilor.Common.Android.Dex
                 header = this.Reader.ReadStruct<DexHeader>(!this.isLittleEndian.Value);
             }
 
-            if (!header.Magic.SequenceEqual(DexMagic))
+            if (!header.Magic.Take(4).SequenceEqual(DexMagic.Take(4)) || !header.Magic.Skip(7).SequenceEqual(DexMagic.Skip(7)))
             {
                 throw new DexFormatException();
             }
@@ -404,7 +404,7 @@ namespace Dalrilor.Common.Android.Dex
                 ClassDefinition definition = new ClassDefinition();
                 definition.Name = this.typeIdentifiers[(int)classDefinition.ClassIndex];
                 definition.AccessFlags = classDefinition.AccessFlags;
-                definition.SuperClassName = this.typeIdentifiers[(int)classDefinition.SuperClassIndex];
+                definition.SuperClassName = classDefinition.SuperClassIndex == uint.MaxValue ? null : this.typeIdentifiers[(int)classDefinition.SuperClassIndex];
 
                 // Get interfaces
                 if (classDefinition.InterfacesOffset > 0)
