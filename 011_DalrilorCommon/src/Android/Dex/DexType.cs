@@ -53,6 +53,9 @@ namespace Dalrilor.Common.Android.Dex
                 case "B":
                     return typeof(byte);
 
+                case "C":
+                    return typeof(char);
+
                 case "S":
                     return typeof(short);
 
