@@ -29,6 +29,7 @@ namespace Dalrilor.Common.Android
             parsers.Add(ParseAvailableHeight);
             parsers.Add(ParseScreenSize);
             parsers.Add(ParseScreenAspect);
+            parsers.Add(ParseRoundScreen);
             parsers.Add(ParseScreenOrientation);
             parsers.Add(ParseUIMode);
             parsers.Add(ParseNightMode);
@@ -62,6 +63,10 @@ namespace Dalrilor.Common.Android
             // Empty parts are dropped. For example, "mcc310-mnc004-en-rUS-sw600dp-v21" gives six
             // components.
             var components = value.Split(new[] {'-'}, StringSplitOptions.RemoveEmptyEntries);
+            if (components.Length == 0)
+            {
+                return result;
+            }
 
             int componentIndex = 0;
             foreach (var parser in parsers)
