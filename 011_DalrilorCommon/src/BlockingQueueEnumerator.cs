@@ -73,7 +73,7 @@ namespace Dalrilor.Common
                     this.valueAvailable.WaitOne();
                 }
 
-                if (this.disposed)
+                if (this.disposed && this.queue.Count == 0 && this.exception == null)
                 {
                     this.current = default(T);
                     return false;
