@@ -107,7 +107,7 @@ namespace Dalrilor.Devices.Android
                     //create a baseDisplay			
                     int offset = line.IndexOf("Display:");
                     StringBuilder baseDisplay = new StringBuilder();
-                    baseDisplay.AppendFormat(line.Substring(offset + "Display:".Length));
+                    baseDisplay.Append(line.Substring(offset + "Display:".Length));
                     while (true)
                     {
                         line = reader.ReadLine();
@@ -115,7 +115,7 @@ namespace Dalrilor.Devices.Android
                         // The block continues while the line has a space at that column, that is,
                         // while it is indented deeper than the header. The end of input also
                         // closes the block.
-                        if (line == null || line.Length < offset || line[offset] != ' ')
+                        if (line == null || line.Length <= offset || line[offset] != ' ')
                         {
                             baseDisplays.Add(baseDisplay.ToString());
                             break;
