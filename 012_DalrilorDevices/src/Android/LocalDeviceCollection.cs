@@ -239,11 +239,11 @@ namespace Dalrilor.Devices.Android
                     DeviceData[] newDevices = devices
                         .Where(newDevice => !PrimaryAndSecondaryDevices.Any(d => (d.State == DeviceState.Online || d.State == DeviceState.Unknown)
                             && d.SerialNumber == newDevice.Serial)).ToArray();
-                    // Only Online, Busy and Unknown entries are removed when adb stops listing
-                    // them. Booting and Offline entries stay in the collection even after their
-                    // serial disappears.
+                    // Online, Busy, Unknown, Booting and Offline entries are removed when adb
+                    // stops listing them.
                     IDevice[] devicesToRemove = PrimaryAndSecondaryDevices.Where(oldDevice =>
-                        (oldDevice.State == DeviceState.Online || oldDevice.State == DeviceState.Busy || oldDevice.State == DeviceState.Unknown)
+                        (oldDevice.State == DeviceState.Online || oldDevice.State == DeviceState.Busy || oldDevice.State == DeviceState.Unknown
+                            || oldDevice.State == DeviceState.Booting || oldDevice.State == DeviceState.Offline)
                         && !devices.Any(d => d.Serial == oldDevice.SerialNumber)).ToArray();
 
                     LocalDeviceProviderEventSource.Instance.FoundNewAndOldDevices(newDevices.Count(), devicesToRemove.Count());
@@ -280,10 +280,10 @@ namespace Dalrilor.Devices.Android
                                 Type = DeviceType.Mobile,
                             };
 
-                            // Both Online and Booting devices get display and configuration data
-                            // here. Offline and Unknown devices get an empty Android configuration
+                            // Only Online devices get display and configuration data here. Booting,
+                            // Offline and Unknown devices get an empty Android configuration
                             // instead.
-                            if (state != DeviceState.Offline && state != DeviceState.Unknown)
+                            if (state == DeviceState.Online)
                             {
                                 LocalDeviceProviderEventSource.Instance.GettingOnlineProperties(newDevice.Serial);
                                 this.PopulateOnlineProperties(device, newDevice, adb.Client, properties);
@@ -470,7 +470,7 @@ namespace Dalrilor.Devices.Android
                                 {
                                     // The configuration is refreshed only once the device reports
                                     // Online, because properties read earlier may be incomplete.
-                                    bootingDevice.Configuration = GetDeviceConfiguration(newDevice, properties);
+                                    this.PopulateOnlineProperties(bootingDevice, newDevice, adb.Client, properties);
                                 }
                             }
                         }
