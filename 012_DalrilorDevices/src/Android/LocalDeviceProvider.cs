@@ -9,6 +9,7 @@ using SharpAdbClient;
 using SharpAdbClient.Exceptions;
 using SharpAdbClient.DeviceCommands;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
@@ -51,20 +52,20 @@ namespace Dalrilor.Devices.Android
         /// One helper client is cached per device. Each getter below drops a disposed entry and
         /// builds a new client on the next call.
         /// </summary>
-        private readonly Dictionary<IDevice, IMiniCapClient> miniCapClients
-            = new Dictionary<IDevice, IMiniCapClient>();
+        private readonly ConcurrentDictionary<IDevice, IMiniCapClient> miniCapClients
+            = new ConcurrentDictionary<IDevice, IMiniCapClient>();
 
-        private readonly Dictionary<IDevice, ScrCpyClient> scrCpyClients
-           = new Dictionary<IDevice, ScrCpyClient>();
+        private readonly ConcurrentDictionary<IDevice, ScrCpyClient> scrCpyClients
+           = new ConcurrentDictionary<IDevice, ScrCpyClient>();
 
-        private readonly Dictionary<IDevice, IAndroidTouchClient> miniTouchClients
-            = new Dictionary<IDevice, IAndroidTouchClient>();
+        private readonly ConcurrentDictionary<IDevice, IAndroidTouchClient> miniTouchClients
+            = new ConcurrentDictionary<IDevice, IAndroidTouchClient>();
 
-        private readonly Dictionary<IDevice, IKeyboardAgentClient> stfAgentClients
-            = new Dictionary<IDevice, IKeyboardAgentClient>();
+        private readonly ConcurrentDictionary<IDevice, IKeyboardAgentClient> stfAgentClients
+            = new ConcurrentDictionary<IDevice, IKeyboardAgentClient>();
 
-        private readonly Dictionary<IDevice, IStfServiceClient> stfServiceClients
-            = new Dictionary<IDevice, IStfServiceClient>();
+        private readonly ConcurrentDictionary<IDevice, IStfServiceClient> stfServiceClients
+            = new ConcurrentDictionary<IDevice, IStfServiceClient>();
 
         private readonly LocalDeviceProviderEventSource eventSource;
         private readonly ISettings settings;
@@ -1835,7 +1836,7 @@ namespace Dalrilor.Devices.Android
             // it from the cache)
             if (this.scrCpyClients.ContainsKey(device) && this.scrCpyClients[device].Disposed)
             {
-                this.scrCpyClients.Remove(device);
+                this.scrCpyClients.TryRemove(device, out _);
             }
 
             lock (device)
@@ -1846,7 +1847,7 @@ namespace Dalrilor.Devices.Android
                     // The client is cached only after StartScrCpy completes. If it fails to start,
                     // the AggregateException from Wait propagates and nothing is cached.
                     client.StartScrCpy(CancellationToken.None).Wait();
-                    this.scrCpyClients.Add(device, client);
+                    this.scrCpyClients.TryAdd(device, client);
                 }
             }
 
@@ -1956,7 +1957,7 @@ namespace Dalrilor.Devices.Android
             // it from the cache)
             if (this.miniCapClients.ContainsKey(device) && this.miniCapClients[device].Disposed)
             {
-                this.miniCapClients.Remove(device);
+                this.miniCapClients.TryRemove(device, out _);
             }
 
             lock (device)
@@ -1986,7 +1987,7 @@ namespace Dalrilor.Devices.Android
                     // Cached only after a successful start, so a failed start is retried on the
                     // next call.
                     client.Start(CancellationToken.None).Wait();
-                    this.miniCapClients.Add(device, client);
+                    this.miniCapClients.TryAdd(device, client);
                 }
             }
 
@@ -2003,7 +2004,7 @@ namespace Dalrilor.Devices.Android
             // it from the cache)
             if (this.miniTouchClients.ContainsKey(device) && this.miniTouchClients[device].Disposed)
             {
-                this.miniTouchClients.Remove(device);
+                this.miniTouchClients.TryRemove(device, out _);
             }
 
             lock (device)
@@ -2015,7 +2016,7 @@ namespace Dalrilor.Devices.Android
                     // Cached only after a successful start, so a failed start is retried on the
                     // next call.
                     client.Start(CancellationToken.None).Wait();
-                    this.miniTouchClients.Add(device, client);
+                    this.miniTouchClients.TryAdd(device, client);
                 }
             }
 
@@ -2031,7 +2032,7 @@ namespace Dalrilor.Devices.Android
             // it from the cache)
             if (this.stfAgentClients.ContainsKey(device) && this.stfAgentClients[device].Disposed)
             {
-                this.stfAgentClients.Remove(device);
+                this.stfAgentClients.TryRemove(device, out _);
             }
 
             // An async lock is used so the wait for Start can be awaited while this device's
@@ -2044,7 +2045,7 @@ namespace Dalrilor.Devices.Android
                     client.Install();
                     await client.Start(cancellationToken).ConfigureAwait(false);
 
-                    this.stfAgentClients.Add(device, client);
+                    this.stfAgentClients.TryAdd(device, client);
                 }
             }
 
@@ -2060,7 +2061,7 @@ namespace Dalrilor.Devices.Android
             // it from the cache)
             if (this.stfServiceClients.ContainsKey(device) && this.stfServiceClients[device].Disposed)
             {
-                this.stfServiceClients.Remove(device);
+                this.stfServiceClients.TryRemove(device, out _);
             }
 
             // Same per-device async lock as GetStfAgentClient, so two callers cannot both create
@@ -2073,7 +2074,7 @@ namespace Dalrilor.Devices.Android
                     client.Install();
                     await client.Start(cancellationToken).ConfigureAwait(false);
 
-                    this.stfServiceClients.Add(device, client);
+                    this.stfServiceClients.TryAdd(device, client);
                 }
             }
 
