@@ -390,8 +390,8 @@ namespace Dalrilor.Devices.Android.Mini
             // handles connection failures instead of Start.
             this.runLoop = this.RunLoop(this.cancellationTokenSource.Token);
 
-            // Only a fully received frame releases this wait. If the loop gives up before the
-            // first frame, the wait ends only through cancellationToken.
+            // A fully received frame releases this wait. If the loop gives up, it records the
+            // error and releases the wait as well.
             await this.firstImageReceived.WaitAsync(cancellationToken).ConfigureAwait(false);
 
             // In case cancellation is requested, respect it.
@@ -1031,6 +1031,12 @@ namespace Dalrilor.Devices.Android.Mini
                         // Giving up stops the watcher and ends the loop task. Nothing here
                         // restarts it.
                         this.DisconnectWatcher();
+                        if (this.Error == null)
+                        {
+                            this.Error = ex.Message;
+                        }
+
+                        this.firstImageReceived.Set();
                         break;
                     }
 
