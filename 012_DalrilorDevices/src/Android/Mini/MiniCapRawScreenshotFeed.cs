@@ -87,9 +87,9 @@ namespace Dalrilor.Devices.Android.Mini
         /// </summary>
         public void Dispose()
         {
-            // Each call unregisters from the client, so when this is the last feed the client is
+            // The first call unregisters from the client, so when this is the last feed the client is
             // disposed here as well.
-            if (this.Client != null)
+            if (this.Client != null && !this.disposed)
             {
                 this.Client.Unregister();
             }
