@@ -99,8 +99,14 @@ namespace Dalrilor.Devices.Android.Mini
             this.cancellationTokenSource = new CancellationTokenSource();
             this.runLoop = this.RunLoop(this.cancellationTokenSource.Token);
 
-            // Wait until we retrieve the first rotation.
-            await this.startEvent.WaitAsync().ConfigureAwait(false);
+            // Wait until we retrieve the first rotation, or until the run loop ends without one.
+            Task startTask = this.startEvent.WaitAsync();
+            if (await Task.WhenAny(startTask, this.runLoop).ConfigureAwait(false) != startTask)
+            {
+                Task endedLoop = this.runLoop;
+                this.runLoop = null;
+                await endedLoop.ConfigureAwait(false);
+            }
         }
 
         public async Task Stop()
