@@ -104,6 +104,14 @@ namespace Dalrilor.Devices.iOS
                       // branch.
                       if (t.IsCompletedSuccessfully)
                       {
+                          if (this.disposed)
+                          {
+                              // Already disposed: release the late feed and leave the boot screen alone.
+                              t.Result?.Dispose();
+                              this.Initialized.Set();
+                              return;
+                          }
+
                           this.screenshotFeed = t.Result;
 
                           if (this.screenshotFeed != null)
