@@ -49,10 +49,10 @@ namespace Dalrilor.Devices.iOS
         {
             if (this.IsEnabled(LogLevel.Information))
             {
-                // Placeholders are positional: {1} is processId and {0} is deviceId. The arguments
-                // must stay in the order deviceId, processId even though the text names the PID
+                // Placeholders bind by order of appearance, not by number. The arguments must stay
+                // in the order processId, deviceId because the text names the PID
                 // first.
-                this.Logger.Log(LogLevel.Information, new EventId(4, nameof(KillingProcess)), "Killing process with PID {1} on device {0}", deviceId, processId);
+                this.Logger.Log(LogLevel.Information, new EventId(4, nameof(KillingProcess)), "Killing process with PID {1} on device {0}", processId, deviceId);
             }
         }
 
@@ -60,7 +60,7 @@ namespace Dalrilor.Devices.iOS
         {
             if (this.IsEnabled(LogLevel.Information))
             {
-                this.Logger.Log(LogLevel.Information, new EventId(5, nameof(KilledProcess)), "Killed process with PID {1} on device {0}", deviceId, processId);
+                this.Logger.Log(LogLevel.Information, new EventId(5, nameof(KilledProcess)), "Killed process with PID {1} on device {0}", processId, deviceId);
             }
         }
 
@@ -68,7 +68,7 @@ namespace Dalrilor.Devices.iOS
         {
             if (this.IsEnabled(LogLevel.Error))
             {
-                this.Logger.Log(LogLevel.Error, new EventId(6, nameof(KillProcessFailed)), "Failed to kill process with PID {1} on device {0}: {2}", deviceId, processId, message);
+                this.Logger.Log(LogLevel.Error, new EventId(6, nameof(KillProcessFailed)), "Failed to kill process with PID {1} on device {0}: {2}", processId, deviceId, message);
             }
         }
 

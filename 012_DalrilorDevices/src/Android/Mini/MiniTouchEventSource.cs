@@ -62,7 +62,7 @@ namespace Dalrilor.Devices.Android.Mini
         {
             if (this.IsEnabled(LogLevel.Information))
             {
-                Logger.Log(LogLevel.Information, new EventId(5, nameof(StoppingMinitouch)), "Stopping minitouch with PID '{1}' on device '{0}'.", serialNumber, pid);
+                Logger.Log(LogLevel.Information, new EventId(5, nameof(StoppingMinitouch)), "Stopping minitouch with PID '{1}' on device '{0}'.", pid, serialNumber);
             }
         }
 
@@ -70,7 +70,7 @@ namespace Dalrilor.Devices.Android.Mini
         {
             if (this.IsEnabled(LogLevel.Information))
             {
-                Logger.Log(LogLevel.Information, new EventId(6, nameof(StoppedMinitouch)), "Stopped minitouch with PID '{1}' on device '{0}'.", serialNumber, pid);
+                Logger.Log(LogLevel.Information, new EventId(6, nameof(StoppedMinitouch)), "Stopped minitouch with PID '{1}' on device '{0}'.", pid, serialNumber);
             }
         }
 
