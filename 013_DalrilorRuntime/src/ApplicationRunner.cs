@@ -327,7 +327,7 @@ namespace Dalrilor.Runtime
                         if (initialDeviceState.Equals(DeviceState.Offline))
                         {
                             DeviceEventSource.Instance.StopAfterApplicationRunFail(device?.UniqueId, settings?.ApplicationPath);
-                            await deviceProvider.StopDeviceAsync(device, cancellationToken).ConfigureAwait(false);
+                            await deviceProvider.StopDeviceAsync(device, CancellationToken.None).ConfigureAwait(false);
                         }
                     }
                 }
