@@ -502,17 +502,14 @@ namespace Dalrilor.Runtime
             int startY = direction < 0 ? container.Height : 0;
             // This centres the swipe so it covers the middle of the container. For a height of
             // 1000, a step of 300 and direction -1, startY is 1000 - 350 = 650 and endY is 350.
-            // The Y values are relative to the container's top, unlike X, which adds
-            // container.Left.
+            // The Y values are relative to the container's top, as the coordinate Swipe takes them.
             startY += direction * ((maxStep - step) / 2);
 
             int endY = startY + direction * step;
 
-            // X is absolute, container.Left plus half the width, while Y stays relative to the
-            // container. Callers only use the start X and the Y difference, so this mix does not
-            // affect them.
-            Point start = new Point(container.Left + (container.Width / 2), startY);
-            Point end = new Point(container.Left + (container.Width / 2), endY);
+            // X is relative to the container as well: half its width.
+            Point start = new Point(container.Width / 2, startY);
+            Point end = new Point(container.Width / 2, endY);
 
             return new Tuple<Point, Point>(start, end);
         }
@@ -943,9 +940,13 @@ namespace Dalrilor.Runtime
                 bounds = Rectangle.Intersect(bounds.Value, viewPort);
                 // GetScrollStep returns null only when the target lies vertically inside the
                 // container. The loop condition excludes that case only when the rectangles also
-                // overlap horizontally. A target beside the container would make step null here
-                // and throw.
+                // overlap horizontally. A target beside the container makes step null here, and
+                // the loop then ends.
                 Tuple<Point, Point> step = AutomationDriverBase.GetScrollStep(bounds.Value, widgetBounds.Value);
+                if (step == null)
+                {
+                    break;
+                }
 
                 int xCoordinate = step.Item1.X;
                 int yCoordinate = step.Item1.Y;
@@ -1025,7 +1026,7 @@ namespace Dalrilor.Runtime
             {
                 bounds = Rectangle.Intersect(bounds.Value, viewPort);
 
-                int xCoordinate = bounds.Value.X + (bounds.Value.Width / 2);
+                int xCoordinate = bounds.Value.Width / 2;
                 // Each swipe covers 80% of the clipped container's height, centred in it. For a
                 // height of 1000, delta is 800 and the swipe starts 100 from the edge.
                 int delta = (int)(bounds.Value.Height * ScrollStep);
@@ -1033,14 +1034,13 @@ namespace Dalrilor.Runtime
                 if (direction == Direction.Up)
                 {
                     // Up starts near the top and moves down by delta, which reveals content above.
-                    int yCoordinate = bounds.Value.Top + ((bounds.Value.Height - delta) / 2);
+                    int yCoordinate = (bounds.Value.Height - delta) / 2;
                     await this.Swipe(widgetDefinition, 20, xCoordinate, yCoordinate, 0, delta, cancellationToken).ConfigureAwait(false);
                 }
                 else if (direction == Direction.Down)
                 {
-                    // This uses Height rather than Bottom, so Y is measured relative to the
-                    // container's top, unlike the Up branch, which adds Top. Any other direction
-                    // performs no swipe, and the loop then only re-queries until the timeout.
+                    // Y is measured relative to the container's top, as in the Up branch. Any other
+                    // direction performs no swipe, and the loop then only re-queries until the timeout.
                     int yCoordinate = bounds.Value.Height - ((bounds.Value.Height - delta) / 2);
                     await this.Swipe(widgetDefinition, 20, xCoordinate, yCoordinate, 0, -delta, cancellationToken).ConfigureAwait(false);
                 }
