@@ -170,11 +170,32 @@ namespace Dalrilor.Runtime
         }
 
         /// <summary>
-        /// Reset events carry neither NewItems nor OldItems, so clearing a source does not remove
-        /// its devices from this collection.
+        /// Reset events carry neither NewItems nor OldItems, so on a reset every device that no
+        /// source still holds is removed from this collection.
         /// </summary>
         private void SourceCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
+            {
+                foreach (IDevice device in new List<IDevice>(this))
+                {
+                    bool held = false;
+                    foreach (ObservableCollection<IDevice> source in sources)
+                    {
+                        if (source.Contains(device))
+                        {
+                            held = true;
+                            break;
+                        }
+                    }
+
+                    if (!held)
+                    {
+                        RemoveWithDispatcher(device);
+                    }
+                }
+            }
+
             if (e.NewItems != null)
             {
                 foreach (IDevice device in e.NewItems)
