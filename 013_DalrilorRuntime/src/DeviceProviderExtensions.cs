@@ -61,14 +61,10 @@ namespace Dalrilor.Runtime
             // this method's parameter name before the byte-array overload runs.
             var bytes = provider.TakeScreenshot(device);
 
-            // The stream is disposed when this block exits, yet the returned image still refers to
-            // it; System.Drawing expects the source stream to stay open for the image's lifetime,
-            // so callers should use the image only for operations that are known to work after
-            // that.
-            using (var stream = new MemoryStream(bytes))
-            {
-                return System.Drawing.Image.FromStream(stream);
-            }
+            // The stream is left open because the returned image still refers to it;
+            // System.Drawing expects the source stream to stay open for the image's lifetime.
+            var stream = new MemoryStream(bytes);
+            return System.Drawing.Image.FromStream(stream);
         }
 
         /// <summary>
