@@ -27,7 +27,7 @@ namespace Dalrilor.Runtime
         /// </param>
         /// <returns>The first element in the collection.</returns>
         public static IDevice GetDeviceByName(this ObservableCollection<IDevice> collection, string name)
-            => collection.SingleOrDefault(d => string.Equals(d.Name, name, StringComparison.OrdinalIgnoreCase));
+            => collection.FirstOrDefault(d => string.Equals(d.Name, name, StringComparison.OrdinalIgnoreCase));
 
         /// <summary>
         /// Returns the first element in the collection after optionally applying a where condition and/or an orderby condition.
