@@ -13,7 +13,7 @@ namespace Dalrilor.Runtime
         /// <summary>
         /// Gets a list of all the <see cref="EventSource"/> in this library.
         /// </summary>
-        public static IEnumerable<EventSource> All { get; private set; }
+        public static IEnumerable<EventSource> All { get; private set; } = Array.Empty<EventSource>();
 
         /// <summary>
         /// Initializes the Runtime event sources, configuring event sources to use the supplied
