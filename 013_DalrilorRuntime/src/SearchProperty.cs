@@ -49,7 +49,7 @@ namespace Dalrilor.Runtime
             return new XElement(
                   "SearcProperty",
                   this.PropertyName == null ? null : new XAttribute("PropertyName", this.PropertyName),
-                  new XAttribute("Scope", this.Scope));
+                  new XAttribute("Scope", (int)this.Scope));
         }
 
         public override string ToString() => this.PropertyName;
