@@ -305,17 +305,23 @@ namespace Dalrilor.Runtime.Spy
                     area.Widget.SyntheticProperties[property.Name] = this.widgetClassFactory.SyntheticPropertyFunctions[property.Name].Invoke(area.Widget);
                 }
 
-                widget.FilteredWidgets.ToList().ForEach(fw =>
+                foreach (var fw in widget.FilteredWidgets.ToList())
                 {
-                    this.Driver.GetProperties(fw, fw.Class.AutomationProperties.ToArray(), cancellationToken);
+                    await this.Driver.GetProperties(fw, fw.Class.AutomationProperties.ToArray(), cancellationToken).ConfigureAwait(false);
 
                     foreach (var property in this.widgetClassFactory.SyntheticProperties)
                     {
                         fw.Properties[property.Name] = this.widgetClassFactory.SyntheticPropertyFunctions[property.Name].Invoke(fw);
                     }
 
-                    widget.Properties.Union(fw.Properties);
-                });
+                    foreach (var p in fw.Properties)
+                    {
+                        if (!widget.Properties.ContainsKey(p.Key))
+                        {
+                            widget.Properties[p.Key] = p.Value;
+                        }
+                    }
+                }
             }
 
             // This is set even when includeSyntheticProperties is false. A later call that passes
