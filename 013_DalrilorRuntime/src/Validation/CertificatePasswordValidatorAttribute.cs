@@ -68,7 +68,7 @@ namespace Dalrilor.Runtime.Validation
             catch (CryptographicException)
             {
                 return new ValidationResult(
-                    string.Format(this.ErrorMessageString, value),
+                    string.Format(this.ErrorMessageString, validationContext.DisplayName),
                     new string[] { validationContext.MemberName });
             }
 
