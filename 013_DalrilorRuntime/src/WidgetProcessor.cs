@@ -81,9 +81,14 @@ namespace Dalrilor.Runtime
                 {
                     fw.Properties[current2.Name] = factory.SyntheticPropertyFunctions[current2.Name](fw);
                 }
-                // Union is lazy and its result is discarded, so this line leaves widget.Properties
-                // unchanged.
-                widget.Properties.Union(fw.Properties);
+                // The widget's own values are kept; the filtered widget adds the names it lacks.
+                foreach (KeyValuePair<string, object> current3 in fw.Properties)
+                {
+                    if (!widget.Properties.ContainsKey(current3.Key))
+                    {
+                        widget.Properties[current3.Key] = current3.Value;
+                    }
+                }
             });
         }
         public static void FilterWidget(IWidget rootWidget, WidgetClassFactory widgetClassFactory)
@@ -151,8 +156,8 @@ namespace Dalrilor.Runtime
                 // A widget whose class is not the synthetic group is first replaced in its
                 // parent's list by a new "mobi.dalrilor.group" widget. The new widget takes over
                 // its rectangle, index and children, and records the original in FilteredWidgets.
-                // This needs a parent, so a root that qualifies for collapse would throw here.
-                if (widget.ClassName != "mobi.dalrilor.group")
+                // This needs a parent, so a root is collapsed in place instead.
+                if (widget.ClassName != "mobi.dalrilor.group" && widget.Parent != null)
                 {
                     int index = widget.Parent.Children.IndexOf(widget);
                     Widget groupWidget = new Widget(widgetClassFactory);
@@ -168,6 +173,7 @@ namespace Dalrilor.Runtime
                         groupWidget.Children.Add(current);
                     }
                     groupWidget.Index = widget.Index;
+                    groupWidget.Parent = widget.Parent;
                     widget.Parent.Children[index] = groupWidget;
                     widget = groupWidget;
                 }
