@@ -96,18 +96,21 @@ namespace Dalrilor.Runtime.Android
         /// </summary>
         public void EnsureDefault()
         {
-            // An empty id counts as unset; if "default" is already a key, Add throws a
-            // duplicate-key error.
+            // An empty id counts as unset; a setting already stored under "default" is reused
+            // rather than replaced.
             if (string.IsNullOrEmpty(this.DefaultKeystoreId))
             {
                 this.DefaultKeystoreId = "default";
 
                 // The new setting gets this object as its parent so its relative path resolves
                 // beside the settings file.
-                this.Settings.Add("default", new KeystoreSetting(this)
+                if (!this.Settings.ContainsKey("default"))
                 {
-                    Id = "default",
-                });
+                    this.Settings.Add("default", new KeystoreSetting(this)
+                    {
+                        Id = "default",
+                    });
+                }
             }
         }
     }

@@ -112,10 +112,13 @@ namespace Dalrilor.Runtime.iOS
         {
             if (this.DefaultProfile == null)
             {
-                // This runs only when no valid default exists; if a "default" key already exists
-                // with no usable default, Add throws on the duplicate key.
+                // This runs only when no valid default exists; a profile already stored under
+                // "default" is reused rather than replaced.
                 this.DefaultProfileId = "default";
-                this.Profiles.Add("default", new RawSettings(this) { Id = "default" });
+                if (!this.Profiles.ContainsKey("default"))
+                {
+                    this.Profiles.Add("default", new RawSettings(this) { Id = "default" });
+                }
             }
         }
     }
@@ -335,9 +338,9 @@ namespace Dalrilor.Runtime.iOS
 
             if (!string.IsNullOrEmpty(this.RootCertificatePath))
             {
-                // This path uses Parent.DirectoryName directly, so it needs a parent with a
-                // FileName.
-                string rootCertificatePath = Path.Combine(this.Parent.DirectoryName, this.RootCertificatePath);
+                // This path is resolved like the other paths, against the settings folder when
+                // there is one.
+                string rootCertificatePath = this.FullRootCertificatePath;
                 orchestrationSettings.RootCertificate = new X509Certificate2(rootCertificatePath);
             }
             else
@@ -479,10 +482,10 @@ namespace Dalrilor.Runtime.iOS
                 throw new ArgumentNullException(nameof(value));
             }
 
-            // Both files are resolved against the parent's directory, so this needs a parent with
-            // a FileName.
-            string profileFile = Path.Combine(this.Parent.DirectoryName, this.FileName);
-            string provisioningProfileFile = Path.Combine(this.Parent.DirectoryName, this.ProvisioningProfilePath);
+            // Both files are resolved like the other paths, against the settings folder when
+            // there is one.
+            string profileFile = this.FullFileName;
+            string provisioningProfileFile = this.ProvisioningProfileFullPath;
 
             value.Certificate = PkcsUtilities.OpenPkcs12(profileFile, this.Password);
             using (Stream stream = File.OpenRead(provisioningProfileFile))
