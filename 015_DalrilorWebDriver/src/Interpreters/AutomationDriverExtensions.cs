@@ -53,7 +53,8 @@ namespace Dalrilor.WebDriver.Interpreters
                 return;
             }
             else if (text.Length == 1 &&
-                text[0] >= 0xE000)
+                text[0] >= 0xE000 &&
+                Enum.IsDefined(typeof(SpecialKey), (SpecialKey)(ushort)(text[0] - 0xE000)))
             {
                 SpecialKey key = (SpecialKey)(ushort)(text[0] - 0xE000);
                 await driver.SendKey(key, cancellationToken).ConfigureAwait(false);
