@@ -673,7 +673,7 @@ namespace Dalrilor.WebDriver.Interpreters.Interpreters
             {
                 // Note: The duration and wait parameter don't seem to be supported (at least not in WDA 1.34).
                 // When the old WDA API was used (in iOS interpreter 1.x), these were implemented.
-                string response = await this.ExecuteSessionCommand($"wda/{elementId}/touchAndHold", new { duration = 2 }, cancellationToken).ConfigureAwait(false);
+                string response = await this.ExecuteSessionCommand($"wda/element/{elementId}/touchAndHold", new { duration = 2 }, cancellationToken).ConfigureAwait(false);
 
                 this.UnwrapResponse<object>(response, true);
             }
@@ -719,6 +719,10 @@ namespace Dalrilor.WebDriver.Interpreters.Interpreters
             while (!visible.IntersectsWith(elementRectangle) && !cancellationToken.IsCancellationRequested)
             {
                 var step = AutomationDriverBase.GetScrollStep(visible, elementRectangle);
+                if (step == null)
+                {
+                    break;
+                }
 
                 var fromX = step.Item1.X;
                 var fromY = step.Item1.Y;
