@@ -148,7 +148,7 @@ namespace Dalrilor.WebDriver.Interpreters.Interpreters
                         parentXPath = this.Parent.SuggestedXPath;
                     }
 
-                    return $"{parentXPath}/{this.ClassName}[{this.Index + 1}]";
+                    return $"{parentXPath}/{this.ClassName}[{this.element.ElementsBeforeSelf().Count(e => (string)e.Attribute("class") == this.ClassName) + 1}]";
                 }
             }
         }
