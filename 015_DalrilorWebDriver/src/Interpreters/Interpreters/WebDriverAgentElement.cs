@@ -111,9 +111,9 @@ namespace Dalrilor.WebDriver.Interpreters.Interpreters
 
                     if (this.Parent != null)
                     {
-                        // The index is the count of all siblings with this Type, not this node's
-                        // own position, so it points at the last such sibling.
-                        int index = this.Parent.Children.Where<WebDriverAgentElement>((WebDriverAgentElement e) => { return e.Type == this.Type; }).Count();
+                        // The index is this node's 1-based position among the siblings with
+                        // the same Type.
+                        int index = this.Parent.Children.TakeWhile((WebDriverAgentElement e) => { return e.element != this.element; }).Where<WebDriverAgentElement>((WebDriverAgentElement e) => { return e.Type == this.Type; }).Count() + 1;
                         parentXPath = this.Parent.SuggestedXPath;
                         return $"{parentXPath}/{ this.Type}[{ index}]";
                     }
