@@ -34,7 +34,22 @@ namespace Dalrilor.WebDriver.Strategies
         {
             // Only anchor elements whose text is exactly the value match; "Home" gives
             // "//a[text()='Home']".
-            return $"//a[text()='{value}']";
+            return $"//a[text()={XPathLiteral(value ?? string.Empty)}]";
+        }
+
+        private static string XPathLiteral(string value)
+        {
+            if (!value.Contains("'"))
+            {
+                return $"'{value}'";
+            }
+
+            if (!value.Contains("\""))
+            {
+                return $"\"{value}\"";
+            }
+
+            return "concat('" + value.Replace("'", "', \"'\", '") + "')";
         }
     }
 }
