@@ -60,14 +60,16 @@ namespace Dalrilor.WebDriver.Tests.Android
         }
 
         [Fact]
-        public void ABannerOfAnotherVersionFailsTheConnection()
+        public void ABannerOfAnotherVersionFailsTheConnection_AndStartOnceTheClientGivesUp()
         {
             var client = this.Client(Banner(2, orientation: 0));
 
-            _ = client.Start(new CancellationTokenSource(10000).Token);
+            Task start = client.Start(CancellationToken.None);
 
             var ex = Assert.Throws<AggregateException>(() => client.Connected.Task.Wait(10000));
             Assert.IsType<MiniException>(ex.InnerException);
+            Assert.Same(start, Task.WhenAny(start, Task.Delay(20000)).Result);
+            Assert.IsType<MiniException>(Assert.Throws<AggregateException>(() => start.Wait()).InnerException);
         }
 
         [Fact]

@@ -56,6 +56,8 @@ namespace Dalrilor.WebDriver.Tests.Sessions
             string link = await this.Find(web, "xpath", "//a[@id='next']");
             Assert.Equal("Hello", (string)await this.Call(web, HttpMethod.Get, $"element/{heading}/text"));
             Assert.Equal("Next page", (string)await this.Call(web, HttpMethod.Get, $"element/{link}/text"));
+            string stay = await this.Find(web, "link text", "Don't leave");
+            Assert.Equal("Don't leave", (string)await this.Call(web, HttpMethod.Get, $"element/{stay}/text"));
             Assert.Equal("Hello", (string)await this.Call(web, HttpMethod.Get, $"element/{heading}/property/textContent"));
             string query = await this.Find(web, "id", "q");
             await this.Call(web, HttpMethod.Post, $"element/{query}/value", new JObject { ["value"] = new JArray("ab") });
@@ -96,7 +98,7 @@ namespace Dalrilor.WebDriver.Tests.Sessions
         {
             public Servers()
             {
-                this.Server.StandIn.Pages[Start] = "<html><head><title>Start</title></head><body><h1 id=\"title\">Hello</h1><p class=\"intro\">Intro</p><a id=\"next\" href=\"second.html\">Next page</a><input id=\"q\"></body></html>";
+                this.Server.StandIn.Pages[Start] = "<html><head><title>Start</title></head><body><h1 id=\"title\">Hello</h1><p class=\"intro\">Intro</p><a id=\"next\" href=\"second.html\">Next page</a><a id=\"stay\" href=\"#\">Don't leave</a><input id=\"q\"></body></html>";
                 this.Server.StandIn.Pages[Start + "second.html"] = "<html><head><title>Second</title></head><body><p id=\"done\">Second page</p></body></html>";
                 this.DeviceSession = this.Server.StartSession(ApplicationType.Device);
             }

@@ -106,6 +106,29 @@ namespace Dalrilor.WebDriver.Tests.Sessions
         }
 
         [Fact]
+        public async Task AFieldFoundAmongSeveralElementsIsCleared()
+        {
+            // A fresh session, so the field's id was never tracked through a single-element find.
+            using (var other = new Server())
+            {
+                async Task<JToken> Post(string path, JToken body)
+                {
+                    var response = await other.Client.PostAsync($"wd/hub/session/{other.Session.Id}/{path}", Json(body));
+                    string text = await response.Content.ReadAsStringAsync();
+                    Assert.True(response.IsSuccessStatusCode, text);
+                    return JObject.Parse(text)["value"];
+                }
+
+                var fields = (JArray)await Post("elements", new JObject { ["using"] = "class name", ["value"] = "android.widget.EditText" });
+                string field = (string)fields[0]["ELEMENT"];
+                await Post($"element/{field}/value", new JObject { ["text"] = "Ann", ["value"] = new JArray("A", "n", "n") });
+                await Post($"element/{field}/clear", new JObject());
+                var text = JObject.Parse(await other.Client.GetStringAsync($"wd/hub/session/{other.Session.Id}/element/{field}/text"));
+                Assert.Equal(string.Empty, (string)text["value"]);
+            }
+        }
+
+        [Fact]
         public async Task SourceScreenshotWindowsOrientationAndLocation()
         {
             Assert.Contains("android.widget.Button", (await this.Get("source")).ToString());
