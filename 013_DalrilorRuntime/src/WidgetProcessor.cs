@@ -21,9 +21,9 @@ namespace Dalrilor.Runtime
             ValidateRootWidget(rootWidget);
             // Every widget gets a class, the root included, so later steps can read Class and
             // ClassName.
-            foreach (IWidget current in rootWidget.SelfAndDescendants)
+            foreach (IWidget descendant in rootWidget.SelfAndDescendants)
             {
-                current.Class = factory.GetWidgetClass(current);
+                descendant.Class = factory.GetWidgetClass(descendant);
             }
         }
         /// <summary>
@@ -68,25 +68,25 @@ namespace Dalrilor.Runtime
             {
                 return;
             }
-            foreach (WidgetProperty current in factory.SyntheticProperties)
+            foreach (WidgetProperty syntheticProperty in factory.SyntheticProperties)
             {
-                area.Widget.SyntheticProperties[current.Name] = factory.SyntheticPropertyFunctions[current.Name](area.Widget);
+                area.Widget.SyntheticProperties[syntheticProperty.Name] = factory.SyntheticPropertyFunctions[syntheticProperty.Name](area.Widget);
             }
             // ToList takes a copy, so the loop runs over a snapshot of FilteredWidgets. Widgets
             // folded away by FilterWidget get their synthetic values in their own Properties,
             // while the area widget keeps its values in SyntheticProperties.
             widget.FilteredWidgets.ToList<IWidget>().ForEach(delegate (IWidget fw)
             {
-                foreach (WidgetProperty current2 in factory.SyntheticProperties)
+                foreach (WidgetProperty syntheticProperty in factory.SyntheticProperties)
                 {
-                    fw.Properties[current2.Name] = factory.SyntheticPropertyFunctions[current2.Name](fw);
+                    fw.Properties[syntheticProperty.Name] = factory.SyntheticPropertyFunctions[syntheticProperty.Name](fw);
                 }
                 // The widget's own values are kept; the filtered widget adds the names it lacks.
-                foreach (KeyValuePair<string, object> current3 in fw.Properties)
+                foreach (KeyValuePair<string, object> property in fw.Properties)
                 {
-                    if (!widget.Properties.ContainsKey(current3.Key))
+                    if (!widget.Properties.ContainsKey(property.Key))
                     {
-                        widget.Properties[current3.Key] = current3.Value;
+                        widget.Properties[property.Key] = property.Value;
                     }
                 }
             });
@@ -104,28 +104,28 @@ namespace Dalrilor.Runtime
         {
             // Widgets are grouped by class name first and then by their search property values.
             // Two siblings share an index sequence only when both keys match.
-            using (IEnumerator<IGrouping<string, IWidget>> enumerator = (from c in widget.Children
+            using (IEnumerator<IGrouping<string, IWidget>> classGroups = (from c in widget.Children
                 group c by c.ClassName).GetEnumerator())
             {
-                while (enumerator.MoveNext())
+                while (classGroups.MoveNext())
                 {
-                    IGrouping<string, IWidget> current = enumerator.Current;
+                    IGrouping<string, IWidget> classGroup = classGroups.Current;
                     // A class name with a single child cannot be ambiguous, so it gets no index.
-                    if (current.Count<IWidget>() > 1)
+                    if (classGroup.Count<IWidget>() > 1)
                     {
-                        using (IEnumerator<IGrouping<string, IWidget>> enumerator2 = (from w in current
+                        using (IEnumerator<IGrouping<string, IWidget>> searchGroups = (from w in classGroup
                             group w by w.GetSearchPropertyValuesString()).GetEnumerator())
                         {
-                            while (enumerator2.MoveNext())
+                            while (searchGroups.MoveNext())
                             {
-                                IGrouping<string, IWidget> current2 = enumerator2.Current;
-                                if (current2.Count<IWidget>() > 1)
+                                IGrouping<string, IWidget> searchGroup = searchGroups.Current;
+                                if (searchGroup.Count<IWidget>() > 1)
                                 {
-                                    int num = 0;
-                                    foreach (IWidget current3 in current2)
+                                    int index = 0;
+                                    foreach (IWidget sibling in searchGroup)
                                     {
-                                        current3.Index = num;
-                                        num++;
+                                        sibling.Index = index;
+                                        index++;
                                     }
                                 }
                             }
@@ -168,9 +168,9 @@ namespace Dalrilor.Runtime
                     // skips it.
                     groupWidget.PropertiesLoaded = true;
                     groupWidget.Rectangle = widget.Rectangle;
-                    foreach (IWidget current in widget.Children)
+                    foreach (IWidget widgetChild in widget.Children)
                     {
-                        groupWidget.Children.Add(current);
+                        groupWidget.Children.Add(widgetChild);
                     }
                     groupWidget.Index = widget.Index;
                     groupWidget.Parent = widget.Parent;
@@ -181,19 +181,19 @@ namespace Dalrilor.Runtime
                 // were appended after it. That widget is the one folded in here.
                 IWidget child = widget.Children[0];
                 widget.FilteredWidgets.Add(child);
-                foreach (IWidget current2 in child.Children)
+                foreach (IWidget grandchild in child.Children)
                 {
-                    widget.Children.Add(current2);
-                    current2.Parent = widget;
+                    widget.Children.Add(grandchild);
+                    grandchild.Parent = widget;
                 }
                 // The collapsed widget takes the innermost group's rectangle.
                 widget.Rectangle = child.Rectangle;
                 widget.Children.Remove(child);
             }
             // Count is read on each pass because collapsing has already rewritten this list.
-            for (int num = 0; num < widget.Children.Count; num++)
+            for (int i = 0; i < widget.Children.Count; i++)
             {
-                WidgetProcessor.FilterWidgetInner(widget.Children[num], widgetClassFactory);
+                WidgetProcessor.FilterWidgetInner(widget.Children[i], widgetClassFactory);
             }
         }
         private static void ValidateRootWidget(IWidget rootWidget)
