@@ -86,43 +86,43 @@ namespace Dalrilor.iOS.Apps
             // A whitespace-only extension counts as none, so FileName falls back to ".png".
             if (string.IsNullOrWhiteSpace(iconFormat.Extension))
                 iconFormat.Extension = null;
-            var str = Path.GetFileNameWithoutExtension(fileName);
+            var name = Path.GetFileNameWithoutExtension(fileName);
             // The check is > 0, so a '~' or '@' at position 0 is kept as part of the name.
-            if (str.IndexOf('~') > 0)
+            if (name.IndexOf('~') > 0)
             {
-                iconFormat.Suffix = str.Substring(str.IndexOf('~') + 1);
-                str = str.Substring(0, str.IndexOf('~'));
+                iconFormat.Suffix = name.Substring(name.IndexOf('~') + 1);
+                name = name.Substring(0, name.IndexOf('~'));
             }
-            if (str.IndexOf('@') > 0)
+            if (name.IndexOf('@') > 0)
             {
                 // Only the single digit after '@' is read.
-                iconFormat.Multiplier = int.Parse(str.Substring(str.IndexOf('@') + 1, 1));
-                str = str.Substring(0, str.IndexOf('@'));
+                iconFormat.Multiplier = int.Parse(name.Substring(name.IndexOf('@') + 1, 1));
+                name = name.Substring(0, name.IndexOf('@'));
             }
-            var strArray = str.Split('-');
-            var strB = strArray[strArray.Length - 1];
-            var str2 = string.Empty;
+            var segments = name.Split('-');
+            var lastSegment = segments[segments.Length - 1];
+            var size = string.Empty;
             // The last dash segment is treated as a size only if it is all digits or 'x'.
-            if (strB.All(c => char.IsDigit(c) || (c == 'x')))
+            if (lastSegment.All(c => char.IsDigit(c) || (c == 'x')))
             {
-                str2 = strB;
-                str = str.Substring(0, str.Length - strB.Length - 1);
+                size = lastSegment;
+                name = name.Substring(0, name.Length - lastSegment.Length - 1);
             }
 
-            var num = str.LastIndexOf('-');
+            var dashIndex = name.LastIndexOf('-');
             string nameSuffix = null;
-            if (num > 0)
+            if (dashIndex > 0)
             {
-                nameSuffix = str.Substring(num + 1);
-                str = str.Substring(0, num);
+                nameSuffix = name.Substring(dashIndex + 1);
+                name = name.Substring(0, dashIndex);
             }
 
             iconFormat.NameSuffix = nameSuffix;
             // With no size in the name, the size comes from the name: iTunesArtwork is 512, a
             // Small suffix is 29, and anything else is 57.
-            if (string.IsNullOrEmpty(str2))
+            if (string.IsNullOrEmpty(size))
             {
-                if (string.Equals("iTunesArtwork", str, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals("iTunesArtwork", name, StringComparison.OrdinalIgnoreCase))
                 {
                     iconFormat.Width = iconFormat.Height = 512;
                     iconFormat.WidthAndHeightImplicit = true;
@@ -138,15 +138,15 @@ namespace Dalrilor.iOS.Apps
                     iconFormat.WidthAndHeightImplicit = true;
                 }
             }
-            else if (str2.Contains("x"))
+            else if (size.Contains("x"))
             {
-                var strArray2 = str2.Split('x');
-                iconFormat.Width = int.Parse(strArray2[0]);
-                iconFormat.Height = int.Parse(strArray2[1]);
+                var sizeParts = size.Split('x');
+                iconFormat.Width = int.Parse(sizeParts[0]);
+                iconFormat.Height = int.Parse(sizeParts[1]);
             }
             else
-                iconFormat.Width = iconFormat.Height = int.Parse(str2);
-            iconFormat.Name = str;
+                iconFormat.Width = iconFormat.Height = int.Parse(size);
+            iconFormat.Name = name;
             return iconFormat;
         }
 
