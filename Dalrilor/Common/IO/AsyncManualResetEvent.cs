@@ -59,16 +59,7 @@ namespace Dalrilor.Common.IO
 
         public Task WaitAsync(CancellationToken cancellationToken)
         {
-            Task waitTask = this.tcs.Task;
-            if (waitTask.IsCompleted || !cancellationToken.CanBeCanceled)
-            {
-                return waitTask;
-            }
-
-            var cancelSource = new TaskCompletionSource<bool>();
-            CancellationTokenRegistration registration = cancellationToken.Register(() => cancelSource.TrySetCanceled());
-            waitTask.ContinueWith(_ => registration.Dispose(), TaskScheduler.Default);
-            return Task.WhenAny(waitTask, cancelSource.Task).Unwrap();
+            return this.tcs.Task.WaitAsync(cancellationToken);
         }
 
         public void Wait()
