@@ -84,10 +84,7 @@ namespace Dalrilor.Runtime
                 // The widget's own values are kept; the filtered widget adds the names it lacks.
                 foreach (KeyValuePair<string, object> property in fw.Properties)
                 {
-                    if (!widget.Properties.ContainsKey(property.Key))
-                    {
-                        widget.Properties[property.Key] = property.Value;
-                    }
+                    widget.Properties.TryAdd(property.Key, property.Value);
                 }
             });
         }

@@ -1,6 +1,7 @@
 using Dalrilor.Primitives;
 using Dalrilor.Runtime.Mouse;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
@@ -316,10 +317,7 @@ namespace Dalrilor.Runtime.Spy
 
                     foreach (var p in fw.Properties)
                     {
-                        if (!widget.Properties.ContainsKey(p.Key))
-                        {
-                            widget.Properties[p.Key] = p.Value;
-                        }
+                        widget.Properties.TryAdd(p.Key, p.Value);
                     }
                 }
             }
