@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using Dalrilor.Primitives;
 
 namespace Dalrilor.Runtime
@@ -179,17 +180,7 @@ namespace Dalrilor.Runtime
             {
                 foreach (IDevice device in new List<IDevice>(this))
                 {
-                    bool held = false;
-                    foreach (ObservableCollection<IDevice> source in sources)
-                    {
-                        if (source.Contains(device))
-                        {
-                            held = true;
-                            break;
-                        }
-                    }
-
-                    if (!held)
+                    if (!sources.Any(source => source.Contains(device)))
                     {
                         RemoveWithDispatcher(device);
                     }

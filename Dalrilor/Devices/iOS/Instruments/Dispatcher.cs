@@ -706,7 +706,6 @@ namespace Dalrilor.Devices.iOS.Instruments
 
             try
             {
-
                 // The index is read and incremented while the lock is held, so concurrent invokes
                 // never share a conversation index.
                 conversationIndex = this.ConversationIndex;
