@@ -75,10 +75,10 @@ namespace Dalrilor.Devices.Android
             // Splits at the last colon so IPv6 addresses keep their own colons: "::1:5037" gives
             // ip "::1" and port 5037. With no colon the index is -1, and Substring throws, which
             // the caller catches.
-            var periodIndex = value.LastIndexOf(':');
-            string ip = value.Substring(0, periodIndex);
+            var colonIndex = value.LastIndexOf(':');
+            string ip = value.Substring(0, colonIndex);
 
-            string port = value.Substring(periodIndex + 1);
+            string port = value.Substring(colonIndex + 1);
 
             IPAddress address = IPAddress.Parse(ip);
             int parsedPort = 0;
