@@ -36,20 +36,20 @@ namespace Dalrilor.Devices.Android
         {
             if (platformToolsDirectory == null)
             {
-                var b = new StringBuilder(512);
+                var adbPath = new StringBuilder(512);
                 int result = 0;
 
                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 {
                     // The buffer's capacity, 512, is passed as the length the native call may
                     // fill.
-                    result = GetPlatformToolsDirWin(b, b.Capacity);
+                    result = GetPlatformToolsDirWin(adbPath, adbPath.Capacity);
                 }
                 else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                 {
                     try
                     {
-                        result = GetPlatformToolsDirUnix(b, b.Capacity);
+                        result = GetPlatformToolsDirUnix(adbPath, adbPath.Capacity);
                     }
                     catch (DllNotFoundException)
                     {
@@ -58,14 +58,14 @@ namespace Dalrilor.Devices.Android
                         // below accepts the fallback.
                         if (File.Exists("/usr/lib/android-sdk/platform-tools/adb"))
                         {
-                            b.Clear();
-                            b.Append("/usr/lib/android-sdk/platform-tools/adb");
+                            adbPath.Clear();
+                            adbPath.Append("/usr/lib/android-sdk/platform-tools/adb");
                             result = 0;
                         }
                         else if (File.Exists("/usr/bin/adb"))
                         {
-                            b.Clear();
-                            b.Append("/usr/bin/adb");
+                            adbPath.Clear();
+                            adbPath.Append("/usr/bin/adb");
                             result = 0;
                         }
                         else
@@ -77,7 +77,7 @@ namespace Dalrilor.Devices.Android
                 }
                 else
                 {
-                    result = GetPlatformToolsDirUnix(b, b.Capacity);
+                    result = GetPlatformToolsDirUnix(adbPath, adbPath.Capacity);
                 }
 
                 if (result != 0)
@@ -89,7 +89,7 @@ namespace Dalrilor.Devices.Android
 
                 // The lookup yields a file path, and only its directory is cached. For example,
                 // "/usr/bin/adb" gives "/usr/bin".
-                platformToolsDirectory = Path.GetDirectoryName(b.ToString());
+                platformToolsDirectory = Path.GetDirectoryName(adbPath.ToString());
             }
 
             return platformToolsDirectory;
