@@ -188,7 +188,7 @@ namespace Dalrilor.Devices.Android.Mini
             // Do a raw screenshot
             byte[] buffer = new byte[GetUncompressedBufferSize()];
 
-            TakeScreenshot(buffer, out int width, out int height, out int bpp);
+            TakeScreenshot(buffer, out int width, out int height, out int stride);
 
             // A zero width or height means nothing was decoded, so null is returned instead of an
             // empty bitmap.
