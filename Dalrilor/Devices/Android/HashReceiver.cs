@@ -12,12 +12,12 @@ namespace Dalrilor.Devices.Android
         /// <summary>
         /// index of md5 has parser
         /// </summary>
-        private static string hash = "MD5Hash";
+        private static string hashPropertyName = "MD5Hash";
         private string Path { get; set; }
-        public string Hash { get => (string)GetPropertyValue(hash); }
+        public string Hash { get => (string)GetPropertyValue(hashPropertyName); }
         public HashReceiver()
         {
-            AddPropertyParser(hash, GetMD5Hash);
+            AddPropertyParser(hashPropertyName, GetMD5Hash);
         }
 
         /// <summary>
