@@ -1131,9 +1131,7 @@ namespace Dalrilor.Devices.Android
             }
 
             var androidDevice = this.GetDevice(device);
-            string hash = androidDevice.GetHash(this.adb.Client, hashProgram, path);
-
-            return hash;
+            return androidDevice.GetHash(this.adb.Client, hashProgram, path);
         }
 
         /// <summary>
