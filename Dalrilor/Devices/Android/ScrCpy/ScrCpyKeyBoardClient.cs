@@ -54,20 +54,20 @@ namespace Dalrilor.Devices.Android.ScrCpy
         public void KeyPress(KeyCode keyCode, bool shifted, bool ctrl)
         {
             int metaState = (shifted ? MetaShiftOn : 0) | (ctrl ? MetaCtrlOn : 0);
-            this.controller.Send(new InjectKeycodeMessage() { Action = 0, KeyCode = (int)keyCode, MetaState = metaState });
-            this.controller.Send(new InjectKeycodeMessage() { Action = 1, KeyCode = (int)keyCode, MetaState = metaState });
+            this.controller.Send(new InjectKeycodeMessage() { Action = (byte)KeyEventAction.DOWN, KeyCode = (int)keyCode, MetaState = metaState });
+            this.controller.Send(new InjectKeycodeMessage() { Action = (byte)KeyEventAction.UP, KeyCode = (int)keyCode, MetaState = metaState });
         }
 
         /// <inheritdoc/>
         public void KeyDown(KeyCode keyCode)
         {
-            this.controller.Send(new InjectKeycodeMessage() { Action = 0, KeyCode = (int)keyCode });
+            this.controller.Send(new InjectKeycodeMessage() { Action = (byte)KeyEventAction.DOWN, KeyCode = (int)keyCode });
         }
 
         /// <inheritdoc/>
         public void KeyUp(KeyCode keyCode)
         {
-            this.controller.Send(new InjectKeycodeMessage() { Action = 1, KeyCode = (int)keyCode });
+            this.controller.Send(new InjectKeycodeMessage() { Action = (byte)KeyEventAction.UP, KeyCode = (int)keyCode });
         }
 
         /// <summary>
