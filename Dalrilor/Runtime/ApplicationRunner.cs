@@ -203,7 +203,7 @@ namespace Dalrilor.Runtime
 
                         var automatableApp = await orchestrator.PrepareApp(
                             appPackagePath,
-                            orchestratorSettings as IOrchestrationSettings,
+                            orchestratorSettings,
                             cancellationToken).ConfigureAwait(false);
 
                         cancellationToken.ThrowIfCancellationRequested();
@@ -253,7 +253,7 @@ namespace Dalrilor.Runtime
                                 device,
                                 deployedApp,
                                 runnerSettings.RestartApplication,
-                                orchestratorSettings as IOrchestrationSettings,
+                                orchestratorSettings,
                                 cancellationToken),
                             g => g.ApplicationLaunched,
                             g => g.ApplicationNotLaunched).ConfigureAwait(false);
