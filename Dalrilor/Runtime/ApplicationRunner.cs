@@ -213,8 +213,8 @@ namespace Dalrilor.Runtime
                         var validationResults = orchestrator.AppCanRunOnDevice(device, automatableApp);
                         if (validationResults.Count() > 0)
                         {
-                            var cr = new CompositeValidationResult(validationResults);
-                            throw new ValidationException(cr.ErrorMessage);
+                            var compositeResult = new CompositeValidationResult(validationResults);
+                            throw new ValidationException(compositeResult.ErrorMessage);
                         }
 
                         cancellationToken.ThrowIfCancellationRequested();
