@@ -52,12 +52,8 @@ namespace Dalrilor.Runtime
                 throw new ArgumentNullException(nameof(collection));
             }
 
-            IQueryable<IDevice> selectorAndFilterIDevice = collection.GetAllDevices(whereCondition, orderByCondition);
-
             // Null when the collection is empty or nothing matches.
-            IDevice device = selectorAndFilterIDevice.FirstOrDefault();
-
-            return device;
+            return collection.GetAllDevices(whereCondition, orderByCondition).FirstOrDefault();
         }
 
         /// <summary>
@@ -138,9 +134,7 @@ namespace Dalrilor.Runtime
                 throw new ArgumentNullException(nameof(collection));
             }
 
-            IQueryable<IDevice> devices = collection.AsQueryable<IDevice>();
-
-            return devices;
+            return collection.AsQueryable<IDevice>();
         }
 
 
