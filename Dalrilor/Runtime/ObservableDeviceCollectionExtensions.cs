@@ -293,7 +293,7 @@ namespace Dalrilor.Runtime
 
             // The device is added, but it's possible deployment server is not yet ready
             // Wait until the device is ready.
-            Task readTask = device.WaitForDeviceStarted(cancellationToken);
+            Task readyTask = device.WaitForDeviceStarted(cancellationToken);
 
             // Already Running: return without awaiting the readiness task.
             if (device.State == DeviceState.Running)
@@ -304,7 +304,7 @@ namespace Dalrilor.Runtime
 
             // This second wait reuses the same timeout. The total can reach about twice it: a 30 s
             // timeout allows up to 60 s.
-            if (await Task.WhenAny(readTask, Task.Delay(timeout)).ConfigureAwait(false) != readTask)
+            if (await Task.WhenAny(readyTask, Task.Delay(timeout)).ConfigureAwait(false) != readyTask)
             {
                 throw new TimeoutException($"The device {uniqueId} did not boot within {timeout.TotalSeconds} seconds");
             }
