@@ -65,28 +65,28 @@ namespace Dalrilor.Runtime
             // The elapsed time is now minus previous, so previous must really be earlier. An equal
             // Date gives zero seconds, which makes the detail calculation throw. A later Date
             // gives negative rates.
-            var seconds = Date - previous.Date;
+            var elapsed = Date - previous.Date;
 
             // A protocol is skipped when either side is missing its details, and that protocol
             // keeps its old per-second values.
             if (this.Udp != null && previous.Udp != null)
             {
-                this.Udp.CalculateRate(seconds.TotalSeconds, previous.Udp);
+                this.Udp.CalculateRate(elapsed.TotalSeconds, previous.Udp);
             }
 
             if (this.Tcp != null && previous.Tcp != null)
             {
-                this.Tcp.CalculateRate(seconds.TotalSeconds, previous.Tcp);
+                this.Tcp.CalculateRate(elapsed.TotalSeconds, previous.Tcp);
             }
 
             if (this.Other != null && previous.Other != null)
             {
-                this.Other.CalculateRate(seconds.TotalSeconds, previous.Other);
+                this.Other.CalculateRate(elapsed.TotalSeconds, previous.Other);
             }
 
             if (this.All != null && previous.All != null)
             {
-                this.All.CalculateRate(seconds.TotalSeconds, previous.All);
+                this.All.CalculateRate(elapsed.TotalSeconds, previous.All);
             }
         }
     }
