@@ -18,10 +18,10 @@ namespace Dalrilor.Runtime.Spy
 
             if (rotation == DeviceRotation.Right || rotation == DeviceRotation.Left)
             {
-                int x = viewPort.Height;
-                int y = viewPort.Width;
+                int width = viewPort.Height;
+                int height = viewPort.Width;
 
-                return new Rectangle(0, 0, x, y);
+                return new Rectangle(0, 0, width, height);
             }
             else
             {
