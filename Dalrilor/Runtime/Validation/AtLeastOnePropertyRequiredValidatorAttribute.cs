@@ -80,10 +80,10 @@ namespace Dalrilor.Runtime.Validation
                 // Names that do not exist on the runtime type are ignored rather than rejected. If
                 // every name is unknown, the object always fails. Value types always count as set,
                 // because boxing is never null.
-                PropertyInfo containerType = value.GetType().GetProperty(property);
+                PropertyInfo propertyInfo = value.GetType().GetProperty(property);
 
                 // The object is valid as soon as one of the properties exists and has a value
-                if (containerType != null && containerType.GetValue(value, null) != null)
+                if (propertyInfo != null && propertyInfo.GetValue(value, null) != null)
                 {
                     return true;
                 }
