@@ -30,13 +30,13 @@ namespace Dalrilor.Runtime.Validation
 
             // Reads the path from the property named in FullPathProperty, not from the validated
             // value itself.
-            string packagePath = (string)validationContext.ObjectType.GetProperty(
+            string fullPath = (string)validationContext.ObjectType.GetProperty(
                 this.FullPathProperty).GetValue(validationContext.ObjectInstance);
 
-            if (packagePath != null && !File.Exists(packagePath))
+            if (fullPath != null && !File.Exists(fullPath))
             {
                 return new ValidationResult(string.Format(
-                    "The file {0} does not exist", packagePath), new string[] { validationContext.MemberName });
+                    "The file {0} does not exist", fullPath), new string[] { validationContext.MemberName });
             }
 
             return ValidationResult.Success;
