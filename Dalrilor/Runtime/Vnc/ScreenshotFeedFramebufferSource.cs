@@ -27,14 +27,14 @@ namespace Dalrilor.Runtime.Vnc
 
         public VncFramebuffer Capture()
         {
-            using (var b = this.ScreenshotFeed.TakeScreenshot())
-            using (var source = new System.Drawing.Bitmap(b))
+            using (var screenshot = this.ScreenshotFeed.TakeScreenshot())
+            using (var source = new System.Drawing.Bitmap(screenshot))
             {
-                if (this.framebuffer == null || this.framebuffer.Width != b.Width || this.framebuffer.Height != b.Height)
+                if (this.framebuffer == null || this.framebuffer.Width != screenshot.Width || this.framebuffer.Height != screenshot.Height)
                 {
                     // The device name is optional here, and a fixed name is used when it is
                     // absent.
-                    this.framebuffer = new VncFramebuffer(this.ScreenshotFeed.Device?.Name ?? "Dalrilor", b.Width, b.Height, new VncPixelFormat());
+                    this.framebuffer = new VncFramebuffer(this.ScreenshotFeed.Device?.Name ?? "Dalrilor", screenshot.Width, screenshot.Height, new VncPixelFormat());
                 }
 
 
@@ -42,7 +42,7 @@ namespace Dalrilor.Runtime.Vnc
                 // half-written frame.
                 lock (this.framebuffer.SyncRoot)
                 {
-                    VncBitmap.CopyToFramebuffer(source, new VncRectangle(0, 0, b.Width, b.Height), this.framebuffer, 0, 0);
+                    VncBitmap.CopyToFramebuffer(source, new VncRectangle(0, 0, screenshot.Width, screenshot.Height), this.framebuffer, 0, 0);
 
                     return this.framebuffer;
                 }
