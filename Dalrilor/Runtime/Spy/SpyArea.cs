@@ -106,7 +106,7 @@ namespace Dalrilor.Runtime.Spy
             return area != null
                 && area.Widget != null
                 && this.Widget != null
-                && this.Widget.Equals((object)area.Widget);
+                && this.Widget.Equals(area.Widget);
         }
 
         /// <inheritdoc/>
