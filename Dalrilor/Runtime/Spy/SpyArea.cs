@@ -73,11 +73,11 @@ namespace Dalrilor.Runtime.Spy
             // order. An area reachable through two parents is yielded twice.
             yield return this;
 
-            foreach (SpyArea widget in this.Children)
+            foreach (SpyArea childArea in this.Children)
             {
                 // Nested iterators mean each item passes up through every ancestor's loop, so cost
                 // grows with depth.
-                foreach (SpyArea child in widget)
+                foreach (SpyArea child in childArea)
                 {
                     yield return child;
                 }
