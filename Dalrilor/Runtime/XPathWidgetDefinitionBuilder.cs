@@ -65,13 +65,13 @@ namespace Dalrilor.Runtime
                 throw new NotImplementedException();
             }
             // Add throws when both sides of "and" name the same property.
-            foreach (KeyValuePair<string, string> current in left.Properties)
+            foreach (KeyValuePair<string, string> property in left.Properties)
             {
-                widgetDefinition.Properties.Add(current.Key, current.Value);
+                widgetDefinition.Properties.Add(property.Key, property.Value);
             }
-            foreach (KeyValuePair<string, string> current2 in right.Properties)
+            foreach (KeyValuePair<string, string> property in right.Properties)
             {
-                widgetDefinition.Properties.Add(current2.Key, current2.Value);
+                widgetDefinition.Properties.Add(property.Key, property.Value);
             }
             return widgetDefinition;
         }
@@ -129,11 +129,11 @@ namespace Dalrilor.Runtime
         }
         public WidgetDefinition Predicate(WidgetDefinition node, WidgetDefinition condition, bool reverseStep)
         {
-            foreach (KeyValuePair<string, string> current in condition.Properties)
+            foreach (KeyValuePair<string, string> property in condition.Properties)
             {
                 // Predicate properties are merged into the node; a key that is already present
                 // throws.
-                node.Properties.Add(current.Key, current.Value);
+                node.Properties.Add(property.Key, property.Value);
             }
             return node;
         }
