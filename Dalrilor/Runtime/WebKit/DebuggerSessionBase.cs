@@ -143,15 +143,15 @@ namespace Dalrilor.Runtime.WebKit
             var type = @event.GetType().GetTypeInfo().GetGenericArguments().FirstOrDefault();
             if (type == null)
                 return;
-            var m = type.FullName;
+            var typeName = type.FullName;
             ConcurrentBag<Action<object>> bag = null;
-            if (this.handlers.TryGetValue(m, out bag))
+            if (this.handlers.TryGetValue(typeName, out bag))
             {
                 // Handlers run against a snapshot, so a handler can subscribe others without
                 // changing the current loop.
-                foreach (var h in bag.ToArray())
+                foreach (var handler in bag.ToArray())
                 {
-                    this.ExecuteHandler(h, @event);
+                    this.ExecuteHandler(handler, @event);
                 }
             }
         }
