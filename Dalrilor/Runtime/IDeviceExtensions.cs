@@ -24,8 +24,8 @@ namespace Dalrilor.Runtime
 
             // The handler is subscribed before the current state is read, so a change that happens
             // between the check and the wait still signals the event instead of being missed.
-            AutoResetEvent are = new AutoResetEvent(false);
-            EventHandler handle = (object sender, EventArgs e) =>
+            AutoResetEvent stateReached = new AutoResetEvent(false);
+            EventHandler handler = (object sender, EventArgs e) =>
             {
                 var d = sender as IDevice;
                 if (d == null)
@@ -35,24 +35,24 @@ namespace Dalrilor.Runtime
 
                 if (d.State == state)
                 {
-                    are.Set();
+                    stateReached.Set();
                 }
             };
 
-            device.StateChanged += handle;
+            device.StateChanged += handler;
 
             if (device.State == state)
             {
-                device.StateChanged -= handle;
+                device.StateChanged -= handler;
                 return;
             }
 
             // The result of the wait is ignored, so the method returns the same way whether the
             // state was reached or the timeout ran out; callers must check device.State
             // themselves.
-            are.WaitOne(timeOut);
+            stateReached.WaitOne(timeOut);
 
-            device.StateChanged -= handle;
+            device.StateChanged -= handler;
         }
     }
 }
