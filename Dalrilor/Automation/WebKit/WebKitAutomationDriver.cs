@@ -1060,7 +1060,7 @@ namespace Dalrilor.Automation.WebKit
             // that takes the parsed element as its only argument.
             newAtom = newAtom + "return " + atom + "(element);";
 
-            object jsonResult = await this.Execute(newAtom, new Collection<object> { (object)element }, cancellationToken).ConfigureAwait(false);
+            object jsonResult = await this.Execute(newAtom, new Collection<object> { element }, cancellationToken).ConfigureAwait(false);
 
             // The page may return the response envelope as JSON text or as an already parsed
             // JObject, and both are reduced to one JObject. Any other shape, including null, gives
