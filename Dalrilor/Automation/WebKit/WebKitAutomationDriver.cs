@@ -1200,8 +1200,8 @@ namespace Dalrilor.Automation.WebKit
 
             // Single throws InvalidOperationException when the definition matches no element or
             // more than one.
-            var elements = (await this.Find(widget, cancellationToken).ConfigureAwait(false)).Single();
-            var node = await this.Client.ResolveNode((long)elements.HashCode, cancellationToken).ConfigureAwait(false);
+            var element = (await this.Find(widget, cancellationToken).ConfigureAwait(false)).Single();
+            var node = await this.Client.ResolveNode((long)element.HashCode, cancellationToken).ConfigureAwait(false);
 
             return node.ObjectId;
         }
