@@ -1065,11 +1065,11 @@ namespace Dalrilor.Automation.WebKit
             // The page may return the response envelope as JSON text or as an already parsed
             // JObject, and both are reduced to one JObject. Any other shape, including null, gives
             // default(T) and not an error.
-            string resultObject = jsonResult as string;
+            string resultText = jsonResult as string;
             JObject result = jsonResult as JObject;
-            if (resultObject != null)
+            if (resultText != null)
             {
-                result = JObject.Parse(resultObject);
+                result = JObject.Parse(resultText);
             }
 
             if (result == null)
@@ -1142,11 +1142,11 @@ namespace Dalrilor.Automation.WebKit
 
             // This uses the same envelope handling as ExecuteElementAtom: a string is parsed, a
             // JObject is used as it is, and anything else yields default(T).
-            string resultObject = jsonResult as string;
+            string resultText = jsonResult as string;
             JObject result = jsonResult as JObject;
-            if (resultObject != null)
+            if (resultText != null)
             {
-                result = JObject.Parse(resultObject);
+                result = JObject.Parse(resultText);
             }
 
             if (result == null)
