@@ -97,15 +97,15 @@ namespace Dalrilor.Automation.WebKit
                 return result?.Result?.Result?.Value;
             }
 
-            var remoteObjectId = result?.Result?.Result;
-            if (remoteObjectId == null)
+            var remoteObject = result?.Result?.Result;
+            if (remoteObject == null)
             {
                 return null;
             }
 
             return new Dalrilor.Runtime.WebKit.RemoteObject()
             {
-                ObjectId = remoteObjectId.ObjectId
+                ObjectId = remoteObject.ObjectId
             };
         }
 
