@@ -50,7 +50,7 @@ namespace Dalrilor.Automation.Calabash
             foreach (CalabashWidget widget in this)
             {
                 // Null when no widget has that hash code, so the widget stays a root.
-                widget.Parent = (IWidget)this.GetByHashCode(widget.ParentHashCode);
+                widget.Parent = this.GetByHashCode(widget.ParentHashCode);
 
                 if (widget.Parent != null)
                 {
