@@ -142,9 +142,9 @@ namespace Dalrilor.Automation.Calabash
 
             newWidget.Visible = widgetInformation.Visible;
 
-            foreach (string hierarchy in widgetInformation.ClassHierarchy)
+            foreach (string className in widgetInformation.ClassHierarchy)
             {
-                newWidget.ClassNames.Add(hierarchy);
+                newWidget.ClassNames.Add(className);
             }
 
             return newWidget;
