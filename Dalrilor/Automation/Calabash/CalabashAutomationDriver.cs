@@ -319,14 +319,14 @@ namespace Dalrilor.Automation.Calabash
             // Properties without a getter are dropped. The method and type arrays are built from
             // this filtered list, so all three stay aligned by index for the loop below.
             WidgetProperty[] workableProperties = properties.Where(p => p.Getter != null).ToArray();
-            Method[] method = workableProperties.Select(p => new Method { Name = p.Getter, Arguments = Array.Empty<object>() }).ToArray();
+            Method[] methods = workableProperties.Select(p => new Method { Name = p.Getter, Arguments = Array.Empty<object>() }).ToArray();
             Type[] types = workableProperties.Select(p => p.Type).ToArray();
 
             try
             {
                 // Every getter goes out in one request against the widget's spy definition, and
                 // the results come back in getter order.
-                var request = new WidgetMethodRequest(widget.GetSpyDefinition().ToUIQuery(this.Driver.Dialect, this.widgetClassFactory), string.Empty, method, true, "qmspy");
+                var request = new WidgetMethodRequest(widget.GetSpyDefinition().ToUIQuery(this.Driver.Dialect, this.widgetClassFactory), string.Empty, methods, true, "qmspy");
                 var response = await this.PerformFunction(request, cancellationToken, types).ConfigureAwait(false) as Collection<object>;
 
                 // Since the PerformFunction succeeded, the amount of returned types must
