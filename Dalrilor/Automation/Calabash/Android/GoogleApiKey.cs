@@ -122,10 +122,10 @@ namespace Dalrilor.Automation.Calabash.Android
             {
                 // The manifest is binary Android XML, so it is read through AndroidXmlReader.
                 // MoveToContent puts the reader on the root element before loading.
-                XmlReader document = new AndroidXmlReader(mStream);
-                document.MoveToContent();
+                XmlReader manifestReader = new AndroidXmlReader(mStream);
+                manifestReader.MoveToContent();
 
-                var metaDatas = XDocument.Load(document)
+                var metaDatas = XDocument.Load(manifestReader)
                     .Element("manifest")?
                     .Element("application")?
                     .Elements("meta-data");
