@@ -187,22 +187,22 @@ namespace Dalrilor.Automation.Calabash.Android
 
                         // This is the position just after the table header, where the global
                         // string pool chunk begins. The pool's end is measured from here.
-                        var packageStart = stream.Position;
+                        var stringPoolStart = stream.Position;
 
                         // Read the global string pool.
-                        ResChunk_header headerPackage = reader.ReadResChunk_header();
+                        ResChunk_header headerStringPool = reader.ReadResChunk_header();
 
-                        if (headerPackage.Type != ResourceType.STRING_POOL)
+                        if (headerStringPool.Type != ResourceType.STRING_POOL)
                         {
                             throw new AndroidResourcesException();
                         }
 
-                        var packageHeader = reader.ReadResStringPool_header(headerPackage);
+                        var stringPoolHeader = reader.ReadResStringPool_header(headerStringPool);
 
                         var offsets = new List<uint>();
 
                         // Read the string offsets.
-                        for (int idx = 0; idx < packageHeader.StringCount; idx++)
+                        for (int idx = 0; idx < stringPoolHeader.StringCount; idx++)
                         {
                             // One 32-bit offset per string, taken relative to the start of the
                             // string data read through the SubStream below.
@@ -211,19 +211,19 @@ namespace Dalrilor.Automation.Calabash.Android
 
                         // This is not a typo. The stream pointer must be advanced by the number of styles times 32 bits - i.e. the size of
                         // an integer.
-                        stream.Seek(packageHeader.StyleCount * 4, SeekOrigin.Current);
+                        stream.Seek(stringPoolHeader.StyleCount * 4, SeekOrigin.Current);
 
                         // Without styles the string data runs to the end of the pool chunk.
                         // Otherwise it stops where the style data begins.
-                        uint stringPoolDataEnd = packageHeader.StyleCount > 0 ? (uint)packageHeader.StylesStart : packageHeader.Header.Size;
+                        uint stringPoolDataEnd = stringPoolHeader.StyleCount > 0 ? (uint)stringPoolHeader.StylesStart : stringPoolHeader.Header.Size;
 
                         // Flags 0x100 indicates that the strings are UTF8 encoded.
-                        var isUtf8 = ((int)packageHeader.Flags & (int)StringPoolFlags.UTF8Flag) == (int)StringPoolFlags.UTF8Flag;
+                        var isUtf8 = ((int)stringPoolHeader.Flags & (int)StringPoolFlags.UTF8Flag) == (int)StringPoolFlags.UTF8Flag;
                         // UTF-16 pools are read with Encoding.Unicode, which is little-endian like
                         // the file.
                         var encoding = isUtf8 ? Encoding.UTF8 : Encoding.Unicode;
 
-                        using (SubStream subStream = new SubStream(stream, stream.Position, stringPoolDataEnd - packageStart, readOnly: false, leaveOpen: false))
+                        using (SubStream subStream = new SubStream(stream, stream.Position, stringPoolDataEnd - stringPoolStart, readOnly: false, leaveOpen: false))
                         using (BinaryReader subStreamReader = new BinaryReader(subStream, Encoding.UTF32, leaveOpen: true))
                         using (BinaryWriter subStreamWriter = new BinaryWriter(subStream, Encoding.UTF32, leaveOpen: true))
                         {
