@@ -215,7 +215,7 @@ namespace Dalrilor.Automation.Calabash.Android
 
                         // Without styles the string data runs to the end of the pool chunk.
                         // Otherwise it stops where the style data begins.
-                        uint stringPoolDataEnd = stringPoolHeader.StyleCount > 0 ? (uint)stringPoolHeader.StylesStart : stringPoolHeader.Header.Size;
+                        uint stringPoolDataEnd = stringPoolHeader.StyleCount > 0 ? stringPoolHeader.StylesStart : stringPoolHeader.Header.Size;
 
                         // Flags 0x100 indicates that the strings are UTF8 encoded.
                         var isUtf8 = ((int)stringPoolHeader.Flags & (int)StringPoolFlags.UTF8Flag) == (int)StringPoolFlags.UTF8Flag;
