@@ -534,7 +534,6 @@ namespace Dalrilor.Automation.Calabash.iOS
                 throw new ArgumentNullException(nameof(device));
             }
 
-            OrchestrationSettings settings = null;
             SigningContext context = null;
 
             // The object initializer sets a flag on the generator's existing Context; it does not
@@ -553,15 +552,13 @@ namespace Dalrilor.Automation.Calabash.iOS
             context.EnsureCertificateAndProfileSelected("Dalrilor Device Agent", device.SerialNumber);
             X509Certificate2 signingIdentity = this.developerProfilePackage.GetIdentityByThumbprint(context.SelectedCertificate.Thumbprint);
 
-            settings = new OrchestrationSettings()
+            return new OrchestrationSettings()
             {
                 DeviceAgentCertificate = signingIdentity,
                 DeviceAgentProvisioningProfile = this.developerProfilePackage.GetProvisioningProfile(context.SelectedProvisioningProfile.Uuid),
                 IntermediateCertificate = CodeSignSettings.GetIntermediateCertificate(signingIdentity),
                 RootCertificate = CodeSignSettings.DefaultRootCertificate
             };
-
-            return settings;
         }
 
         /// <summary>
