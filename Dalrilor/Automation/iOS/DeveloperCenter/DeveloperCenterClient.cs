@@ -36,7 +36,7 @@ namespace Dalrilor.Automation.iOS.DeveloperCenter
         /// Only the first page of up to 500 devices is requested, and removed devices are included.
         /// The team ID is added at call time by AddOrUpdateTeamId.
         /// </summary>
-        internal static readonly Uri DeviceListUri2 = new Uri(@"https://developer.apple.com/services-account/QH65B2/account/ios/device/listDevices.action?content-type=text/x-url-arguments&accept=application/json&userLocale=en_US&includeRemovedDevices=true&includeAvailability=true&pageSize=500&pageNumber=1&sort=name=asc");
+        internal static readonly Uri DeviceListUri = new Uri(@"https://developer.apple.com/services-account/QH65B2/account/ios/device/listDevices.action?content-type=text/x-url-arguments&accept=application/json&userLocale=en_US&includeRemovedDevices=true&includeAvailability=true&pageSize=500&pageNumber=1&sort=name=asc");
         internal static readonly Uri AddDeviceUri = new Uri(@"https://developerservices2.apple.com/services/QH65B2/ios/addDevice.action?content-type=text/x-url-arguments&accept=application/json");
         
         internal static readonly Uri AddDevicesUri = new Uri(@"https://developer.apple.com/services-account/QH65B2/account/ios/device/addDevices.action?content-type=text/x-url-arguments&accept=application/json");
@@ -156,7 +156,7 @@ namespace Dalrilor.Automation.iOS.DeveloperCenter
         {
             this.EnsureConnected();
 
-            var response = this.GetData<DeviceList>(DeveloperCenterClient.AddOrUpdateTeamId(DeviceListUri2, teamId));
+            var response = this.GetData<DeviceList>(DeveloperCenterClient.AddOrUpdateTeamId(DeviceListUri, teamId));
             response.ThrowOnError();
             return response;
         }
