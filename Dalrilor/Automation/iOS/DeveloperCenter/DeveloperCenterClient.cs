@@ -371,7 +371,7 @@ namespace Dalrilor.Automation.iOS.DeveloperCenter
             Uri requestUri = AddOrUpdateTeamId(UpdateProvisioningProfileUri, teamId);
             // Here the IDs are passed as sequences, not pre-joined "[ ... ]" strings as in
             // AddProvisioningProfile.
-            var addProvisioningProfileForm = new UpdateProvisioningProfileForm(this.client, requestUri)
+            var updateProvisioningProfileForm = new UpdateProvisioningProfileForm(this.client, requestUri)
             {
                 AppIdId = profile.AppIdId,
                 CertificateIds = certificates,
@@ -385,7 +385,7 @@ namespace Dalrilor.Automation.iOS.DeveloperCenter
                 CsrfTs = this.csrfTs
             };
 
-            var result = addProvisioningProfileForm.Submit();
+            var result = updateProvisioningProfileForm.Submit();
             result.ThrowOnError();
 
             return result;
