@@ -229,12 +229,12 @@ namespace Dalrilor.Automation.iOS.DeveloperCenter
             this.EnsureConnected();
             this.EnsureCsrf(teamId);
 
-            var pofile = new GetProvisioningProfileForm(this.client, DeveloperCenterClient.AddOrUpdateTeamId(DeveloperCenterClient.GetProvisioningProfileUri, teamId));
-            pofile.ProvisioningProfileId = provisioningProfileId;
-            pofile.Csrf = this.csrf;
-            pofile.CsrfTs = this.csrfTs;
+            var getProvisioningProfileForm = new GetProvisioningProfileForm(this.client, DeveloperCenterClient.AddOrUpdateTeamId(DeveloperCenterClient.GetProvisioningProfileUri, teamId));
+            getProvisioningProfileForm.ProvisioningProfileId = provisioningProfileId;
+            getProvisioningProfileForm.Csrf = this.csrf;
+            getProvisioningProfileForm.CsrfTs = this.csrfTs;
 
-            var result = pofile.Submit();
+            var result = getProvisioningProfileForm.Submit();
             result.ThrowOnError();
 
             return result;
