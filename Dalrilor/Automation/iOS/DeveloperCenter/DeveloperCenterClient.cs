@@ -467,7 +467,7 @@ namespace Dalrilor.Automation.iOS.DeveloperCenter
             var team = this.GetTeams().Teams.Single(t => string.Equals(t.TeamId, teamId, StringComparison.OrdinalIgnoreCase));
             // The common name is FirstName and LastName joined by a single space.
             CertificateRequestDetails details = CertificateRequestDetails.Create(team.TeamAgent.EMail, team.TeamAgent.FirstName + " " + team.TeamAgent.LastName, "US");
-            return this.UploadCertificate(teamId, details.Request.GetPemEncoded(), "5QPB9NHCEI");
+            return this.UploadCertificate(teamId, details.Request.GetPemEncoded(), CertificateType.Development);
         }
 
         /// <summary>
