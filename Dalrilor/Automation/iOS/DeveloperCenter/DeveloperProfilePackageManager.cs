@@ -186,7 +186,7 @@ namespace Dalrilor.Automation.iOS.DeveloperCenter
             // Only certificates of type "5QPB9NHCEI" owned by the signed-in team member count.
             // Certificates of other team members are never revoked here.
             CertificateRequest[] existingCertificates = certificateRequestList.CertificateRequests
-                .Where(c => c.CertificateTypeDisplayId == "5QPB9NHCEI" && c.OwnerId == teamMemberId)
+                .Where(c => c.CertificateTypeDisplayId == CertificateType.Development && c.OwnerId == teamMemberId)
                 .ToArray();
 
             // If such certificates exist and revokeExistingCertificates is false, the call fails
@@ -213,10 +213,10 @@ namespace Dalrilor.Automation.iOS.DeveloperCenter
             // fixed to "US". Only the PEM-encoded request is uploaded; its private key is kept for
             // the PKCS #12 store below.
             var certificateRequestDetails = CertificateRequestDetails.Create(currentTeam.TeamAgent.EMail, currentTeam.TeamAgent.FirstName + " " + currentTeam.TeamAgent.LastName, "US");
-            SubmitCertificateRequestResponse submitCertificateRequestResponse = this.Client.UploadCertificate(teamId, certificateRequestDetails.Request.GetPemEncoded(), "5QPB9NHCEI");
+            SubmitCertificateRequestResponse submitCertificateRequestResponse = this.Client.UploadCertificate(teamId, certificateRequestDetails.Request.GetPemEncoded(), CertificateType.Development);
 
             // The certificate is fetched by the ID the portal assigned in the upload response.
-            var certificate = this.Client.DownloadCertificate(submitCertificateRequestResponse.CertificateRequest.Certificate.CertificateId, "5QPB9NHCEI", teamId);
+            var certificate = this.Client.DownloadCertificate(submitCertificateRequestResponse.CertificateRequest.Certificate.CertificateId, CertificateType.Development, teamId);
 
             // Save the certificate
             var certificateThumbprint = certificate.Thumbprint;
@@ -273,7 +273,7 @@ namespace Dalrilor.Automation.iOS.DeveloperCenter
                     provisioningProfile,
                     teamId,
                     devices.Select(d => d.DeviceId),
-                    certificates.Where(c => string.Equals(c.CertificateTypeDisplayId, "5QPB9NHCEI", StringComparison.OrdinalIgnoreCase))
+                    certificates.Where(c => string.Equals(c.CertificateTypeDisplayId, CertificateType.Development, StringComparison.OrdinalIgnoreCase))
                         .Select(c => c.CertificateId))
                     .ProvisioningProfile;
             }
