@@ -225,9 +225,9 @@ namespace Dalrilor.Automation.iOS.DeveloperCenter
             var p12 = new Pkcs12Store();
 
             // Convert the .Net certificate into a Bouncy Castle compatible certificate
-            var entry = new[] { new X509CertificateEntry(DotNetUtilities.FromX509Certificate(certificate)) };
+            var chain = new[] { new X509CertificateEntry(DotNetUtilities.FromX509Certificate(certificate)) };
             // The thumbprint is both the key alias and the file name of the identity entry.
-            p12.SetKeyEntry(certificateThumbprint, new AsymmetricKeyEntry(certificateRequestDetails.PrivateKey), entry);
+            p12.SetKeyEntry(certificateThumbprint, new AsymmetricKeyEntry(certificateRequestDetails.PrivateKey), chain);
 
             // Write the certificate to the developer profile
             string p12FilePath = "developer/identities/" + certificateThumbprint + ".p12";
