@@ -371,7 +371,7 @@ namespace Dalrilor.Automation.iOS.DeveloperCenter
             string provisioningProfileId = serverProvisioningProfile.ProvisioningProfileId;
 
             // Get an updated copy of the provisioning profile
-            Profile downloadProvisioningProfileResponse = this.Client.GetProvisioningProfile(teamId, provisioningProfileId).ProvisioningProfile;
+            Profile currentProvisioningProfile = this.Client.GetProvisioningProfile(teamId, provisioningProfileId).ProvisioningProfile;
 
             // Add the device
             this.Client.AddDeviceIfMissing(device, device, teamId);
@@ -380,7 +380,7 @@ namespace Dalrilor.Automation.iOS.DeveloperCenter
             IEnumerable<string> devices = this.Client.GetDevices(teamId).Devices.Select(d => d.DeviceId);
 
             // Update the profile
-            UpdateProvisioningProfileResponse updateProvisioningProfileResponse = this.Client.UpdateProvisioningProfile(downloadProvisioningProfileResponse, teamId, devices);
+            UpdateProvisioningProfileResponse updateProvisioningProfileResponse = this.Client.UpdateProvisioningProfile(currentProvisioningProfile, teamId, devices);
 
             // Update the developer profile package
             using (MemoryStream provisioningProfileMemoryStream = new MemoryStream(Convert.FromBase64String(updateProvisioningProfileResponse.ProvisioningProfile.EncodedProfile)))
