@@ -2,7 +2,6 @@ using Claunia.PropertyList;
 using Dalrilor.iOS.Apps;
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 
 namespace Dalrilor.Automation.iOS.DeveloperCenter
 {
@@ -52,7 +51,7 @@ namespace Dalrilor.Automation.iOS.DeveloperCenter
         {
             get
             {
-                return (ReadOnlyDictionary<string, object>)GetDictionary("extendedTeamAttributes");
+                return GetDictionary("extendedTeamAttributes");
             }
         }
 
