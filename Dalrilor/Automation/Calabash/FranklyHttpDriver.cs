@@ -86,13 +86,13 @@ namespace Dalrilor.Automation.Calabash
 
             AutomationEventSource.Instance.SendFranklyRequest(this.Communication.ToString(), request.UrlPrefix, request.ToJson());
 
-            string matchedJson = null;
+            string responseJson = null;
 
             try
             {
                 // The content is built inside the lambda, so each retry attempt sends its own
                 // body. Failures are logged and rethrown once the retry policy gives up.
-                matchedJson = await retryPolicy.ExecuteAsync<string>(
+                responseJson = await retryPolicy.ExecuteAsync<string>(
                    async () =>
                    {
                        HttpContent content = this.GetHttpContent(request);
@@ -108,11 +108,11 @@ namespace Dalrilor.Automation.Calabash
             }
 
             // Only a successfully parsed response is logged as received.
-            var response = getJsonMethod.Invoke(null, new object[] { matchedJson }) as FranklyResponse;
+            var response = getJsonMethod.Invoke(null, new object[] { responseJson }) as FranklyResponse;
 
             if (response != null)
             {
-                AutomationEventSource.Instance.ReceiveFranklyResponse(this.Communication.ToString(), request.UrlPrefix, matchedJson);
+                AutomationEventSource.Instance.ReceiveFranklyResponse(this.Communication.ToString(), request.UrlPrefix, responseJson);
             }
 
             return response;
