@@ -36,11 +36,11 @@ namespace Dalrilor.WebDriver.Backend.Etl
 
             // RemoveEmptyEntries drops empty pieces from doubled or trailing commas. An empty
             // input gives no pieces and returns a resolution of 0 by 0.
-            string[] lockdown = value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] parameters = value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
             ScreenResolution info = new ScreenResolution();
 
-            foreach (string parameter in lockdown)
+            foreach (string parameter in parameters)
             {
                 // A piece without '=' yields one element, so reading keyValue[1] below throws
                 // IndexOutOfRangeException.
@@ -48,7 +48,7 @@ namespace Dalrilor.WebDriver.Backend.Etl
                 // Only the key is trimmed, which lets " Height" after a comma match. int.Parse
                 // tolerates surrounding whitespace on the number by default.
                 string key = keyValue[0].Trim();
-                int value2 = int.Parse(keyValue[1]);
+                int pixels = int.Parse(keyValue[1]);
 
                 // Keys are compared case-sensitively against the property names "Width" and
                 // "Height". A key that appears twice keeps its last value, and a missing key
@@ -56,11 +56,11 @@ namespace Dalrilor.WebDriver.Backend.Etl
                 switch (key)
                 {
                     case nameof(Width):
-                        info.Width = value2;
+                        info.Width = pixels;
                         break;
 
                     case nameof(Height):
-                        info.Height = value2;
+                        info.Height = pixels;
                         break;
 
                     default:
