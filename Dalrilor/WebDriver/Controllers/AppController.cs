@@ -560,28 +560,28 @@ namespace Dalrilor.WebDriver.Controllers
             // shown below.
             if (app == null)
             {
-                var result = new SigningSettingsGenerator(null, this.developerProfilePackage, device.UniqueId, true);
-                result.Context.GetTaskAllowRequired = true;
-                result.Context.PreferredProvisioningProfileId = preferredProvisioningProfileId;
-                result.Context.PreferredCertificateThumbprint = preferredCertificateThumbprint;
+                var generator = new SigningSettingsGenerator(null, this.developerProfilePackage, device.UniqueId, true);
+                generator.Context.GetTaskAllowRequired = true;
+                generator.Context.PreferredProvisioningProfileId = preferredProvisioningProfileId;
+                generator.Context.PreferredCertificateThumbprint = preferredCertificateThumbprint;
                 // Preferences must be set on Context before DeterminePreferences and Select run,
                 // because those steps read them.
-                result.DeterminePreferences();
-                result.Select();
-                return result.Context;
+                generator.DeterminePreferences();
+                generator.Select();
+                return generator.Context;
             }
 
             // The package has to stay open while the generator runs, so the context is returned
             // from inside the using block.
             using (IIpaPackage package = (IIpaPackage)this.ipaPackageFactory.Open(app.AppPath, true))
             {
-                var result = new SigningSettingsGenerator(package, this.developerProfilePackage, device.UniqueId, true);
-                result.Context.PreferredProvisioningProfileId = preferredProvisioningProfileId;
-                result.Context.PreferredCertificateThumbprint = preferredCertificateThumbprint;
-                result.Context.GetTaskAllowRequired = false;
-                result.DeterminePreferences();
-                result.Select();
-                return result.Context;
+                var generator = new SigningSettingsGenerator(package, this.developerProfilePackage, device.UniqueId, true);
+                generator.Context.PreferredProvisioningProfileId = preferredProvisioningProfileId;
+                generator.Context.PreferredCertificateThumbprint = preferredCertificateThumbprint;
+                generator.Context.GetTaskAllowRequired = false;
+                generator.DeterminePreferences();
+                generator.Select();
+                return generator.Context;
             }
         }
 
