@@ -546,14 +546,14 @@ namespace Dalrilor.WebDriver.State
 
             if (this.Device.Configuration.OperatingSystem == MobileOperatingSystem.Apple)
             {
-                var profilePackage = new SigningSettingsGenerator(null, this.developerProfilePackage, this.Device.UniqueId, this.CheckCertificateRevocation);
+                var generator = new SigningSettingsGenerator(null, this.developerProfilePackage, this.Device.UniqueId, this.CheckCertificateRevocation);
                 // True for the agent; the app signing below sets it to false.
-                profilePackage.Context.GetTaskAllowRequired = true;
-                profilePackage.Context.PreferredProvisioningProfileId = this.Capabilities.PreferredAgentProvisioningProfileId;
-                profilePackage.Context.PreferredCertificateThumbprint = this.Capabilities.PreferredAgentCertificateThumbprint;
-                profilePackage.DeterminePreferences();
-                profilePackage.Select();
-                this.agentSigningContext = profilePackage.Context;
+                generator.Context.GetTaskAllowRequired = true;
+                generator.Context.PreferredProvisioningProfileId = this.Capabilities.PreferredAgentProvisioningProfileId;
+                generator.Context.PreferredCertificateThumbprint = this.Capabilities.PreferredAgentCertificateThumbprint;
+                generator.DeterminePreferences();
+                generator.Select();
+                this.agentSigningContext = generator.Context;
                 this.agentSigningContext.EnsureCertificateAndProfileSelected("Dalrilor Device Agent", this.Device.SerialNumber);
             }
 
@@ -595,13 +595,13 @@ namespace Dalrilor.WebDriver.State
                                 }
                             }
 
-                            var profilePackage = new SigningSettingsGenerator(ipa, this.developerProfilePackage, this.Device.UniqueId, this.CheckCertificateRevocation);
-                            profilePackage.Context.GetTaskAllowRequired = false;
-                            profilePackage.Context.PreferredProvisioningProfileId = this.Capabilities.PreferredAppProvisioningProfileId;
-                            profilePackage.Context.PreferredCertificateThumbprint = this.Capabilities.PreferredAppCertificateThumbprint;
-                            profilePackage.DeterminePreferences();
-                            profilePackage.Select();
-                            this.appSigningContext = profilePackage.Context;
+                            var generator = new SigningSettingsGenerator(ipa, this.developerProfilePackage, this.Device.UniqueId, this.CheckCertificateRevocation);
+                            generator.Context.GetTaskAllowRequired = false;
+                            generator.Context.PreferredProvisioningProfileId = this.Capabilities.PreferredAppProvisioningProfileId;
+                            generator.Context.PreferredCertificateThumbprint = this.Capabilities.PreferredAppCertificateThumbprint;
+                            generator.DeterminePreferences();
+                            generator.Select();
+                            this.appSigningContext = generator.Context;
                         }
 
                         // Runs after the package has been closed, against the context chosen
