@@ -135,13 +135,13 @@ namespace Dalrilor.WebDriver.State
             // with 2 running, 3 is tracked. It is taken under its own short hold of the lock.
             if (monitoring != null)
             {
-                Session[] sessionCount;
+                Session[] concurrentSessions;
                 lock (this.sessionsLock)
                 {
-                    sessionCount = this.allSessions.Values.Where(s => s.Status == SessionStatus.Running).ToArray();
+                    concurrentSessions = this.allSessions.Values.Where(s => s.Status == SessionStatus.Running).ToArray();
                 }
 
-                monitoring.TrackFeatureValue("Sessions.ConcurrentSessions", sessionCount.Length + 1);
+                monitoring.TrackFeatureValue("Sessions.ConcurrentSessions", concurrentSessions.Length + 1);
 
                 monitoring.TrackFeature($"OperatingSystem.{device.Configuration.OperatingSystem}");
                 monitoring.TrackFeature($"OperatingSystem.{device.Configuration.OperatingSystem}.{device.Configuration.OperatingSystemVersion}");
