@@ -230,9 +230,8 @@ namespace Dalrilor.WebDriver.State
                 }
                 else
                 {
-                    // Without an AppId, the interpreter itself must be IDisposable.
-                    var driver = (IDisposable)session.Interpreter;
-                    driver.Dispose();
+                    // Without an AppId, the interpreter itself is disposed.
+                    session.Interpreter.Dispose();
                 }
                 
                 if (provider.CanStopStartDevices)
