@@ -524,7 +524,7 @@ namespace Dalrilor.WebDriver.State
         {
             if (driver is TracedAutomationDriver tracedDriver)
             {
-                var wrappedBrowser = (TracedBrowserAutomationDriver)(object)driver;
+                var wrappedBrowser = (TracedBrowserAutomationDriver)driver;
                 return this.InitializeWebInterpreter(wrappedBrowser.InnerBrowserAutomationDriver);
             }
             else if (driver is IBrowserAutomationDriver browser)
