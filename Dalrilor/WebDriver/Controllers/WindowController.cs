@@ -286,7 +286,7 @@ namespace Dalrilor.WebDriver.Controllers
             if (this.Session.Interpreter is WebDriverInterpreter && !(this.Session.NativeInterpreter is WebDriverInterpreter))
             {
                 // Dispose the old WebDriverInterpreter
-                ((AutomationDriverInterpreter)(WebDriverInterpreter)this.Session.Interpreter).Dispose();
+                ((WebDriverInterpreter)this.Session.Interpreter).Dispose();
             }
 
             if (IsNativeWindow(targetWindow))
