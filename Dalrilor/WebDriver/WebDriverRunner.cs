@@ -72,8 +72,8 @@ namespace Dalrilor.WebDriver
                 // Detects a blocked assembly by this HResult chain and reports it on the console
                 // without rethrowing. Any other type-initialization failure propagates.
                 if (tie.InnerException is FileLoadException
-                    && ((FileLoadException)tie.InnerException).InnerException is NotSupportedException
-                    && ((NotSupportedException)tie.InnerException.InnerException).HResult == -2146233067 /* E_BLOCKED_ASSEMBLY */)
+                    && tie.InnerException.InnerException is NotSupportedException
+                    && tie.InnerException.InnerException.HResult == -2146233067 /* E_BLOCKED_ASSEMBLY */)
                 {
                     Console.Error.WriteLine("Error: Could not load the Dalrilor software. If you downloaded Dalrilor from the Internet, make sure you right-click the Dalrilor .zip file, select Properties, select Unblock and click Apply before unzipping the .zip file");
                     return;
