@@ -199,8 +199,7 @@ namespace Dalrilor.WebDriver.State
             // A null app falls back to device settings, and the app signing context and replay
             // flags are then ignored.
             var mobileTestSettings = app != null ? OrchestratorSettingsFactory.GetSettings(app, device, package, agentSigningContext, appSigningContext, clearApplicationSettings, restartApplication, reinstallApplication, recordingPrestart, settings) : OrchestratorSettingsFactory.GetDeviceSettings(device, package, agentSigningContext, settings);
-            var orchestrator = automationOrchestratorFactory.GetOrchestrator(device, deviceProvider, mobileTestSettings);
-            return orchestrator;
+            return automationOrchestratorFactory.GetOrchestrator(device, deviceProvider, mobileTestSettings);
         }
 
         /// <summary>
@@ -246,8 +245,7 @@ namespace Dalrilor.WebDriver.State
             }
 
             var mobileTestSettings = OrchestratorSettingsFactory.GetWebSettings(device, package, clearApplicationSettings, restartApplication, reinstallApplication, settings);
-            var orchestrator = automationOrchestratorFactory.GetOrchestrator(device, deviceProvider, mobileTestSettings);
-            return orchestrator;
+            return automationOrchestratorFactory.GetOrchestrator(device, deviceProvider, mobileTestSettings);
         }
 
         /// <summary>
