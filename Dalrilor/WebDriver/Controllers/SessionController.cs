@@ -438,8 +438,7 @@ namespace Dalrilor.WebDriver.Controllers
         [HttpGet]
         public async Task<string> GetUrl(CancellationToken cancellationToken)
         {
-            var returnValue = await this.Session.Interpreter.GetUrl(cancellationToken).ConfigureAwait(false);
-            return returnValue;
+            return await this.Session.Interpreter.GetUrl(cancellationToken).ConfigureAwait(false);
         }
 
         [Route("wd/hub/session/{sessionId}/orientation")]
@@ -447,9 +446,7 @@ namespace Dalrilor.WebDriver.Controllers
         [HttpGet]
         public async Task<ScreenOrientation> GetOrientation(CancellationToken cancellationToken)
         {
-            var returnValue = await this.Player.Driver.GetOrientation(cancellationToken).ConfigureAwait(false);
-
-            return (ScreenOrientation)returnValue;
+            return (ScreenOrientation)await this.Player.Driver.GetOrientation(cancellationToken).ConfigureAwait(false);
         }
 
         [Route("wd/hub/session/{sessionId}/orientation")]
@@ -636,8 +633,7 @@ namespace Dalrilor.WebDriver.Controllers
         [HttpGet]
         public async Task<IEnumerable<string>> GetAlertButtons(CancellationToken cancellationToken)
         {
-            var returnValue = await this.Session.Interpreter.GetAlertButtons(cancellationToken).ConfigureAwait(false);
-            return returnValue;
+            return await this.Session.Interpreter.GetAlertButtons(cancellationToken).ConfigureAwait(false);
         }
 
         [Route("wd/hub/session/{sessionId}/alert/text")]
@@ -646,8 +642,7 @@ namespace Dalrilor.WebDriver.Controllers
         [HttpGet]
         public async Task<string> GetAlertText(CancellationToken cancellationToken)
         {
-            var returnValue = await this.Session.Interpreter.GetAlertText(cancellationToken).ConfigureAwait(false);
-            return returnValue;
+            return await this.Session.Interpreter.GetAlertText(cancellationToken).ConfigureAwait(false);
         }
 
         [Route("wd/hub/session/{sessionid}/timeouts")]
