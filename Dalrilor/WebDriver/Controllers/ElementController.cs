@@ -268,8 +268,7 @@ namespace Dalrilor.WebDriver.Controllers
         [ServiceFilter(typeof(RequiresRunningSessionFilterAttribute))]
         public async Task<object> PerformOperation(string elementId, [FromBody] OperationRequest request, CancellationToken cancellationToken)
         {
-            object result = await this.Session.Interpreter.PerformOperation(elementId, request.Operation, request.Arguments, cancellationToken).ConfigureAwait(false);
-            return result;
+            return await this.Session.Interpreter.PerformOperation(elementId, request.Operation, request.Arguments, cancellationToken).ConfigureAwait(false);
         }
 
         [Route("wd/hub/session/{sessionid}/element/{elementId}/property")]
