@@ -508,10 +508,10 @@ namespace Dalrilor.WebDriver.Interpreters.Interpreters
                 // Among the children that contain the point, the last in document order wins,
                 // treating later siblings as drawn on top. The walk descends until no child
                 // contains the point, so the deepest hit is returned.
-                var header = currentElement.Children.Where(element => contains(element)).OrderByDescending(element => Array.IndexOf(currentElement.Children.ToArray(), element));
-                if (header.Count() > 0)
+                var containingChildren = currentElement.Children.Where(element => contains(element)).OrderByDescending(element => Array.IndexOf(currentElement.Children.ToArray(), element));
+                if (containingChildren.Count() > 0)
                 {
-                    currentElement = header.First();
+                    currentElement = containingChildren.First();
                 }
                 else
                 {
