@@ -794,13 +794,13 @@ namespace Dalrilor.WebDriver.Interpreters.Interpreters
 
         public async Task SendKeyCode(KeyCode keyCode, CancellationToken cancellationToken)
         {
-            var result = new
+            var payload = new
             {
                 name = keyCode,
             };
 
             // POST /session/:sessionId/appium/device/press_keycode
-            await this.ExecuteSessionCommand("appium/device/press_keycode", result, cancellationToken).ConfigureAwait(false);
+            await this.ExecuteSessionCommand("appium/device/press_keycode", payload, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
