@@ -847,12 +847,11 @@ namespace Dalrilor.WebDriver.Interpreters.Interpreters
 
             if (this.operatingSystem == MobileOperatingSystem.Android)
             {
-                var valueObject = new
+                requestObject = new
                 {
                     value = string.Concat(keys),
                     replace = true,
                 };
-                requestObject = valueObject;
             }
             else
             {
