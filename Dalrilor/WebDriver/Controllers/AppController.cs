@@ -161,7 +161,7 @@ namespace Dalrilor.WebDriver.Controllers
                 // multipart gets 415 instead of a form parsing error.
                 if (!IsMultipartContentType(this.Request.ContentType) || this.Request.Form == null)
                 {
-                    return this.StatusCode(415); // Unsupported Media Type
+                    return this.StatusCode(StatusCodes.Status415UnsupportedMediaType);
                 }
 
                 // Delegates to the overload that takes the files, so both upload routes store the
