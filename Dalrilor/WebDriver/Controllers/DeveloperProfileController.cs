@@ -163,7 +163,7 @@ namespace Dalrilor.WebDriver.Controllers
         {
             if (!AppController.IsMultipartContentType(this.Request.ContentType) || this.Request.Form == null)
             {
-                return this.StatusCode(415);
+                return this.StatusCode(StatusCodes.Status415UnsupportedMediaType);
             }
 
             try
@@ -200,7 +200,7 @@ namespace Dalrilor.WebDriver.Controllers
         {
             if (!AppController.IsMultipartContentType(this.Request.ContentType) || this.Request.Form == null)
             {
-                return this.StatusCode(415);
+                return this.StatusCode(StatusCodes.Status415UnsupportedMediaType);
             }
 
             try
@@ -242,7 +242,7 @@ namespace Dalrilor.WebDriver.Controllers
         {
             if (!AppController.IsMultipartContentType(this.Request.ContentType) || this.Request.Form == null)
             {
-                return this.StatusCode(415);
+                return this.StatusCode(StatusCodes.Status415UnsupportedMediaType);
             }
 
             try
