@@ -46,7 +46,7 @@ namespace Dalrilor.WebDriver.Controllers
         {
             if (!AppController.IsMultipartContentType(this.Request.ContentType) || this.Request.Form == null)
             {
-                return this.StatusCode(415);
+                return this.StatusCode(StatusCodes.Status415UnsupportedMediaType);
             }
 
             try
