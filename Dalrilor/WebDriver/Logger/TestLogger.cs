@@ -186,12 +186,12 @@ namespace Dalrilor.WebDriver.Logger
                     this.deviceLogBuffer.Clear();
                 }
 
-                byte[] result = null;
+                byte[] screenshotData = null;
                 try
                 {
                     // Blocks on the screenshot task while syncRoot is held. A faulted screenshot
                     // is ignored and the entry is stored without one.
-                    result = screenshot?.Result;
+                    screenshotData = screenshot?.Result;
                 }
                 catch
                 {
@@ -201,9 +201,9 @@ namespace Dalrilor.WebDriver.Logger
                 var logEntry = new TestLogEntry
                 {
                     Duration = duration,
-                    HasScreenshot = result != null,
+                    HasScreenshot = screenshotData != null,
                     Header = message,
-                    Screenshot = result,
+                    Screenshot = screenshotData,
                     Success = success,
                     Timestamp = timeStamp,
                     Type = "info",
