@@ -17,7 +17,7 @@ namespace Dalrilor.WebDriver.Backend.Migrations
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            if ((object)migrationBuilder == null)
+            if (migrationBuilder == null)
             {
                 throw new ArgumentNullException("migrationBuilder");
             }
@@ -32,7 +32,7 @@ namespace Dalrilor.WebDriver.Backend.Migrations
 
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            if ((object)migrationBuilder == null)
+            if (migrationBuilder == null)
             {
                 throw new ArgumentNullException("migrationBuilder");
             }
