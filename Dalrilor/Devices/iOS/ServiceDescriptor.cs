@@ -34,11 +34,11 @@ namespace Dalrilor.Devices.iOS
 
             this.api = api;
             this.Handle = handle;
-            LockdownServiceDescriptor port = this.Handle.Value;
+            LockdownServiceDescriptor descriptor = this.Handle.Value;
 
-            this.Port = port.port;
+            this.Port = descriptor.port;
             // Any nonzero ssl_enabled counts as enabled.
-            this.SslEnabled = port.ssl_enabled > 0;
+            this.SslEnabled = descriptor.ssl_enabled > 0;
         }
 
         public LockdownServiceDescriptorHandle Handle { get; set; }
