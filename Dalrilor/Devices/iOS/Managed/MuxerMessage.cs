@@ -18,8 +18,7 @@ namespace Dalrilor.Devices.iOS.Managed
         public Dictionary<string, object> AsDictionary()
         {
             // The cast throws if the root of the plist is not a dictionary.
-            var rawObject = (Dictionary<string, object>)PropertyListParser.Parse(this.Payload).ToObject();
-            return rawObject;
+            return (Dictionary<string, object>)PropertyListParser.Parse(this.Payload).ToObject();
         }
 
         public T AsPoco<T>()
