@@ -189,8 +189,7 @@ namespace Dalrilor.Devices.iOS.Managed
             }
 
             await this.WriteLockdownMessageAsync(new StartSessionMessage() { Label = this.Label, HostID = this.pairingRecord.HostId, Request = "StartSession", SystemBUID = this.pairingRecord.SystemBUID }, cancellationToken).ConfigureAwait(false);
-            StartSessionResponse result = await this.ReadLockdownMessageAsync<StartSessionResponse>(cancellationToken).ConfigureAwait(false);
-            return result;
+            return await this.ReadLockdownMessageAsync<StartSessionResponse>(cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
