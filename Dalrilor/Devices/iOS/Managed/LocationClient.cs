@@ -115,10 +115,10 @@ namespace Dalrilor.Devices.iOS.Managed
 
         private async Task WriteNumber(double value, CancellationToken cancellationToken)
         {
-            string strData = value.ToString("G", CultureInfo.InvariantCulture);
-            byte[] nData = Encoding.UTF8.GetBytes(strData);
-            await this.stream.WriteInt32BigEndianAsync(nData.Length, cancellationToken).ConfigureAwait(false);
-            await this.stream.WriteAsync(nData, 0, nData.Length, cancellationToken).ConfigureAwait(false);
+            string text = value.ToString("G", CultureInfo.InvariantCulture);
+            byte[] bytes = Encoding.UTF8.GetBytes(text);
+            await this.stream.WriteInt32BigEndianAsync(bytes.Length, cancellationToken).ConfigureAwait(false);
+            await this.stream.WriteAsync(bytes, 0, bytes.Length, cancellationToken).ConfigureAwait(false);
         }
     }
 }
