@@ -90,10 +90,10 @@ namespace Dalrilor.Devices.iOS.XcuiTest
 
             onReady?.Invoke();
 
-            object obj = null;
-            while (!cancellationToken.IsCancellationRequested && (obj = await this.xcTestManagerIdeInterfaceChannel.ReadRecordEvent(cancellationToken).ConfigureAwait(false)) != null)
+            object recordEvent = null;
+            while (!cancellationToken.IsCancellationRequested && (recordEvent = await this.xcTestManagerIdeInterfaceChannel.ReadRecordEvent(cancellationToken).ConfigureAwait(false)) != null)
             {
-                if (!messageHandler(obj))
+                if (!messageHandler(recordEvent))
                 {
                     break;
                 }
@@ -101,7 +101,7 @@ namespace Dalrilor.Devices.iOS.XcuiTest
 
             // A null event means the stream ended, so StopRecording is skipped; it is sent only
             // after the handler stops or cancellation is requested.
-            if (obj == null)
+            if (recordEvent == null)
             {
                 return;
             }
