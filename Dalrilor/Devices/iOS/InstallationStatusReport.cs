@@ -93,7 +93,7 @@ namespace Dalrilor.Devices.iOS
             // A missing PercentComplete reads as 0. Values above short range depend on
             // GetNullableInt16.
             get => this.GetNullableInt16("PercentComplete").GetValueOrDefault();
-            set => this.SetInt16("PercentComplete", (long)value);
+            set => this.SetInt16("PercentComplete", value);
         }
 
         /// <summary>
