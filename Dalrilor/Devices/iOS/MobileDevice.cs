@@ -55,9 +55,9 @@ namespace Dalrilor.Devices.iOS
 
             // A short-lived client reads all device info once. It does not own this device, so
             // disposing it leaves the handle open.
-            using (LockdownClient device = new LockdownClient(this, this.api))
+            using (LockdownClient lockdownClient = new LockdownClient(this, this.api))
             {
-                string xml = device.GetDeviceInfo();
+                string xml = lockdownClient.GetDeviceInfo();
                 this.DeviceProperties = new DevicePropertyList(xml);
                 // Name comes from DeviceName in the cached info, not from a separate device-name
                 // query.
