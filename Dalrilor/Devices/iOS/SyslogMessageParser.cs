@@ -65,7 +65,7 @@ namespace Dalrilor.Devices.iOS
             string seconds = match.Groups["Seconds"].Value;
 
             string deviceName = match.Groups["DeviceName"].Value;
-            string appName = match.Groups["ProcessName"].Value;
+            string processName = match.Groups["ProcessName"].Value;
             string processId = match.Groups["ProcessId"].Value;
 
             string messageLevel = match.Groups["MessageLevel"].Value;
@@ -135,7 +135,7 @@ namespace Dalrilor.Devices.iOS
                 Level = messageLevelEnumValue,
                 Message = msg,
                 ProcessId = processIdInt,
-                ProcessName = appName,
+                ProcessName = processName,
                 Time = date,
                 ApplicationType = applicationType,
                 ApplicationName = applicationName,
