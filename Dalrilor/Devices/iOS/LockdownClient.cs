@@ -163,12 +163,12 @@ namespace Dalrilor.Devices.iOS
         {
             this.EnsureNotDisposed();
             this.api.Lockdown.lockdownd_get_value(this.Handle, domain, key, out PlistHandle handle).ThrowOnError();
-            string device = this.api.Plist.GetXmlString(handle);
+            string xml = this.api.Plist.GetXmlString(handle);
             // Freed right after conversion, because the returned XML string no longer depends on
             // the native plist.
             handle.Dispose();
 
-            return device;
+            return xml;
         }
 
         /// <summary>
