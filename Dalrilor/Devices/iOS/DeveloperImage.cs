@@ -285,28 +285,28 @@ namespace Dalrilor.Devices.iOS
             // 11.2.6 (15D100)
             // 9.2b3(13B143)
             string[] parts = version.Split(new char[] { '(', ')' });
-            Version v = null;
+            Version productVersion = null;
             // For "9.2b3(13B143)" parts[0] is "9.2b3", which Version.TryParse rejects, so beta
             // names like that return null and are skipped. "11.2.6 (15D100)" gives 11.2.6.
-            if (!Version.TryParse(parts[0].Trim(), out v))
+            if (!Version.TryParse(parts[0].Trim(), out productVersion))
             {
                 return null;
             }
 
             // Additional information might be available. An example for version 9.3.3 beta 1.
             // "14.3 beta 3 (14G60)"
-            AppleVersion u = null;
+            AppleVersion appleVersion = null;
             // Splitting on both parentheses makes parts[1] the text inside them; a name without
             // parentheses has one part and leaves the build identifier null.
             if (parts.Length > 1)
             {
-                u = AppleVersion.Parse(parts[1].Trim());
+                appleVersion = AppleVersion.Parse(parts[1].Trim());
             }
 
             return new DeveloperImage()
             {
-                Version = v,
-                AppleVersion = u
+                Version = productVersion,
+                AppleVersion = appleVersion
             };
         }
 
