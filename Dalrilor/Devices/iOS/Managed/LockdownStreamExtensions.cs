@@ -333,10 +333,10 @@ namespace Dalrilor.Devices.iOS.Managed
             }
 
             // Command dictionary
-            Dictionary<string, object?> imageMounterCommand = Webkit.Mapper.ToDictionary(message, true);
+            Dictionary<string, object?> command = Webkit.Mapper.ToDictionary(message, true);
 
             // XML plist
-            string xml = Webkit.Mapper.ToPlist(imageMounterCommand).ToXmlPropertyList();
+            string xml = Webkit.Mapper.ToPlist(command).ToXmlPropertyList();
 
             // Convert the plist to a byte array
             byte[] value = Encoding.UTF8.GetBytes(xml);
