@@ -228,7 +228,7 @@ namespace Dalrilor.Devices.iOS.XcuiTest
                 throw new ArgumentNullException(nameof(testConfigurationPath));
             }
 
-            string currentDirectory = null;
+            string libraryPath = null;
             string frameworks = null;
             InstrumentsMutableDictionary environment = null;
             Dictionary<string, object> options = null;
@@ -253,12 +253,12 @@ namespace Dalrilor.Devices.iOS.XcuiTest
 
             if (this.XCTestVersion.Major < 10)
             {
-                currentDirectory = $"{bundlePath}/Frameworks:{frameworksPath}";
+                libraryPath = $"{bundlePath}/Frameworks:{frameworksPath}";
                 frameworks = $"{bundlePath}/Frameworks:{frameworksPath}";
 
                 environment = new InstrumentsMutableDictionary()
                 {
-                    { "DYLD_LIBRARY_PATH", new InstrumentsMutableString(currentDirectory) },
+                    { "DYLD_LIBRARY_PATH", new InstrumentsMutableString(libraryPath) },
                     { "XCODE_DBG_XPC_EXCLUSIONS", "com.apple.dt.xctestSymbolicator" },
                     { "NSUnbufferedIO", "YES" },
                     { "XCTestConfigurationFilePath", testConfigurationFile },
@@ -269,7 +269,7 @@ namespace Dalrilor.Devices.iOS.XcuiTest
             }
             else if (this.XCTestVersion.Major < 12)
             {
-                currentDirectory = bundlePath + "/Frameworks";
+                libraryPath = bundlePath + "/Frameworks";
                 frameworks = bundlePath + "/Frameworks:";
                 environment = new InstrumentsMutableDictionary
                 {
@@ -283,7 +283,7 @@ namespace Dalrilor.Devices.iOS.XcuiTest
                     { "SQLITE_ENABLE_THREAD_ASSERTIONS", "1" },
                     { "NSUnbufferedIO", "YES" },
                     { "CA_ASSERT_MAIN_THREAD_TRANSACTIONS", "0" },
-                    { "DYLD_LIBRARY_PATH", currentDirectory },
+                    { "DYLD_LIBRARY_PATH", libraryPath },
                     { "DYLD_INSERT_LIBRARIES", "/Developer/usr/lib/libMainThreadChecker.dylib" },
                     { "CA_DEBUG_TRANSACTIONS", "0" },
                     { "DYLD_FRAMEWORK_PATH", new InstrumentsMutableString(frameworks) },
