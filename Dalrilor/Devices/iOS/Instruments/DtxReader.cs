@@ -158,7 +158,7 @@ namespace Dalrilor.Devices.iOS.Instruments
 
                             // Every entry header must carry the value 10 here; any other value
                             // aborts the whole message.
-                            if (dataEntryHeader.Magic != 10)
+                            if (dataEntryHeader.Magic != DataEntryHeader.MagicValue)
                             {
                                 throw new InstrumentsException();
                             }
