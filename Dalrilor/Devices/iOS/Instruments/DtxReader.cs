@@ -329,7 +329,7 @@ namespace Dalrilor.Devices.iOS.Instruments
                 if (m == "bplist")
                 {
                     using var binaryStream = new MemoryStream(buffer);
-                    payloadObject = await ReadPlistObject(binaryStream, (int)payloadObjectLength, cancellationToken).ConfigureAwait(false);
+                    payloadObject = await ReadPlistObject(binaryStream, payloadObjectLength, cancellationToken).ConfigureAwait(false);
                 }
                 else
                 {
@@ -339,7 +339,7 @@ namespace Dalrilor.Devices.iOS.Instruments
             }
             else
             {
-                payloadObject = await ReadPlistObject(payloadStream, (int)payloadObjectLength, cancellationToken).ConfigureAwait(false);
+                payloadObject = await ReadPlistObject(payloadStream, payloadObjectLength, cancellationToken).ConfigureAwait(false);
             }
 
             return payloadObject;
