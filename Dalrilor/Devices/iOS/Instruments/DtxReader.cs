@@ -324,9 +324,9 @@ namespace Dalrilor.Devices.iOS.Instruments
                 }
                 // Only payloads starting with the ASCII bytes "bplist" are parsed; shorter
                 // payloads cannot match and are kept as raw bytes.
-                var m = payloadObjectLength >= 6 ? Encoding.ASCII.GetString(buffer, 0, 6) : null;
+                var signature = payloadObjectLength >= 6 ? Encoding.ASCII.GetString(buffer, 0, 6) : null;
 
-                if (m == "bplist")
+                if (signature == "bplist")
                 {
                     using var binaryStream = new MemoryStream(buffer);
                     payloadObject = await ReadPlistObject(binaryStream, payloadObjectLength, cancellationToken).ConfigureAwait(false);
