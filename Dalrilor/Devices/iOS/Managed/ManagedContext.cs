@@ -131,9 +131,9 @@ namespace Dalrilor.Devices.iOS.Managed
 
         public async Task<ImageMounterClient> ConnectToImageMounter(string deviceId, CancellationToken cancellationToken)
         {
-            using (IMuxerDeviceClient deviceManager = this.CreateMuxerDeviceClient())
+            using (IMuxerDeviceClient muxer = this.CreateMuxerDeviceClient())
             {
-                MuxerDevice device = await deviceManager.GetDevice(deviceId, cancellationToken).ConfigureAwait(false);
+                MuxerDevice device = await muxer.GetDevice(deviceId, cancellationToken).ConfigureAwait(false);
                 // The device overload opens a second muxer client of its own. The one used for the
                 // lookup stays open until that call completes.
                 return await ConnectToImageMounter(device, cancellationToken).ConfigureAwait(false);
@@ -142,9 +142,9 @@ namespace Dalrilor.Devices.iOS.Managed
 
         public async Task<ISpringBoardClient> ConnectToSpringBoard(string deviceId, CancellationToken cancellationToken)
         {
-            using (IMuxerDeviceClient deviceManager = this.CreateMuxerDeviceClient())
+            using (IMuxerDeviceClient muxer = this.CreateMuxerDeviceClient())
             {
-                MuxerDevice device = await deviceManager.GetDevice(deviceId, cancellationToken).ConfigureAwait(false);
+                MuxerDevice device = await muxer.GetDevice(deviceId, cancellationToken).ConfigureAwait(false);
                 return await ConnectToSpringBoard(device, cancellationToken).ConfigureAwait(false);
             }
         }
@@ -164,9 +164,9 @@ namespace Dalrilor.Devices.iOS.Managed
 
         public async Task<IScreenshotClient> ConnectToScreenshotr(string deviceId, CancellationToken cancellationToken)
         {
-            using (IMuxerDeviceClient deviceManager = this.CreateMuxerDeviceClient())
+            using (IMuxerDeviceClient muxer = this.CreateMuxerDeviceClient())
             {
-                MuxerDevice device = await deviceManager.GetDevice(deviceId, cancellationToken).ConfigureAwait(false);
+                MuxerDevice device = await muxer.GetDevice(deviceId, cancellationToken).ConfigureAwait(false);
                 return await ConnectToScreenshotr(device, cancellationToken).ConfigureAwait(false);
             }
         }
@@ -234,9 +234,9 @@ namespace Dalrilor.Devices.iOS.Managed
 
         public async Task<InstallationProxyClient> ConnectToInstallationProxy(string deviceId, CancellationToken cancellationToken)
         {
-            using (IMuxerDeviceClient deviceManager = this.CreateMuxerDeviceClient())
+            using (IMuxerDeviceClient muxer = this.CreateMuxerDeviceClient())
             {
-                MuxerDevice device = await deviceManager.GetDevice(deviceId, cancellationToken).ConfigureAwait(false);
+                MuxerDevice device = await muxer.GetDevice(deviceId, cancellationToken).ConfigureAwait(false);
                 return await this.ConnectToInstallationProxy(device, cancellationToken).ConfigureAwait(false);
             }
         }
@@ -256,9 +256,9 @@ namespace Dalrilor.Devices.iOS.Managed
 
         public async Task<AfcClient> ConnectToAfc(string deviceId, CancellationToken cancellationToken)
         {
-            using (IMuxerDeviceClient deviceManager = this.CreateMuxerDeviceClient())
+            using (IMuxerDeviceClient muxer = this.CreateMuxerDeviceClient())
             {
-                MuxerDevice device = await deviceManager.GetDevice(deviceId, cancellationToken).ConfigureAwait(false);
+                MuxerDevice device = await muxer.GetDevice(deviceId, cancellationToken).ConfigureAwait(false);
                 return await ConnectToAfc(device, cancellationToken).ConfigureAwait(false);
             }
         }
@@ -278,9 +278,9 @@ namespace Dalrilor.Devices.iOS.Managed
 
         public async Task<SyslogClient> ConnectToSyslog(string deviceId, CancellationToken cancellationToken)
         {
-            using (IMuxerDeviceClient deviceManager = this.CreateMuxerDeviceClient())
+            using (IMuxerDeviceClient muxer = this.CreateMuxerDeviceClient())
             {
-                MuxerDevice device = await deviceManager.GetDevice(deviceId, cancellationToken).ConfigureAwait(false);
+                MuxerDevice device = await muxer.GetDevice(deviceId, cancellationToken).ConfigureAwait(false);
                 return await ConnectToSyslog(device, cancellationToken).ConfigureAwait(false);
             }
         }
@@ -300,9 +300,9 @@ namespace Dalrilor.Devices.iOS.Managed
 
         public async Task<HouseArrestClient> ConnectToHouseArrest(string deviceId, CancellationToken cancellationToken)
         {
-            using (IMuxerDeviceClient deviceManager = this.CreateMuxerDeviceClient())
+            using (IMuxerDeviceClient muxer = this.CreateMuxerDeviceClient())
             {
-                MuxerDevice device = await deviceManager.GetDevice(deviceId, cancellationToken).ConfigureAwait(false);
+                MuxerDevice device = await muxer.GetDevice(deviceId, cancellationToken).ConfigureAwait(false);
                 return await ConnectToHouseArrest(device, cancellationToken).ConfigureAwait(false);
             }
         }
@@ -322,9 +322,9 @@ namespace Dalrilor.Devices.iOS.Managed
 
         public async Task<InstrumentsClient> ConnectToInstruments(string deviceId, CancellationToken cancellationToken)
         {
-            using (IMuxerDeviceClient deviceManager = this.CreateMuxerDeviceClient())
+            using (IMuxerDeviceClient muxer = this.CreateMuxerDeviceClient())
             {
-                MuxerDevice device = await deviceManager.GetDevice(deviceId, cancellationToken).ConfigureAwait(false);
+                MuxerDevice device = await muxer.GetDevice(deviceId, cancellationToken).ConfigureAwait(false);
                 return await this.ConnectToInstruments(device, cancellationToken).ConfigureAwait(false);
             }
         }
@@ -344,9 +344,9 @@ namespace Dalrilor.Devices.iOS.Managed
 
         public async Task<AfcClient> ConnectToCrashReportCopy(string deviceId, CancellationToken cancellationToken)
         {
-            using (IMuxerDeviceClient deviceManager = this.CreateMuxerDeviceClient())
+            using (IMuxerDeviceClient muxer = this.CreateMuxerDeviceClient())
             {
-                MuxerDevice device = await deviceManager.GetDevice(deviceId, cancellationToken).ConfigureAwait(false);
+                MuxerDevice device = await muxer.GetDevice(deviceId, cancellationToken).ConfigureAwait(false);
                 return await ConnectToCrashReportCopy(device, cancellationToken).ConfigureAwait(false);
             }
         }
@@ -368,9 +368,9 @@ namespace Dalrilor.Devices.iOS.Managed
 
         public async Task<IXcuiTestController> ConnectToXcuiTestController(string udid, AppleVersion iosVersion, AppleVersion xctestVersion, IXcuiTestControllerEventSink sink, CancellationToken cancellationToken)
         {
-            using (IMuxerDeviceClient deviceManager = this.CreateMuxerDeviceClient())
+            using (IMuxerDeviceClient muxer = this.CreateMuxerDeviceClient())
             {
-                MuxerDevice device = await deviceManager.GetDevice(udid, cancellationToken).ConfigureAwait(false);
+                MuxerDevice device = await muxer.GetDevice(udid, cancellationToken).ConfigureAwait(false);
                 return await this.ConnectToXcuiTestController(device, iosVersion, xctestVersion, sink, cancellationToken).ConfigureAwait(false);
             }
         }
@@ -390,9 +390,9 @@ namespace Dalrilor.Devices.iOS.Managed
 
         public async Task<IXcuiTestClient> ConnectToXcuiTestClient(string udid, AppleVersion iosVersion, AppleVersion xctestVersion, IXcuiTestClientEventSink sink, CancellationToken cancellationToken)
         {
-            using (IMuxerDeviceClient deviceManager = this.CreateMuxerDeviceClient())
+            using (IMuxerDeviceClient muxer = this.CreateMuxerDeviceClient())
             {
-                MuxerDevice device = await deviceManager.GetDevice(udid, cancellationToken).ConfigureAwait(false);
+                MuxerDevice device = await muxer.GetDevice(udid, cancellationToken).ConfigureAwait(false);
                 return await this.ConnectToXcuiTestClient(device, iosVersion, xctestVersion, sink, cancellationToken).ConfigureAwait(false);
             }
         }
