@@ -39,7 +39,7 @@ namespace Dalrilor.Devices.iOS.Managed
         /// </summary>
         public string MuxerHost { get; set; } = "127.0.0.1";
 
-        public int MuxerPort { get; set; } = 27015;
+        public int MuxerPort { get; set; } = MuxerDeviceClient.DefaultMuxerPort;
 
         public ManagedContext(ILoggerFactory loggerFactory)
         {
