@@ -723,9 +723,9 @@ namespace Dalrilor.Devices.iOS.Managed
             }
             catch (IOException ex) when (ex.InnerException is SocketException)
             {
-                SocketException sex = (SocketException)ex.InnerException;
+                SocketException socketException = (SocketException)ex.InnerException;
 
-                logger.LogWarning(ex, $"Got an unexpected SocketException with error code {sex.SocketErrorCode}");
+                logger.LogWarning(ex, $"Got an unexpected SocketException with error code {socketException.SocketErrorCode}");
                 // Any other socket error is logged and rethrown as is.
                 throw;
             }
