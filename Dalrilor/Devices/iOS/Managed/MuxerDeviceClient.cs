@@ -649,16 +649,16 @@ namespace Dalrilor.Devices.iOS.Managed
                 var response = rawResponse.AsPoco();
 
                 // Check the response to the listen command. If it's not 'OK', cancel.
-                if (!(response is ResultMessage connectResult))
+                if (!(response is ResultMessage listenResult))
                 {
                     // Any reply other than a Result to the Listen request is treated as a protocol
                     // error.
                     throw new InvalidOperationException();
                 }
 
-                if (connectResult.Number != MuxerError.Success)
+                if (listenResult.Number != MuxerError.Success)
                 {
-                    throw new MuxerException($"An error occurred while listening for device notifications.", connectResult.Number);
+                    throw new MuxerException($"An error occurred while listening for device notifications.", listenResult.Number);
                 }
 
                 // Runs until a handler returns StopListening, the stream ends or an exception is
