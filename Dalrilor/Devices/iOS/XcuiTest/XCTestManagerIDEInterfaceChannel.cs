@@ -713,8 +713,8 @@ namespace Dalrilor.Devices.iOS.XcuiTest
 
                 // Newer form of the suite-finished message that carries a skip count.
                 case "_XCT_testSuite:didFinishAt:runCount:skipCount:failureCount:unexpectedFailureCount:testDuration:totalDuration:":
-                    string ts = (string)e.Arguments[0];
-                    string time2 = (string)e.Arguments[1];
+                    string finishedSuite = (string)e.Arguments[0];
+                    string finishTime = (string)e.Arguments[1];
                     int runCount = (int)e.Arguments[2];
                     int skipCount = (int)e.Arguments[3];
                     int failureCount = (int)e.Arguments[4];
@@ -726,9 +726,9 @@ namespace Dalrilor.Devices.iOS.XcuiTest
                         this,
                         new TestSuiteFinishedEventArgs
                         {
-                            TestSuite = ts,
+                            TestSuite = finishedSuite,
                             Time = DateTimeOffset.ParseExact(
-                                time2,
+                                finishTime,
                                 "yyyy-MM-dd HH:mm:ss zzz",
                                 CultureInfo.InvariantCulture.DateTimeFormat),
                             RunCount = runCount,
@@ -745,29 +745,29 @@ namespace Dalrilor.Devices.iOS.XcuiTest
                 // Older form without a skip count; SkipCount is reported as zero so both forms
                 // raise the same event.
                 case "_XCT_testSuite:didFinishAt:runCount:withFailures:unexpected:testDuration:totalDuration:":
-                    string ts2 = (string)e.Arguments[0];
-                    string time3 = (string)e.Arguments[1];
-                    int runCount2 = (int)e.Arguments[2];
-                    int failureCount2 = (int)e.Arguments[3];
-                    int unexpectedFailureCount2 = (int)e.Arguments[4];
-                    double testDuration2 = (double)e.Arguments[5];
-                    double totalDuration2 = (double)e.Arguments[6];
+                    string olderFinishedSuite = (string)e.Arguments[0];
+                    string olderFinishTime = (string)e.Arguments[1];
+                    int olderRunCount = (int)e.Arguments[2];
+                    int olderFailureCount = (int)e.Arguments[3];
+                    int olderUnexpectedFailureCount = (int)e.Arguments[4];
+                    double olderTestDuration = (double)e.Arguments[5];
+                    double olderTotalDuration = (double)e.Arguments[6];
 
                     this.OnTestSuiteFinished(
                         this,
                         new TestSuiteFinishedEventArgs
                         {
-                            TestSuite = ts2,
+                            TestSuite = olderFinishedSuite,
                             Time = DateTimeOffset.ParseExact(
-                                time3,
+                                olderFinishTime,
                                 "yyyy-MM-dd HH:mm:ss zzz",
                                 CultureInfo.InvariantCulture.DateTimeFormat),
-                            RunCount = runCount2,
+                            RunCount = olderRunCount,
                             SkipCount = 0,
-                            FailureCount = failureCount2,
-                            UnexpectedFailureCount = unexpectedFailureCount2,
-                            TestDuration = TimeSpan.FromSeconds(testDuration2),
-                            TotalDuration = TimeSpan.FromSeconds(totalDuration2)
+                            FailureCount = olderFailureCount,
+                            UnexpectedFailureCount = olderUnexpectedFailureCount,
+                            TestDuration = TimeSpan.FromSeconds(olderTestDuration),
+                            TotalDuration = TimeSpan.FromSeconds(olderTotalDuration)
                         });
 
                     e.Handled = true;
