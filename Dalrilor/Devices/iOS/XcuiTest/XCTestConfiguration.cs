@@ -959,8 +959,7 @@ namespace Dalrilor.Devices.iOS.XcuiTest
 
         private void SetGuid(string key, Guid value)
         {
-            var uuid = new NSUuid(value);
-            this[key] = uuid;
+            this[key] = new NSUuid(value);
         }
 
         /// <summary>
