@@ -1238,7 +1238,7 @@ namespace Dalrilor.Devices.iOS.XcuiTest
             this.OnStatusUpdate(XcuiTestStatusCategory.TestSuiteStarted, e.ToString());
 
             // Here, 2019-06-12 14:59:42.121 xcodebuild[82969:23308815] received_enter_background_notification: { kXCTestIdentifier = "Dalrilor Wrapper"; }
-            this.ReceivedEnterBackgroundNotification?.Invoke(sender, e as EventArgs);
+            this.ReceivedEnterBackgroundNotification?.Invoke(sender, e);
         }
 
         /// <summary>
