@@ -958,15 +958,15 @@ namespace Dalrilor.Devices.iOS.XcuiTest
         /// </param>
         public void OnDebugMessageReceived(string message)
         {
-            TestFrameworkDebugMessage m = TestFrameworkDebugMessageParser.Parse(message);
+            TestFrameworkDebugMessage debugMessage = TestFrameworkDebugMessageParser.Parse(message);
 
-            if (this.IsXCTRunner(m.Process))
+            if (this.IsXCTRunner(debugMessage.Process))
             {
-                if (m.Message != null)
+                if (debugMessage.Message != null)
                 {
                     // The comparison is exact and ordinal, including the trailing newline. Any
                     // change in the text from the device means the watchdog is not started.
-                    if (string.Equals(m.Message, "Hitting home button to enter background.\n"))
+                    if (string.Equals(debugMessage.Message, "Hitting home button to enter background.\n"))
                     {
 #pragma warning disable CS4014
                         // The watchdog is not awaited on purpose, so the message handler returns
@@ -982,7 +982,7 @@ namespace Dalrilor.Devices.iOS.XcuiTest
             // Every debug message is forwarded, not only those from the runner.
             this.DebugMessageReceived?.Invoke(this, new TestFrameworkDebugMessageEventArgs()
             {
-                Message = m
+                Message = debugMessage
             });
         }
 
