@@ -914,13 +914,13 @@ namespace Dalrilor.Devices.iOS.XcuiTest
         /// </returns>
         public async Task EnterBackgroundWatchdog()
         {
-            TaskCompletionSource mre = new TaskCompletionSource();
+            TaskCompletionSource backgroundNotificationReceived = new TaskCompletionSource();
 
             // Do something when we receive "received_enter_background_notification"
             EventHandler handler = (sender, e) =>
             {
                 this.logger.LogInformation("The agent was successfully sent to the background.");
-                mre.TrySetResult();
+                backgroundNotificationReceived.TrySetResult();
             };
 
             this.ReceivedEnterBackgroundNotification += handler;
@@ -930,7 +930,7 @@ namespace Dalrilor.Devices.iOS.XcuiTest
             // pressing home itself.
             TimeSpan timeout = TimeSpan.FromSeconds(10);
             Task delay = Task.Delay(timeout);
-            await Task.WhenAny(delay, mre.Task).ConfigureAwait(false);
+            await Task.WhenAny(delay, backgroundNotificationReceived.Task).ConfigureAwait(false);
 
             // If both tasks completed, the delay wins and a failure is reported anyway.
             if (delay.IsCompleted)
