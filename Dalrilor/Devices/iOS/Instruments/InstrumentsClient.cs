@@ -327,7 +327,7 @@ namespace Dalrilor.Devices.iOS.Instruments
             // keep a channel registered.
             await this.controlChannel.RequestChannel(2, "com.apple.instruments.server.services.deviceinfo", cancellationToken).ConfigureAwait(false);
             var deviceInfoChannel = new DeviceInfoChannel(this.Dispatcher, 2);
-            var runningProcesses = (Collection<object>)await deviceInfoChannel.GetRunningProcesses(cancellationToken).ConfigureAwait(false);
+            var runningProcesses = await deviceInfoChannel.GetRunningProcesses(cancellationToken).ConfigureAwait(false);
 
             // Each entry is expected to be a dictionary; any other shape throws an invalid cast.
             var processes = runningProcesses.Select(o => new Process((Dictionary<string, object>)o)).ToArray();
