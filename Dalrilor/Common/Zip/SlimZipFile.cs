@@ -163,7 +163,7 @@ namespace Dalrilor.Common.Zip
                 CentralDirectoryRecords = 0,
                 CentralDirectoryRecordsOnDisk = 0,
                 CentralDirectoryStartDiskNumber = 0,
-                Signature = 0x6054B50,
+                Signature = EndOfCentralDirectoryHeader.Magic,
                 DiskNumber = 0,
                 Size = 0
             };
@@ -749,7 +749,7 @@ namespace Dalrilor.Common.Zip
                 CentralDirectoryRecordsOnDisk = (ushort)this.centralDirectory.Count,
                 CentralDirectoryStartDiskNumber = 0,
                 DiskNumber = 0,
-                Signature = 0x6054B50,
+                Signature = EndOfCentralDirectoryHeader.Magic,
                 Size = (uint)this.centralDirectory.Values.Sum(e => e.Size)
             };
 
@@ -965,7 +965,7 @@ namespace Dalrilor.Common.Zip
                 // position.
                 this.Stream.Seek(-4, SeekOrigin.Current);
 
-                if (headerSignature == 0x6054B50)
+                if (headerSignature == EndOfCentralDirectoryHeader.Magic)
                 {
                     result = true;
                     break;
