@@ -637,9 +637,9 @@ namespace Dalrilor.Common.Zip
                         (int)fileSize,
                         false);
 
-                    var experiment = entry.Header;
-                    experiment.LocalFileHeaderOffset = position;
-                    entry.Header = experiment;
+                    var movedHeader = entry.Header;
+                    movedHeader.LocalFileHeaderOffset = position;
+                    entry.Header = movedHeader;
                 }
 
                 if (headerNeedsUpdate)
