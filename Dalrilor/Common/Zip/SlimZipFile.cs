@@ -956,9 +956,9 @@ namespace Dalrilor.Common.Zip
             // Scan backwards from the end of the file for the end of central directory header.
             this.Stream.Seek(-sizeOfEndOfCentralDirectoryHeader + 4, SeekOrigin.End);
 
-            var result = false;
+            var found = false;
 
-            while (!result)
+            while (!found)
             {
                 var headerSignature = this.Reader.ReadUInt32();
                 // The reader advances by 4 bytes, so it steps back to stay on the candidate
@@ -967,7 +967,7 @@ namespace Dalrilor.Common.Zip
 
                 if (headerSignature == EndOfCentralDirectoryHeader.Magic)
                 {
-                    result = true;
+                    found = true;
                     break;
                 }
 
@@ -979,7 +979,7 @@ namespace Dalrilor.Common.Zip
                 this.Stream.Seek(-1, SeekOrigin.Current);
             }
 
-            if (!result)
+            if (!found)
             {
                 throw new InvalidDataException("No end of central directory record was found in the zip file.");
             }
