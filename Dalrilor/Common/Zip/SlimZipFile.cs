@@ -984,8 +984,7 @@ namespace Dalrilor.Common.Zip
                 throw new InvalidDataException("No end of central directory record was found in the zip file.");
             }
 
-            var record = EndOfCentralDirectoryRecord.Read(this.Reader);
-            return record;
+            return EndOfCentralDirectoryRecord.Read(this.Reader);
         }
 
         private void EnsureNotDisposed()
