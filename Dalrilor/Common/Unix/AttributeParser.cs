@@ -26,7 +26,7 @@ namespace Dalrilor.Common.Unix
         /// </summary>
         public static uint Compute(FileType fileType, Permissions permissions)
         {
-            return (uint)(((uint)fileType & 61440) | ((uint)permissions & 4095));
+            return ((uint)fileType & 61440) | ((uint)permissions & 4095);
         }
 
         /// <summary>
