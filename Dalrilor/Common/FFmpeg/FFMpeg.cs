@@ -436,7 +436,7 @@ namespace Dalrilor.Common.FFmpeg
             // This constant is compared directly against the raw return value and is treated as
             // "no more frames"; only this code and EAGAIN return false, and every other nonzero
             // code goes to ThrowOnAVError.
-            if (result == -541478725)
+            if (result == ffmpeg.AVERROR_EOF)
             {
                 // No more frames available
                 return false;
