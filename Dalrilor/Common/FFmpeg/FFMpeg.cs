@@ -627,19 +627,19 @@ namespace Dalrilor.Common.FFmpeg
         {
             Collection<AVCodecDescriptor> codecDescriptors = new Collection<AVCodecDescriptor>();
 
-            global::FFmpeg.AutoGen.AVCodecDescriptor* pp = null;
+            global::FFmpeg.AutoGen.AVCodecDescriptor* descriptor = null;
             while (true)
             {
                 // Passing null starts the iteration, and each call returns the descriptor after
                 // the one given, with null marking the end.
-                pp = ffmpeg.avcodec_descriptor_next(pp);
+                descriptor = ffmpeg.avcodec_descriptor_next(descriptor);
 
-                if ((IntPtr)pp == IntPtr.Zero)
+                if ((IntPtr)descriptor == IntPtr.Zero)
                 {
                     return codecDescriptors;
                 }
 
-                codecDescriptors.Add(new AVCodecDescriptor(pp));
+                codecDescriptors.Add(new AVCodecDescriptor(descriptor));
             }
         }
 
