@@ -650,12 +650,12 @@ namespace Dalrilor.Common.FFmpeg
 
             void* opaq = null;
 
-            global::FFmpeg.AutoGen.AVCodec* tmp;
+            global::FFmpeg.AutoGen.AVCodec* codec;
             // opaq holds the iteration state between calls and must start as null to begin at the
             // first codec.
-            while ((IntPtr)(tmp = ffmpeg.av_codec_iterate(&opaq)) != IntPtr.Zero)
+            while ((IntPtr)(codec = ffmpeg.av_codec_iterate(&opaq)) != IntPtr.Zero)
             {
-                var codecHandle = new AVCodecHandle(tmp);
+                var codecHandle = new AVCodecHandle(codec);
                 codecs.Add(new AVCodec(codecHandle));
             }
 
