@@ -746,14 +746,14 @@ namespace Dalrilor.Common.FFmpeg
 
             string[] libraries = new string[] { "avutil", "avcodec", "avformat", "swscale", "swresample" };
 
-            foreach (var l in libraries)
+            foreach (var library in libraries)
             {
                 // Each library is found on its own, not just next to avutil.
-                var path = Path.GetFullPath(FFmpegBinaries.FindFFmpegLibrary(l));
+                var path = Path.GetFullPath(FFmpegBinaries.FindFFmpegLibrary(library));
 
                 // Use NativeLibrary to ensure that the right library is being loaded;
-                var h = NativeLibrary.Load(path);
-                libraryHandles.Add(l, h);
+                var handle = NativeLibrary.Load(path);
+                libraryHandles.Add(library, handle);
             }
 
             librariesLoaded = true;
