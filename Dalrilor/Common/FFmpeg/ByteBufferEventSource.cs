@@ -6,7 +6,7 @@ namespace Dalrilor.Common.FFmpeg
     /// <summary>
     /// Generates counters for <see cref="ByteBuffer"/>.
     /// </summary>
-    [EventSource(Name = "Dalrilor-ByteBuffer")]
+    [EventSource(Name = EventSourceName)]
     public class ByteBufferEventSource : EventSource
     {
         private const string EventSourceName = "Dalrilor-ByteBuffer";
