@@ -56,11 +56,11 @@ namespace Dalrilor.Common.FFmpeg
             for (int y = 0; y < height; y++)
             {
                 // Byte offset of row y. Stride can exceed the width because rows may be padded.
-                int stride = y * image.Stride;
+                int rowOffset = y * image.Stride;
 
                 for (int x = 0; x < width; x++)
                 {
-                    int index = stride + (4 * x);
+                    int index = rowOffset + (4 * x);
 
                     float blue = image.Pixels[index];
                     float green = image.Pixels[index + 1];
