@@ -63,8 +63,8 @@ namespace Dalrilor.Common.Android
                     throw new AndroidResourcesException();
                 }
 
-                var globalStringPoolHeader = reader.ReadResStringPool_header(chunkHeader);
-                var globalStringPool = reader.ReadResStringPool(globalStringPoolHeader);
+                var stringPoolHeader = reader.ReadResStringPool_header(chunkHeader);
+                var globalStringPool = reader.ReadResStringPool(stringPoolHeader);
 
                 groups.Strings = globalStringPool.StringData;
 
@@ -83,13 +83,13 @@ namespace Dalrilor.Common.Android
 
                     // After the package header, a type string pool is stored.
                     chunkHeader = reader.ReadResChunk_header();
-                    globalStringPoolHeader = reader.ReadResStringPool_header(chunkHeader);
-                    var typeStringPool = reader.ReadResStringPool(globalStringPoolHeader);
+                    stringPoolHeader = reader.ReadResStringPool_header(chunkHeader);
+                    var typeStringPool = reader.ReadResStringPool(stringPoolHeader);
 
                     // After the package header, a key string pool is stored.
                     chunkHeader = reader.ReadResChunk_header();
-                    globalStringPoolHeader = reader.ReadResStringPool_header(chunkHeader);
-                    var keyStringPool = reader.ReadResStringPool(globalStringPoolHeader);
+                    stringPoolHeader = reader.ReadResStringPool_header(chunkHeader);
+                    var keyStringPool = reader.ReadResStringPool(stringPoolHeader);
 
                     // Chunk offsets below (EntriesStart, Size) are relative to the start of a
                     // chunk's header, so the position is recorded before reading that header.
