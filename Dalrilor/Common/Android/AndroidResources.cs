@@ -35,7 +35,7 @@ namespace Dalrilor.Common.Android
 
         public ResourcePackageGroup ReadResources()
         {
-            var groups = new ResourcePackageGroup();
+            var group = new ResourcePackageGroup();
             // Disposing the ResReader at the end of this block may also dispose Stream, which
             // limits ReadResources to one call per instance.
             using (var reader = new ResReader(this.Stream))
@@ -66,7 +66,7 @@ namespace Dalrilor.Common.Android
                 var stringPoolHeader = reader.ReadResStringPool_header(chunkHeader);
                 var globalStringPool = reader.ReadResStringPool(stringPoolHeader);
 
-                groups.Strings = globalStringPool.StringData;
+                group.Strings = globalStringPool.StringData;
 
                 // After the global string pool, packages are stored.
                 chunkHeader = reader.ReadResChunk_header();
@@ -282,11 +282,11 @@ namespace Dalrilor.Common.Android
                         }
                     }
 
-                    groups.Packages.Add(resourcePackage);
+                    group.Packages.Add(resourcePackage);
                 }
             }
 
-            return groups;
+            return group;
         }
 
         /// <summary>
