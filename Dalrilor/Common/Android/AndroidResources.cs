@@ -182,15 +182,15 @@ namespace Dalrilor.Common.Android
 
                             // All offsets are read first, because reading each entry moves the
                             // stream away from the offset array.
-                            var values = new List<uint>();
+                            var entryOffsets = new List<uint>();
                             for (int entryIndex = 0; entryIndex < resTableType.EntryCount; entryIndex++)
                             {
-                                values.Add(reader.ReadUInt32());
+                                entryOffsets.Add(reader.ReadUInt32());
                             }
 
-                            for (int entryIndex = 0; entryIndex < values.Count; entryIndex++)
+                            for (int entryIndex = 0; entryIndex < entryOffsets.Count; entryIndex++)
                             {
-                                uint offset = values[entryIndex];
+                                uint offset = entryOffsets[entryIndex];
                                 // uint.MaxValue (0xFFFFFFFF) marks an entry with no value in this
                                 // configuration; the resource index is kept since Id is
                                 // entryIndex.
