@@ -34,20 +34,20 @@ namespace Dalrilor.Common.Android
             var reader = new AndroidXmlReader(stream);
             reader.MoveToContent();
 
-            XDocument mDocument = XDocument.Load(reader);
+            XDocument document = XDocument.Load(reader);
 
             // Element("manifest") is dereferenced without a null check here and below, so a
             // document whose root is not <manifest> throws NullReferenceException.
-            this.VersionName = GetAttribute(mDocument.Element("manifest"), "versionName");
-            this.Label = GetAttribute(mDocument.Element("manifest").Element("application"), "label");
-            this.Description = GetAttribute(mDocument.Element("manifest").Element("application"), "description");
-            this.Name = GetAttribute(mDocument.Element("manifest").Element("application"), "name");
-            this.Icon = GetAttribute(mDocument.Element("manifest").Element("application"), "icon");
-            this.Logo = GetAttribute(mDocument.Element("manifest").Element("application"), "logo");
+            this.VersionName = GetAttribute(document.Element("manifest"), "versionName");
+            this.Label = GetAttribute(document.Element("manifest").Element("application"), "label");
+            this.Description = GetAttribute(document.Element("manifest").Element("application"), "description");
+            this.Name = GetAttribute(document.Element("manifest").Element("application"), "name");
+            this.Icon = GetAttribute(document.Element("manifest").Element("application"), "icon");
+            this.Logo = GetAttribute(document.Element("manifest").Element("application"), "logo");
 
             // The null-conditional chain tolerates a manifest without <application>, but the
             // earlier GetAttribute calls have already thrown in that case.
-            var metadataElements = mDocument.Element("manifest")?.Element("application")?.Elements("meta-data");
+            var metadataElements = document.Element("manifest")?.Element("application")?.Elements("meta-data");
             this.Metadata = new Dictionary<string, string>();
 
             if (metadataElements != null)
@@ -69,16 +69,16 @@ namespace Dalrilor.Common.Android
                 }
             }
 
-            var versionCode = GetAttribute(mDocument.Element("manifest"), "versionCode");
+            var versionCode = GetAttribute(document.Element("manifest"), "versionCode");
             // A missing versionCode becomes 0; a non-numeric one makes int.Parse throw
             // FormatException.
             this.VersionCode = versionCode == null ? 0 : int.Parse(versionCode);
             // Package must be set before any ExpandName call below, because ExpandName throws
             // while Package is null.
-            this.Package = mDocument.Element("manifest").Attribute("package").Value;
+            this.Package = document.Element("manifest").Attribute("package").Value;
 
-            var launcherActivities = GetLauncherActivity(mDocument, "activity", "name");
-            var aliasActivities = GetLauncherActivity(mDocument, "activity-alias", "targetActivity");
+            var launcherActivities = GetLauncherActivity(document, "activity", "name");
+            var aliasActivities = GetLauncherActivity(document, "activity-alias", "targetActivity");
 
             // Union removes duplicates by LauncherActivity equality, so an alias pointing at an
             // activity that is itself a launcher may appear once or twice depending on how that
@@ -93,7 +93,7 @@ namespace Dalrilor.Common.Android
             }
 
             this.Instrumentation = new Collection<InstrumentationNode>();
-            foreach (var instrumentationElement in mDocument.Element("manifest").Elements("instrumentation"))
+            foreach (var instrumentationElement in document.Element("manifest").Elements("instrumentation"))
             {
                 this.Instrumentation.Add(new InstrumentationNode
                 {
@@ -103,7 +103,7 @@ namespace Dalrilor.Common.Android
             }
 
             this.UsesPermissions = new Collection<UsesPermission>();
-            foreach (var usesPermissionElement in mDocument.Element("manifest").Elements("uses-permission"))
+            foreach (var usesPermissionElement in document.Element("manifest").Elements("uses-permission"))
             {
                 this.UsesPermissions.Add(new UsesPermission()
                 {
@@ -112,7 +112,7 @@ namespace Dalrilor.Common.Android
                 });
             }
 
-            var usesSdkElement = mDocument.Element("manifest").Element("uses-sdk");
+            var usesSdkElement = document.Element("manifest").Element("uses-sdk");
 
             if (usesSdkElement != null)
             {
