@@ -179,9 +179,9 @@ namespace Dalrilor.Common.Android
                 return 0;
             }
 
-            string width = value[0];
-            width = width.Substring(1, width.Length - 3);
-            config.AvailableHeight = int.Parse(width);
+            string height = value[0];
+            height = height.Substring(1, height.Length - 3);
+            config.AvailableHeight = int.Parse(height);
             return 1;
         }
 
