@@ -121,15 +121,15 @@ namespace Dalrilor.Common.Android
             {
                 // With no device configuration, configurations that leave Language null sort
                 // first. Among those, the highest DPI wins.
-                var temp = type.ResourceConfig
+                var candidates = type.ResourceConfig
                         .Where(c => c.Resources.Any(r => r.Id == resourceId))
                         .OrderByDescending(c => c.Language != null ? 0 : 1) // Prefer default resources over language-specific resources
                         .ThenByDescending(c => c.ScreenPixelDensity.GetDpi()).ToArray(); // Within each group, prefer the configuration with the highest DPI
 
-                var values2 = temp.Select(c => c.Resources.Single(r => r.Id == resourceId)).ToArray();
+                var values2 = candidates.Select(c => c.Resources.Single(r => r.Id == resourceId)).ToArray();
 
                 // FirstOrDefault gives null when no configuration holds this entry.
-                availableConfig = temp.FirstOrDefault();
+                availableConfig = candidates.FirstOrDefault();
             }
             else
             {
