@@ -126,7 +126,7 @@ namespace Dalrilor.Common.Android
                         .OrderByDescending(c => c.Language != null ? 0 : 1) // Prefer default resources over language-specific resources
                         .ThenByDescending(c => c.ScreenPixelDensity.GetDpi()).ToArray(); // Within each group, prefer the configuration with the highest DPI
 
-                var values2 = candidates.Select(c => c.Resources.Single(r => r.Id == resourceId)).ToArray();
+                var entryValues = candidates.Select(c => c.Resources.Single(r => r.Id == resourceId)).ToArray();
 
                 // FirstOrDefault gives null when no configuration holds this entry.
                 availableConfig = candidates.FirstOrDefault();
