@@ -142,8 +142,7 @@ namespace Dalrilor.Common.Android
             }
 
             // Single throws if the chosen configuration holds the entry id more than once.
-            var resourceData = availableConfig.Resources.Single(r => r.Id == resourceId);
-            return resourceData;
+            return availableConfig.Resources.Single(r => r.Id == resourceId);
         }
 
         /// <summary>
