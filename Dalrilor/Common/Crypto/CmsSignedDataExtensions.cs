@@ -65,12 +65,12 @@ namespace Dalrilor.Common.Crypto
                 throw new ArgumentNullException(nameof(signedCms));
             }
 
-            Collection<SignerInformation> signerCollection2 = new Collection<SignerInformation>();
+            Collection<SignerInformation> signers = new Collection<SignerInformation>();
             foreach (SignerInformation information in signedCms.GetSignerInfos().GetSigners())
             {
-                signerCollection2.Add(information);
+                signers.Add(information);
             }
-            return signerCollection2;
+            return signers;
         }
 
         public static List<BCX509Certificate> GetSignerCertificates(this CmsSignedData signedCms)
