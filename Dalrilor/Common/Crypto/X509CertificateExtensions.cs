@@ -12,13 +12,13 @@ namespace Dalrilor.Common.Crypto
                 throw new ArgumentNullException(nameof(certificate));
             }
 
-            string xS = certificate.Subject;
-            if (xS != null)
+            string subject = certificate.Subject;
+            if (subject != null)
             {
-                xS = xS.Replace("userId=", "OID.0.9.2342.19200300.100.1.1=");
+                subject = subject.Replace("userId=", "OID.0.9.2342.19200300.100.1.1=");
             }
 
-            return xS;
+            return subject;
         }
     }
 }
