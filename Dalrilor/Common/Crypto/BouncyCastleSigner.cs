@@ -91,7 +91,7 @@ namespace Dalrilor.Common.Crypto
             CmsSignedData signedCms = new CmsSignedData(stream);
             SignedData signedData = SignedData.GetInstance(signedCms.ContentInfo.Content);
 
-            Asn1OctetString octetString = (Asn1OctetString)((DerOctetString)signedData.EncapContentInfo.Content);
+            Asn1OctetString octetString = (DerOctetString)signedData.EncapContentInfo.Content;
             
             byte[] content = octetString.GetOctets();
             return new MemoryStream(content) { Position = 0 };
