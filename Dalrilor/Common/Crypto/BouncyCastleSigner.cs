@@ -19,7 +19,6 @@ namespace Dalrilor.Common.Crypto
     using BCX509Certificate = Org.BouncyCastle.X509.X509Certificate;
     using CmsAttributesTable = Org.BouncyCastle.Asn1.Cms.AttributeTable;
     using SystemAttribute = Org.BouncyCastle.Asn1.Cms.Attribute;
-    using SystemAttributeTables = Org.BouncyCastle.Cms.CmsAttributeTableGenerator;
     using SignedData = Org.BouncyCastle.Asn1.Cms.SignedData;
 
     public class BouncyCastleSigner : ISigner
@@ -140,8 +139,8 @@ namespace Dalrilor.Common.Crypto
 
             byte[] resultDigest = MessageDigest.ComputeHash(data);
 
-            SystemAttributeTables unsignedAttributeTableGenerator = null;
-            SystemAttributeTables signedAttributeTableGenerator = null;
+            CmsAttributeTableGenerator unsignedAttributeTableGenerator = null;
+            CmsAttributeTableGenerator signedAttributeTableGenerator = null;
 
             if (this.IncludeAttributes)
             {
