@@ -18,7 +18,7 @@ namespace Dalrilor.Common.Crypto
 
     using BCX509Certificate = Org.BouncyCastle.X509.X509Certificate;
     using CmsAttributesTable = Org.BouncyCastle.Asn1.Cms.AttributeTable;
-    using SystemAttribute = Org.BouncyCastle.Asn1.Cms.Attribute;
+    using CmsAttribute = Org.BouncyCastle.Asn1.Cms.Attribute;
     using SignedData = Org.BouncyCastle.Asn1.Cms.SignedData;
 
     public class BouncyCastleSigner : ISigner
@@ -126,10 +126,10 @@ namespace Dalrilor.Common.Crypto
                 new X509CollectionStoreParameters(certColl));
 
             // Generate attributes for the certificate
-            SystemAttribute signingTimeAttribute = new SystemAttribute(
+            CmsAttribute signingTimeAttribute = new CmsAttribute(
                 CmsAttributes.SigningTime, new DerSet(new Time(signingTime.ToUniversalTime())));
 
-            SystemAttribute contentTypeAttribute = new SystemAttribute(
+            CmsAttribute contentTypeAttribute = new CmsAttribute(
                 CmsAttributes.ContentType, new DerSet(PkcsObjectIdentifiers.Data));
 
             if (MessageDigest == null)
@@ -144,7 +144,7 @@ namespace Dalrilor.Common.Crypto
 
             if (this.IncludeAttributes)
             {
-                SystemAttribute messageDigestAttribute = new SystemAttribute(
+                CmsAttribute messageDigestAttribute = new CmsAttribute(
                     CmsAttributes.MessageDigest, new DerSet(new DerOctetString(resultDigest)));
 
                 List<Asn1Encodable> signedAttributes = new List<Asn1Encodable>
@@ -158,7 +158,7 @@ namespace Dalrilor.Common.Crypto
                 {
                     foreach (SignedAttribute attribute in attributes)
                     {
-                        signedAttributes.Add(new SystemAttribute(attribute.Oid, (Asn1Set)Asn1Object.FromByteArray(attribute.Value)));
+                        signedAttributes.Add(new CmsAttribute(attribute.Oid, (Asn1Set)Asn1Object.FromByteArray(attribute.Value)));
                     }
                 }
 
