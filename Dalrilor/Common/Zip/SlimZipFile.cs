@@ -459,7 +459,7 @@ namespace Dalrilor.Common.Zip
         {
             // New data is always appended after the last local record; the old record is zeroed
             // rather than reused, and compaction later reclaims the gap.
-            int offset = this.GetFirstAvailableBit();
+            int offset = this.GetFirstAvailableByte();
             uint compressedSize = 0;
             uint uncompressedSize = 0;
             uint crc32 = 0;
@@ -734,7 +734,7 @@ namespace Dalrilor.Common.Zip
         {
             // The central directory is always written directly after the last local record, and
             // the stream is then truncated, which drops any old trailing directory.
-            var offset = this.GetFirstAvailableBit();
+            var offset = this.GetFirstAvailableByte();
             this.Stream.Seek(offset, SeekOrigin.Begin);
 
             foreach (var cd in this.centralDirectory.Values)
@@ -764,7 +764,7 @@ namespace Dalrilor.Common.Zip
             this.Stream.SetLength(this.Stream.Position);
         }
 
-        private int GetFirstAvailableBit()
+        private int GetFirstAvailableByte()
         {
             // Entries without data, which have an offset of uint.MaxValue, are skipped; an archive
             // with no data has its first free byte at zero.
