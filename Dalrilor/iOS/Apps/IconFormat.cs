@@ -37,9 +37,9 @@ namespace Dalrilor.iOS.Apps
         {
             get
             {
-                var str = Name ?? "";
+                var originalName = Name ?? "";
                 if (NameSuffix != null)
-                    str += $"-{NameSuffix}";
+                    originalName += $"-{NameSuffix}";
                 // Only Width is written, so a parsed "20x30" size is rebuilt as "-20". The default
                 // sizes (Small 29, no suffix 57, iTunesArtwork 512) are left out even when they
                 // were given explicitly.
@@ -49,17 +49,17 @@ namespace Dalrilor.iOS.Apps
                           Height == 29))
                         if (!(NameSuffix == null && Width == 57 && Height == 57))
                             if (!(Name == "iTunesArtwork" && Height == 512 && Width == 512))
-                                str += $"-{Width}";
+                                originalName += $"-{Width}";
                 }
 
                 // A multiplier of 1 is not written, so "@1x" does not survive a round trip.
                 if (Multiplier > 1)
-                    str += $"@{Multiplier}x";
+                    originalName += $"@{Multiplier}x";
                 if (Suffix != null)
-                    str += $"~{Suffix}";
+                    originalName += $"~{Suffix}";
                 if (Extension != null)
-                    str += Extension;
-                return str;
+                    originalName += Extension;
+                return originalName;
             }
         }
 
@@ -67,11 +67,11 @@ namespace Dalrilor.iOS.Apps
         {
             get
             {
-                var str = OriginalName;
+                var fileName = OriginalName;
                 // ".png" is added only when no extension was parsed.
                 if (Extension == null)
-                    str += ".png";
-                return str;
+                    fileName += ".png";
+                return fileName;
             }
         }
 
