@@ -400,7 +400,7 @@ namespace Dalrilor.iOS.Apps
                 return 0;
             }
 
-            return (int)((Claunia.PropertyList.NSNumber)this.dict[name]).ToInt();
+            return ((Claunia.PropertyList.NSNumber)this.dict[name]).ToInt();
         }
 
         protected long GetInt64(string name)
