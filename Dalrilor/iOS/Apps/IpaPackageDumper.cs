@@ -183,9 +183,7 @@ namespace Dalrilor.iOS.Apps
             output.NewLine += "\t";
             foreach (IFrameworkBundle frameworkBundle in package.GetFrameworkBundles())
             {
-                // A framework bundle must also implement IIpaPackage, or this cast throws
-                // InvalidCastException.
-                this.Dump((IIpaPackage)frameworkBundle, output);
+                this.Dump(frameworkBundle, output);
             }
 
             // The value must be restored before the plugin heading, or that heading would be
@@ -196,7 +194,7 @@ namespace Dalrilor.iOS.Apps
             output.NewLine += "\t";
             foreach (IPluginBundle pluginBundle in package.GetPluginBundles())
             {
-                this.Dump((IIpaPackage)pluginBundle, output);
+                this.Dump(pluginBundle, output);
             }
 
             output.NewLine = newLine;
