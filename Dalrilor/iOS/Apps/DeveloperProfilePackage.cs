@@ -466,8 +466,8 @@ namespace Dalrilor.iOS.Apps
 
                     // Reloaded from the written bytes so the cached object matches what a later
                     // read of the archive would produce.
-                    var key = new X509Certificate2(contents, this.Password, X509KeyStorageFlags.Exportable);
-                    this.identities.Add(key);
+                    var identity = new X509Certificate2(contents, this.Password, X509KeyStorageFlags.Exportable);
+                    this.identities.Add(identity);
                     this.identityFileNames.Add(certificate.Thumbprint, entryName);
                 }
             }
