@@ -130,26 +130,26 @@ namespace Dalrilor.iOS.Apps
             // converted recursively.
             if (value is IEnumerable<KeyValuePair<string, object>>)
             {
-                var unboxArray = new NSDictionary();
+                var dictionary = new NSDictionary();
 
                 foreach (var item in (IEnumerable<KeyValuePair<string, object>>)value)
                 {
-                    unboxArray.Add(item.Key, GetPListValue(item.Value));
+                    dictionary.Add(item.Key, GetPListValue(item.Value));
                 }
 
-                return unboxArray;
+                return dictionary;
             }
 
             if (value is Dictionary<string, object>)
             {
-                var unboxArray = new NSDictionary();
+                var dictionary = new NSDictionary();
 
                 foreach (var item in (Dictionary<string, object>)value)
                 {
-                    unboxArray.Add(item.Key, GetPListValue(item.Value));
+                    dictionary.Add(item.Key, GetPListValue(item.Value));
                 }
 
-                return unboxArray;
+                return dictionary;
             }
 
             // Arrays other than byte[], and numeric types other than int, long and double, end up
