@@ -34,14 +34,14 @@ namespace Dalrilor.iOS.Apps
         {
             get
             {
-                Dictionary<string, CertificateSummary> list = new Dictionary<string, CertificateSummary>();
+                Dictionary<string, CertificateSummary> certificatesByThumbprint = new Dictionary<string, CertificateSummary>();
 
                 foreach (var certificate in this.DeveloperCertificates ?? new CertificateSummary[0])
                 {
-                    list.Add(certificate.Thumbprint, certificate);
+                    certificatesByThumbprint.Add(certificate.Thumbprint, certificate);
                 }
 
-                return list;
+                return certificatesByThumbprint;
             }
             private set
             {
