@@ -375,8 +375,8 @@ namespace Dalrilor.iOS.CodeSigning
                                         }
                                         else if (AppleOid.CodeDirectory2Signature.Equals(attribute.AttrType))
                                         {
-                                            DerOctetString str = (DerOctetString)value;
-                                            using (StringReader reader = new StringReader(Encoding.UTF8.GetString(str.GetOctets())))
+                                            DerOctetString octetString = (DerOctetString)value;
+                                            using (StringReader reader = new StringReader(Encoding.UTF8.GetString(octetString.GetOctets())))
                                             {
                                                 while (reader.Peek() > 0)
                                                 {
