@@ -14,7 +14,6 @@ using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Asn1;
 using Attribute = Org.BouncyCastle.Asn1.Cms.Attribute;
 using Org.BouncyCastle.Asn1.Cms;
-using Org.BouncyCastle.X509.Store;
 using Dalrilor.Common;
 using Dalrilor.Common.Licensing;
 using Dalrilor.Primitives;
@@ -314,8 +313,8 @@ namespace Dalrilor.iOS.CodeSigning
                                 // set. Otherwise it is matched by serial number among the embedded
                                 // certificates. SingleOrDefault throws if two embedded
                                 // certificates share that serial.
-                                var certificate = ((X509CertStoreSelector)signerInfo.SignerID).Certificate != null ? ((X509CertStoreSelector)signerInfo.SignerID).Certificate :
-                                    embeddedCertificates.OfType<Org.BouncyCastle.X509.X509Certificate>().SingleOrDefault(c => c.SerialNumber.Equals(((X509CertStoreSelector)signerInfo.SignerID).SerialNumber));
+                                var certificate = signerInfo.SignerID.Certificate != null ? signerInfo.SignerID.Certificate :
+                                    embeddedCertificates.OfType<Org.BouncyCastle.X509.X509Certificate>().SingleOrDefault(c => c.SerialNumber.Equals(signerInfo.SignerID.SerialNumber));
                                 var dotNetCertificate = certificate.ToX509Certificate2();
 
                                 if (certificate != null)
