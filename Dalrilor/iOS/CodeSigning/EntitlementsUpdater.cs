@@ -217,20 +217,20 @@ namespace Dalrilor.iOS.CodeSigning
             // both, so it never appears in the result.
             var keychainAccessGroups = embeddedKeychainAccessGroups
                 .Where(g => g != TokenAccessGroup).Select(s => ApplicationIdentifier.Parse(s)).Where(ag => ag != null);
-            var profile = profileKeychainAccessGroups
+            var profileAccessGroups = profileKeychainAccessGroups
                 .Where(g => g != TokenAccessGroup).Select(s => ApplicationIdentifier.Parse(s)).Where(ag => ag != null);
 
             foreach (var accessGroup in keychainAccessGroups)
             {
                 // A group whose seed matches a profile wildcard is kept unchanged; otherwise it
                 // takes the seed of the first wildcard, and with no wildcard at all it is dropped.
-                if (profile.Any(p => p.Seed == accessGroup.Seed && p.IsWildcard))
+                if (profileAccessGroups.Any(p => p.Seed == accessGroup.Seed && p.IsWildcard))
                 {
                     yield return accessGroup.ToString();
                 }
                 else
                 {
-                    var wildCardGroup = profile.FirstOrDefault(p => p.IsWildcard);
+                    var wildCardGroup = profileAccessGroups.FirstOrDefault(p => p.IsWildcard);
                     if (wildCardGroup != null)
                     {
                         yield return (new ApplicationIdentifier(wildCardGroup.Seed, accessGroup.Identifier)).ToString();
