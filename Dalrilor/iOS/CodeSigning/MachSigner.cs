@@ -93,7 +93,7 @@ namespace Dalrilor.iOS.CodeSigning
 
                 // The entitlements slot is special slot 5, so a directory with fewer special slots
                 // has no place for its hash.
-                if (directory.Header.SpecialSlotCount >= 5)
+                if (directory.Header.SpecialSlotCount >= (uint)CodeSlotNumber.EntitlementSlot)
                 {
                     // In case the entitlements slot has changed, we need to update it's hash.
                     directory.ClearSlot(CodeSlotNumber.EntitlementSlot);
