@@ -42,11 +42,11 @@ namespace Dalrilor.iOS.CodeSigning
             }
         }
 
-        public void HashMismatch(string k, string xHash, string yHash)
+        public void HashMismatch(string key, string xHash, string yHash)
         {
             if (this.IsEnabled(LogLevel.Information))
             {
-                this.Logger.LogInformation(new EventId(4, nameof(HashMismatch)), "The hashes in the hash dictionaries do not match. The hash for file {0} is {1} in the x dictionary; but {2} in the y dictionary.", k, xHash, yHash);
+                this.Logger.LogInformation(new EventId(4, nameof(HashMismatch)), "The hashes in the hash dictionaries do not match. The hash for file {0} is {1} in the x dictionary; but {2} in the y dictionary.", key, xHash, yHash);
             }
         }
 
