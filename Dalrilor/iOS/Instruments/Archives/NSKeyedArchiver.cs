@@ -37,8 +37,7 @@ namespace Dalrilor.iOS.Instruments.Archives
         /// <returns>An <see cref="NSDictionary"/>.</returns>
         public static NSDictionary FromObject(object value, Func<NSObject, bool>? deduplicateValues = null, NSKeyedArchiveOrder order = NSKeyedArchiveOrder.Default)
         {
-            NSKeyedArchiver? archiver = new NSKeyedArchiver(order);
-            return archiver.Archive(value, deduplicateValues);
+            return new NSKeyedArchiver(order).Archive(value, deduplicateValues);
         }
 
         /// <summary>
@@ -231,9 +230,7 @@ namespace Dalrilor.iOS.Instruments.Archives
         private UID SerializePrimitive(object primitive)
         {
             NSObject wrapped = NSObject.Wrap(primitive);
-            UID uid = this.archive.AddObject(wrapped);
-
-            return uid;
+            return this.archive.AddObject(wrapped);
         }
 
         private UID SerializeClass(object? maybeClassInfo, IEnumerable<string> defaultClassNames)
