@@ -112,15 +112,14 @@ namespace Dalrilor.iOS.Instruments.Archives
                 !(value is ISecureCoding))
             {
                 NSObject[] keys = value.Keys.Select(k => this.Serialize(k)).ToArray();
-                NSArray array = new NSArray(keys);
-                dictionary.Add("NS.keys", array);
+                NSArray keyArray = new NSArray(keys);
+                dictionary.Add("NS.keys", keyArray);
 
                 List<UID> values = new List<UID>();
                 values.AddRange(value.Values.Select(v => this.Serialize(v)));
-                keys = values.ToArray();
 
-                NSArray array2 = new NSArray(keys);
-                dictionary.Add("NS.objects", array2);
+                NSArray objectArray = new NSArray(values.ToArray());
+                dictionary.Add("NS.objects", objectArray);
 
                 UID @class = this.SerializeClass(value, new string[] { "NSDictionary", "NSObject" });
                 dictionary.Add("$class", @class);
