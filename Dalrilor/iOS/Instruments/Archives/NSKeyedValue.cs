@@ -61,11 +61,11 @@ namespace Dalrilor.iOS.Instruments.Archives
         /// </summary>
         public NSObject Resolve(NSObject value)
         {
-            if (value is UID num)
+            if (value is UID uid)
             {
                 // Narrowed to int before indexing, so an index above int.MaxValue does not survive
                 // the cast.
-                int index = (int)num.ToUInt64();
+                int index = (int)uid.ToUInt64();
                 return this.Archive.Objects[index];
             }
 
