@@ -87,7 +87,7 @@ namespace Dalrilor.iOS.Instruments.Archives
             }
 
             // For UID objects, we do test by reference, so we can call the default implementation.
-            return ((object)obj).GetHashCode();
+            return obj.GetHashCode();
         }
     }
 }

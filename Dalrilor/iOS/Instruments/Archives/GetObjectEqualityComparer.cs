@@ -57,7 +57,7 @@ namespace Dalrilor.iOS.Instruments.Archives
                 return nsString.Content.GetHashCode();
             }
 
-            return ((object)obj).GetHashCode();
+            return obj.GetHashCode();
         }
     }
 }
