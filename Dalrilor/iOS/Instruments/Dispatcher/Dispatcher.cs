@@ -289,18 +289,18 @@ namespace Dalrilor.iOS.Instruments.Dispatcher
                     switch (message.MessageType)
                     {
                         case DtxMessageType.InvokeMethodRequest:
-                            string? name2 = (string?)NSKeyedUnarchiver.Unarchive(message.PayloadObject);
-                            logger.LogDebug($"Dispatcher {dispatcherId}: Read a method invoke request for method {name2}");
+                            string? receivedName = (string?)NSKeyedUnarchiver.Unarchive(message.PayloadObject);
+                            logger.LogDebug($"Dispatcher {dispatcherId}: Read a method invoke request for method {receivedName}");
 
                             // An empty invoke request is logged and skipped, and the loop reads
                             // the next message.
-                            if (name2 == null)
+                            if (receivedName == null)
                             {
                                 this.logger.LogWarning($"Dispatcher {dispatcherId}: Got an empty method invoke request. Request {message}, payload {message.PayloadObject?.ToXmlPropertyList()}, auxiliary objects {string.Join(Environment.NewLine, message.AuxiliaryObjects.Select(m => m?.ToXmlPropertyList()).ToArray())}");
                             }
                             else if (name != null)
                             {
-                                if (name == name2)
+                                if (name == receivedName)
                                 {
                                     return MethodInvokeRequestReceivedEventArgs.FromMessage(message);
                                 }
@@ -312,7 +312,7 @@ namespace Dalrilor.iOS.Instruments.Dispatcher
                                     // The request is queued under its channel/conversation key
                                     // before the error is logged. Add throws if that key is
                                     // already queued.
-                                    this.logger.LogError($"Dispatcher {dispatcherId}: Expected an invoke request for method {name} but got method {name2} instead");
+                                    this.logger.LogError($"Dispatcher {dispatcherId}: Expected an invoke request for method {name} but got method {receivedName} instead");
                                 }
                             }
                             else
