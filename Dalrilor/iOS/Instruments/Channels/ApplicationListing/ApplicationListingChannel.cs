@@ -38,7 +38,7 @@ namespace Dalrilor.iOS.Instruments.Channels.ApplicationListing
             var result = await this.Invoke("installedApplicationsMatching:registerUpdateToken:", new object[] { new InstrumentsDictionary(), "everything" }, cancellationToken).ConfigureAwait(false);
             // Each element becomes one App; a non-dictionary element throws, and an empty reply
             // yields an empty list.
-            return ((IEnumerable<object>)(Collection<object>)result).Select(o => new App((Dictionary<string, object>)o)).ToList();
+            return ((Collection<object>)result).Select(o => new App((Dictionary<string, object>)o)).ToList();
         }
 
         /// <inheritdoc />
