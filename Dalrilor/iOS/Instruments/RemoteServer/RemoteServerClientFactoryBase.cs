@@ -176,8 +176,7 @@ namespace Dalrilor.iOS.Instruments.RemoteServer
             // The DTX protocol needs both versions, because message framing depends on the device
             // and on the Xcode version presented.
             var remoteServerProtocol = new DtxProtocol(protocol.Stream, iosVersion, xcodeVersion, LoggerFactory.CreateLogger<DtxProtocol>());
-            var dispatcher = new RemoteServerDispatcher(remoteServerProtocol, LoggerFactory.CreateLogger<RemoteServerDispatcher>());
-            return dispatcher;
+            return new RemoteServerDispatcher(remoteServerProtocol, LoggerFactory.CreateLogger<RemoteServerDispatcher>());
         }
     }
 }
