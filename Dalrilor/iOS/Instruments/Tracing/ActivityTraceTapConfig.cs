@@ -60,12 +60,10 @@ namespace Dalrilor.iOS.Instruments.Tracing
 
         public NSDictionary Serialize()
         {
-            var d = Mapper.ToDictionary(this, false);
+            var dictionary = Mapper.ToDictionary(this, false);
 
             // The mapped dictionary is wrapped as a keyed archive before it is sent.
-            var nsdict = NSKeyedArchiver.FromObject(d, null, NSKeyedArchiveOrder.Vato);
-
-            return nsdict;
+            return NSKeyedArchiver.FromObject(dictionary, null, NSKeyedArchiveOrder.Vato);
         }
 
         public void Serialize(System.IO.Stream stream)
