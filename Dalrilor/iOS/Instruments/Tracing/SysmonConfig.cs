@@ -140,11 +140,11 @@ namespace Dalrilor.iOS.Instruments.Tracing
 
         public NSDictionary Serialize()
         {
-            Dictionary<string, object> obj = Mapper.ToDictionary(this, isSorted: false);
+            Dictionary<string, object> dictionary = Mapper.ToDictionary(this, isSorted: false);
             // The predicate is false only for an NSString whose text is "cpuUsage", and true for
             // every other object.
-            Func<NSObject, bool> func = (NSObject o) => !(o is NSString nSString) || !(nSString.ToString() == "cpuUsage");
-            return NSKeyedArchiver.FromObject(obj, func, NSKeyedArchiveOrder.Default);
+            Func<NSObject, bool> deduplicateValues = (NSObject o) => !(o is NSString nsString) || !(nsString.ToString() == "cpuUsage");
+            return NSKeyedArchiver.FromObject(dictionary, deduplicateValues, NSKeyedArchiveOrder.Default);
         }
 
         /// <summary>
