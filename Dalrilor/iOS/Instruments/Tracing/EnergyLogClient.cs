@@ -167,10 +167,10 @@ namespace Dalrilor.iOS.Instruments.Tracing
             {
                 // Sources are opened one at a time in dictionary order. An exception here leaves
                 // the already opened streams without a matching EndStreamTransfer.
-                int stream = await this.powerChannel.OpenStreamForPath(powerMeasurementSource.Value, cancellationToken).ConfigureAwait(false);
-                powerMeasurementStreams.Add(powerMeasurementSource.Key, stream);
+                int streamId = await this.powerChannel.OpenStreamForPath(powerMeasurementSource.Value, cancellationToken).ConfigureAwait(false);
+                powerMeasurementStreams.Add(powerMeasurementSource.Key, streamId);
 
-                InstrumentsEventSource.Instance.Logger.LogInformation($"Opened power measurement source {powerMeasurementSource} as stream {stream}");
+                InstrumentsEventSource.Instance.Logger.LogInformation($"Opened power measurement source {powerMeasurementSource} as stream {streamId}");
             }
 
             // Get the starting time of measurements.
