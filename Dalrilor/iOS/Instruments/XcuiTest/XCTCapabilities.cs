@@ -112,7 +112,7 @@ namespace Dalrilor.iOS.Instruments.XcuiTest
             // capabilities are ever present.
             if (isEnabled)
             {
-                this.Capabilities[capabilityName] = (int)1;
+                this.Capabilities[capabilityName] = 1;
             }
             else if (this.Capabilities.ContainsKey(capabilityName))
             {
