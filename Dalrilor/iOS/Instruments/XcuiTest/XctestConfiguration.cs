@@ -1002,9 +1002,9 @@ namespace Dalrilor.iOS.Instruments.XcuiTest
             // make the getter throw NotSupportedException.
             Collection<object> valueList = new Collection<object>();
 
-            foreach (string str in value)
+            foreach (string item in value)
             {
-                valueList.Add(str);
+                valueList.Add(item);
             }
 
             this[key] = valueList;
