@@ -867,7 +867,7 @@ namespace Dalrilor.iOS.Instruments.XcuiTest
             // ReuseObjectIds is turned off, so the writer does not merge equal values into one
             // shared object reference. The custom comparers control how objects are matched while
             // being added and looked up.
-            Claunia.PropertyList.BinaryPropertyListWriter writer = new Claunia.PropertyList.BinaryPropertyListWriter(stream, 0, new AddObjectEqualityComparer(false), new GetObjectEqualityComparer())
+            Claunia.PropertyList.BinaryPropertyListWriter writer = new Claunia.PropertyList.BinaryPropertyListWriter(stream, Claunia.PropertyList.BinaryPropertyListWriter.VERSION_00, new AddObjectEqualityComparer(false), new GetObjectEqualityComparer())
             {
                 ReuseObjectIds = false,
             };
