@@ -734,14 +734,13 @@ namespace Dalrilor.Automation.WebKit
         /// </summary>
         public void Dispose()
         {
-            // A second Dispose call does nothing. The client must implement IDisposable, otherwise
-            // the cast throws InvalidCastException.
+            // A second Dispose call does nothing.
             if (disposed)
             {
                 return;
             }
 
-            ((IDisposable)this.Client).Dispose();
+            this.Client.Dispose();
 
             // From here on, every method that calls EnsureNotDisposed throws
             // ObjectDisposedException. Methods that forward straight to Client do not check.
