@@ -299,9 +299,7 @@ namespace Dalrilor.iOS.Instruments.Tracing
                 await this.GetIconDescriptionFileForApps(this.installedApplications, cancellationToken).ConfigureAwait(false);
             }
 
-            var trace = this.currentTrace;
-            this.currentTrace = null;
-            return trace;
+            return this.currentTrace;
             }
             finally
             {
