@@ -89,7 +89,7 @@ namespace Dalrilor.Common.Crypto
                 signedCms.Decode(buffer);
             }
 
-            signedCms.CheckSignature(true);
+            signedCms.CheckSignature(false);
 
             return new MemoryStream(signedCms.ContentInfo.Content);
         }
