@@ -359,9 +359,6 @@ namespace Dalrilor.iOS.Instruments.XcuiTest
                 throw new InvalidOperationException($"Call {nameof(this.WaitForTestBundleReady)} first");
             }
 
-            // The handlers below are attached only after the start request has been awaited.
-            await xcTestManagerIdeInterfaceChannel.StartExecutingTestPlan(protocolVersion, cancellationToken).ConfigureAwait(false);
-
             TaskCompletionSource<Archives.NSError?> initialized = new();
 
             // TrySetResult rather than SetResult, because TestSuiteStarted fires once per suite
@@ -386,6 +383,9 @@ namespace Dalrilor.iOS.Instruments.XcuiTest
                 // message and abort.
                 initialized.TrySetResult(e.Error);
             };
+
+            // The handlers are attached before the start request, so an early reply is not missed.
+            await xcTestManagerIdeInterfaceChannel.StartExecutingTestPlan(protocolVersion, cancellationToken).ConfigureAwait(false);
 
             return initialized;
         }
