@@ -12,6 +12,8 @@ using Dalrilor.Primitives;
 using Dalrilor.Runtime;
 using Dalrilor.Runtime.ApplicationStorage;
 using Dalrilor.Stubs.AndroidDevice;
+using Dalrilor.WebDriver.Backend;
+using Dalrilor.WebDriver.Backend.Dal;
 using Dalrilor.Runtime.TestExecution;
 using Dalrilor.WebDriver.Interpreters;
 using Dalrilor.WebDriver.Interpreters.Interpreters;
@@ -217,6 +219,10 @@ namespace Dalrilor.WebDriver.Tests.Sessions
                 Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
                 Assert.False(other.StandIn.TestServers.ContainsKey("com.example.droid"));
                 Assert.Equal(HttpStatusCode.NotFound, (await other.Client.GetAsync($"wd/hub/session/{other.Session.Id}/window_handles")).StatusCode);
+                using (var scope = other.Services.CreateScope())
+                {
+                    Assert.Equal(TestOutcome.Passed, scope.ServiceProvider.GetRequiredService<TestLogContext>().TestLogs.Single(t => t.SessionId == other.Session.Id).Outcome);
+                }
 
                 // SessionController's filters answer as the other controllers do.
                 foreach (var gone in new[] { await other.Client.GetAsync($"wd/hub/session/{other.Session.Id}"), await other.Client.DeleteAsync($"wd/hub/session/{other.Session.Id}") })

@@ -245,8 +245,12 @@ namespace Dalrilor.WebDriver.Logger
 
             lock (this.syncRoot)
             {
-                // Only saves pending changes; no field is changed here.
+                // A session that ends with no failed step or error has passed.
                 var testLog = this.GetTestLog(sessionId);
+                if (testLog.Outcome == TestOutcome.InProgress)
+                {
+                    testLog.Outcome = TestOutcome.Passed;
+                }
 
                 this.repo.Context.SaveChanges();
             }
