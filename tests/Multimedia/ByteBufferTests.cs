@@ -15,6 +15,7 @@ namespace Dalrilor.WebDriver.Tests.Multimedia
             byte[] read = new byte[40];
 
             stream.Write(Enumerable.Range(0, 6).Select(i => (byte)i).ToArray(), 0, 6);
+            stream.Flush();
             Assert.Equal(4, stream.Read(read, 0, 4));
             stream.Write(Enumerable.Range(6, 4).Select(i => (byte)i).ToArray(), 0, 4);
             stream.Write(Enumerable.Range(10, 26).Select(i => (byte)i).ToArray(), 0, 26);

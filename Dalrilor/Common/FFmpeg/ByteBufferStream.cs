@@ -67,7 +67,7 @@ namespace Dalrilor.Common.FFmpeg
         /// <inheritdoc/>
         public override void Flush()
         {
-            throw new NotSupportedException();
+            // Writes go straight into the buffer, so there is nothing to flush.
         }
 
         /// <inheritdoc/>
