@@ -44,6 +44,10 @@ namespace Dalrilor.WebDriver.Tests.Apps
             Assert.Equal(("com.example.droid", "7", "1.5"), (apk.AppId, apk.Version, apk.VersionDisplayName));
             Assert.Equal(new Version(5, 0), apk.SupportedConfigurations.OperatingSystemVersion);
             Assert.Equal(TestPackages.Icon, ipa.AppIcon.Data);
+            // A fractional size is a size: the tallest candidate is picked by it, and the name survives.
+            var tabletIcon = IconFormat.Parse("Icon-83.5@2x~ipad.png");
+            Assert.Equal((167d, "Icon-83.5@2x~ipad.png"), (tabletIcon.ActualHeight, tabletIcon.FileName));
+            Assert.Equal("Icon-83.5.png", IconFormat.Parse("Icon-83.5").FileName);
             Assert.Equal(TestPackages.Icon, apk.AppIcon.Data); // @7F020000 resolved through resources.arsc
             Assert.Equal(apkBytes, File.ReadAllBytes(apk.AppPath));
 

@@ -1,6 +1,7 @@
 namespace Dalrilor.iOS.Apps
 {
     using System;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
 
@@ -14,9 +15,9 @@ namespace Dalrilor.iOS.Apps
 
         public bool WidthAndHeightImplicit { get; set; }
 
-        public int Width { get; set; }
+        public double Width { get; set; }
 
-        public int Height { get; set; }
+        public double Height { get; set; }
 
         public int Multiplier { get; set; }
 
@@ -27,7 +28,7 @@ namespace Dalrilor.iOS.Apps
         /// <summary>
         /// Example: Height 40 with Multiplier 2 gives 80.
         /// </summary>
-        public int ActualHeight => this.Height * this.Multiplier;
+        public double ActualHeight => this.Height * this.Multiplier;
 
         public string Name { get; set; }
 
@@ -49,7 +50,7 @@ namespace Dalrilor.iOS.Apps
                           Height == 29))
                         if (!(NameSuffix == null && Width == 57 && Height == 57))
                             if (!(Name == "iTunesArtwork" && Height == 512 && Width == 512))
-                                originalName += $"-{Width}";
+                                originalName += "-" + Width.ToString(CultureInfo.InvariantCulture);
                 }
 
                 // A multiplier of 1 is not written, so "@1x" does not survive a round trip.
@@ -87,6 +88,14 @@ namespace Dalrilor.iOS.Apps
             if (string.IsNullOrWhiteSpace(iconFormat.Extension))
                 iconFormat.Extension = null;
             var name = Path.GetFileNameWithoutExtension(fileName);
+            // In a name without an extension, such as Icon-83.5, the digits after the last '.' are
+            // part of a fractional size.
+            if (iconFormat.Extension != null && iconFormat.Extension.Skip(1).All(char.IsDigit))
+            {
+                iconFormat.Extension = null;
+                name = Path.GetFileName(fileName);
+            }
+
             // The check is > 0, so a '~' or '@' at position 0 is kept as part of the name.
             if (name.IndexOf('~') > 0)
             {
@@ -102,8 +111,9 @@ namespace Dalrilor.iOS.Apps
             var segments = name.Split('-');
             var lastSegment = segments[segments.Length - 1];
             var size = string.Empty;
-            // The last dash segment is treated as a size only if it is all digits or 'x'.
-            if (lastSegment.All(c => char.IsDigit(c) || (c == 'x')))
+            // The last dash segment is treated as a size only if it is all digits, '.' or 'x', so
+            // fractional sizes such as 83.5 are sizes too.
+            if (lastSegment.All(c => char.IsDigit(c) || (c == 'x') || (c == '.')))
             {
                 size = lastSegment;
                 name = name.Substring(0, name.Length - lastSegment.Length - 1);
@@ -141,11 +151,11 @@ namespace Dalrilor.iOS.Apps
             else if (size.Contains("x"))
             {
                 var sizeParts = size.Split('x');
-                iconFormat.Width = int.Parse(sizeParts[0]);
-                iconFormat.Height = int.Parse(sizeParts[1]);
+                iconFormat.Width = double.Parse(sizeParts[0], CultureInfo.InvariantCulture);
+                iconFormat.Height = double.Parse(sizeParts[1], CultureInfo.InvariantCulture);
             }
             else
-                iconFormat.Width = iconFormat.Height = int.Parse(size);
+                iconFormat.Width = iconFormat.Height = double.Parse(size, CultureInfo.InvariantCulture);
             iconFormat.Name = name;
             return iconFormat;
         }
@@ -156,7 +166,7 @@ namespace Dalrilor.iOS.Apps
         }
 
         /// <summary>
-        /// Copies each member; all of them are ints, bools or immutable strings, so the copy shares
+        /// Copies each member; all of them are numbers, bools or immutable strings, so the copy shares
         /// no mutable state with the original.
         /// </summary>
         public IconFormat Copy()
