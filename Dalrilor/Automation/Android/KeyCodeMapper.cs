@@ -60,9 +60,9 @@ namespace Dalrilor.Automation.Android
             Mappings.Add(SpecialKey.Numpad9, Common.Android.KeyCode.KeycodeNumpad9);
             Mappings.Add(SpecialKey.Multiply, Common.Android.KeyCode.KeycodeNumpadMultiply);
             Mappings.Add(SpecialKey.Add, Common.Android.KeyCode.KeycodeNumpadAdd);
-            Mappings.Add(SpecialKey.Separator, Common.Android.KeyCode.KeycodeNumpadDot);
+            Mappings.Add(SpecialKey.Separator, Common.Android.KeyCode.KeycodeNumpadComma);
             Mappings.Add(SpecialKey.Substract, Common.Android.KeyCode.KeycodeNumpadSubtract);
-            Mappings.Add(SpecialKey.Decimal, Common.Android.KeyCode.KeycodeNumpadComma);
+            Mappings.Add(SpecialKey.Decimal, Common.Android.KeyCode.KeycodeNumpadDot);
             Mappings.Add(SpecialKey.Divide, Common.Android.KeyCode.KeycodeNumpadDivide);
 
             Mappings.Add(SpecialKey.F1, Common.Android.KeyCode.KeycodeF1);
