@@ -11,8 +11,8 @@ namespace Dalrilor.Automation.Calabash
     internal class CalabashWidget : Widget, IWidgetDisplayInformation
     {
         /// <summary>
-        /// Cached result of GetHashCode. It is null until first computed and after either hash
-        /// property changes.
+        /// Cached result of GetHashCode. It is null until first computed and after HashCode
+        /// changes.
         /// </summary>
         private int? managedHashCode;
         private BigInteger hashCode;
@@ -71,13 +71,7 @@ namespace Dalrilor.Automation.Calabash
 
             set
             {
-                if (this.parentHashCode != value)
-                {
-                    // The parent hash feeds GetHashCode, so the cached value must be cleared here
-                    // too.
-                    this.managedHashCode = null;
-                    this.parentHashCode = value;
-                }
+                this.parentHashCode = value;
             }
         }
 
@@ -209,8 +203,8 @@ namespace Dalrilor.Automation.Calabash
         /// </returns>
         public override int GetHashCode()
         {
-            // The result is cached until HashCode or ParentHashCode changes, since both setters
-            // clear the cache.
+            // Only the element hash is hashed, as Equals compares only that. The result is cached
+            // until HashCode changes, since its setter clears the cache.
             if (!this.managedHashCode.HasValue)
             {
                 unchecked // Overflow is fine, just wrap
@@ -218,10 +212,8 @@ namespace Dalrilor.Automation.Calabash
                     long hash = 17;
 
                     // Values above long.MaxValue are clamped so the explicit cast does not throw.
-                    // For example, HashCode 5 and ParentHashCode 2 give (17 * 23 + 5) * 23 + 2 =
-                    // 9110.
+                    // For example, HashCode 5 gives 17 * 23 + 5 = 396.
                     hash = (hash * 23) + (long)BigInteger.Min(long.MaxValue, this.HashCode);
-                    hash = (hash * 23) + (long)BigInteger.Min(long.MaxValue, this.ParentHashCode);
 
                     this.managedHashCode = (int)hash;
                 }
