@@ -281,7 +281,7 @@ namespace Dalrilor.Common
 
             // Only items that arrive in later change notifications get registered. Items already
             // in the collection at this point do not.
-            child.CollectionChanged += this.ChildCollectionChanged;
+            child.CollectionChanged += this.ChildCollectionChanged<T>;
         }
 
         protected void RegisterChildDictionary<TKey, TValue>(ObservableDictionary<TKey, TValue> child) where TValue : ActiveDataObject
@@ -351,8 +351,18 @@ namespace Dalrilor.Common
             }
         }
 
-        private void ChildCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void ChildCollectionChanged<T>(object sender, NotifyCollectionChangedEventArgs e) where T : ActiveDataObject
         {
+            // A reset, which Clear raises, lists no old items, so the children of this item type that
+            // the collection no longer holds are unregistered here.
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                foreach (T child in this.children.OfType<T>().Except((IEnumerable<T>)sender).ToArray())
+                {
+                    this.UnregisterChild(child);
+                }
+            }
+
             if (e.NewItems != null)
             {
                 foreach (ActiveDataObject child in e.NewItems)
@@ -370,11 +380,21 @@ namespace Dalrilor.Common
             }
 
             this.IsDirty = true;
+            this.OnDirtyChanged();
             this.Validate(sender, new DataErrorsChangedEventArgs(null));
         }
 
         private void ChildDictionaryCollectionChanged<TKey, TValue>(object sender, NotifyCollectionChangedEventArgs e) where TValue : ActiveDataObject
         {
+            // As for collections, a reset lists no old items.
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                foreach (TValue child in this.children.OfType<TValue>().Except(((IDictionary<TKey, TValue>)sender).Values).ToArray())
+                {
+                    this.UnregisterChild(child);
+                }
+            }
+
             if (e.NewItems != null)
             {
                 foreach (KeyValuePair<TKey, TValue> child in e.NewItems)
