@@ -243,10 +243,8 @@ namespace Dalrilor.Common.Android
                                         case ValueType.TYPE_INT_BOOLEAN:
                                             resourceValue.Value = (value.IntValue != 0);
                                             break;
-                                        // TYPE_INT_DEC is read through FloatValue, so a decimal
-                                        // integer ends up stored as a float.
                                         case ValueType.TYPE_INT_DEC:
-                                            resourceValue.Value = value.FloatValue;
+                                            resourceValue.Value = value.IntValue;
                                             break;
                                         case ValueType.TYPE_INT_HEX:
                                             resourceValue.Value = value.IntValue;
@@ -348,9 +346,9 @@ namespace Dalrilor.Common.Android
                 case ConfigNavHidden.ACONFIGURATION_NAVHIDDEN_ANY:
                     return NavigationKeyAvailability.Any;
                 case ConfigNavHidden.ACONFIGURATION_NAVHIDDEN_NO:
-                    return NavigationKeyAvailability.NavHidden;
-                case ConfigNavHidden.ACONFIGURATION_NAVHIDDEN_YES:
                     return NavigationKeyAvailability.NavExposed;
+                case ConfigNavHidden.ACONFIGURATION_NAVHIDDEN_YES:
+                    return NavigationKeyAvailability.NavHidden;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(configNavHidden));
             }
@@ -380,11 +378,11 @@ namespace Dalrilor.Common.Android
                 case ConfigKeysHidden.ACONFIGURATION_KEYSHIDDEN_ANY:
                     return KeyboardAvailability.Any;
                 case ConfigKeysHidden.ACONFIGURATION_KEYSHIDDEN_NO:
-                    return KeyboardAvailability.KeysHidden;
+                    return KeyboardAvailability.KeysExposed;
                 case ConfigKeysHidden.ACONFIGURATION_KEYSHIDDEN_SOFT:
                     return KeyboardAvailability.KeysSoft;
                 case ConfigKeysHidden.ACONFIGURATION_KEYSHIDDEN_YES:
-                    return KeyboardAvailability.KeysExposed;
+                    return KeyboardAvailability.KeysHidden;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(configKeysHidden));
             }

@@ -1,11 +1,11 @@
 namespace Dalrilor.Common.Android
 {
     /// <summary>
-    /// Unlike most of these enums, zero is Round, so default(RoundScreen) is Round.
+    /// The values are the configuration's roundness codes; 0, unspecified, has no member.
     /// </summary>
     public enum RoundScreen
     {
-        Round = 0,
+        Round = 2,
         NotRound = 1,
     }
 }
