@@ -215,13 +215,14 @@ namespace Dalrilor.Devices.iOS
             // being open.
             LockdownClientEventSource.Instance.Disposing(this.Device.Name);
 
+            // The client handle is closed before the device it was opened on.
+            this.Handle.Dispose();
+
             // A device passed in with ownsDevice false is left open for its owner to dispose.
             if (this.ownsDevice)
             {
                 this.Device.Dispose();
             }
-
-            this.Handle.Dispose();
         }
 
         /// <summary>
