@@ -15,7 +15,7 @@ namespace Dalrilor.Devices
     /// <d-onlydoc/>
     /// <memberof>Dalrilor</memberof>
     /// <stage>final</stage>
-    internal class NamespaceDoc
+    internal partial class NamespaceDoc
     {
     }
 }

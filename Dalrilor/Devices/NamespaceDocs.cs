@@ -6,7 +6,7 @@ namespace Dalrilor.Devices
     /// <summary>
     /// Identifies classes implemented in the <see cref="Dalrilor.Devices"/> namespace.
     /// </summary>
-    internal class NamespaceDoc
+    internal partial class NamespaceDoc
     {
     }
 
@@ -14,7 +14,7 @@ namespace Dalrilor.Devices
     /// Identifies classes implemented in the <see cref="Dalrilor.Devices"/> namespace
     /// and its child namespaces.
     /// </summary>
-    internal class NamespaceGroupDoc
+    internal partial class NamespaceGroupDoc
     {
     }
 }

@@ -32,7 +32,7 @@ namespace Dalrilor.Devices
     /// </d-customdescription>
     /// <memberof>Dalrilor Mobile Test Studio</memberof>
     /// <stage>final</stage>
-    internal class NamespaceGroupDoc
+    internal partial class NamespaceGroupDoc
     {
     }
 }
