@@ -351,16 +351,23 @@ namespace Dalrilor.Common
             }
         }
 
+        /// <summary>
+        /// A reset, which Clear raises, lists no old items, so the children of the item type that
+        /// the collection no longer holds are unregistered here.
+        /// </summary>
+        private void UnregisterChildrenNotIn<T>(IEnumerable<T> items) where T : ActiveDataObject
+        {
+            foreach (T child in this.children.OfType<T>().Except(items).ToArray())
+            {
+                this.UnregisterChild(child);
+            }
+        }
+
         private void ChildCollectionChanged<T>(object sender, NotifyCollectionChangedEventArgs e) where T : ActiveDataObject
         {
-            // A reset, which Clear raises, lists no old items, so the children of this item type that
-            // the collection no longer holds are unregistered here.
             if (e.Action == NotifyCollectionChangedAction.Reset)
             {
-                foreach (T child in this.children.OfType<T>().Except((IEnumerable<T>)sender).ToArray())
-                {
-                    this.UnregisterChild(child);
-                }
+                this.UnregisterChildrenNotIn((IEnumerable<T>)sender);
             }
 
             if (e.NewItems != null)
@@ -386,13 +393,9 @@ namespace Dalrilor.Common
 
         private void ChildDictionaryCollectionChanged<TKey, TValue>(object sender, NotifyCollectionChangedEventArgs e) where TValue : ActiveDataObject
         {
-            // As for collections, a reset lists no old items.
             if (e.Action == NotifyCollectionChangedAction.Reset)
             {
-                foreach (TValue child in this.children.OfType<TValue>().Except(((IDictionary<TKey, TValue>)sender).Values).ToArray())
-                {
-                    this.UnregisterChild(child);
-                }
+                this.UnregisterChildrenNotIn(((IDictionary<TKey, TValue>)sender).Values);
             }
 
             if (e.NewItems != null)
